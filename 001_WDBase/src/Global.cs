@@ -1,0 +1,204 @@
+using System;
+using System.Xml.Serialization;
+
+[Serializable]
+public enum WelbeTix : int
+{
+    /// <summary>
+    /// Zero is kept for UNDEFINED, so a default-initialized result never reads as OK.
+    /// </summary>
+    UNDEFINED = 0,
+
+    OK = 20000,
+
+    // Code Exit: Failure
+    Fail = 20200,
+    Fail_UserCancelled,
+    Fail_LogRequest,
+    Fail_AccessDeniedForSpecifiedUser,
+    Fail_InsufficientDiskSpace,
+    Fail_Version_Incorrect,
+    Fail_Version_Server_Incompatible,
+    Fail_Uninitialized,
+    Fail_AdminRightsRequired,
+    Fail_AlreadyDownloadingUpdate,
+    Fail_LockUnavailable,
+    Fail_AccessCheckUnavailable,
+    Fail_RegistryOversizedData,
+    Fail_RegistryInvalidData,
+    Fail_System_Overloaded,
+
+    Fail_File_Locked = 20350,
+    Fail_File_NotExist,
+    Fail_File_SystemSkipped,
+    Fail_No_Clusters_In_File,
+    Fail_File_NameInvalid,
+
+    Fail_UDP_Ping_Not_Returned = 20400,
+    Fail_Auth,
+    Fail_Server_Discovery,
+    Fail_Permissions,
+    Fail_Client_NotAvailableToAcquire,
+    Fail_Client_Option_Disconnected,
+    Fail_Retry,
+    Fail_Communications,
+
+    Fail_Update_Already_In_Progress = 20430,
+    /// <summary>
+    /// The name marks this as not an error, although it sits in the failure range. Callers cannot
+    /// treat every value from 20200 up as a failure.
+    /// </summary>
+    Fail_Update_Version_UpToDate_NOERROR,
+    Fail_Update_Connected_To_WMS,
+    Fail_Update_VersionCheckDownload,
+
+    /// <summary>
+    /// This group starts at 24040, outside the 20xxx ranges the other groups use. Its three members
+    /// run 24040 to 24042.
+    /// </summary>
+    Fail_Session_Unrecognized = 24040,
+    Fail_Session_Locked,
+    Fail_Session_Takeover_Refused,
+
+    // Domain Controller issues.
+    Fail_DomainController = 20450,
+    Fail_DomainController_UserNotFound,
+    Fail_DomainController_ResultEmpty,
+
+    /// <summary>
+    /// The license codes run 20500 to 20511, so the next explicit value, 20512, follows
+    /// Fail_License_IncorrectKeycodeForDeactivation with no gap. A new license member added here
+    /// would collide with Fail_InvalidPlugin.
+    /// </summary>
+    Fail_License_NotSufficient = 20500,
+    Fail_License_IncorrectHardwareSignature,
+    Fail_License_IncorrectWindowsInstallation,
+    Fail_License_CouldNotContactLicenseServer,
+    Fail_License_CouldNotDecodeLicenseHTTPResponse,
+    Fail_License_CannotVerifyLicensePacket,
+    Fail_License_Deactivated,
+    Fail_License_AlreadyLicensed,
+    Fail_License_Expired,
+    Fail_License_Expired_EvaluationOver,
+    Fail_License_NotValidForBuild,
+    Fail_License_IncorrectKeycodeForDeactivation,
+
+    Fail_InvalidPlugin = 20512,
+
+    ExceptionCode_Socket = 20600,
+    ExceptionCode_Web,
+    ExceptionCode_IO,
+    ExceptionCode_Remoting,
+    ExceptionCode_RemotingSecure,
+    ExceptionCode_Remoting_ClientFailedToSendUpdateToServer,
+    ExceptionCode_InvalidCredential,
+    ExceptionCode_Authentication,
+    ExceptionCode_NullReference,
+    ExceptionCode_ObjectDisposed,
+    ExceptionCode_ThreadAbort,
+
+    ExceptionCode_IdentityNotMapped = 20700,
+    ExceptionCode_ArgumentException,
+
+    /// <summary>
+    /// These values are outcomes rather than failures: 20800 and 20801.
+    /// </summary>
+    Change_Notified = 20800,
+    Stopped_By_StopFlag
+}
+
+public delegate WelbeTix ResultCallback();
+public delegate WelbeTix RefStringResultCallback(ref String value);
+public delegate WelbeTix StringPairResultCallback(String first, String second);
+public delegate WelbeTix BoolResultCallback(bool value);
+public delegate WelbeTix StringResultCallback(String value);
+public delegate WelbeTix StringIntResultCallback(String value, int number);
+
+public delegate void ShutdownSettingHandler(ShutdownSetting setting);
+public delegate void NotifyHandler(object sender, e args);
+public delegate void SignalHandler(object state);
+
+[Serializable]
+public enum WDLogLevel : int
+{
+    /// <summary>
+    /// The levels start at 21000, so they cannot be mistaken for WelbeTix codes, which stop before
+    /// that. The order runs from Terminate to Diagnostic, the most verbose, ending at 21006.
+    /// </summary>
+    UNINITIALIZED = 0,
+
+    Terminate = 21000,
+    ExSpecial,
+    ExKnown,
+    Error,
+    Info,
+    Detail,
+    Diagnostic,
+}
+
+[Serializable]
+public enum ValidationTypeSettings
+{
+    [XmlEnum(Name = "NONE")] NONE,
+    [XmlEnum(Name = "PATH")] PATH,
+    [XmlEnum(Name = "REGISTRYPATH")] REGISTRYPATH
+}
+
+[Serializable]
+public enum WDApps : int
+{
+    /// <summary>
+    /// Zero marks an unset application, and Client is 1.
+    /// </summary>
+    UNINITIALIZED = 0,
+    Client,
+    ControlPanel,
+    Notify,
+    WMS,
+    WMC,
+    CleanStart,
+    ShellClean
+}
+
+[Serializable]
+public enum WDDataGridType : int
+{
+    [XmlEnum(Name = "LIST")] LIST,
+    [XmlEnum(Name = "CHECKLIST")] CHECKLIST,
+    [XmlEnum(Name = "CHECKLISTINFO")] CHECKLISTINFO,
+    [XmlEnum(Name = "ELIST")] ELIST,
+    [XmlEnum(Name = "EFILE")] EFILE,
+    [XmlEnum(Name = "EPATH")] EPATH,
+    [XmlEnum(Name = "EPATHMASK")] EPATHMASK,
+    [XmlEnum(Name = "EREGISTRY")] EREGISTRY
+}
+
+[Serializable]
+public enum WDAccountType : int
+{
+    User,
+    Administrator,
+    BuiltInAdministrator,
+    LocalSystem
+}
+
+/// <summary>
+/// The numeric value equals the phase number, Phase00 through Phase11, because of the implicit 0 to
+/// 11 numbering.
+/// </summary>
+[Serializable]
+public enum OperationCode : int
+{
+    Phase00,
+    Phase01,
+    Phase02,
+    Phase03,
+    Phase04,
+    Phase05,
+    Phase06,
+    Phase07,
+    Phase08,
+    Phase09,
+    Phase10,
+    Phase11
+}

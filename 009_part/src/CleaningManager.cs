@@ -1,0 +1,662 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Principal;
+
+/// <summary>
+/// Owns the queue of cleaning jobs and the single background thread that drains it. _lck_main
+/// guards the queue; the shared client status is changed only under ClientCore.StatusLock.
+/// </summary>
+public class CleaningManager : CleaningWorkerBase
+{
+    private CCleanWorker mo_CleanWorker;
+    private WDLockObject _lck_main;
+
+    private List<CCleaningJob> jobs;
+    private CCleaningJob _currentJob;
+
+    public CleaningManager()
+        : base()
+    {
+        #region Method body
+        _lck_main = new WDLockObject();
+        jobs = new List<CCleaningJob>();
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Nothing is queued or started unless the license check returns RESULT_SUCCESS, and that
+    /// failing result is passed back to the caller unchanged.
+    /// </summary>
+    public WelbeTix StartCleaning(WDApps cleaningStartIssuer)
+    {
+        #region Method body
+        WelbeTix result = ClientCore.CheckLicenseStatus();
+        if (result != WelbeTix.RESULT_SUCCESS)
+            return result;
+        this.InitiateCleaning(cleaningStartIssuer);
+        return result;
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Moves the client from READY to POST_CLEANING and starts the work thread. The status is read
+    /// and set inside _lck_main, so two callers cannot both see READY and start two threads. Any
+    /// other status returns with no effect, and exceptions are logged, not thrown.
+    /// </summary>
+    public void InitiateCleaning(WDApps cleaningStartIssuer)
+    {
+        #region Method body
+        try
+        {
+            CClientStatus cleaningStatus;
+            using (LockScope mainScope = LockScope.Enter(this._lck_main))
+            {
+                using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+                {
+                    // The status is cloned under the status lock so it can be tested after that
+                    // lock is released.
+                    Cloner.Clone(ClientCore.ClientStatusInfo, out cleaningStatus);
+                }
+                if (cleaningStatus.clientStatus != ClientStatus.READY)
+                {
+                    return;
+                }
+                using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+                {
+                    ClientCore.ClientStatusInfo.clientStatus = ClientStatus.POST_CLEANING;
+                    ClientCore.ClientStatusInfo.statusMsg = null;
+                }
+                switch (cleaningStartIssuer)
+                {
+                    case WDApps.CONTROLLER:
+                        {
+                            // A controller-issued start sends false for the first flag, while
+                            // every other known issuer sends true for all three.
+                            ClientCore.ClientService.ScheduleUpdater(new CWhoToUpdate(false, true, true));
+                            break;
+                        }
+                    case WDApps.SCHEDULER:
+                    case WDApps.TRAY_APP:
+                    case WDApps.COMMAND_DISPATCHER:
+                    case WDApps.UPDATER:
+                        {
+                            ClientCore.ClientService.ScheduleUpdater(new CWhoToUpdate(true, true, true));
+                            break;
+                        }
+                    default:
+                        {
+                            // An issuer not listed here ends up in the catch below, after the
+                            // status has already been set to POST_CLEANING and before any thread
+                            // starts.
+                            throw new NotImplementedException("Unknown cleaningStartIssuer: " + cleaningStartIssuer.ToString());
+                        }
+                }
+                // Only this call starts the thread, and only after the status is no longer READY,
+                // so a second caller returns early instead of starting another.
+                this.StartWorkThread();
+            }
+        }
+        catch (Exception exc)
+        {
+            Log.WriteException(exc);
+        }
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Returns RESULT_EXCEPTION when the thread cannot be created or started. Callers in this file
+    /// ignore the result.
+    /// </summary>
+    private WelbeTix StartWorkThread()
+    {
+        #region Method body
+        WelbeTix result = WelbeTix.RESULT_SUCCESS;
+        try
+        {
+            base.SetWorkerName("Main Work Thread");
+            System.Threading.Thread workThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.ThreadProc));
+            // A background thread does not keep the process alive at exit.
+            workThread.IsBackground = true;
+            workThread.Name = "WD_CLEANING_THREAD";
+            workThread.Start();
+        }
+        catch (Exception exc)
+        {
+            result = WelbeTix.RESULT_EXCEPTION;
+            Log.WriteException(exc);
+        }
+        return result;
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Adds a job unless the running job or a queued job already covers it, as decided by
+    /// CheckForMatch. Duplicates are dropped silently, apart from the warning that CheckForMatch
+    /// logs.
+    /// </summary>
+    public void EnqueueJob(CCleaningJob job)
+    {
+        #region Method body
+        bool alreadyOnQueue;
+        using (LockScope mainScope = LockScope.Enter(this._lck_main))
+        {
+            // Check 1: is the client currently performing cleaning of this type / scope
+            alreadyOnQueue = this.CheckForMatch(_currentJob, job);
+            // Check 2: is the job already pending on the queue
+            if (!alreadyOnQueue)
+            {
+                foreach (CCleaningJob queuedJob in jobs)
+                {
+                    if (this.CheckForMatch(queuedJob, job))
+                    {
+                        alreadyOnQueue = true;
+                        break;
+                    }
+                }
+            }
+            if (!alreadyOnQueue)
+            {
+                jobs.Add(job);
+                Log.Write(WDLogLevel.VERBOSE6, "Added job to queue {0}", job.cleaningType.ToString());
+            }
+        }
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Returns true when existing already covers newJob. A null existing never matches. A new
+    /// SINGLE_USER job is covered by a fast all-users job. Two SINGLE_USER jobs match only when
+    /// their SIDs are equal. Any other pair matches only on equal cleaning type.
+    /// </summary>
+    private bool CheckForMatch(CCleaningJob existing, CCleaningJob newJob)
+    {
+        #region Method body
+        bool found = false;
+        if (existing != null)
+        {
+            if (newJob.cleaningType == CleaningType.SINGLE_USER)
+            {
+                switch (existing.cleaningType)
+                {
+                    case CleaningType.ALL_USERS_FAST:
+                    case CleaningType.ALL_USERS_POST_CSF_FAST:
+                        {
+                            // A new user profile will be included in these anyway
+                            Log.Write(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress for All Users");
+                            found = true;
+                            break;
+                        }
+                }
+            }
+            if (!found)
+            {
+                if ((existing.cleaningType == CleaningType.SINGLE_USER) && (newJob.cleaningType == CleaningType.SINGLE_USER))
+                {
+                    // For single user profile cleaning, look at the SID as well as the type
+                    if (existing.SIDOrNull == newJob.SIDOrNull)
+                    {
+                        Log.Write(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress for this user");
+                        found = true;
+                    }
+                }
+                else if (existing.cleaningType == newJob.cleaningType)
+                {
+                    Log.Write(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress: {0}", newJob.cleaningType.ToString());
+                    found = true;
+                }
+            }
+        }
+        return found;
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Takes jobs in FIFO order. It returns RESULT_EXCEPTION, not a distinct "empty" code, when the
+    /// queue is empty, and ThreadProc treats that as the signal to stop.
+    /// </summary>
+    private WelbeTix GetNextJob(out CCleaningJob jobOut)
+    {
+        #region Method body
+        this.Info("Getting cleaning job from queue");
+        WelbeTix result = WelbeTix.RESULT_EXCEPTION;
+        jobOut = null;
+        using (LockScope mainScope = LockScope.Enter(this._lck_main))
+        {
+            if (jobs.Count > 0)
+            {
+                jobOut = jobs[0];
+                jobs.RemoveAt(0);
+                result = WelbeTix.RESULT_SUCCESS;
+                Log.Write(WDLogLevel.VERBOSE6, "Removed job from queue {0}", jobOut.cleaningType.ToString());
+            }
+        }
+        return result;
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Drops every pending job and logs each one as cancelled. The job that is currently running is
+    /// not affected.
+    /// </summary>
+    public void ClearQueue()
+    {
+        #region Method body
+        this.Info("Clearing queue");
+        CCleaningJob cancelledJob;
+        using (LockScope mainScope = LockScope.Enter(this._lck_main))
+        {
+            if (jobs.Count > 0)
+            {
+                do
+                {
+                    cancelledJob = jobs[0];
+                    jobs.RemoveAt(0);
+                    Log.Write(WDLogLevel.WARNING, "Cleaning job cancelled: {0}", cancelledJob.cleaningType.ToString());
+                }
+                while (jobs.Count > 0);
+            }
+        }
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// The work thread runs impersonated and processes jobs until the queue is empty or Cancel is
+    /// set. The finally block always restores READY, publishes the captured log, runs
+    /// FinishedCleaning and then HandleShutdownSetting, and only after that stops impersonating.
+    /// </summary>
+    private void ThreadProc()
+    {
+        #region Method body
+        CImpersonateUser impersonation = new CImpersonateUser();
+        try
+        {
+            impersonation.Impersonate();
+            // When Create fails, no job is taken, but the finally block still runs in full.
+            if (CCleanWorker.Create(out mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel, null) == WelbeTix.RESULT_SUCCESS)
+            {
+                // Everything logged until EndCapture becomes ClientCore.LastCleanedResults.
+                Log.BeginCapture();
+                bool getOut = false;
+                do
+                {
+                    CCleaningJob workingJob;
+                    if (this.GetNextJob(out workingJob) == WelbeTix.RESULT_SUCCESS)
+                    {
+                        _currentJob = workingJob;
+                        this.Info("Cleaning Type: " + _currentJob.cleaningType.ToString());
+                        this.Info("Cleaning Issuer: " + _currentJob.cleaningStartIssuer.ToString());
+                        // The progress message is shown only for profile and post-cleaning types
+                        // and only for the three issuers listed. CSF types show no message.
+                        switch (workingJob.cleaningType)
+                        {
+                            case CleaningType.SINGLE_USER:
+                            case CleaningType.SINGLE_USER_POST_CSF:
+                            case CleaningType.ALL_USERS_FAST:
+                            case CleaningType.ALL_USERS_POST_CSF_FAST:
+                            case CleaningType.POST_CLEANING_CLEANUP:
+                                {
+                                    if (workingJob.cleaningStartIssuer == WDApps.SCHEDULER)
+                                    {
+                                        ClientCore.ClientService.ShowCleaningMessage("Scheduled cleaning is in progress", "PROGRESS");
+                                    }
+                                    else if (workingJob.cleaningStartIssuer == WDApps.COMMAND_DISPATCHER)
+                                    {
+                                        ClientCore.ClientService.ShowCleaningMessage("Cleaning has been started by Administrator", "PROGRESS");
+                                    }
+                                    else if (workingJob.cleaningStartIssuer == WDApps.UPDATER)
+                                    {
+                                        ClientCore.ClientService.ShowCleaningMessage("Cleaning started", "PROGRESS");
+                                    }
+                                    break;
+                                }
+                            default:
+                                {
+                                    break;
+                                }
+                        }
+                        switch (workingJob.cleaningType)
+                        {
+                            case CleaningType.CSF_CLEANING:
+                                {
+                                    this.DoCsfProcess();
+                                    break;
+                                }
+                            case CleaningType.SINGLE_USER_CSF:
+                                {
+                                    this.DoCsfSingleUserProcess(workingJob.SIDOrNull);
+                                    break;
+                                }
+                            case CleaningType.SINGLE_USER:
+                                {
+                                    this.DoFullCleaningProcess(workingJob.SIDOrNull, workingJob.configOrNull);
+                                    // The memory is released after each profile pass, before any
+                                    // follow-up step runs.
+                                    Cloner.CleanMemory();
+                                    break;
+                                }
+                            case CleaningType.SINGLE_USER_POST_CSF:
+                                {
+                                    this.DoFullCleaningProcess(workingJob.SIDOrNull, workingJob.configOrNull);
+                                    Cloner.CleanMemory();
+                                    // The post-cleaning step is skipped when the profile pass was
+                                    // cancelled.
+                                    if (!base.Cancel.Flag)
+                                    {
+                                        this.DoPostCleaningCleanupProcess();
+                                    }
+                                    break;
+                                }
+                            case CleaningType.ALL_USERS_FAST:
+                                {
+                                    this.DoFullCleaningProcessFast();
+                                    Cloner.CleanMemory();
+                                    break;
+                                }
+                            case CleaningType.ALL_USERS_POST_CSF_FAST:
+                                {
+                                    this.DoFullCleaningProcessFast();
+                                    Cloner.CleanMemory();
+                                    if (!base.Cancel.Flag)
+                                    {
+                                        this.DoPostCleaningCleanupProcess();
+                                    }
+                                    break;
+                                }
+                            case CleaningType.POST_CLEANING_CLEANUP:
+                                {
+                                    this.DoPostCleaningCleanupProcess();
+                                    break;
+                                }
+                        }
+                        _currentJob = null;
+                    }
+                    else
+                    {
+                        getOut = true;
+                    }
+                }
+                while (!base.Cancel.Flag && !getOut);
+            }
+        }
+        catch (Exception exc)
+        {
+            Log.WriteException(exc);
+            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            {
+                Log.Write(WDLogLevel.VERBOSE6, "Exception occurred in CScript threadproc so Status to Ready");
+                ClientCore.ClientStatusInfo.clientStatus = ClientStatus.READY;
+                ClientCore.ClientStatusInfo.statusMsg = null;
+            }
+        }
+        finally
+        {
+            Log.Write(WDLogLevel.VERBOSE5, "Cleaning finished");
+            Log.EndCapture();
+            ClientCore.LastCleanedResults = Log.GetCapture();
+            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            {
+                Log.Write(WDLogLevel.VERBOSE6, "Cleaning finished, status ready, updating all");
+                ClientCore.ClientStatusInfo.clientStatus = ClientStatus.READY;
+                ClientCore.ClientStatusInfo.statusMsg = null;
+            }
+            ClientCore.ClientService.ScheduleUpdater(new CWhoToUpdate(true, true, true));
+            base.ClearThreadHandle();
+            _currentJob = null;
+            ((IDisposable)mo_CleanWorker).Dispose();
+            // This must run before HandleShutdownSetting clears ShutdownInfo. That way the next
+            // cleaning starts only when no shutdown is pending.
+            this.FinishedCleaning();
+            this.HandleShutdownSetting();
+            impersonation.StopImpersonating();
+            Log.Write(WDLogLevel.VERBOSE6, "threadProc Finally end");
+        }
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Consumes the stored shutdown request exactly once. It is cloned and nulled under the status
+    /// lock, so a later run never acts on it again. Only SCHEDULER and UPDATER requests cause a
+    /// logoff or restart. Errors are logged, not thrown.
+    /// </summary>
+    private void HandleShutdownSetting()
+    {
+        #region Method body
+        try
+        {
+            CShutdownInfo shutdownSetting;
+            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            {
+                Cloner.Clone(ClientCore.ShutdownInfo, out shutdownSetting);
+                // The setting is cleared before it is acted on, so an exception below still
+                // discards it.
+                ClientCore.ShutdownInfo = null;
+            }
+            if (shutdownSetting == null)
+                Log.Write(WDLogLevel.VERBOSE6, "_IASS - Stored Setting is null");
+            else
+            {
+                Log.Write(WDLogLevel.VERBOSE6, "_IASS - Stored Setting is: " + shutdownSetting.ToString() + " Issuer: " + shutdownSetting.issuer.ToString());
+                switch (shutdownSetting.issuer)
+                {
+                    case WDApps.SCHEDULER:
+                    case WDApps.UPDATER:
+                        {
+                            switch (shutdownSetting.shutdownSetting)
+                            {
+                                case ShutdownSetting.SHUTDOWN_INTERACTIVELY_AND_FORCE_CLOSE:
+                                    {
+                                        ClientCore.EndIntercepts();
+                                        // Interception ends and cleaning is paused before the
+                                        // session exits, so nothing restarts cleaning during
+                                        // logoff.
+                                        ClientCore.IsCleaningPaused = true;
+                                        ShutdownService.ExitWithLogoff(false);
+                                        break;
+                                    }
+                                case ShutdownSetting.RUN_INTERACTIVELY_AND_FORCE_CLOSE:
+                                    {
+                                        ClientCore.EndIntercepts();
+                                        ClientCore.IsCleaningPaused = true;
+                                        ShutdownService.ExitWithRestart(false);
+                                        break;
+                                    }
+                                case ShutdownSetting.SHUTDOWN_INTERACTIVE:
+                                    {
+                                        if (AppPaths.IsActiveSessionControlActive())
+                                        {
+                                            // This repeats the case label, so it is always true
+                                            // here.
+                                            if (shutdownSetting.shutdownSetting == ShutdownSetting.SHUTDOWN_INTERACTIVE)
+                                            {
+                                                ShutdownService.RestartOrShutdownNow(shutdownSetting.sessionID);
+                                            }
+                                        }
+                                        break;
+                                    }
+                                case ShutdownSetting.RUN_INTERACTIVE:
+                                    {
+                                        break;
+                                    }
+                                case ShutdownSetting.NONE:
+                                    {
+                                        break;
+                                    }
+                                default:
+                                    {
+                                        throw new BrasaRo("Unknown shutdownInfo for non-interactive shutdown: " + shutdownSetting.shutdownSetting.ToString());
+                                    }
+                            }
+                            break;
+                        }
+                    case WDApps.TRAY_APP:
+                        {
+                            break;
+                        }
+                    case WDApps.CONTROLLER:
+                        {
+                            // This throw and the default one skip the ScheduleUpdater call and are
+                            // only logged.
+                            throw new NotImplementedException("Control panel cannot issue this command directly");
+                        }
+                    default:
+                        {
+                            throw new BrasaRo("Found no shutdownSettingIssuer of known type: " + shutdownSetting.issuer.ToString());
+                        }
+                }
+                // The updater gets the shutdown info after the shutdown action has been requested.
+                ClientCore.ClientService.ScheduleUpdater(shutdownSetting);
+            }
+        }
+        catch (Exception exc)
+        {
+            Log.WriteException(exc);
+        }
+        finally
+        {
+            _currentJob = null;
+        }
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Starts the next cleaning only when no shutdown is pending. A pending shutdown is handled
+    /// next by HandleShutdownSetting instead.
+    /// </summary>
+    private void FinishedCleaning()
+    {
+        #region Method body
+        try
+        {
+            CShutdownInfo shutdownSetting;
+            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            {
+                Cloner.Clone(ClientCore.ShutdownInfo, out shutdownSetting);
+            }
+            if (shutdownSetting == null)
+                ClientCore.Commands.StartNextCleaning();
+        }
+        catch (Exception exc)
+        {
+            Log.WriteException(exc);
+        }
+        #endregion Method body
+    }
+
+    private void DoCsfProcess()
+    {
+        #region Method body
+        SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        cleaner.Execute();
+        #endregion Method body
+    }
+
+    private void DoCsfSingleUserProcess(SecurityIdentifier sid)
+    {
+        #region Method body
+        SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        cleaner.CleanUserProfile(sid);
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// A single-user job must carry a SID. A null SID throws, which ends the whole work thread
+    /// through ThreadProc's catch.
+    /// </summary>
+    private void DoFullCleaningProcess(SecurityIdentifier sid, string strConfig)
+    {
+        #region Method body
+        if (sid == null)
+            throw new BrasaRo("Attempted to clean null SID for user");
+        UserProfileCleaner processor = new UserProfileCleaner(ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        processor.CleanUser(sid, strConfig);
+        #endregion Method body
+    }
+
+    private void DoFullCleaningProcessFast()
+    {
+        #region Method body
+        UserProfileCleaner processor = new UserProfileCleaner(ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        processor.CleanAllUsers();
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// The file event handler is attached only for the length of CleanUpAfterCleaning. It is
+    /// removed in finally, so it never stays attached after a failure.
+    /// </summary>
+    private void DoPostCleaningCleanupProcess()
+    {
+        #region Method body
+        try
+        {
+            SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+            mo_CleanWorker.filesm.AddHandler(new FileEventHandler(ClientCore.OnGenericEvent));
+            cleaner.CleanUpAfterCleaning();
+        }
+        catch (Exception exc)
+        {
+            Log.WriteException(exc);
+        }
+        finally
+        {
+            // Removal passes a newly created delegate, so it relies on delegate equality, that is,
+            // the same target and method.
+            mo_CleanWorker.filesm.RemoveHandler(new FileEventHandler(ClientCore.OnGenericEvent));
+        }
+        #endregion Method body
+    }
+
+    /// <summary>
+    /// Replaces each known path macro in place. COMPUTER_NAME is replaced inline. The folder macros
+    /// are stripped and the rest is resolved against the matching special folder. PROGRAM_FILES_X86
+    /// is left unexpanded when no x86 folder exists. A null path makes it return RESULT_EXCEPTION.
+    /// </summary>
+    public static WelbeTix ExpandPathMacros(ref string strPath)
+    {
+        #region Method body
+        WelbeTix result = WelbeTix.RESULT_SUCCESS;
+        try
+        {
+            strPath = strPath.Replace("<" + PathMacros.COMPUTER_NAME + ">", System.Environment.MachineName);
+            if (strPath.Contains("<" + PathMacros.COMMON_APPDATA + ">"))
+                strPath = Cloner.TranslatePathWithPossibleSubstitutions(AppPaths.SpecialFolders.CommonApplicationData, strPath.Replace("<" + PathMacros.COMMON_APPDATA + ">", ""));
+            if (strPath.Contains("<" + PathMacros.PROGRAM_FILES + ">"))
+            {
+                string preSub;
+                #region Assignment Block
+
+                preSub = strPath.Replace("<" + PathMacros.PROGRAM_FILES + ">", "");
+                strPath = Cloner.TranslatePathWithPossibleSubstitutions(AppPaths.SpecialFolders.ProgramFiles, preSub);
+
+                #endregion Assignment Block
+            }
+            if (!string.IsNullOrEmpty(AppPaths.SpecialFolders.ProgramFilesx86))
+            {
+                if (strPath.Contains("<" + PathMacros.PROGRAM_FILES_X86 + ">"))
+                {
+                    string preSub;
+                    #region Assignment Block
+
+                    preSub = strPath.Replace("<" + PathMacros.PROGRAM_FILES_X86 + ">", "");
+                    strPath = Cloner.TranslatePathWithPossibleSubstitutions(AppPaths.SpecialFolders.ProgramFilesx86, preSub);
+
+                    #endregion Assignment Block
+                }
+            }
+        }
+        catch (Exception exc)
+        {
+            result = WelbeTix.RESULT_EXCEPTION;
+            Log.WriteException(exc);
+        }
+        return result;
+        #endregion Method body
+    }
+
+    private void Info(string msg)
+    {
+        #region Method body
+        Log.Write(WDLogLevel.VERBOSE6, msg);
+        #endregion Method body
+    }
+}

@@ -1,0 +1,1212 @@
+using System;
+using brc1;
+using WDRemoting;
+using WDNetwork;
+using System.Net;
+using System.Threading;
+using System.Collections.Generic;
+
+/// <summary>
+/// Finds the management server, starts or stops the local TCP listener to match the admin-control
+/// option, sends status and backup data to the server, and pushes commands to the per-session
+/// control panel and notify apps. Shared fields are read and written under localLockObject, and
+/// client status under ClientCore.StatusLock.
+/// </summary>
+public class ClientConnectionManager : IDisposable
+{
+    /// <summary>
+    /// Each store maps a session id, kept as a string key, to the port name of that session's app.
+    /// </summary>
+    public PortStore ControlPanelPorts;
+    public PortStore NotifyPorts;
+    /// <summary>
+    /// Maps a port name to its count of consecutive failed sends, kept as a string. When the count
+    /// reaches 3, FailedPortAdd drops that session's port.
+    /// </summary>
+    public PortStore FailurePorts;
+    private LocalRemoting transientForcedCheckTcpClient;
+    private TcpRemoting tcpPingClient;
+    public bool TcpServerRunning;
+    public ScanServer NetworkScanner;
+    private UpdateSender tcpSendUpdateToServer;
+    private WDLockObject localLockObject;
+    private SeekPinger failureSeekerPing;
+    private string lastGuidStr;
+    private IPAddress lastSeenIP;
+    private int startTcpServerPort;
+    public ConnectionStatus Status;
+    private bool executedDispose = false;
+
+    #region class constructor
+    //Constructor
+    public ClientConnectionManager()
+    {
+        // Any exception is logged and swallowed, so a caller can get an object whose later fields
+        // are still null.
+        try
+        {
+            localLockObject = new WDLockObject();
+
+            ControlPanelPorts = new PortStore(SessionTimeouts.k.o, AppPaths.e + @"\CPP", true);
+            NotifyPorts = new PortStore(SessionTimeouts.k.o, AppPaths.e + @"\NP", true);
+            FailurePorts = new PortStore(SessionTimeouts.k.o, AppPaths.e + @"\FP", true);
+            tcpPingClient = new TcpRemoting();
+            transientForcedCheckTcpClient = new LocalRemoting();
+            tcpSendUpdateToServer = new UpdateSender();
+
+            using (LockScope.a(localLockObject))
+            {
+                Status = ConnectionStatus.Disconnected;
+                lastGuidStr = "";
+            }
+
+            NetworkScanner = new ScanServer();
+
+            // The scan handler is registered before the scan starts, so an event that arrives
+            // early is not lost.
+            ScanServer.f(new ScanEventHandler(EventWmsMsgReceivedStatic));
+
+            // ScanForServer returns WORKING_OK without starting anything when admin control is
+            // off, so this warning only appears when a start was attempted and failed.
+            if (ScanForServer() != WelbeTix.WORKING_OK)
+            {
+                Log.a(WDLogLevel.Warning, "Failed to start network scan server - check TCP/IP Network configuration of local machine");
+            }
+        }
+        catch (Exception i)
+        {
+            Log.b(i);
+        }
+    }
+    #endregion class constructor
+
+    #region class destructor
+    // Implement IDisposable.
+    void IDisposable.Dispose()
+    {
+        DisposeCore(true);
+    }
+
+    /// <summary>
+    /// The executedDispose flag makes a second call a no-op. Only the scanner is actually disposed;
+    /// the other clients are only dropped.
+    /// </summary>
+    protected virtual void DisposeCore(bool disposing)
+    {
+        if (!executedDispose)
+        {
+            executedDispose = true;
+
+            if (disposing)
+            {
+                if (transientForcedCheckTcpClient != null)
+                    transientForcedCheckTcpClient = null;
+
+                if (tcpPingClient != null)
+                    tcpPingClient = null;
+
+                if (tcpSendUpdateToServer != null)
+                    tcpSendUpdateToServer = null;
+
+                if (NetworkScanner != null)
+                {
+                    ((IDisposable)NetworkScanner).Dispose();
+                    NetworkScanner = null;
+                }
+
+                // Finalization is suppressed only on the explicit Dispose path.
+                GC.SuppressFinalize(this);
+            }
+        }
+    }
+
+    ~ClientConnectionManager()
+    {
+        DisposeCore(false);
+    }
+    #endregion class destructor
+
+    #region methods for startup related items
+
+    /// <summary>
+    /// Starts the network scan only when the admin-control option is set. Otherwise it reports
+    /// WORKING_OK without starting anything.
+    /// </summary>
+    public WelbeTix ScanForServer()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        bool adminControl;
+
+        ClientCore.AccountSidResolver.a(STokens.optADMIN_CONTROL, out adminControl);
+
+        if (!adminControl)
+        {
+            return result;
+        }
+
+        result = NetworkScanner.c();
+
+        return result;
+    }
+
+    public void ResetLocalRemoting()
+    {
+        transientForcedCheckTcpClient.c();
+    }
+
+    public void StartTcpServer()
+    {
+        tcpPingClient.a();
+        // The port is read after a() has started the listener, so the shadowed value is the one
+        // actually bound.
+        TcpServerRunning = true;
+
+        // update local option shadow
+        ClientCore.ClientStatusInfo.clientPortTCP = ((ITcpRemoting)tcpPingClient).b;
+    }
+
+    /// <summary>
+    /// Despite its name, this method reconciles the TCP listener with the admin-control option. A
+    /// valid stored key overrides the option and forces the listener off.
+    /// </summary>
+    public WelbeTix Logger()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            bool adminControl;
+
+            ClientCore.AccountSidResolver.a(STokens.optADMIN_CONTROL, out adminControl);
+
+            // This snapshot is taken but never read below.
+            CClientStatus localCpl = null;
+            using (LockScope.a(ClientCore.StatusLock))
+                Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out localCpl);
+
+            if (ClientCore.ValidateStoredKey() == WelbeTix.WORKING_OK)
+            {
+                adminControl = false;
+            }
+
+            if (adminControl && !TcpServerRunning)
+            {
+                // Stop is called before start, so a half-open listener from an earlier run is
+                // closed first.
+                StopTcpServer();
+                StartTcpServer();
+            }
+            if (TcpServerRunning && !adminControl)
+            {
+                StopTcpServer();
+                // With admin control off, the seek timer is stopped too, because StartSeekPing
+                // refuses to run without the listener.
+                StopSeekPing();
+            }
+        }
+        catch (Exception v)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(v);
+        }
+
+        return result;
+    }
+    #endregion methods for startup related items
+
+    #region Transmit Forced Check
+    public WelbeTix StopTcpServer()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            ((ITcpRemoting)tcpPingClient).e();
+
+            TcpServerRunning = false;
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Looks for the server whose GUID matches the stored one. A ping or version request is tried
+    /// up to 3 times; an incompatible server ends the retries at once. Any other request type is
+    /// sent once, and the result stays SERVER_NOT_FOUND.
+    /// </summary>
+    public WelbeTix DiscoverServer(DiscoveryRequest.RequestType reqT, CClientStatus cpl)
+    {
+        WelbeTix result = WelbeTix.SERVER_NOT_FOUND;
+
+        try
+        {
+            string myGuidStr;
+
+            using (LockScope.a(ClientCore.StatusLock))
+                Cloner.a<string>(ClientCore.ClientStatusInfo.wmsGuidStr, out myGuidStr);
+
+            DiscoveryFinder finder = new DiscoveryFinder();
+            List<DiscoveryResponse> responses;
+
+            switch (reqT)
+            {
+                case DiscoveryRequest.RequestType.ServerPing:
+                case DiscoveryRequest.RequestType.ServerVersion:
+
+                    int attempt = 0;
+
+                    while (result != WelbeTix.WORKING_OK && attempt < 3)
+                    {
+                        attempt++;
+
+                        finder.a(reqT, cpl, myGuidStr, out responses);
+
+                        foreach (DiscoveryResponse response in responses)
+                        {
+                            // Replies from other servers are ignored. A later matching reply in
+                            // the same batch can overwrite the result of an earlier one.
+                            if (response.wmsGuidStr == myGuidStr)
+                            {
+                                // The server's version must be at least this client's minimum.
+                                // Only then are its IP and TCP port kept for
+                                // DoControlSettingsChange.
+                                if (CVersionData.GetMinimumServerVersion().IsArgumentVersionUpToDateWithThisOne(response.wmsVersion) == WelbeTix.WORKING_OK)
+                                {
+                                    using (LockScope.a(localLockObject))
+                                    {
+                                        lastSeenIP = response.wmsIp;
+                                        startTcpServerPort = response.wmsTCPPort;
+                                        result = WelbeTix.WORKING_OK;
+                                    }
+                                }
+                                else
+                                {
+                                    Log.a(WDLogLevel.Warning, "Incompatible server found at: " + response.wmsIp + ". Please upgrade the server software");
+                                    result = WelbeTix.INCOMPATIBLE_SERVER;
+                                }
+                            }
+                        }
+
+                        if (result == WelbeTix.INCOMPATIBLE_SERVER)
+                            break;
+
+                        if (result != WelbeTix.WORKING_OK)
+                        {
+                            Log.a(WDLogLevel.Detail, "Server discovery no response for server: {0} attempt: {1}", myGuidStr, attempt);
+                        }
+                    }
+
+                    break;
+
+                default:
+                    finder.a(reqT, cpl, myGuidStr, out responses);
+                    break;
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Starts a 60-second repeating timer that requeues a full update while the server is unknown.
+    /// It is a no-op if the timer already exists or the listener is not running.
+    /// </summary>
+    public WelbeTix StartSeekPing()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            using (LockScope.a(localLockObject))
+            {
+                if (failureSeekerPing == null)
+                {
+                    if (TcpServerRunning)
+                    {
+                        // Lock order here is localLockObject first, then StatusLock. Code that
+                        // takes both must keep this order.
+                        using (LockScope.a(ClientCore.StatusLock))
+                            ClientCore.ClientStatusInfo.seeking = true;
+
+                        failureSeekerPing = new SeekPinger();
+
+                        failureSeekerPing.a(new SeekTickHandler(PerformAutodetect));
+
+                        failureSeekerPing.a(60000, true);
+
+                    }
+            		else
+            		{
+            			Log.a(WDLogLevel.Detail, "Avoided starting SeekPing because TCP RServer is not running");
+            		}
+            	}
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    public WelbeTix StopSeekPing()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            using (LockScope.a(localLockObject))
+            {
+                if (failureSeekerPing != null)
+                {
+                    using (LockScope.a(ClientCore.StatusLock))
+                        ClientCore.ClientStatusInfo.seeking = false;
+
+                    // A period of -1 halts the timer before the reference is dropped, so no
+                    // further ticks fire.
+                    failureSeekerPing.a(-1, false);
+
+                    failureSeekerPing = null;
+                }
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    public WelbeTix QueueUpdateWithStatus(string statusMsg)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            // statusMsg is written without taking StatusLock.
+            ClientCore.ClientStatusInfo.statusMsg = statusMsg;
+
+            CWhoToUpdate whoToUpdate = new CWhoToUpdate(true, true, true);
+
+            result = QueueUpdate(whoToUpdate);
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// The work runs on the thread pool, so a WORKING_OK result only means the work was queued, not
+    /// that it was sent.
+    /// </summary>
+    public WelbeTix QueueUpdate(CWhoToUpdate w)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            WaitCallback asyncCall = new WaitCallback(RunUpdateWork);
+            
+            ThreadPool.QueueUserWorkItem(asyncCall,w);
+        
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Flags are handled in this order: server update, then control panel, then notify. A failure
+    /// in one step skips the steps after it, because they share one catch.
+    /// </summary>
+    public void RunUpdateWork(object state)
+    {
+        try
+        {
+            CWhoToUpdate w = (CWhoToUpdate)state;
+
+            if (w.wms) UpdateConnection();
+            if (w.controlPanel)
+            {
+                CCommandCPL c = new CCommandCPL(CCommandCPL.CommandType.GetControlPanelStatus);
+                SendControlPanelCommand(c);
+            }
+            if (w.notify)
+            {
+                CCommandNotify n = new CCommandNotify(CCommandNotify.CommandType.GetNotifyStatus);
+                SendNotifyCommand(n);
+            }
+        }
+        catch (Exception i)
+        {
+            Log.b(i);
+        }
+    }
+
+    #endregion Transmit Forced Check
+
+    #region handling commands to CPL and Notify
+
+    /// <summary>
+    /// Sends the command to every registered control-panel session while impersonating. The result
+    /// returned is the one from the last session tried, and an exception stops the loop for the
+    /// sessions that remain.
+    /// </summary>
+    public WelbeTix SendControlPanelCommand(CCommandCPL commandCPL)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        CImpersonateUser imp = new CImpersonateUser();
+
+        try
+        {
+            imp.b();
+
+            FillCommandCPL(ref commandCPL);
+
+            WD_HASH_SS __sessions;
+
+            ControlPanelPorts.a(out __sessions);
+
+            foreach (KeyValuePair<string, string> kvp in __sessions)
+            {
+                // Session keys must be numeric; a non-numeric key throws and aborts the whole
+                // send.
+                int sessionID = Convert.ToInt32(kvp.Key);
+
+                string portName = kvp.Value;
+
+                if (String.IsNullOrEmpty(portName))
+                    throw new BrasaRo("Blank portName for session: " + sessionID.ToString());
+
+                CommandRemoting comCP = new CommandRemoting();
+
+                ((IRemotingSession)comCP).a();
+
+                if (commandCPL.accountsAndConfigs == null)
+                    throw new BrasaRo("Update control panel all found null accountsAndConfigs");
+
+                string status = commandCPL.cx.s.clientStatus.ToString();
+
+                result = comCP.a(portName, commandCPL);
+
+                // While cleaning is paused, send results are not counted, so sessions that fail
+                // during the pause keep their ports.
+                if (ClientCore.IsCleaningPaused)
+                {
+                    continue;
+                }
+
+                if (result == WelbeTix.WORKING_OK)
+                {
+                    // if successful: reset failCounter for this port
+                    FailedPortEmpty(portName);
+                }
+                else
+                {
+                    FailedPortAdd(sessionID, portName, WDApps.ControlPanel);
+                }
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+        finally
+        {
+            // Impersonation is reverted even on failure.
+            imp.a();
+        }
+
+        return result;
+
+    }
+
+    /// <summary>
+    /// Broadcasts to every notify session. Per-session failures are counted in
+    /// InternalUpdateNotifyPanel, not returned.
+    /// </summary>
+    public void SendNotifyCommand(CCommandNotify commandNotify)
+    {
+        CImpersonateUser imp = new CImpersonateUser();
+
+        try
+        {
+            imp.b();
+
+            FillCommandNotify(ref commandNotify);
+
+            WD_HASH_SS __sessions;
+            NotifyPorts.a(out __sessions);
+
+            foreach (KeyValuePair<string, string> kvp in __sessions)
+            {
+                int sessionID = Convert.ToInt32(kvp.Key);
+
+                InternalUpdateNotifyPanel(commandNotify, sessionID);
+            }
+        }
+        catch (Exception i)
+        {
+            Log.b(i);
+        }
+        finally
+        {
+            imp.a();
+        }
+    }
+
+    /// <summary>
+    /// Unlike SendNotifyCommand, this does not impersonate, so the caller's identity is used.
+    /// </summary>
+    public WelbeTix SendNotifyToSession(CCommandNotify commandNotify, int sessionID)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            FillCommandNotify(ref commandNotify);
+
+            result = InternalUpdateNotifyPanel(commandNotify, sessionID);
+        }
+        catch (Exception i)
+        {
+            Log.b(i);
+            result = WelbeTix.NONE_CAN_CONTINUE;
+        }
+
+        return result;
+    }
+
+    public void SendShutdownInfo(CShutdownInfo shutdownInfo)
+    {
+        try
+        {
+            CCommandNotify commandNotify = new CCommandNotify(CCommandNotify.CommandType.ExecuteShutdown);
+
+            FillCommandNotify(ref commandNotify);
+
+            WelbeTix result;
+
+            using (LockScope.a(ClientCore.StatusLock))
+            {
+                Log.a(WDLogLevel.Detail, "Assigning shutdown setting to Notify: {0} sending to sessionID: {1}", shutdownInfo.shutdownSetting, shutdownInfo.sessionID);
+
+                Cloner.a<CShutdownInfo>(shutdownInfo, out commandNotify.shutdownInfo);
+            }
+
+            result = WelbeTix.WORKING_OK;
+
+            // A platform value below 2 is treated as XP, where the notify command goes to every
+            // session rather than only the session that started cleaning.
+            if ((int)AppPaths.p.a < 2)
+            {
+                Log.a(WDLogLevel.Detail, "XP, signalling all Notifiers");
+
+                if (shutdownInfo.shutdownSetting == ShutdownSetting.PauseCleaning)
+                {
+                    // The pause flag is set before the broadcast, so failures during this send are
+                    // not counted against the ports.
+                    ClientCore.IsCleaningPaused = true;
+                }
+
+                SendNotifyCommand(commandNotify);
+            }
+            else
+            {
+                result = SendNotifyToSession(commandNotify, commandNotify.shutdownInfo.sessionID);
+
+                if (result != WelbeTix.WORKING_OK)
+                {
+                    Log.a(WDLogLevel.Detail, "Failed to send ExecuteShutdown update to Notify application which started cleaning in session {0} : {1}. This may be normal if the user Has Forced Logoff during logoff cleaning", commandNotify.shutdownInfo.sessionID.ToString(), result.ToString());
+                }
+            }
+        }
+        catch (Exception i)
+        {
+            Log.b(new BrasaRo("U_N_ESS", i));
+        }
+    }
+
+    /// <summary>
+    /// A missing or blank port for the session is logged and returns WORKING_OK, so callers see no
+    /// error for an unregistered session.
+    /// </summary>
+    private WelbeTix InternalUpdateNotifyPanel(CCommandNotify commandNotify, int sessionID)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            string portName;
+
+            // The pending message is consumed by the first command that carries it, then cleared,
+            // so it is delivered once.
+            if (!String.IsNullOrEmpty(ClientCore.PendingMessage))
+            {
+                commandNotify.cx.s.clipBoardCleanDueForAccountName = ClientCore.PendingMessage;
+                ClientCore.PendingMessage = null;
+            }
+
+            if (NotifyPorts.a(sessionID.ToString(), out portName) != WelbeTix.WORKING_OK)
+            {
+                Log.a(WDLogLevel.Detail,"No portName available for session {0}", sessionID);
+                return result;
+            }
+            else
+            {
+                if (String.IsNullOrEmpty(portName))
+                {
+                    Log.a(WDLogLevel.Warning, "Blank portname for session {0}", sessionID);
+                    return result;
+                }
+                else
+                {
+                    CommandRemoting comN = new CommandRemoting();
+
+                    ((IRemotingSession)comN).a();
+
+                    result = comN.a(portName, commandNotify);
+
+                    if (ClientCore.IsCleaningPaused)
+                    {
+                        return result;
+                    }
+
+                    if (result == WelbeTix.WORKING_OK)
+                    {
+                        // if successful: reset failCounter for this port
+                        FailedPortEmpty(portName);
+                    }
+                    else
+                    {
+                        FailedPortAdd(sessionID, portName, WDApps.Notify);
+                    }
+                }
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Fills in the status export, mini options, last server IP and the accounts-and-configs for a
+    /// control-panel command. A null command is logged and reported as NONE_CAN_CONTINUE.
+    /// </summary>
+    public WelbeTix FillCommandCPL(ref CCommandCPL commandCPL)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            CAccountsAndConfigs accountsAndConfigs;
+
+            if (commandCPL == null)
+                throw new BrasaRo("Null object received commandCPL");
+
+            // InternalGetClientExport clears LastCleanedResults, so the results go to this command
+            // only.
+            InternalGetClientExport(out commandCPL.cx);
+
+            ClientCore.LoadMiniOptions(out commandCPL.optionsMiniSet);
+
+            using (LockScope.a(localLockObject))
+            {
+                if (lastSeenIP != null)
+                {
+                    commandCPL.wmsIPStr = lastSeenIP.ToString();
+                }
+            }
+
+            ClientCore.AccountSidResolver.a(out accountsAndConfigs);
+
+            commandCPL.accountsAndConfigs = accountsAndConfigs;
+
+            ClientCore.LoadMiniOptions(out commandCPL.optionsMiniSet);
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    public WelbeTix FillCommandNotify(ref CCommandNotify commandNotify)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            ClientCore.LoadMiniOptions(out commandNotify.optionsMiniSet);
+
+            InternalGetClientExport(out commandNotify.cx);
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Builds a snapshot of client status. LastCleanedResults is handed over once and then cleared,
+    /// so it reaches exactly one receiver.
+    /// </summary>
+    private WelbeTix InternalGetClientExport(out CClientExport clientExport)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        clientExport = null;
+
+        try
+        {
+            clientExport = new CClientExport();
+            clientExport.tcpDataOrNull = null;
+
+            // Connection status is refreshed before the status is cloned, so the copy holds
+            // current values.
+            ClientCore.UpdateConnectionStatus();
+            using (LockScope.a(ClientCore.StatusLock))
+                Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out clientExport.s);
+
+            if (ClientCore.LastCleanedResults != null)
+            {
+                clientExport.lastCleanedResults = ClientCore.LastCleanedResults;
+
+                ClientCore.LastCleanedResults = null;
+            }
+
+            clientExport.sessionStatus = ClientCore.ServerLink.e;
+        }
+        catch(Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+    #endregion handling commands to CPL and Notify
+
+    #region sending commands
+    /// <summary>
+    /// Runs one step of the connection state machine. No stored server GUID means discovery plus
+    /// the seek timer; a known GUID means a version check. Once connected, it pushes an update. A
+    /// valid stored key disables all of this.
+    /// </summary>
+    public WelbeTix UpdateConnection()
+    {
+        WelbeTix result = WelbeTix.NONE_CAN_CONTINUE;
+
+        CImpersonateUser imp = new CImpersonateUser();
+
+        try
+        {
+            imp.b();
+
+            bool adminControlActive = false;
+            ClientCore.AccountSidResolver.a(STokens.optADMIN_CONTROL, out adminControlActive);
+
+            using (LockScope.a(ClientCore.StatusLock))
+            {
+            }
+
+            if (ClientCore.ValidateStoredKey() == WelbeTix.WORKING_OK)
+                adminControlActive = false;
+
+            if (adminControlActive)
+            {
+                CClientStatus xz;
+                using (LockScope.a(ClientCore.StatusLock))
+                    Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out xz);
+
+                DiscoveryRequest.RequestType reqT;
+
+                if (String.IsNullOrEmpty(xz.wmsGuidStr))
+                {
+                    reqT = DiscoveryRequest.RequestType.ServerDiscovery;
+
+                    StartSeekPing();
+
+                    Status = ConnectionStatus.Discovery;
+                }
+                else
+                {
+                    reqT = DiscoveryRequest.RequestType.ServerVersion;
+
+                    StopSeekPing();
+                }
+
+                using (LockScope.a(localLockObject))
+                {
+                    // if the server changed
+                    if (!String.IsNullOrEmpty(xz.wmsGuidStr))
+                    {
+                        if (lastGuidStr != xz.wmsGuidStr)
+                            Status = ConnectionStatus.ServerChanged;
+                    }
+
+                    lastGuidStr = xz.wmsGuidStr;
+                }
+
+                // Connected and Disabled skip discovery. A failed discovery that is not an
+                // incompatibility leaves the state as it was, so the next call tries again.
+                switch (Status)
+                {
+                    case ConnectionStatus.Discovery:
+                    case ConnectionStatus.ServerChanged:
+                    case ConnectionStatus.ServerIncompatible:
+                    case ConnectionStatus.Disconnected:
+
+                        result = DiscoverServer(reqT, xz);
+
+                        if (result == WelbeTix.WORKING_OK)
+                        {
+                            Status = ConnectionStatus.Connected;
+                        }
+                        else
+                        {
+                            if (result == WelbeTix.INCOMPATIBLE_SERVER)
+                            {
+                                Status = ConnectionStatus.ServerIncompatible;
+                            }
+                        }
+
+                        break;
+
+                }
+
+                // if not connected - let the SEEKER handle it!
+                if (Status == ConnectionStatus.Connected)
+                {
+                    result = DoControlSettingsChange();
+
+                    if (result != WelbeTix.WORKING_OK)
+                    {
+                        // A failed push marks the server as changed, so the next call runs
+                        // discovery again.
+                        Status = ConnectionStatus.ServerChanged;
+                    }
+                }
+            }
+            else
+            {
+                result = WelbeTix.NONE_CAN_CONTINUE;
+                Status = ConnectionStatus.Disabled;
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+        finally
+        {
+            imp.a();
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Sends the status export and any pending backup to the last server found. lastSeenIP must be
+    /// set here; a null value throws and is reported as NONE_CAN_CONTINUE.
+    /// </summary>
+    private WelbeTix DoControlSettingsChange()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            CClientExport cx;
+            InternalGetClientExport(out cx);
+
+            string serverIPStr;
+
+            using (LockScope.a(localLockObject))
+                serverIPStr = lastSeenIP.ToString();
+
+            // The backup is handed over once and cleared before the send, so if the send fails,
+            // that backup is not resent.
+            if (ClientCore.BackupData != null)
+            {
+                cx.backupData = ClientCore.BackupData;
+                ClientCore.BackupData = null;
+            }
+
+            ((IUpdateTransmitter)tcpSendUpdateToServer).a(serverIPStr, startTcpServerPort);
+            result = tcpSendUpdateToServer.a(ref cx);
+
+           if (result != WelbeTix.WORKING_OK)
+           {
+                Log.a(WDLogLevel.Info, "WMS Update transmission failed: " + result.ToString());
+           }
+
+           // A server about to send an installer triggers the local command handler.
+           if (cx.serverIsPreparingToSendInstallerFile == true)
+           {
+               ClientCore.Commands.b();
+           }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// The seek timer's tick handler. It queues a full update of server, control panel and notify.
+    /// </summary>
+    private WelbeTix PerformAutodetect()
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            QueueUpdate(new CWhoToUpdate(true, true, true));
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    #endregion sending commands
+
+    #region failed ports
+
+    private void FailedPortEmpty(string portName)
+    {
+        try
+        {
+            // remove failCount portName
+            FailurePorts.b(portName);
+        }
+        catch (Exception i)
+        {
+            Log.b(i);
+        }
+
+    }
+
+    /// <summary>
+    /// Counts consecutive failed sends for a port. The first failure stores 1, and each later one
+    /// adds 1. At 3, the session's port mapping and its counter are removed, so the app must
+    /// register again.
+    /// </summary>
+    private void FailedPortAdd(int sessionID, string portName, WDApps app)
+    {
+        try
+        {
+            int failCount = 0;
+            string failCountStr;
+
+            if (FailurePorts.a(portName) != WelbeTix.WORKING_OK)
+            {
+                failCount = 1;
+
+                FailurePorts.a(portName, failCount.ToString());
+            }
+            else
+            {
+                if (FailurePorts.a(portName, out failCountStr) == WelbeTix.WORKING_OK)
+                {
+                    failCount = Convert.ToInt32(failCountStr);
+
+                    failCount++;
+
+                    FailurePorts.a(portName, failCount.ToString());
+                }
+            }
+
+            if (failCount >= 3)
+            {
+                Log.a(WDLogLevel.Detail, "Portname {0} did not respond after {1} attempts, deleting", portName, failCount);
+
+                // remove session - portName
+                switch (app)
+                {
+                    case WDApps.ControlPanel:
+                        DeleteControlPanelPort(sessionID);
+                        break;
+
+                    case WDApps.Notify:
+                        DeleteNotifyPort(sessionID);
+                        break;
+
+                    default: 
+                        throw new BrasaRo("Unknown app for failcount add: " + app.ToString());
+                }
+            }
+        }
+        catch (Exception i)
+        {
+            Log.b(i);
+        }
+
+    }
+
+    public WelbeTix DeleteControlPanelPort(int sessionID)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+			if( sessionID < 0 )
+                throw new BrasaRo("Invalid TS sessionID)");
+
+            string portName;
+
+            WelbeTix thread_result = ControlPanelPorts.a(sessionID.ToString(), out portName);
+
+            if (thread_result == WelbeTix.WORKING_OK)
+            {
+                Log.a(WDLogLevel.Detail, "Attempting to delete ControlPanel port: {0} {1}", portName, sessionID.ToString());
+
+                FailurePorts.b(portName);
+
+                ControlPanelPorts.b(sessionID.ToString());
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+
+    public WelbeTix DeleteNotifyPort(int sessionID)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+			if( sessionID < 0 )
+                throw new BrasaRo("Invalid TS sessionID)");
+
+            string portName;
+
+            WelbeTix thread_result = NotifyPorts.a(sessionID.ToString(), out portName);
+
+            if (thread_result == WelbeTix.WORKING_OK)
+            {
+                Log.a(WDLogLevel.Detail, "Attempting to delete Notify port: {0} {1}", portName, sessionID.ToString());
+
+                // remove portName
+                FailurePorts.b(portName);
+
+                // remove sessionID
+                NotifyPorts.b(sessionID.ToString());
+            }
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+    #endregion failed ports
+
+    #region upcall handling
+    /// <summary>
+    /// Called when the network scan reports a server. Events are ignored until a server GUID is
+    /// stored, and packets for another GUID are ignored too; the comparison ignores case.
+    /// </summary>
+    private WelbeTix EventWmsMsgReceivedStatic(string incomingWmsGuidStr)
+    {
+        WelbeTix result = WelbeTix.WORKING_OK;
+
+        try
+        {
+            string myGuidStr = null;
+
+            using (LockScope.a(ClientCore.StatusLock))
+                myGuidStr = ClientCore.ClientStatusInfo.wmsGuidStr;
+
+            if (String.IsNullOrEmpty(myGuidStr))
+            {
+                Log.a(WDLogLevel.Detail, "Discarded Network Scan event, as we are not connected to a Server");
+                return result;
+            }
+
+            if (!myGuidStr.ToUpper().Equals(incomingWmsGuidStr.ToUpper()))
+            {
+                Log.a(WDLogLevel.Detail, "Discarded Network Scan packet aimed for a different Server: " + incomingWmsGuidStr);
+                return result;
+            }
+
+            result = UpdateConnection();
+
+            return result;
+        }
+        catch (Exception i)
+        {
+            result = WelbeTix.NONE_CAN_CONTINUE;
+            Log.b(i);
+        }
+
+        return result;
+    }
+    #endregion upcall handling
+
+    #region miscellaneous
+    public void ResetTcpServer()
+    {
+        ((ITcpRemoting)tcpPingClient).d();
+    }
+
+    public void ShowBalloonTip(string balloonTipText, string balloonTipClickURL)
+    {
+        CCommandNotify commandNotify = new CCommandNotify(CCommandNotify.CommandType.TILE_MESSAGE);
+        
+        commandNotify.balloonTipText = balloonTipText;
+        commandNotify.balloonTipClickURL = balloonTipClickURL;
+
+        SendNotifyCommand(commandNotify);
+    }
+
+    #endregion miscellaneous
+}
