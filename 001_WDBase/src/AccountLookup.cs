@@ -73,7 +73,7 @@ public static class AccountLookup
     /// Fixed 1024-byte SID and 1024-character domain buffers; there is no retry on
     /// ERROR_INSUFFICIENT_BUFFER in this overload.
     /// </summary>
-    static WelbeTix Get(string system, string name, out string domain, out SID_NAME_USE use, out SecurityIdentifier sid)
+    internal static WelbeTix Get(string system, string name, out string domain, out SID_NAME_USE use, out SecurityIdentifier sid)
     {
         WelbeTix r = WelbeTix.OK;
         sid = null;
@@ -111,7 +111,7 @@ public static class AccountLookup
     /// Tries with default-capacity builders first, then grows them to the sizes the first call
     /// reports and retries once.
     /// </summary>
-    static WelbeTix Get(SecurityIdentifier sid, out string name, out string domain)
+    internal static WelbeTix Get(SecurityIdentifier sid, out string name, out string domain)
     {
         WelbeTix result = WelbeTix.OK;
         name = null;
@@ -151,10 +151,8 @@ public static class AccountLookup
             // domain null and returns Fail.
             if (last_error == 0)
             {
-                // The out values are filled as written here: name takes the domain builder and
-                // domain takes the name builder.
-                name = sbdom.ToString();
-                domain = sbname.ToString();
+                name = sbname.ToString();
+                domain = sbdom.ToString();
             }
             else
             {

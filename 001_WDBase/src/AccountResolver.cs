@@ -33,7 +33,7 @@ using System.Text;
         }
         static public void StoreUserGroups(SecurityIdentifier userSid, List<SecurityIdentifier> groups)
         {
-            using (LockScope.a(AccountResolver.syncRoot))
+            using (LockScope.Acquire(AccountResolver.syncRoot))
             {
                 userGroupsCache[userSid] = groups;
             }
@@ -41,7 +41,7 @@ using System.Text;
         static public void StoreAccountSid(string accountName, SecurityIdentifier sid)
         {
 
-            using (LockScope autoLock = LockScope.a(AccountResolver.syncRoot))
+            using (LockScope autoLock = LockScope.Acquire(AccountResolver.syncRoot))
             {
                 while (AccountResolver.accountSidCache.ContainsValue(sid))
                 {
@@ -122,7 +122,7 @@ using System.Text;
             {
                 groups = new List<SecurityIdentifier>();
                 bool flag = false;
-                using (LockScope.a(AccountResolver.syncRoot))
+                using (LockScope.Acquire(AccountResolver.syncRoot))
                 {
                     if (AccountResolver.userGroupsCache.ContainsKey(userSid))
                     {
@@ -135,7 +135,7 @@ using System.Text;
                     welbeTix = AccountResolver.GetDomainUserGroups(userSid, out groups, logLevel);
                     if (WelbeTix.OK == welbeTix)
                     {
-                        using (LockScope.a(AccountResolver.syncRoot))
+                        using (LockScope.Acquire(AccountResolver.syncRoot))
                         {
                             AccountResolver.userGroupsCache[userSid] = groups;
                         }
@@ -331,7 +331,7 @@ using System.Text;
             try
             {
                 bool flag = false;
-                using (LockScope.a(AccountResolver.syncRoot))
+                using (LockScope.Acquire(AccountResolver.syncRoot))
                 {
                     if (AccountResolver.accountSidCache.ContainsKey(accountName))
                     {
@@ -353,7 +353,7 @@ using System.Text;
                         sid = new SecurityIdentifier(value);
                         sortedList[accountName] = sid;
                     }
-                    using (LockScope.a(AccountResolver.syncRoot))
+                    using (LockScope.Acquire(AccountResolver.syncRoot))
                     {
                         foreach (KeyValuePair<string, SecurityIdentifier> item2 in sortedList)
                         {
@@ -401,7 +401,7 @@ using System.Text;
                 if (welbeTix != WelbeTix.OK)
                 {
                     string str = null;
-                    if (NetworkChecker.a(out str) == WelbeTix.OK)
+                    if (NetworkChecker.GetDomainName(out str) == WelbeTix.OK)
                     {
                         welbeTix = AccountResolver.TranslateSidToDomainAccountName(sid, out accountName, logLevel);
                     }
@@ -425,7 +425,7 @@ using System.Text;
             try
             {
                 bool flag = false;
-                using (LockScope.a(AccountResolver.syncRoot))
+                using (LockScope.Acquire(AccountResolver.syncRoot))
                 {
                     if (AccountResolver.accountSidCache.ContainsValue(sid))
                     {

@@ -32,6 +32,7 @@ public enum OptionsRoots
 public enum OptionsMode
 {
     Client = 0,
+    System = Client,
     Bulk = 1,
 	Server = 2
 }
@@ -378,6 +379,10 @@ public enum GeneralTokens
     HTTP_PROXY_TYPE_SPECIFIC,
     HTTP_PROXY_NAME,
     HTTP_PROXY_PORT,
+    Allow_Logging,
+    Allow_Prologue,
+    Folder_Logging,
+    Allow_LogFileTimeout,
 }
 
 [Serializable()]

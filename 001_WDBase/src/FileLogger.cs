@@ -1,12 +1,11 @@
 using System;
+using WDBase;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.Remoting;
 using System.Threading;
 using System.Xml;
-using Wd.ServerService.Library.Impersonate;
-using Wd.ServerService.Library.Utility;
 
 #region Type Declarations
 internal sealed class LogFormats
@@ -322,7 +321,7 @@ public class FileLogger
             {
                 // The streams are closed under the lock, so that no write can happen on a stream
                 // that is closing.
-                using (LockScope lck = LockScope.a(lockObject))
+                using (LockScope lck = LockScope.Acquire(lockObject))
                 {
                     _stopLogging();
                 }
@@ -344,7 +343,7 @@ public class FileLogger
     {
         try
         {
-            using (LockScope lck = LockScope.a(lockObject))
+            using (LockScope lck = LockScope.Acquire(lockObject))
             {
 
                 logRetention = A_0.logRetention;
@@ -370,7 +369,7 @@ public class FileLogger
 
         try
         {
-            using (LockScope lck = LockScope.a(lockObject))
+            using (LockScope lck = LockScope.Acquire(lockObject))
             {
                 A_0.logRetention = logRetention;
                 A_0.logLevel = logLevel;
@@ -533,7 +532,7 @@ public class FileLogger
 
             WelbeTix result;
 
-            using (LockScope lck = LockScope.a(lockObject))
+            using (LockScope lck = LockScope.Acquire(lockObject))
             {
                 result = SysLogWriter.a(A_0, currentLogName, A_1);
             }
@@ -654,7 +653,7 @@ public class FileLogger
             else
             {
                 //Write to the actual log Stream
-                using (LockScope lck = LockScope.a(lockObject))
+                using (LockScope lck = LockScope.Acquire(lockObject))
                 {
                     _checkDateChange();
 
@@ -687,7 +686,7 @@ public class FileLogger
 
     public static void AppendRaw(String A_0, String A_1)
     {
-        using (LockScope lck = LockScope.a(lockObject))
+        using (LockScope lck = LockScope.Acquire(lockObject))
         {
             _checkDateChange();
 
@@ -1670,7 +1669,7 @@ public class FileLogger
         {
             // The whole clear runs under the lock, so that no entry is written between deleting
             // the files and opening the new ones.
-            using (LockScope lck = LockScope.a(lockObject))
+            using (LockScope lck = LockScope.Acquire(lockObject))
             {
                 // effectively turn off logging
 
@@ -1785,7 +1784,7 @@ public class FileLogger
 
     public static void ResetCleanedResults()
     {
-        using (LockScope lck = LockScope.a(lockObject))
+        using (LockScope lck = LockScope.Acquire(lockObject))
         {
             cleanedResults = new CLastCleanedResults();
         }
@@ -1793,7 +1792,7 @@ public class FileLogger
 
     public static void CountLevel(WDLogLevel A_0)
     {
-        using (LockScope lck = LockScope.a(lockObject))
+        using (LockScope lck = LockScope.Acquire(lockObject))
         {
             switch (A_0)
             {
@@ -1818,7 +1817,7 @@ public class FileLogger
 
     public static void MarkCleaned()
     {
-        using (LockScope lck = LockScope.a(lockObject))
+        using (LockScope lck = LockScope.Acquire(lockObject))
         {
             cleanedResults.lastCleanedTime = DateTime.Now;
         }

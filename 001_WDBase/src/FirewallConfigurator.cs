@@ -16,7 +16,7 @@ public class FirewallConfigurator
     static FirewallConfigurator()
     {
         ConfigLoader loader = new ConfigLoader();
-        loader.a(out FirewallConfigurator.osVersion);
+        loader.GetOsVersion(out FirewallConfigurator.osVersion);
     }
 
     static public void ConfigureFirewall(bool serverMode, bool enable)
@@ -82,7 +82,7 @@ public class FirewallConfigurator
             p.StartInfo.FileName = "netsh";
             p.StartInfo.CreateNoWindow = true;
             
-            if (FirewallConfigurator.osVersion.a < WindowsVersion.Windows_Vistaa)
+            if (FirewallConfigurator.osVersion.Family < OsVersionInfo.WDOSFamily.Vista)
             {
                 p.StartInfo.Arguments = "firewall set icmpsetting 8 ENABLE ALL";
             }
@@ -133,7 +133,7 @@ public class FirewallConfigurator
                 p.StartInfo.CreateNoWindow = true;
 
 
-                if (FirewallConfigurator.osVersion.a < WindowsVersion.Windows_Vistaa)
+                if (FirewallConfigurator.osVersion.Family < OsVersionInfo.WDOSFamily.Vista)
                 {
                     if (FirewallConfigurator.enableRules)
                     {

@@ -10,9 +10,15 @@ public enum WelbeTix : int
     UNDEFINED = 0,
 
     OK = 20000,
+    Success = OK,
+    WD_SUCCESS = OK,
+    Error_Fatal = OK,
 
     // Code Exit: Failure
     Fail = 20200,
+    Failure = Fail,
+    WD_FAILURE = Fail,
+    Error_NonFatal = Fail,
     Fail_UserCancelled,
     Fail_LogRequest,
     Fail_AccessDeniedForSpecifiedUser,
@@ -115,7 +121,7 @@ public delegate WelbeTix StringResultCallback(String value);
 public delegate WelbeTix StringIntResultCallback(String value, int number);
 
 public delegate void ShutdownSettingHandler(ShutdownSetting setting);
-public delegate void NotifyHandler(object sender, e args);
+public delegate void NotifyHandler(object sender, EventArgs args);
 public delegate void SignalHandler(object state);
 
 [Serializable]
@@ -131,9 +137,14 @@ public enum WDLogLevel : int
     ExSpecial,
     ExKnown,
     Error,
+    Gen_Error = Error,
     Info,
+    Warning = Info,
+    Gen_Warning_NonCritical = Info,
+    Stats_Drive_Not_Ready = Info,
     Detail,
     Diagnostic,
+    Gen_Debug = Diagnostic,
 }
 
 [Serializable]

@@ -29,7 +29,7 @@ public class CFindToken
                 rv = x.token == _searchToken;
             }
         }
-        catch (Exception ex) { t.b(ex); }
+        catch (Exception ex) { FileLogger.LogException(ex); }
         return rv;
     }
 
@@ -43,7 +43,7 @@ public class CFindToken
                 rv = x.token == _searchToken;
             }
         }
-        catch (Exception ex) { t.b(ex); }
+        catch (Exception ex) { FileLogger.LogException(ex); }
         return rv;
     }
 

@@ -1,4 +1,5 @@
 using System;
+using WDBase;
 using System.Collections.Generic;
 
 using System.IO;
@@ -12,10 +13,10 @@ using System.Xml.Serialization;
 public class COptions_Lib
 {
 
-    private cli6 _licenseInfo = null;
+    private LicenseInfo _licenseInfo = null;
 
 
-    public COptions_Lib(cli6 licenseInfo)
+    public COptions_Lib(LicenseInfo licenseInfo)
     {
         _licenseInfo = licenseInfo;
     }
@@ -41,7 +42,7 @@ public class COptions_Lib
                 wdr = find(kvp.Value.options, out option, token);
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -64,7 +65,7 @@ public class COptions_Lib
                 wdr = find(kvp.Value.options, out option, token);
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -99,7 +100,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -134,7 +135,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -166,7 +167,7 @@ public class COptions_Lib
                 options_data_live.Add(kvp1.Key, option_section_live);
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -239,7 +240,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -268,7 +269,7 @@ public class COptions_Lib
             {
                 if (odi.settings != null)
                 {
-                    bl.copy(odi.settings, out odil.settings);
+                    EventLogger.a(odi.settings, out odil.settings);
                 }
                 // The licence_type item has its settings pairs generated from the running assembly
                 // version instead of from the XML; this assumes odil.settings was filled by the
@@ -281,7 +282,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -302,12 +303,12 @@ public class COptions_Lib
             // "Options.StaticXML.General.xml".
             string path = "Options.StaticXML." + sectionName + ".xml";
             // this performs the deserialization
-            COptions_Base.read<COptionData>(path, out optionData);
+            COptions_Base.ReadXmlResource<COptionData>(path, out optionData);
             // Parent tokens are filled in right after reading, so every nested item knows its
             // parent before the data is condensed.
             addDefaultFavorites(optionData.options);
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -339,7 +340,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -359,7 +360,7 @@ public class COptions_Lib
         {
             // The name suggests ExistDirectory creates the folder; any result other than success
             // stops the save before any user is written.
-            if ((bl.ExistDirectory(psPath)) != WelbeTix.WD_SUCCESS)
+            if ((EventLogger.ExistDirectory(psPath)) != WelbeTix.WD_SUCCESS)
             {
                 throw new BrasaRo("Failed to Create SaveXML_AAODL base save folder: " + psPath); ;
             }
@@ -375,13 +376,13 @@ public class COptions_Lib
                 // name, and one bad id stops the saving of all users that come after it.
                 if (asTranslateFileName)
                 {
-                    if ((bl.ReplaceInvalidFileNameCharacters(ref userid, true)) != WelbeTix.WD_SUCCESS)
+                    if ((EventLogger.ReplaceInvalidFileNameCharacters(ref userid, true)) != WelbeTix.WD_SUCCESS)
                     {
                         throw new BrasaRo("Failed to translate user account to file name, data will not be saved: " + userid);
                     }
                 }
 
-                s = bl.addToFilePath(psPath, userid);
+                s = EventLogger.d(psPath, userid);
                 odil_container = kvp.Value;
                 if (odil_container != null)
                 {
@@ -391,7 +392,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -407,7 +408,7 @@ public class COptions_Lib
         WelbeTix wdr = WelbeTix.WD_SUCCESS;
         try
         {
-            if ((bl.ExistDirectory(psPath)) != WelbeTix.WD_SUCCESS)
+            if ((EventLogger.ExistDirectory(psPath)) != WelbeTix.WD_SUCCESS)
             {
                 throw new BrasaRo("Failed to Create XML save folder: " + psPath); ;
             }
@@ -424,11 +425,11 @@ public class COptions_Lib
                 {
                     throw new BrasaRo(odil_section.section + " : Mismatched XML section in internal data: " + section);
                 }
-                s = bl.addToFilePath(psPath, section + ".xml");
+                s = EventLogger.d(psPath, section + ".xml");
                 saveOptionsLiveData(odil_section, s);
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -445,7 +446,7 @@ public class COptions_Lib
             mySerializer.Serialize(writer, odil);
             writer.Close();
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -460,7 +461,7 @@ public class COptions_Lib
             mySerializer.Serialize(writer, odi);
             writer.Close();
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -490,7 +491,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -513,7 +514,7 @@ public class COptions_Lib
             }
             update(odilsec_dest.options, odilsec_source.options);
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -576,7 +577,7 @@ public class COptions_Lib
                 }
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -613,10 +614,10 @@ public class COptions_Lib
             }
             else
             {
-                bl.copy(source, out target);
+                EventLogger.a(source, out target);
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); throw ex; }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); throw ex; }
         return wdr;
     }
 
@@ -636,7 +637,7 @@ public class COptions_Lib
             List<string> lspath_optionxml_files;
             // Every file in the folder is read, whatever its extension, so one stray non-XML file
             // fails the whole load.
-            bl.GetPathsOfFiles(out lspath_optionxml_files, path, "*", false);
+            EventLogger.a(out lspath_optionxml_files, path, "*", false);
 
             a_aodil = new WD_A_OPTIONDATA_LIVE();
             COptionData_Live odil;
@@ -657,7 +658,7 @@ public class COptions_Lib
                 wdr = WelbeTix.WD_FAILURE;
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr; 
     }
 
@@ -681,7 +682,7 @@ public class COptions_Lib
                 odil = mySerializer.Deserialize(reader) as COptionData_Live;
             }
         }
-        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; t.b(ex); }
+        catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); }
         return wdr;
     }
 
@@ -701,14 +702,14 @@ public class COptions_Lib
         else
             if (odil.featureGrades != null && odil.type == "b")
             {
-                if (odil.featureGrades.Contains(FeatureGrade.None.ToString()))
+                if (odil.featureGrades.Contains(FeatureGrade.SECURE.ToString()))
                 {
                     if (!_licenseInfo.lf0.s77)
                     {
                         rb = true;
                     }
                 }
-                if (odil.featureGrades.Contains(FeatureGrade.Financial.ToString()))
+                if (odil.featureGrades.Contains(FeatureGrade.NETWORKABLE.ToString()))
                 {
                     if (!_licenseInfo.lf0.nw91)
                     {
@@ -716,14 +717,14 @@ public class COptions_Lib
                     }
                 }
                 // The NonMU2 grade is inverted: the option is off when the mu2 flag is set.
-                if (odil.featureGrades.Contains(FeatureGrade.NonMU2.ToString()))
+                if (odil.featureGrades.Contains(FeatureGrade.MULTIUSER.ToString()))
                 {
                     if (_licenseInfo.lf0.mu2)
                     {
                         rb = true;
                     }
                 }
-                if (odil.featureGrades.Contains(FeatureGrade.Separated.ToString()))
+                if (odil.featureGrades.Contains(FeatureGrade.EXCLUDE_XPH.ToString()))
                 {
                     if (dk.demoP())
                     {

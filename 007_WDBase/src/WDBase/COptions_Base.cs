@@ -48,7 +48,7 @@ namespace WDBase {
         protected string _folderServer;
         protected string _fileScheduled; // Full path to the scheduled config file
 
-        protected CLicenseInfo _licenseInfo;
+        protected LicenseInfo _licenseInfo;
 
         // ---------------------Constructors----------------------------
         public COptions_Base() {
@@ -112,7 +112,7 @@ namespace WDBase {
                     SetBulkSetName(argBulkSetName);
                 }
             } catch (Exception f) {
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
                 // The exception is logged here and then thrown again. A construction failure is
                 // never silent.
                 throw f;
@@ -120,11 +120,11 @@ namespace WDBase {
         }
 
         // ---------------------Messages----------------------------
-        public void SetLicenseInfo(CLicenseInfo argLicenseInfo) {
+        public void SetLicenseInfo(LicenseInfo argLicenseInfo) {
             // The order matters here. Statics must exist before Reload merges them into live data.
             // Saved disk values are merged only after that, and drive defaults are filled last,
             // from the merged result.
-            using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+            using (LockScope lc = LockScope.Acquire(_oLock)) {
                 _licenseInfo = argLicenseInfo;
                 _oLib = new COptions_Lib(_licenseInfo);
 
@@ -155,18 +155,18 @@ namespace WDBase {
 
             _folderOptions = folderOptions;
 
-            _folderSystem = WDPath.Combine(folderOptions, OptionsRoots.Sys.ToString());
-            _folderUsers = WDPath.Combine(folderOptions, OptionsRoots.U.ToString());
-            _folderServer = WDPath.Combine(folderOptions, OptionsRoots.Server.ToString());
+            _folderSystem = EventLogger.d(folderOptions, OptionsRoots.System.ToString());
+            _folderUsers = EventLogger.d(folderOptions, OptionsRoots.Users.ToString());
+            _folderServer = EventLogger.d(folderOptions, OptionsRoots.Server.ToString());
 
             if (_optionsMode == OptionsMode.Bulk) {
-                _folderBulk = WDPath.Combine(folderOptions, OptionsRoots.Bo.ToString());
+                _folderBulk = EventLogger.d(folderOptions, OptionsRoots.Bulk.ToString());
             }
 
             if (_optionsMode == OptionsMode.System) {
                 // The scheduled file sits inside the users folder, next to the per-account
                 // subfolders.
-                _fileScheduled = WDPath.Combine(_folderUsers, "Scheduled Configurations.xml");
+                _fileScheduled = EventLogger.d(_folderUsers, "Scheduled Configurations.xml");
             }
         }
 
@@ -188,7 +188,7 @@ namespace WDBase {
                 // options only exist when they're saved by the user
                 switch (_optionsMode) {
                     case OptionsMode.Server:
-                        _oLib.LoadStatic(out oD, "Server Options");
+                        _oLib.readOptions(out oD, "Server Options");
                         _server[oD.section] = oD;
 
                         // Validate required tokens
@@ -200,16 +200,16 @@ namespace WDBase {
                         // repeated load starts from empty.
                         _sys = new WD_A_OPTIONDATA();
 
-                        _oLib.LoadStatic(out oD, "Management");
+                        _oLib.readOptions(out oD, "Management");
                         _sys[oD.section] = oD;
 
-                        _oLib.LoadStatic(out oD, "Local Preferences");
+                        _oLib.readOptions(out oD, "Local Preferences");
                         _sys[oD.section] = oD;
 
-                        _oLib.LoadStatic(out oD, "System Clean");
+                        _oLib.readOptions(out oD, "System Clean");
                         _sys[oD.section] = oD;
 
-                        _oLib.LoadStatic(out oD, "Scheduling");
+                        _oLib.readOptions(out oD, "Scheduling");
                         _sys[oD.section] = oD;
 
                         // Validate required tokens
@@ -220,7 +220,7 @@ namespace WDBase {
 
                 switch (_optionsMode) {
                     case OptionsMode.System:
-                        _oLib.LoadStatic(out oD, "Default");
+                        _oLib.readOptions(out oD, "Default");
                         // In System mode the user defaults exist only under "[All Users]".
                         // Per-account entries are added by LoadLive.
                         _users["[All Users]"] = new WD_A_OPTIONDATA();
@@ -231,16 +231,16 @@ namespace WDBase {
 
                         break;
                     case OptionsMode.Bulk:
-                        _oLib.LoadStatic(out oD, "Default");
+                        _oLib.readOptions(out oD, "Default");
                         // In Bulk mode the Default user section is stored under the name "Users",
                         // so it cannot collide with the system sections in _bo.
                         oD.section = "Users";
                         _bo[oD.section] = oD;
 
-                        _oLib.LoadStatic(out oD, "Users Filter");
+                        _oLib.readOptions(out oD, "Users Filter");
                         _bo[oD.section] = oD;
 
-                        _oLib.LoadStatic(out oD, "Profile Control");
+                        _oLib.readOptions(out oD, "Profile Control");
                         _bo[oD.section] = oD;
 
                         // Validate required tokens
@@ -266,7 +266,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -290,7 +290,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -300,25 +300,25 @@ namespace WDBase {
             WelbeTix result = WelbeTix.Success;
 
             try {
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     // Clear the dictionaries
                     _sysl.Clear();
                     // Each live set is rebuilt from its static definitions. Any in-memory edits to
                     // the live data are discarded.
-                    _oLib.Merge_Definitions_Static(_sys, out _sysl);
+                    _oLib.condenseOptions(_sys, out _sysl);
                     ResetUsersl();
 
                     _bol.Clear();
-                    _oLib.Merge_Definitions_Static(_bo, out _bol);
+                    _oLib.condenseOptions(_bo, out _bol);
 
                     _serverl.Clear();
-                    _oLib.Merge_Definitions_Static(_server, out _serverl);
+                    _oLib.condenseOptions(_server, out _serverl);
 
                     //  Scheduled configs has its own session and is updated separately
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -333,7 +333,7 @@ namespace WDBase {
                     string key = looprow.Key;
                     WD_A_OPTIONDATA_LIVE value;
 
-                    _oLib.Merge_Definitions_Static(looprow.Value, out value);
+                    _oLib.condenseOptions(looprow.Value, out value);
                     _usersl.Add(key, value);
 
                     // Set string default configs to Default string
@@ -345,7 +345,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -356,37 +356,37 @@ namespace WDBase {
             WelbeTix result = WelbeTix.Success;
 
             try {
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     // Reset the out bucket
                     argData = new COptionsBucket_ForEditing();
 
                     // Easiest method to create an editing bucket from an enity bucket
                     if (_optionsMode == OptionsMode.Server) {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA>(_server, out argData.server);
+                        EventLogger.a<WD_A_OPTIONDATA>(_server, out argData.server);
                     } else {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA>(_sys, out argData.sys);
-                        WDUtilityObjects.CopyValue<WD_A_A_OPTIONDATA>(_users, out argData.users);
+                        EventLogger.a<WD_A_OPTIONDATA>(_sys, out argData.sys);
+                        EventLogger.a<WD_A_A_OPTIONDATA>(_users, out argData.users);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            WDUtilityObjects.CopyValue<WD_A_OPTIONDATA>(_bo, out argData.bo);
+                            EventLogger.a<WD_A_OPTIONDATA>(_bo, out argData.bo);
 
-                            WDUtilityObjects.CopyValue(out argData.drivesStatic, true);
+                            EventLogger.GetDriveLettersStatic(out argData.drivesStatic);
                         }
                     }
 
                     // Copy with attached definitons
                     if (_optionsMode == OptionsMode.Server) {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
+                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
                     } else {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
-                        WDUtilityObjects.CopyValue<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
+                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
+                        EventLogger.a<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
+                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
-                            WDUtilityObjects.CopyValue<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
+                            EventLogger.a<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
                         }
                     }
 
@@ -394,7 +394,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -410,29 +410,29 @@ namespace WDBase {
                 // Copy the bucket
                 argData = new COptionsBucket_DataOnly();
 
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     if (_optionsMode == OptionsMode.Server) {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
+                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
                     } else {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
-                        WDUtilityObjects.CopyValue<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
+                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
+                        EventLogger.a<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
+                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
-                            WDUtilityObjects.CopyValue<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
+                            EventLogger.a<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
                         }
 
                         if (_optionsMode == OptionsMode.Server) {
-                            WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
+                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
                         }
                     }
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -450,7 +450,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -488,29 +488,29 @@ namespace WDBase {
             WelbeTix result = WelbeTix.Success;
 
             try {
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     if (_optionsMode == OptionsMode.Server) {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
+                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
                     } else {
-                        WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(argData.sysl, out _sysl);
-                        WDUtilityObjects.CopyValue<WD_A_A_OPTIONDATA_LIVE>(argData.usersl, out _usersl);
+                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.sysl, out _sysl);
+                        EventLogger.a<WD_A_A_OPTIONDATA_LIVE>(argData.usersl, out _usersl);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(argData.bol, out _bol);
+                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.bol, out _bol);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
-                            WDUtilityObjects.CopyValue<WD_HASH_SS>(argData.scheduledConfigs, out _scheduledConfigs);
+                            EventLogger.a<WD_HASH_SS>(argData.scheduledConfigs, out _scheduledConfigs);
                         }
 
                         if (_optionsMode == OptionsMode.Server) {
-                            WDUtilityObjects.CopyValue<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
+                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
                         }
                     }
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -521,7 +521,7 @@ namespace WDBase {
         public void DefautToken<T>(Enum token, out T value, string accountName) {
             value = default(T);
 
-            using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+            using (LockScope lc = LockScope.Acquire(_oLock)) {
                 try {
                     // Cant have an accountName if its already set
                     if (!string.IsNullOrEmpty(this.accountName_Impersonating)) {
@@ -623,7 +623,7 @@ namespace WDBase {
 
             COptionDataItem oD;
             COptionDataItem_Live oDL;
-            using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+            using (LockScope lc = LockScope.Acquire(_oLock)) {
                 this.Get(argToken, out oD, out oDL);
 
                 if (oD.display == COptionDataItem.Display.section) {
@@ -706,7 +706,7 @@ namespace WDBase {
             } catch (Exception f) {
                 result = WelbeTix.Failure;
                 BrasaRo cf = new BrasaRo("Failed to set options token: " + argToken.ToString(), f);
-                CLogger.HandleException(cf);
+                FileLogger.LogException(cf);
             }
 
             return result;
@@ -722,7 +722,7 @@ namespace WDBase {
             } catch (Exception f) {
                 result = WelbeTix.Failure;
                 BrasaRo cf = new BrasaRo("Failed to set options token: " + argToken.ToString(), f);
-                CLogger.HandleException(cf);
+                FileLogger.LogException(cf);
             }
 
             return result;
@@ -738,7 +738,7 @@ namespace WDBase {
             } catch (Exception f) {
                 result = WelbeTix.Failure;
                 BrasaRo cf = new BrasaRo("Failed to set options token: " + argToken.ToString(), f);
-                CLogger.HandleException(cf);
+                FileLogger.LogException(cf);
             }
 
             return result;
@@ -750,7 +750,7 @@ namespace WDBase {
             try {
                 COptionDataItem oD;
                 COptionDataItem_Live oDL;
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     // Null or empty values are rejected, so later reads never meet an empty stored
                     // value. The typed Set overloads pass in bool or int ToString output.
                     if (string.IsNullOrEmpty(argValueIn)) {
@@ -769,7 +769,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -779,7 +779,7 @@ namespace WDBase {
             List<string> drives = new List<string>();
 
             CSettings cset;
-            Get(STokens.Drives, out cset);
+            Get(STokens.GLOBAL_DRIVES, out cset);
 
             // Only pairs whose value is exactly True are returned. Drives that are not ready are
             // logged and left out, so the list can be shorter than the selection.
@@ -797,7 +797,7 @@ namespace WDBase {
                     if (info.IsReady) {
                         drives.Add(driveLetter);
                     } else {
-                        CLogger.Log(WDLogLevel.Stats_Drive_Not_Ready, "Drive not ready: {0}", driveLetter);
+                        FileLogger.LogFormatted(WDLogLevel.Stats_Drive_Not_Ready, "Drive not ready: {0}", driveLetter);
                     }
                 }
             }
@@ -812,12 +812,12 @@ namespace WDBase {
                 COptionDataItem oD;
                 COptionDataItem_Live oDL;
 
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     this.Get(argToken, out oD, out oDL);
 
                     // The caller gets a copy, so editing the returned settings changes nothing
                     // until Set is called.
-                    WDUtilityObjects.CopyValue<CSettings>(oDL.settings, out argValueOut);
+                    EventLogger.a<CSettings>(oDL.settings, out argValueOut);
                 }
             } catch (Exception f) {
                 throw new BrasaRo("Failed to get settings for token: " + argToken.ToString(), f);
@@ -830,16 +830,16 @@ namespace WDBase {
             try {
                 COptionDataItem oD;
                 COptionDataItem_Live oDL;
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     this.Get(argToken, out oD, out oDL);
 
                     // The settings are stored as a copy, so later changes to the caller's object
                     // do not reach the stored options.
-                    WDUtilityObjects.CopyValue<CSettings>(argValueIn, out oDL.settings);
+                    EventLogger.a<CSettings>(argValueIn, out oDL.settings);
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -876,20 +876,20 @@ namespace WDBase {
             if (Enum.IsDefined(typeof(STokens), argName)) {
                 // System / Users
                 if (resultStatic != WelbeTix.Success) {
-                    resultStatic = _oLib.GetAgainstToken(_sys, out oD, argName);
+                    resultStatic = _oLib.find(_sys, out oD, argName);
                 }
 
                 if (resultLive != WelbeTix.Success) {
-                    resultLive = _oLib.GetLiveAgainstToken(_sysl, out oDL, argName);
+                    resultLive = _oLib.find(_sysl, out oDL, argName);
                 }
             } else if (Enum.IsDefined(typeof(BTokens), argName)) {
                 // Bulk
                 if (resultStatic != WelbeTix.Success) {
-                    resultStatic = _oLib.GetAgainstToken(_bo, out oD, argName);
+                    resultStatic = _oLib.find(_bo, out oD, argName);
                 }
 
                 if (resultLive != WelbeTix.Success) {
-                    resultLive = _oLib.GetLiveAgainstToken(_bol, out oDL, argName);
+                    resultLive = _oLib.find(_bol, out oDL, argName);
                 }
             } else if (Enum.IsDefined(typeof(UTokens), argName)) {
                 // Remembered Preferences
@@ -902,7 +902,7 @@ namespace WDBase {
                 // The static definition for a user token always comes from the all-users Default
                 // section, whatever account or config is asked for. Only the live value is taken
                 // per account and config.
-                resultStatic = COptions_Lib.GetAgainstTokenInside(_users["[All Users]"]["Default"].options, out oD, argName);
+                resultStatic = COptions_Lib.find(_users["[All Users]"]["Default"].options, out oD, argName);
                 // With no config given, the account's scheduled config name is used. Lookups for a
                 // "[All Users]" account resolve to "Default" through the entry set in ResetUsersl.
                 if (configToLookup == null) {
@@ -919,34 +919,34 @@ namespace WDBase {
                     throw new BrasaRo("Usersl accountName: " + accountName + " is missing the configToLookup: " + configToLookup);
                 }
 
-                resultLive = COptions_Lib.GetLiveAgainstTokenInside(_usersl[accountName][configToLookup].options, out oDL, argName);
+                resultLive = COptions_Lib.find(_usersl[accountName][configToLookup].options, out oDL, argName);
             } else if (Enum.IsDefined(typeof(ServerTokens), argName)) {
                 // Server 
                 if (resultStatic != WelbeTix.Success) {
-                    resultStatic = _oLib.GetAgainstToken(_server, out oD, argName);
+                    resultStatic = _oLib.find(_server, out oD, argName);
                 }
 
                 if (resultLive != WelbeTix.Success) {
-                    resultLive = _oLib.GetLiveAgainstToken(_serverl, out oDL, argName);
+                    resultLive = _oLib.find(_serverl, out oDL, argName);
                 }
             } else if (Enum.IsDefined(typeof(GeneralTokens), argName)) {
                 // Server and System sometimes have the same token names, system takes priority
                 if (_sys.Count > 0) {
                     if (resultStatic != WelbeTix.Success) {
-                        resultStatic = _oLib.GetAgainstToken(_sys, out oD, argName);
+                        resultStatic = _oLib.find(_sys, out oD, argName);
                     }
                     if (resultLive != WelbeTix.Success) {
-                        resultLive = _oLib.GetLiveAgainstToken(_sysl, out oDL, argName);
+                        resultLive = _oLib.find(_sysl, out oDL, argName);
                     }
                 }
 
                 if (resultLive != WelbeTix.Success && _server.Count > 0) {
                     if (resultStatic != WelbeTix.Success) {
-                        resultStatic = _oLib.GetAgainstToken(_server, out oD, argName);
+                        resultStatic = _oLib.find(_server, out oD, argName);
                     }
 
                     if (resultLive != WelbeTix.Success) {
-                        resultLive = _oLib.GetLiveAgainstToken(_serverl, out oDL, argName);
+                        resultLive = _oLib.find(_serverl, out oDL, argName);
                     }
                 }
             } else {
@@ -968,18 +968,18 @@ namespace WDBase {
             WelbeTix result = WelbeTix.Success;
 
             try {
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     if (_optionsMode == OptionsMode.Server) {
-                        _oLib.Write(_serverl, _folderServer);
+                        _oLib.saveOptions(_serverl, _folderServer);
                     } else {
-                        _oLib.Write(_sysl, _folderSystem);
+                        _oLib.saveOptions(_sysl, _folderSystem);
                         // The users live data is written with the extra flag set. The writes go
                         // system first, then users, then bulk or scheduled. If one write throws,
                         // the rest are skipped and the failure is only logged.
-                        _oLib.Write(_usersl, _folderUsers, true);
+                        _oLib.saveOptions(_usersl, _folderUsers, true);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            _oLib.Write(_bol, _folderBulk);
+                            _oLib.saveOptions(_bol, _folderBulk);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
@@ -989,7 +989,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -999,30 +999,30 @@ namespace WDBase {
             WelbeTix result = WelbeTix.Success;
 
             try {
-                using (CLockCounter lc = CLockCounter.Lock(_oLock)) {
+                using (LockScope lc = LockScope.Acquire(_oLock)) {
                     WD_A_OPTIONDATA_LIVE loadedOD;
 
                     // Saved values are merged into live data that Reload has already built.
                     // Options missing from the files keep their defaults.
                     if (_optionsMode == OptionsMode.Bulk || _optionsMode == OptionsMode.System) {
-                        if (_oLib.LoadLive(_folderSystem, out loadedOD) == WelbeTix.Success) {
-                            if (_oLib.MergeLiveFound(_sysl, loadedOD) != WelbeTix.Success) {
+                        if (_oLib.loadOptions(_folderSystem, out loadedOD) == WelbeTix.Success) {
+                            if (_oLib.update(_sysl, loadedOD) != WelbeTix.Success) {
                                 throw new BrasaRo("Failed to merge System data from " + _folderSystem);
                             }
                         }
                     }
 
                     if (_optionsMode == OptionsMode.Bulk) {
-                        if (_oLib.LoadLive(_folderBulk, out loadedOD) == WelbeTix.Success) {
-                            if (_oLib.MergeLiveFound(_bol, loadedOD) != WelbeTix.Success) {
+                        if (_oLib.loadOptions(_folderBulk, out loadedOD) == WelbeTix.Success) {
+                            if (_oLib.update(_bol, loadedOD) != WelbeTix.Success) {
                                 throw new BrasaRo("Failed to merge Bol data from " + _folderBulk);
                             }
                         }
                     }
 
                     if (_optionsMode == OptionsMode.Server) {
-                        if (_oLib.LoadLive(_folderServer, out loadedOD) == WelbeTix.Success) {
-                            if (_oLib.MergeLiveFound(_serverl, loadedOD) != WelbeTix.Success) {
+                        if (_oLib.loadOptions(_folderServer, out loadedOD) == WelbeTix.Success) {
+                            if (_oLib.update(_serverl, loadedOD) != WelbeTix.Success) {
                                 throw new BrasaRo("Failed to merge serverl data from " + _folderServer);
                             }
                         }
@@ -1038,7 +1038,7 @@ namespace WDBase {
                                 throw new BrasaRo("Failed to load scheduled configurations from " + _fileScheduled);
                             }
                         } else {
-                            CLogger.Log(WDLogLevel.Gen_Warning_NonCritical, "Scheduled configurations not found. Please open, check and save Options in Jalmerix Control Panel");
+                            FileLogger.LogFormatted(WDLogLevel.Gen_Warning_NonCritical, "Scheduled configurations not found. Please open, check and save Options in Jalmerix Control Panel");
                         }
 
                         // Load special
@@ -1053,25 +1053,25 @@ namespace WDBase {
 
                             // Make a single default reference for all the default override checking
                             COptionData_Live defaultDataCheck = new COptionData_Live();
-                            WDUtilityObjects.CopyValue<COptionData_Live>(_usersl["[All Users]"]["Default"], out defaultDataCheck);
+                            EventLogger.a<COptionData_Live>(_usersl["[All Users]"]["Default"], out defaultDataCheck);
 
                             foreach (string loopAccount in _scheduledConfigs.Keys) {
                                 string accountName = loopAccount;
                                 // The scheduled-config keys are account names. They are turned
                                 // into a folder-safe name only to build the path. The unsanitised
                                 // loopAccount is still the key used in _usersl.
-                                if (WDPath.SanitiseKeyAtLookup(ref accountName, true) != WelbeTix.Success) {
+                                if (EventLogger.ReplaceInvalidFileNameCharacters(ref accountName, true) != WelbeTix.Success) {
                                     throw new BrasaRo("Failed to translate user account path: " + accountName);
                                 }
 
                                 // Now load the options in that directory
-                                string folderToLoad = WDPath.Combine(_folderUsers, accountName);
+                                string folderToLoad = EventLogger.d(_folderUsers, accountName);
 
                                 WD_A_OPTIONDATA_LIVE loadedDataBySubConfig;
 
                                 // An empty or failed folder load is skipped without error. The
                                 // account keeps whatever live data it already had.
-                                if (_oLib.LoadLive(folderToLoad, out loadedDataBySubConfig) == WelbeTix.Success && loadedDataBySubConfig.Count > 0) {
+                                if (_oLib.loadOptions(folderToLoad, out loadedDataBySubConfig) == WelbeTix.Success && loadedDataBySubConfig.Count > 0) {
                                     if (!_users.ContainsKey("[All Users]")) {
                                         throw new BrasaRo("Users does not contain required key : [All Users]");
                                     }
@@ -1101,7 +1101,7 @@ namespace WDBase {
 
                                         // Create an empty record for an account that has no live data yet
                                         if (!_usersl.ContainsKey(loopAccount)) {
-                                            CLogger.Log(WDLogLevel.Gen_Debug, "Creating live key for accountName: {0}", loopAccount);
+                                            FileLogger.LogFormatted(WDLogLevel.Gen_Debug, "Creating live key for accountName: {0}", loopAccount);
                                             _usersl[loopAccount] = new WD_A_OPTIONDATA_LIVE();
                                         }
 
@@ -1109,19 +1109,19 @@ namespace WDBase {
                                         if (!_usersl[loopAccount].ContainsKey(looprow.Key)) {
                                             // Create derived from default
                                             COptionData_Live mergeIntoMe = new COptionData_Live();
-                                            WDUtilityObjects.CopyValue<COptionData_Live>(defaultDataCheck, out mergeIntoMe);
+                                            EventLogger.a<COptionData_Live>(defaultDataCheck, out mergeIntoMe);
 
                                             // Set the requisite info
                                             mergeIntoMe.section = loadedDataBySubConfig_byOptionDict.section;
                                             mergeIntoMe.wd_data_version = loadedDataBySubConfig_byOptionDict.wd_data_version;
 
                                             // Merge the loaded data into the live data
-                                            _oLib.MergeLiveFound(mergeIntoMe, loadedDataBySubConfig_byOptionDict);
+                                            _oLib.update(mergeIntoMe, loadedDataBySubConfig_byOptionDict);
                                             _usersl[loopAccount][looprow.Key] = mergeIntoMe;
                                         } else {
                                             // Merge the loaded data into the live data
                                             COptionData_Live ml_looprow_fromSource =_usersl[loopAccount][looprow.Key];
-                                           _oLib.MergeLiveFound(ml_looprow_fromSource, loadedDataBySubConfig_byOptionDict);
+                                           _oLib.update(ml_looprow_fromSource, loadedDataBySubConfig_byOptionDict);
                                         }
                                     }
                                 }
@@ -1131,7 +1131,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -1140,12 +1140,12 @@ namespace WDBase {
         public void ConfigureDiskSelections() {
             // Automatically select all the disks for a default configuration
             CSettings drstn=new CSettings();
-            Get(STokens.Drives, out drstn);
+            Get(STokens.GLOBAL_DRIVES, out drstn);
             // An empty Drives list means nothing was ever chosen. Every static drive letter is
             // then selected, and this fills the live data only; nothing is written to disk.
             if (drstn.pairs.Count == 0) {
                 List<string> DrivesStatic;
-                CUtility.Utility.GetDriveLettersStatic(out DrivesStatic);
+                EventLogger.GetDriveLettersStatic(out DrivesStatic);
 
                 foreach (string drive in DrivesStatic) {
                     CPair p = new CPair();
@@ -1154,7 +1154,7 @@ namespace WDBase {
                     p.v = bool.TrueString;
                     drstn.pairs.Add(p);
                 }
-                Set(STokens.Drives, drstn);
+                Set(STokens.GLOBAL_DRIVES, drstn);
             }
         }
 
@@ -1171,7 +1171,7 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
             }
 
             return result;
@@ -1185,32 +1185,32 @@ namespace WDBase {
             int logFileTimeout = 0; // Force low log settings predefault
 
             // Get the current token setting
-            Get(STokens.Option_Logging_EnabledInit, out logFlag);
+            Get(STokens.LOG_RETENTION, out logFlag);
             if (logFlag == true) {
-                Get(STokens.Option_Logging_LevelInit, out logLevelInt);
+                Get(STokens.LOG_LEVEL, out logLevelInt);
                 // The stored int is cast straight to WDLogLevel, with no check of its range.
                 logLevel = (WDLogLevel)logLevelInt;
-                Get(STokens.Option_Logging_FileTimeoutInit, out logFileTimeout);
+                Get(STokens.LOG_DAYSTOKEEPFOR, out logFileTimeout);
             }
 
             CLogSettings logSettings = new CLogSettings(logFlag, logLevel, logFileTimeout);
-            CLogger.Sync(logSettings);
+            FileLogger.ApplySettings(logSettings);
         }
 
         public void SyncLoggingOptions_Service() {
             // Syncs all With same old options locs for service
             bool logFlag = false;
-            Get(ServerTokens.EnableLogging, out logFlag);
+            Get(ServerTokens.SERVER_LOG_RETENTION, out logFlag);
 
             int logLevelInt;
-            Get(ServerTokens.LogLevel, out logLevelInt);
+            Get(ServerTokens.SERVER_LOG_LEVEL, out logLevelInt);
             WDLogLevel logLevel = (WDLogLevel)logLevelInt;
 
             int logFileTimeout = 0;
-            Get(ServerTokens.LogTimeout, out logFileTimeout);
+            Get(ServerTokens.SERVER_LOG_DAYSTOKEEPFOR, out logFileTimeout);
 
             CLogSettings logSettings = new CLogSettings(logFlag, logLevel, logFileTimeout);
-            CLogger.Sync(logSettings);
+            FileLogger.ApplySettings(logSettings);
         }
 
         public void SyncLoggingOptions(out bool logEnable, out string logDirectory, out int logFileTimeout) {
@@ -1266,7 +1266,7 @@ namespace WDBase {
                     }
                 }
             } catch (Exception f) {
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
                 result = WelbeTix.Failure;
             }
 
@@ -1292,7 +1292,7 @@ namespace WDBase {
                     }
                 }
             } catch (Exception f) {
-                CLogger.HandleException(f);
+                FileLogger.LogException(f);
                 result = WelbeTix.Failure;
             }
 
@@ -1317,7 +1317,7 @@ namespace WDBase {
                 value = (T)serializer.Deserialize(reader);
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.HandleException(new BrasaRo("\r\n - Failed to read XML resource named: " + resourceName, f));
+                FileLogger.LogException(new BrasaRo("\r\n - Failed to read XML resource named: " + resourceName, f));
                 throw f;
             }
 
@@ -1338,8 +1338,8 @@ namespace WDBase {
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                CLogger.Log(WDLogLevel.Gen_Error, "\r\n - Failed to read String resource named: " + resourceName);
-                CLogger.HandleException(f);
+                FileLogger.LogFormatted(WDLogLevel.Gen_Error, "\r\n - Failed to read String resource named: " + resourceName);
+                FileLogger.LogException(f);
                 throw f;
             }
 

@@ -1,0 +1,33 @@
+using System;
+
+/// <summary>
+/// The licence of this client: its state, key code, feature flags, management server and expiry.
+/// </summary>
+[Serializable]
+public class LicenseInfo
+{
+    public OperationCode activationState;
+    public string kc3;
+    public LicenseFeatures lf0 = new LicenseFeatures();
+    public int managementServer;
+    public int led2;
+
+    public LicenseInfo(OperationCode state, string keyCode, LicenseKeyData keyData, int managementServer, int expiry)
+    {
+        activationState = state;
+        kc3 = keyCode;
+        this.managementServer = managementServer;
+        led2 = expiry;
+    }
+}
+
+/// <summary>
+/// The features a licence grants; none is granted until the licence says so.
+/// </summary>
+[Serializable]
+public class LicenseFeatures
+{
+    public bool s77;
+    public bool nw91;
+    public bool mu2;
+}

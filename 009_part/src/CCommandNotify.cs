@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// A remoting command message between the service and the programs.
+/// </summary>
+[Serializable]
+public class CCommandNotify
+{
+}
