@@ -29,8 +29,11 @@ public class DiscoveryRequest
 	public enum RequestType
 	{
 		DiscoverAllWMS,		// from client to all wms [ client->all wms ]
+		ServerDiscovery = DiscoverAllWMS,
 		SeekWMS,			// from client to specific wms
-		Available			// from wms to client		[ wms->(specific client) ]
+		ServerPing = SeekWMS,
+		Available,			// from wms to client		[ wms->(specific client) ]
+		ServerVersion
 	}
 
 	public delegate WelbeTix dPassMe(DiscoveryRequest rt);

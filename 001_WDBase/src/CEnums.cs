@@ -6,13 +6,28 @@ using System.ServiceProcess;
 public enum CleaningType
 {
 	UNDEFINED = 0,
+    NONE = UNDEFINED,
+    _0_RESERVED_NONE = UNDEFINED,
     Startup = 1,
+    ALL = Startup,
+    POST_CLEANING_CLEANUP = Startup,
     LockedFiles = 2,
+    SINGLE_USER_CSF = LockedFiles,
     User = 3,
+    SINGLE_USER = User,
+    _3_UserAutoclean_NO_RESTORE = User,
     UserAndSystem = 4,
+    SINGLE_USER_POST_CSF = UserAndSystem,
+    _4_OnceOnly_UserAutoclean = UserAndSystem,
     AllUsers = 5,
+    ALL_USERS_FAST = AllUsers,
+    _5_StartSystemAutoclean = AllUsers,
     AllUsersAndSystem = 6,
-    System = 7
+    ALL_USERS_POST_CSF_FAST = AllUsersAndSystem,
+    _6_StopSystemAutoclean = AllUsersAndSystem,
+    System = 7,
+    CSF_CLEANING = System,
+    _7_Start_SystemAutoclean_NO_RESTORE = System
 }
 
 /// <summary>
@@ -60,14 +75,36 @@ public enum ShutdownSetting
 {
     NONE = 0,
     Logoff,
+    LogOff = Logoff,
+    LOGOFF = Logoff,
+    _1_Logoff = Logoff,
     ShutdownOrRestart,
+    Shutdown = ShutdownOrRestart,
+    SHUTDOWN = ShutdownOrRestart,
+    _2_RestartShutdown = ShutdownOrRestart,
     Critical,
+    FORCED_LOGOFF = Critical,
+    _3_BeforeSessionEndInfo = Critical,
     CloseApp_RestartManager,
+    CloseApp = CloseApp_RestartManager,
+    _4_AfterSessionEndInfo = CloseApp_RestartManager,
     ScheduledClean_Shutdown,
+    SHUTDOWN_INTERACTIVELY_AND_FORCE_CLOSE = ScheduledClean_Shutdown,
+    POSTCLEAN_SHUTDOWN1 = ScheduledClean_Shutdown,
+    _5_StartSystemAutoclean = ScheduledClean_Shutdown,
     ScheduledClean_Restart,
+    RUN_INTERACTIVELY_AND_FORCE_CLOSE = ScheduledClean_Restart,
+    POSTCLEAN_SHUTDOWN2 = ScheduledClean_Restart,
+    _6_StopSystemAutoclean = ScheduledClean_Restart,
 	WD_CLEANSTART_GUI_EXIT,
     WD_XP_AUTO_LOGOFF,
-    WD_XP_AUTO_SHUTDOWN
+    RUN_INTERACTIVE = WD_XP_AUTO_LOGOFF,
+    WD_XP_AUTO_SHUTDOWN,
+    SHUTDOWN_INTERACTIVE = WD_XP_AUTO_SHUTDOWN,
+    HIBERNATE,
+    STANDBY,
+    REBOOT,
+    PauseCleaning
 }
 
 [Serializable()]
@@ -84,7 +121,9 @@ public enum OptionsEditMode
 public enum AutoCleanMode
 {
 	NONE = 0,
+    OFF = NONE,
 	User,
+    ON = User,
 	AllUsers,
 	AllUsersAndSystem
 }
@@ -237,8 +276,12 @@ public enum STokens
     SCHEDULING_UPDATES_RADIOGROUP,		
     SCHEDULING_UPDATES_DAILY,			
     SCHEDULING_UPDATES_WEEKLY,		    
-    SCHEDULING_UPDATES_MONTHLY
+    SCHEDULING_UPDATES_MONTHLY,
 
+    NO_BACKUP_DELAY,
+    Manage_ShowShutdownPopup_Initial0,
+    Manage_ShowShutdownPopup_LogoffXP2,
+    Manage_ShowShutdownPopup_RestartShutdownXP3
 }
 
 /// <summary>
@@ -327,14 +370,21 @@ public enum MbxIcons
 public enum PathMacros
 {
     USERPROFILE = 0,
+    PROFILEDIR = USERPROFILE,
     USERAPPDATA = 1,
+    PROFILEPATH = USERAPPDATA,
 
     ALLUSERSAPPDATA = 100,
+    COMMON_APPDATA = ALLUSERSAPPDATA,
     PROGRAMFILES = 101,
+    PROGRAM_FILES = PROGRAMFILES,
     PROGRAMFILESx86 = 102,
+    PROGRAM_FILES_X86 = PROGRAMFILESx86,
 
     USERNAME = 200,
+    ACCOUNTNAME = USERNAME,
     COMPUTERNAME = 201,
+    COMPUTER_NAME = COMPUTERNAME,
 }
 
 [Serializable()]
@@ -349,8 +399,11 @@ public enum NotifyScriptOperationMode
 public enum INSTALLTYPE
 {
     NONE = 0,
+    NOT_SELECTED = NONE,
     HOME = 1,
-    CORPORATE = 2
+    OPTIONS_MANAGED = HOME,
+    CORPORATE = 2,
+    SCHED_MANAGED = CORPORATE
 }
 
 /// <summary>

@@ -110,7 +110,8 @@ public class ConfigLoader
             // The API reads StructSize to tell which structure version it was given: 5 ints (20
             // bytes) + 256 bytes of CsdVersion + 3 shorts (6 bytes) + 2 bytes = 284.
             info.StructSize = Marshal.SizeOf(typeof(ConfigLoader.OsVersionInfoEx));
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            // Mono reports the host it stands in for as Unix; GetVersionEx then gives the version.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT && Environment.OSVersion.Platform != PlatformID.Unix)
             {
                 throw new BrasaRo("Unsupported operating system");
             }

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
 using System.Text;
+using Microsoft.Win32;
 
 /// <summary>
 /// Path, event-log, account and copy utilities shared by every part. The one-letter members keep
@@ -220,6 +221,274 @@ public static class EventLogger
             if (di.DriveType == DriveType.Fixed)
             {
                 a_vDrives.Add(di.Name);
+            }
+        }
+    }
+
+    /// <summary>OK when the file exists.</summary>
+    public static WelbeTix s(string a_strPath)
+    {
+        return File.Exists(a_strPath) ? WelbeTix.OK : WelbeTix.Fail;
+    }
+
+    /// <summary>Makes a file removable: read-only, hidden and system attributes are cleared.</summary>
+    public static WelbeTix m(string a_strPath)
+    {
+        File.SetAttributes(a_strPath, File.GetAttributes(a_strPath) & ~(FileAttributes.ReadOnly | FileAttributes.Hidden | FileAttributes.System));
+        return WelbeTix.OK;
+    }
+
+    /// <summary>Creates a folder.</summary>
+    public static WelbeTix p(string a_strPath)
+    {
+        Directory.CreateDirectory(a_strPath);
+        return q(a_strPath);
+    }
+
+    /// <summary>Adds the subfolders of a folder to the list.</summary>
+    public static WelbeTix a(ref List<CDirectory> a_vDirs, string a_strPath)
+    {
+        foreach (string dir in Directory.GetDirectories(a_strPath))
+        {
+            CDirectory cd = new CDirectory();
+            cd.name = Path.GetFileName(dir);
+            cd.fullPath = dir;
+            cd.hasChildren = Directory.GetFileSystemEntries(dir).Length > 0;
+            a_vDirs.Add(cd);
+        }
+        return WelbeTix.OK;
+    }
+
+    /// <summary>Adds the subfolders and the files of a folder to the lists.</summary>
+    public static WelbeTix a(ref List<CDirectory> a_vDirs, ref List<CFile> a_vFiles, string a_strPath)
+    {
+        foreach (string file in Directory.GetFiles(a_strPath))
+        {
+            FileInfo fi = new FileInfo(file);
+            CFile cf = new CFile();
+            cf.name = fi.Name;
+            cf.fullPath = fi.FullName;
+            cf.bytes = fi.Length;
+            cf.lastModified = fi.LastWriteTime;
+            a_vFiles.Add(cf);
+        }
+        return a(ref a_vDirs, a_strPath);
+    }
+
+    /// <summary>The drives of this machine: the fixed ones only, or all that are ready.</summary>
+    public static void a(out List<CDrive> a_vDrives, bool a_bFixedOnly)
+    {
+        a_vDrives = new List<CDrive>();
+        foreach (DriveInfo di in DriveInfo.GetDrives())
+        {
+            if (di.IsReady && (!a_bFixedOnly || di.DriveType == DriveType.Fixed))
+            {
+                CDrive cd = new CDrive();
+                cd.threeChars = di.Name;
+                cd.volumeLabel = di.VolumeLabel;
+                cd.driveType = di.DriveType;
+                cd.hasChildren = true;
+                a_vDrives.Add(cd);
+            }
+        }
+    }
+
+    /// <summary>OK when the drive of the folder has room to work in (100 MB or more free).</summary>
+    public static WelbeTix b(string a_strPath)
+    {
+        return new DriveInfo(Path.GetPathRoot(Path.GetFullPath(a_strPath))).AvailableFreeSpace >= 100L * 1024 * 1024 ? WelbeTix.OK : WelbeTix.Fail;
+    }
+
+    /// <summary>Opens a registry key given as "HKEY_...\path".</summary>
+    public static WelbeTix a(string a_strKeyPath, out RegistryKey a_key)
+    {
+        a_key = IniFileHelper.OpenRegistryKey(a_strKeyPath, false);
+        return a_key != null ? WelbeTix.OK : WelbeTix.Fail;
+    }
+
+    /// <summary>Lists the subkeys of a key into a listing command.</summary>
+    public static void b(CCommand a_command, RegistryKey a_key)
+    {
+        foreach (string name in a_key.GetSubKeyNames())
+        {
+            CDirectory cd = new CDirectory();
+            cd.name = name;
+            cd.fullPath = d(a_command.getListing.pathRequested, name);
+            using (RegistryKey sub = a_key.OpenSubKey(name))
+            {
+                cd.hasChildren = sub != null && sub.SubKeyCount > 0;
+            }
+            a_command.getListing.regKeys.Add(cd);
+        }
+    }
+
+    /// <summary>Lists the values of a key into a listing command.</summary>
+    public static void a(CCommand a_command, RegistryKey a_key)
+    {
+        foreach (string name in a_key.GetValueNames())
+        {
+            CRegValue rv = new CRegValue();
+            rv.name = name;
+            rv.type = a_key.GetValueKind(name).ToString();
+            rv.value = Convert.ToString(a_key.GetValue(name));
+            a_command.getListing.regValues.Add(rv);
+        }
+    }
+
+    /// <summary>Splits "HKEY_...\path" into its root key and the path below it.</summary>
+    public static WelbeTix SeparateRootKeyAndPath(string a_strKeyPath, out RegistryKey a_root, out string a_strPath)
+    {
+        int n = a_strKeyPath.IndexOf('\\');
+        string root = n < 0 ? a_strKeyPath : a_strKeyPath.Substring(0, n);
+        a_strPath = n < 0 ? string.Empty : a_strKeyPath.Substring(n + 1);
+        a_root = IniFileHelper.OpenRegistryKey(root, true);
+        return a_root != null ? WelbeTix.OK : WelbeTix.Fail;
+    }
+
+    /// <summary>Deletes what a folder holds, and the folder itself when asked; stops when the flag is raised.</summary>
+    public static WelbeTix a(string a_strPath, bool a_bDeleteSelf, ref CStop a_stop)
+    {
+        foreach (string entry in Directory.GetFileSystemEntries(a_strPath))
+        {
+            if (a_stop != null && a_stop.Flag)
+            {
+                return WelbeTix.Stopped_By_StopFlag;
+            }
+            if (Directory.Exists(entry))
+            {
+                Directory.Delete(entry, true);
+            }
+            else
+            {
+                File.Delete(entry);
+            }
+        }
+        if (a_bDeleteSelf)
+        {
+            Directory.Delete(a_strPath);
+        }
+        return WelbeTix.OK;
+    }
+
+    /// <summary>Splits a full path into its root, folder and file.</summary>
+    public static WelbeTix a(string a_strPath, out PathInfo a_info)
+    {
+        a_info = new PathInfo();
+        a_info.fullPath = a_strPath;
+        a_info.isRooted = Path.IsPathRooted(a_strPath);
+        a_info.pathRoot = Path.GetPathRoot(a_strPath);
+        a_info.remainderAboveRoot = a_strPath.Substring(a_info.pathRoot.Length).ToLower();
+        a_info.dir = (Path.GetDirectoryName(a_strPath) ?? a_info.pathRoot).Substring(a_info.pathRoot.Length).ToLower();
+        a_info.file = Path.GetFileName(a_strPath);
+        return a_info.isRooted ? WelbeTix.OK : WelbeTix.Fail;
+    }
+
+    private static readonly Random random = new Random();
+
+    /// <summary>A random name of the given length: letters and digits, or letters only.</summary>
+    public static void a(int a_iLength, bool a_bLettersOnly, ref string a_strName)
+    {
+        string chars = a_bLettersOnly ? "abcdefghijklmnopqrstuvwxyz" : "abcdefghijklmnopqrstuvwxyz0123456789";
+        StringBuilder sb = new StringBuilder();
+        lock (random)
+        {
+            while (sb.Length < a_iLength)
+            {
+                sb.Append(chars[random.Next(chars.Length)]);
+            }
+        }
+        a_strName = sb.ToString();
+    }
+
+    /// <summary>Writes an object to a file through binary serialisation.</summary>
+    public static WelbeTix vObjectByWriteToFile<T>(T a_object, string a_strFile)
+    {
+        using (FileStream fs = new FileStream(a_strFile, FileMode.Create))
+        {
+            new BinaryFormatter().Serialize(fs, a_object);
+        }
+        return WelbeTix.OK;
+    }
+
+    /// <summary>Reads an object written by vObjectByWriteToFile.</summary>
+    public static WelbeTix vObjectByReadFromFile<T>(out T a_object, string a_strFile)
+    {
+        using (FileStream fs = new FileStream(a_strFile, FileMode.Open))
+        {
+            a_object = (T)new BinaryFormatter().Deserialize(fs);
+        }
+        return WelbeTix.OK;
+    }
+
+    /// <summary>Makes the install folder the current folder, so relative paths resolve there.</summary>
+    public static void e()
+    {
+        Environment.CurrentDirectory = i();
+    }
+
+    /// <summary>A date as OLE automation days, the unit of licence dates.</summary>
+    public static double a(DateTime a_date)
+    {
+        return a_date.ToOADate();
+    }
+
+    /// <summary>OLE automation days as a date.</summary>
+    public static DateTime a(double a_days)
+    {
+        return DateTime.FromOADate(a_days);
+    }
+
+    /// <summary>Today as OLE automation days.</summary>
+    public static double h()
+    {
+        return DateTime.Today.ToOADate();
+    }
+
+    /// <summary>The page where a licence with this key code is activated.</summary>
+    public static string i(string a_strKeyCode)
+    {
+        return Constants.ServiceStrings.BuyNowUrl + "?keycode=" + Uri.EscapeDataString(a_strKeyCode ?? string.Empty);
+    }
+
+    /// <summary>Returns freed memory to the system between cleaning passes.</summary>
+    public static void CleanMemory()
+    {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+    }
+
+    /// <summary>Puts a folder in place of the macro at the start of a path.</summary>
+    public static string TranslatePathWithPossibleSubstitutions(string a_strFolder, string a_strPath)
+    {
+        return d(a_strFolder, a_strPath.TrimStart('\\', '/'));
+    }
+
+    /// <summary>The per-user folder of this product under the user's application data.</summary>
+    public static string GetWShieldFolderInCurrentUserAppData()
+    {
+        return d(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Constants.ProductNames.ProductName);
+    }
+
+    /// <summary>Reads a "HH:mm" time.</summary>
+    public static void ParseTime(string a_strTime, out int a_iHour, out int a_iMinute)
+    {
+        string[] parts = a_strTime.Split(':');
+        a_iHour = int.Parse(parts[0]);
+        a_iMinute = int.Parse(parts[1]);
+    }
+
+    /// <summary>Ends this product's programs in the user sessions (notifier, control panel).</summary>
+    public static void KillClientUserTasks(bool a_bIncludeThisProcess)
+    {
+        int self = Process.GetCurrentProcess().Id;
+        foreach (string exe in new string[] { "WNotify", "WControlPanel" })
+        {
+            foreach (Process p in Process.GetProcessesByName(exe))
+            {
+                if (a_bIncludeThisProcess || p.Id != self)
+                {
+                    p.Kill();
+                }
             }
         }
     }

@@ -13,38 +13,67 @@ public enum WelbeTix : int
     Success = OK,
     WD_SUCCESS = OK,
     Error_Fatal = OK,
+    rcr_OK = OK,
+    ERROR_SUCCESS = OK,
+    WORKING_OK = OK,
+    RESULT_SUCCESS = OK,
+    eRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
     Fail = 20200,
     Failure = Fail,
     WD_FAILURE = Fail,
     Error_NonFatal = Fail,
+    eERROR_UNEXPECTED = Fail,
+    rcr_ExceptionEncountered = Fail,
+    rcr_NotProcessed = Fail,
+    Error_06016 = Fail,
+    ERROR_BAD_CMD = Fail,
+    NONE_CAN_CONTINUE = Fail,
+    RESULT_EXCEPTION = Fail,
+    WD_CLEAN_COMPLETED_WITH_WARNINGS = Fail,
+    ERROR_NOT_FOUND = Fail,
+    WD_REGISTRY_ERROR = Fail,
     Fail_UserCancelled,
     Fail_LogRequest,
     Fail_AccessDeniedForSpecifiedUser,
+    Error_06203 = Fail_AccessDeniedForSpecifiedUser,
     Fail_InsufficientDiskSpace,
+    ERROR_06928 = Fail_InsufficientDiskSpace,
     Fail_Version_Incorrect,
+    Success_6033 = Fail_Version_Incorrect,
     Fail_Version_Server_Incompatible,
+    INCOMPATIBLE_SERVER = Fail_Version_Server_Incompatible,
     Fail_Uninitialized,
     Fail_AdminRightsRequired,
     Fail_AlreadyDownloadingUpdate,
+    WD_ERROR_BUSY = Fail_AlreadyDownloadingUpdate,
     Fail_LockUnavailable,
+    WD_MUTEX_FAILURE = Fail_LockUnavailable,
     Fail_AccessCheckUnavailable,
     Fail_RegistryOversizedData,
+    WD_REGISTRY_KEYOVERSIZED = Fail_RegistryOversizedData,
     Fail_RegistryInvalidData,
     Fail_System_Overloaded,
 
     Fail_File_Locked = 20350,
+    rcr_GeneralExceptionOccurred = Fail_File_Locked,
     Fail_File_NotExist,
     Fail_File_SystemSkipped,
+    rcr_Skipped = Fail_File_SystemSkipped,
     Fail_No_Clusters_In_File,
     Fail_File_NameInvalid,
 
     Fail_UDP_Ping_Not_Returned = 20400,
     Fail_Auth,
+    ERROR_05005 = Fail_Auth,
     Fail_Server_Discovery,
+    SERVER_NOT_FOUND = Fail_Server_Discovery,
+    Success_6053 = Fail_Server_Discovery,
     Fail_Permissions,
+    Error_05001 = Fail_Permissions,
     Fail_Client_NotAvailableToAcquire,
+    ERROR_06916 = Fail_Client_NotAvailableToAcquire,
     Fail_Client_Option_Disconnected,
     Fail_Retry,
     Fail_Communications,
@@ -55,16 +84,24 @@ public enum WelbeTix : int
     /// treat every value from 20200 up as a failure.
     /// </summary>
     Fail_Update_Version_UpToDate_NOERROR,
+    WD_ERROR_UPDATER_NOT_NEEDED = Fail_Update_Version_UpToDate_NOERROR,
     Fail_Update_Connected_To_WMS,
+    WD_ERROR_UPDATER_MANAGED = Fail_Update_Connected_To_WMS,
     Fail_Update_VersionCheckDownload,
+    WD_ERROR_UPDATER_VERSION_CHECK_FAILED = Fail_Update_VersionCheckDownload,
 
     /// <summary>
     /// This group starts at 24040, outside the 20xxx ranges the other groups use. Its three members
     /// run 24040 to 24042.
     /// </summary>
     Fail_Session_Unrecognized = 24040,
+    RESULT_SESSION_RESTORE_FAILED = Fail_Session_Unrecognized,
     Fail_Session_Locked,
+    RESULT_BLOCKED_BY_APPLICATION = Fail_Session_Locked,
+    Success_6041 = Fail_Session_Locked,
     Fail_Session_Takeover_Refused,
+    RESULT_SESSION_TAKEOVER_REFUSED = Fail_Session_Takeover_Refused,
+    Success_6042 = Fail_Session_Takeover_Refused,
 
     // Domain Controller issues.
     Fail_DomainController = 20450,
@@ -77,17 +114,26 @@ public enum WelbeTix : int
     /// would collide with Fail_InvalidPlugin.
     /// </summary>
     Fail_License_NotSufficient = 20500,
+    Error_05000 = Fail_License_NotSufficient,
     Fail_License_IncorrectHardwareSignature,
+    ERROR_INVALID_ACCESS = Fail_License_IncorrectHardwareSignature,
+    Success_6045 = Fail_License_IncorrectHardwareSignature,
     Fail_License_IncorrectWindowsInstallation,
+    ERROR_FILE_EXISTS = Fail_License_IncorrectWindowsInstallation,
     Fail_License_CouldNotContactLicenseServer,
     Fail_License_CouldNotDecodeLicenseHTTPResponse,
     Fail_License_CannotVerifyLicensePacket,
     Fail_License_Deactivated,
     Fail_License_AlreadyLicensed,
+    Success_6054 = Fail_License_AlreadyLicensed,
+    ERROR_CDEVICE_NOT_AVAILABLE = Fail_License_AlreadyLicensed,
     Fail_License_Expired,
+    ERROR_NOT_LICENSED = Fail_License_Expired,
     Fail_License_Expired_EvaluationOver,
     Fail_License_NotValidForBuild,
+    ERROR_LICENSE_INVALID_STATE = Fail_License_NotValidForBuild,
     Fail_License_IncorrectKeycodeForDeactivation,
+    Success_6057 = Fail_License_IncorrectKeycodeForDeactivation,
 
     Fail_InvalidPlugin = 20512,
 
@@ -138,13 +184,35 @@ public enum WDLogLevel : int
     ExKnown,
     Error,
     Gen_Error = Error,
+    ll_Error = Error,
+    e_WD_LEVEL_ERROR = Error,
+    Error_3 = Error,
+    UNEXPECTED_ERROR = Error,
     Info,
     Warning = Info,
     Gen_Warning_NonCritical = Info,
     Stats_Drive_Not_Ready = Info,
+    ll_Highlight = Info,
+    ll_UnusualCondition = Info,
+    e_WD_LEVEL_EVENT = Info,
+    INFO = Info,
+    WARN = Info,
+    INFORM = Info,
+    LOG_INFORM = Info,
+    LOG_NOTICE = Info,
+    LOG_WARNING = Info,
+    WARNING = Info,
     Detail,
+    e_WD_LEVEL_INFO = Detail,
+    Info_5 = Detail,
+    VERBOSE5 = Detail,
     Diagnostic,
     Gen_Debug = Diagnostic,
+    Debug = Diagnostic,
+    DEBUG = Diagnostic,
+    Fine_6 = Diagnostic,
+    VERBOSE6 = Diagnostic,
+    DEBUG_DETAIL = Diagnostic,
 }
 
 [Serializable]
@@ -168,7 +236,8 @@ public enum WDApps : int
     WMS,
     WMC,
     CleanStart,
-    ShellClean
+    ShellClean,
+    Setup
 }
 
 [Serializable]
@@ -188,9 +257,13 @@ public enum WDDataGridType : int
 public enum WDAccountType : int
 {
     User,
+    eUnknown = User,
     Administrator,
+    eAdministrator = Administrator,
     BuiltInAdministrator,
-    LocalSystem
+    eAdministrators = BuiltInAdministrator,
+    LocalSystem,
+    eLocalSystem = LocalSystem
 }
 
 /// <summary>
@@ -201,11 +274,17 @@ public enum WDAccountType : int
 public enum OperationCode : int
 {
     Phase00,
+    Unlicensed = Phase00,
     Phase01,
+    Evaluation = Phase01,
     Phase02,
+    LimitedEvaluation = Phase02,
     Phase03,
+    ExpiringSoon = Phase03,
     Phase04,
+    Registered = Phase04,
     Phase05,
+    Perpetual = Phase05,
     Phase06,
     Phase07,
     Phase08,

@@ -8,7 +8,11 @@ public enum ClientStatus
 {
     UNKNOWN_CLIENT_SERVICE_STATUS = 0,
     Ready = 1,
+    READY = Ready,
+    INITIALISED = Ready,
     Cleaning = 2,
+    POST_CLEANING = Cleaning,
+    Worker = Cleaning,
     Stopping = 3
 }
 
@@ -20,11 +24,18 @@ public enum ConnectionStatus
 {
     SERVICE_UNAVAILABLE = 0,
     NotConnected = 1,
+    Disconnected = NotConnected,
+    Local = NotConnected,
+    Disabled = NotConnected,
     Available = 2,
+    NotRegistered = Available,
     Connected = 3,
     WMS_Unreachable = 4,
+    ServerChanged = WMS_Unreachable,
     WMS_Version_Incorrect = 5,
-    UNKNOWN = 6
+    ServerIncompatible = WMS_Version_Incorrect,
+    UNKNOWN = 6,
+    Discovery = UNKNOWN
 }
 
 /// <summary>
@@ -34,9 +45,13 @@ public enum ConnectionStatus
 public enum AuthStatus
 {
     FAILED_TO_AUTHENTICATE_CALLING_SYSTEM = 0,
+    ANONYMOUS = FAILED_TO_AUTHENTICATE_CALLING_SYSTEM,
     User = 1,
+    CALLER_AUTH_USER = User,
     Admin = 2,
-    NoAuthRequired = 3
+    CALLER_AUTH_ADMIN = Admin,
+    NoAuthRequired = 3,
+    CALLER_AUTH_SYSTEM = NoAuthRequired
 }
 
 [Serializable()]
@@ -44,16 +59,22 @@ public enum SessionStatus
 {
     NONE = 0,
     Open = 1,
-    NotAutomaticallyExtendable = 2
+    RUNNING = Open,
+    NotAutomaticallyExtendable = 2,
+    COMPLETE = NotAutomaticallyExtendable
 }
 
 [Serializable()]
 public enum ClientInstallerStatus
 {
     None = 0,
+    IDLE = None,
     ServerIsPreparingToSendInstallerFile = 1,
+    TOO_SOON_TO_RETRY = ServerIsPreparingToSendInstallerFile,
     Downloaded = 2,
-    Installing = 3
+    EXE_DOWNLOADED = Downloaded,
+    Installing = 3,
+    EXE_EXECUTED = Installing
 }
 
 /// <summary>

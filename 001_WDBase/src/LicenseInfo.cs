@@ -1,7 +1,8 @@
 using System;
 
 /// <summary>
-/// The licence of this client: its state, key code, feature flags, management server and expiry.
+/// The licence of this client: its state, key code, feature flags, the management server that
+/// updates it, and its expiry.
 /// </summary>
 [Serializable]
 public class LicenseInfo
@@ -9,14 +10,13 @@ public class LicenseInfo
     public OperationCode activationState;
     public string kc3;
     public LicenseFeatures lf0 = new LicenseFeatures();
-    public int managementServer;
+    public string managementServer;
     public int led2;
 
-    public LicenseInfo(OperationCode state, string keyCode, LicenseKeyData keyData, int managementServer, int expiry)
+    public LicenseInfo(OperationCode state, string keyCode, LicenseKeyData keyData, int serverRegistrations, int expiry)
     {
         activationState = state;
         kc3 = keyCode;
-        this.managementServer = managementServer;
         led2 = expiry;
     }
 }

@@ -114,13 +114,21 @@ public class CGetListing
 	public enum RequestType: int
 	{
 		Users,
+		_0_List_Local_Users_And_Groups = Users,
 		Drives,
+		_1_List_Drives = Drives,
 		Directory,
-		FilesAndDirectories, 
+		_2_List_Child_Directories = Directory,
+		FilesAndDirectories,
+		_3_List_Child_Directories_And_Files = FilesAndDirectories,
 		RegRoots_System,
-		RegRoots_User, 
+		_4_List_Global_Reg_Keys = RegRoots_System,
+		RegRoots_User,
+		_5_List_Current_User_Reg_Keys = RegRoots_User,
 		RegKey,
-		RegKeyAndValues
+		_6_List_Specific_Child_RegKeys = RegKey,
+		RegKeyAndValues,
+		_7_List_Specific_Reg_Keys_And_Specific_Reg_Values = RegKeyAndValues
 	}
 	public RequestType requestType;
 

@@ -13,7 +13,7 @@ public partial class CFilesM {
     private bool _SECURE_FILE_DELETE_SIZES;
     private int _SECURE_MODE;
     private int _SECURE_REPETITIONS;
-    private AccessChecker _checkAccess;
+    private FileAccessChecker _checkAccess;
     private List<string> _skipFileNameStarts;
     private List<string> _skipPathEnds;
     private List<string> _skipFolderPathEnds;
@@ -64,13 +64,13 @@ public partial class CFilesM {
             if (iD != null) {
                 // Without a SID, _checkAccess stays null and CheckFolderAccess lets every folder
                 // through.
-                ret = AccessChecker.a(iD, false, out this._checkAccess);
+                ret = FileAccessChecker.TryCreate(iD, false, out this._checkAccess);
             }
         }
         catch (Exception exception2) {
             exception = exception2;
             ret = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return ret;
     }
@@ -103,17 +103,17 @@ public partial class CFilesM {
             if (FileNameValidator.ValidateFileName(path, ref validationMessage) != WelbeTix.rcr_OK) {
                 sb.AppendFormat(validationMessage, new object[0]);
             }
-            else if (FileSystemHelper.q(path) == WelbeTix.rcr_OK) {
+            else if (EventLogger.q(path) == WelbeTix.rcr_OK) {
                 sb.AppendFormat("<Incorrect attempt to remove directory>", new object[0]);
             }
-            else if (FileSystemHelper.s(path) != WelbeTix.rcr_OK) {
+            else if (EventLogger.s(path) != WelbeTix.rcr_OK) {
                 sb.AppendFormat("<File does not exist>", new object[0]);
             }
             else if (this.CheckSkipList(path) != WelbeTix.rcr_OK) {
                 sb.AppendFormat("<Skipped known system file>", new object[0]);
                 retVal = WelbeTix.rcr_Skipped;
             }
-            else if (FileSystemHelper.m(path) == WelbeTix.rcr_OK) {
+            else if (EventLogger.m(path) == WelbeTix.rcr_OK) {
                 if (filesOnly) {
                     retVal = this.a(path, filesOnly, sb);
                 }
@@ -134,12 +134,12 @@ public partial class CFilesM {
                 }
             }
             // One summary log line per file, built from the messages appended along the way.
-            Logger.a(WDLogLevel.ll_Highlight, sb.ToString(), new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.ll_Highlight, sb.ToString(), new object[0]);
         }
         catch (Exception exception2) {
             exception = exception2;
-            Logger.a(WDLogLevel.ll_Error, "RemoveFile Failed, exception follows: " + sb.ToString(), new object[0]);
-            Logger.b(exception);
+            FileLogger.LogFormatted(WDLogLevel.ll_Error, "RemoveFile Failed, exception follows: " + sb.ToString(), new object[0]);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -162,16 +162,16 @@ public partial class CFilesM {
             uint numOfFiles;
             path = path.Trim();
             pattern = pattern.Trim();
-            Logger.a(WDLogLevel.ll_Highlight, "Scanning path {0} for mask {1} ...", new object[] { path, pattern });
+            FileLogger.LogFormatted(WDLogLevel.ll_Highlight, "Scanning path {0} for mask {1} ...", new object[] { path, pattern });
             // Paths of three characters or fewer, such as "C:\", count as a whole drive. Only the
             // exact pattern "*.*" is blocked; other patterns on a drive root still go ahead.
             if ((path.Length <= 3) && ((pattern == "*.*") && !this._ALLOW_ENTIRE_DRIVES)) {
                 throw new BrasaRo("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
             }
             resultFiles = new List<string>();
-            FileSystemHelper.a(out resultFiles, path, pattern, recursive);
+            EventLogger.a(out resultFiles, path, pattern, recursive);
             numOfFiles = (uint) resultFiles.Count;
-            Logger.a(WDLogLevel.ll_Highlight, "Files found: {0}", new object[] { numOfFiles });
+            FileLogger.LogFormatted(WDLogLevel.ll_Highlight, "Files found: {0}", new object[] { numOfFiles });
             if (numOfFiles == 0) {
                 return WelbeTix.rcr_OK;
             }
@@ -182,7 +182,7 @@ public partial class CFilesM {
                     // Checked before each file, so a stop leaves the remaining files in place and
                     // keeps retVal as it stands.
                     if (this._stop.Flag) {
-                        Logger.a(WDLogLevel.ll_Highlight, "Stop requested during enumerating files to remove", new object[0]);
+                        FileLogger.LogFormatted(WDLogLevel.ll_Highlight, "Stop requested during enumerating files to remove", new object[0]);
                         break;
                     }
                     bool flag = true;
@@ -193,7 +193,7 @@ public partial class CFilesM {
                         // The comparison uses the UTC creation time, so the cutoff should be in
                         // UTC as well.
                         if (fileCreationDateTime.CompareTo(filesSinceDateTime) > 0) {
-                            Logger.a(WDLogLevel.ll_Highlight, string.Format("File skipped because newer than current session: {0}", singleFilePath), new object[0]);
+                            FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("File skipped because newer than current session: {0}", singleFilePath), new object[0]);
                             flag = false;
                         }
                     }
@@ -209,7 +209,7 @@ public partial class CFilesM {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -226,13 +226,13 @@ public partial class CFilesM {
         retVal = WelbeTix.rcr_OK;
         try {
             // A missing folder counts as success.
-            if (FileSystemHelper.q(path) != WelbeTix.rcr_OK) {
-                Logger.a(WDLogLevel.ll_Highlight, string.Format("Folder does not exist: {0}", path), new object[0]);
+            if (EventLogger.q(path) != WelbeTix.rcr_OK) {
+                FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Folder does not exist: {0}", path), new object[0]);
                 return retVal;
             }
             retVal = this.CheckFolderAccess(path);
             if (retVal != WelbeTix.rcr_OK) {
-                Logger.a(WDLogLevel.ll_Highlight, string.Format("Access denied to folder: {0}, with error: {1}", path, retVal.ToString()), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Access denied to folder: {0}, with error: {1}", path, retVal.ToString()), new object[0]);
                 return retVal;
             }
             bool flag = true;
@@ -240,20 +240,20 @@ public partial class CFilesM {
                 DirectoryInfo atts = new DirectoryInfo(path);
                 DateTime createDateTime = atts.CreationTimeUtc;
                 if (createDateTime.CompareTo(filesSessionStartDateTime) > 0) {
-                    Logger.a(WDLogLevel.ll_Highlight, string.Format("Path skipped because newer than current session: {0} ...", path), new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Path skipped because newer than current session: {0} ...", path), new object[0]);
                     flag = false;
                 }
             }
             if (flag) {
-                Logger.a(WDLogLevel.ll_Highlight, string.Format("Removing path {0} ...", path), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Removing path {0} ...", path), new object[0]);
                 subDirs = new List<CDirectory>();
-                FileSystemHelper.a(ref subDirs, path);
+                EventLogger.a(ref subDirs, path);
                 if (subDirs.Count > 0) {
                     using (List<CDirectory>.Enumerator enumerator = subDirs.GetEnumerator()) {
                         while (enumerator.MoveNext()) {
                             thisDir = enumerator.Current;
                             if (this._stop.Flag) {
-                                Logger.a(WDLogLevel.ll_UnusualCondition, "Stop requested during enumerating DIRs", new object[0]);
+                                FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Stop requested during enumerating DIRs", new object[0]);
                                 break;
                             }
                             // Subfolders are always removed in full. The filesOnly and session
@@ -265,12 +265,12 @@ public partial class CFilesM {
                 // The stop flag is checked again before files and before the folder itself, so a
                 // stop never deletes a folder whose contents were left in place.
                 if (this._stop.Flag) {
-                    Logger.a(WDLogLevel.ll_UnusualCondition, "Stop requested before removing files in DIR", new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Stop requested before removing files in DIR", new object[0]);
                 }
                 else {
                     retVal = this.RemoveFiles(path, "*.*", false, filesOnly, filesSessionOnly, filesSessionStartDateTime);
                     if (this._stop.Flag) {
-                        Logger.a(WDLogLevel.ll_UnusualCondition, "Stop requested before removing root DIR", new object[0]);
+                        FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Stop requested before removing root DIR", new object[0]);
                     }
                     else {
                         this.DeleteDirectory(path, deleteSelf);
@@ -281,7 +281,7 @@ public partial class CFilesM {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -296,13 +296,13 @@ public partial class CFilesM {
         Exception exception = null;
         try {
             string str;
-            if (FileSystemHelper.q(path) != WelbeTix.rcr_OK) {
-                Logger.a(WDLogLevel.ll_Highlight, string.Format("Folder does not exist: {0}", path), new object[0]);
+            if (EventLogger.q(path) != WelbeTix.rcr_OK) {
+                FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Folder does not exist: {0}", path), new object[0]);
                 return retVal;
             }
             retVal = this.CheckFolderAccess(path);
             if (retVal != WelbeTix.rcr_OK) {
-                Logger.a(WDLogLevel.ll_Highlight, "Access denied to folder: " + path + ", with error: " + retVal.ToString(), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.ll_Highlight, "Access denied to folder: " + path + ", with error: " + retVal.ToString(), new object[0]);
                 return retVal;
             }
             resStr = string.Format("Deleting directory {0}", path);
@@ -310,7 +310,7 @@ public partial class CFilesM {
             if ((path.Length <= 3) && !this._ALLOW_ENTIRE_DRIVES) {
                 throw new BrasaRo("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
             }
-            retVal = FileSystemHelper.a(path, deleteSelf, ref this._stop);
+            retVal = EventLogger.a(path, deleteSelf, ref this._stop);
             if (retVal == WelbeTix.rcr_OK) {
                 str = "<DELETED>";
             }
@@ -318,12 +318,12 @@ public partial class CFilesM {
                 str = "<FAIL>";
             }
             resStr = resStr + str;
-            Logger.a(WDLogLevel.ll_Highlight, resStr, new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.ll_Highlight, resStr, new object[0]);
         }
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -335,7 +335,7 @@ public partial class CFilesM {
         Exception exception = null;
         try {
             string s = null;
-            if (FileSystemHelper.a(newDiskRoot, out info) != WelbeTix.rcr_OK) {
+            if (EventLogger.a(newDiskRoot, out info) != WelbeTix.rcr_OK) {
                 throw new BrasaRo("Unable to obtain information for specified path. Path may be corrupt");
             }
             if (!info.isRooted) {
@@ -344,21 +344,21 @@ public partial class CFilesM {
                 throw new BrasaRo("Path not rooted, cannot delete: '{0}' Should begin eg. C:\\ " + newDiskRoot);
             }
             OverwriteHelper.CreateWorkFolders(info.pathRoot);
-            rootPath = FileSystemHelper.d(info.pathRoot, "Windisk Data 2");
+            rootPath = EventLogger.d(info.pathRoot, "Windisk Data 2");
             // Random names of length 100 are drawn until one is not already in the disposal
             // folder.
             int safeNonTempFileNameSize = 100;
-            FileSystemHelper.a(safeNonTempFileNameSize, false, ref s);
-            nonTempPath = FileSystemHelper.d(rootPath, s);
-            while (FileSystemHelper.s(nonTempPath) == WelbeTix.rcr_OK) {
-                FileSystemHelper.a(safeNonTempFileNameSize, false, ref s);
-                nonTempPath = FileSystemHelper.d(rootPath, s);
+            EventLogger.a(safeNonTempFileNameSize, false, ref s);
+            nonTempPath = EventLogger.d(rootPath, s);
+            while (EventLogger.s(nonTempPath) == WelbeTix.rcr_OK) {
+                EventLogger.a(safeNonTempFileNameSize, false, ref s);
+                nonTempPath = EventLogger.d(rootPath, s);
             }
         }
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -381,7 +381,7 @@ public partial class CFilesM {
             }
             catch (Exception exception3) {
                 exception = exception3;
-                Logger.a(WDLogLevel.ll_UnusualCondition, "Failed to relocate file '{0}' because: {1}", new object[] { singleFilePath, exception.Message });
+                FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Failed to relocate file '{0}' because: {1}", new object[] { singleFilePath, exception.Message });
                 retVal = WelbeTix.rcr_GeneralExceptionOccurred;
                 moveResult = this.RaiseFileLocked(singleFilePath, this._SIDStrOrNull);
                 if (moveResult == WelbeTix.rcr_OK) {
@@ -398,7 +398,7 @@ public partial class CFilesM {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -450,7 +450,7 @@ public partial class CFilesM {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -460,13 +460,13 @@ public partial class CFilesM {
         Exception exception = null;
         try {
             if (this._checkAccess != null) {
-                retVal = this._checkAccess.a(path);
+                retVal = this._checkAccess.CheckPathAccess(path);
             }
         }
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }

@@ -106,7 +106,7 @@ public partial class CRegM : IDisposable
         {
             object[] o = new object[0];
 
-            Logger.TraceEvent(WDLogLevel.DEBUG, "RegM FZR", o);
+            FileLogger.LogFormatted(WDLogLevel.DEBUG, "RegM FZR", o);
 
             _disposed = true;
             CleanupProfile();
@@ -147,7 +147,7 @@ public partial class CRegM : IDisposable
                 hKey.DeleteSubKeyTree(subKey);
             }
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -197,7 +197,7 @@ public partial class CRegM : IDisposable
                 }
             }
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -221,7 +221,7 @@ public partial class CRegM : IDisposable
                 WriteRegistryKeyValueRegSZ(hKey, subKey, value.Key, value.Value);
             }
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -229,7 +229,7 @@ public partial class CRegM : IDisposable
     public WelbeTix ResolveAccountName()
     {
         WelbeTix result = WelbeTix.WD_REGISTRY_ERROR;
-        result = AccountResolver.ConvertSIDTOLoginName(userProfile.SID, out userProfile.accountName, WDLogLevel.INFO);
+        result = AccountResolver.TranslateSidToAccountName(userProfile.SID, out userProfile.accountName, WDLogLevel.INFO);
         return ((WelbeTix)result);
 
     }
@@ -268,7 +268,7 @@ public partial class CRegM : IDisposable
             // refcount might not always be here
             ReadRegistryKeyValue(Registry.LocalMachine, path, "RefCount", ref userProfile.refCount);
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -288,7 +288,7 @@ public partial class CRegM : IDisposable
 
             result = LoadUserHive(userProfile.SID.ToString(), NTUSERPath);
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -311,34 +311,34 @@ public partial class CRegM : IDisposable
             hivePath = Application.ExecutablePath;
             targetDrive = hivePath.Substring(0, 3);
 
-            OverwriteHelper.CheckFolderName(targetDrive);
+            OverwriteHelper.CreateWorkFolders(targetDrive);
 
-            targetPath = FileSystemHelper.BuildPath(targetDrive, WDTarget);
+            targetPath = EventLogger.d(targetDrive, WDTarget);
 
             // random id name for the temp lookup key
 
-            FileSystemHelper.GenRandomSID(10, false, ref randomId);
+            EventLogger.a(10, false, ref randomId);
             // A random name keeps the copy from clashing with a loaded hive or with an earlier
             // run.
             _WDTempSIDName = "Windisk" + randomId;
 
-            _WDHiveCopyFileName = FileSystemHelper.BuildPath(targetPath, _WDTempSIDName + "_TEMP_NTUSER.DAT");
+            _WDHiveCopyFileName = EventLogger.d(targetPath, _WDTempSIDName + "_TEMP_NTUSER.DAT");
 
             // File.Copy without overwrite throws if the target exists, so a leftover file is
             // removed first. A failed delete is only logged, and the copy below then fails.
-            if (FileSystemHelper.FileExists(_WDHiveCopyFileName) == WelbeTix.WD_SUCCESS)
+            if (EventLogger.s(_WDHiveCopyFileName) == WelbeTix.WD_SUCCESS)
             {
                 try
                 {
                     File.Delete(_WDHiveCopyFileName);
                 }
-                catch (Exception ex) { e = ex; object[] o = { _WDHiveCopyFileName, e.Message }; Logger.TraceEvent(WDLogLevel.DEBUG, "Failed to delete copy hive: {0} because: {1}", o); }
+                catch (Exception ex) { e = ex; object[] o = { _WDHiveCopyFileName, e.Message }; FileLogger.LogFormatted(WDLogLevel.DEBUG, "Failed to delete copy hive: {0} because: {1}", o); }
             }
 
-            File.Copy(FileSystemHelper.BuildPath(userProfile.profileImagePath, "NTUSER.DAT"), _WDHiveCopyFileName);
+            File.Copy(EventLogger.d(userProfile.profileImagePath, "NTUSER.DAT"), _WDHiveCopyFileName);
             result = LoadUserHive(_WDTempSIDName, _WDHiveCopyFileName);
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -381,7 +381,7 @@ public partial class CRegM : IDisposable
         if (result != WelbeTix.WD_SUCCESS || string.IsNullOrEmpty(UserDir) || !UserDir.Contains("%USERPROFILE%"))
         {
             object[] o = new object[0];
-            Logger.TraceEvent(WDLogLevel.DEBUG, "Failed to load user shell folder: " + ValueName + " for this profile. Reverting to default settings", o);
+            FileLogger.LogFormatted(WDLogLevel.DEBUG, "Failed to load user shell folder: " + ValueName + " for this profile. Reverting to default settings", o);
             UserDir = DefaultFolder;
         }
 
@@ -410,7 +410,7 @@ public partial class CRegM : IDisposable
                 target = target.Replace(keyword, userProfile.profileImagePath);
             }
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -451,7 +451,7 @@ public partial class CRegM : IDisposable
                 result = WelbeTix.WD_SUCCESS;
             }
         }
-        catch (Exception lex) { e = lex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception lex) { e = lex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -472,7 +472,7 @@ public partial class CRegM : IDisposable
             // The inner result is discarded. Only an exception makes this method fail.
             UnloadUserHive(userProfile.SID.ToString());
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -495,7 +495,7 @@ public partial class CRegM : IDisposable
             _WDTempSIDName = null;
             _WDHiveCopyFileName = null;
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -513,7 +513,7 @@ public partial class CRegM : IDisposable
                 _impersonatedUserHKEY = (NativeKeyHandle*)0;
             }
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
 
         return ((WelbeTix)result);
     }

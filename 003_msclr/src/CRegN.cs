@@ -103,8 +103,8 @@ public partial class CRegN
                 {
                     // fill the buffer according to the current block pattern
 
-                    OverwriteHelper.FillBuffer(t, doOneCompl, buff, (int)size);
-                    OverwriteHelper.AppendPattern(t, doOneCompl, builder);
+                    OverwriteHelper.OverwriteBuffer(t, doOneCompl, buff, (int)size);
+                    OverwriteHelper.AppendModeTag(t, doOneCompl, builder);
 
                     // overwrite the data
 
@@ -122,7 +122,7 @@ public partial class CRegN
                         new string (valuename),
                         ret
                     };
-                        Logger.TraceEvent(WDLogLevel.WARN, "Failed to set registry value {0} result code: {1}", o2);
+                        FileLogger.LogFormatted(WDLogLevel.WARN, "Failed to set registry value {0} result code: {1}", o2);
                     }
 
                     // Flushing after each pattern pushes every pass to the hive file, not only the
@@ -137,13 +137,13 @@ public partial class CRegN
                         new string (valuename),
                         ret
                     };
-                        Logger.TraceEvent(WDLogLevel.WARN, "Failed to flush registry key for value {0} result code: {1}", o2);
+                        FileLogger.LogFormatted(WDLogLevel.WARN, "Failed to flush registry key for value {0} result code: {1}", o2);
                     }
                 }
             }
 
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
         finally
         {
             // The buffer is freed on both the success and the exception path.
@@ -169,7 +169,7 @@ public partial class CRegN
                 result = WelbeTix.WD_REGISTRY_ERROR;
 
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
         return ((WelbeTix)result);
     }
 
@@ -190,7 +190,7 @@ public partial class CRegN
             if (ret != ERROR_SUCCESS)
                 result = WelbeTix.WD_REGISTRY_ERROR;
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
         return ((WelbeTix)result);
     }
 
@@ -209,7 +209,7 @@ public partial class CRegN
             // Type 1 is REG_SZ.
             result = WriteRegistryKeyValue(hKey, subKey, valuename, 1u, (byte*)content, size, REG32BitPath);
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
         return ((WelbeTix)result);
     }
 
@@ -226,7 +226,7 @@ public partial class CRegN
             // Type 2 is REG_EXPAND_SZ. Environment references are stored unexpanded.
             result = WriteRegistryKeyValue(hKey, subKey, valuename, 2u, (byte*)content, size, REG32BitPath);
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
         return ((WelbeTix)result);
     }
 
@@ -241,7 +241,7 @@ public partial class CRegN
             // Type 3 is REG_BINARY. The caller supplies the byte count.
             result = WriteRegistryKeyValue(hKey, subKey, valuename, 3u, content, size, REG32BitPath);
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
         return ((WelbeTix)result);
     }
 
@@ -270,7 +270,7 @@ public partial class CRegN
                 case ERROR_MORE_DATA:
                     {
                         object[] o = new object[0];
-                        Logger.TraceEvent(WDLogLevel.WARN, "Oversized registry data exists", o);
+                        FileLogger.LogFormatted(WDLogLevel.WARN, "Oversized registry data exists", o);
 
                         result = WelbeTix.WD_REGISTRY_KEYOVERSIZED;
                     }
@@ -282,7 +282,7 @@ public partial class CRegN
                     break;
             }
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
         return ((WelbeTix)result);
     }
 
@@ -323,7 +323,7 @@ public partial class CRegN
                     object[] o = new object[1];
 
                     o[0] = res;
-                    Logger.TraceEvent(WDLogLevel.WARN, "RegCloseKey failed {0}", o);
+                    FileLogger.LogFormatted(WDLogLevel.WARN, "RegCloseKey failed {0}", o);
                 }
                 else
                 {
@@ -331,7 +331,7 @@ public partial class CRegN
                 }
             }
         }
-        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; Logger.TraceException(ex); }
+        catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
 
         return ((WelbeTix)result);
     }
@@ -372,7 +372,7 @@ public partial class CRegN
             o[0] = new string(lpSubKey);
             o[1] = response;
 
-            Logger.TraceEvent(WDLogLevel.WARN, "Failed to create key: {0} Error: {1}", o);
+            FileLogger.LogFormatted(WDLogLevel.WARN, "Failed to create key: {0} Error: {1}", o);
         }
 
         if (response == ERROR_INVALID_HANDLE)
@@ -398,7 +398,7 @@ public partial class CRegN
 
             o[0] = new string(lpSubKey);
             o[1] = response;
-            Logger.TraceEvent(WDLogLevel.WARN, "Failed to delete key: {0} Error: {1}", o);
+            FileLogger.LogFormatted(WDLogLevel.WARN, "Failed to delete key: {0} Error: {1}", o);
         }
 
         if (response == ERROR_INVALID_HANDLE)

@@ -50,6 +50,10 @@ public partial class FileNameValidator {
                     tempFn = fileName.Substring(3);
                 }
             }
+            // Mono on Unix: a rooted path such as "/tmp/f" has neither a drive letter nor a UNC prefix.
+            if ((Environment.OSVersion.Platform == PlatformID.Unix) && System.IO.Path.IsPathRooted(fileName)) {
+                tempFn = fileName.Substring(1);
+            }
             if (string.IsNullOrEmpty(tempFn)) {
                 resultMessage = "<Filename empty without root path>";
                 return retVal;
@@ -71,7 +75,7 @@ public partial class FileNameValidator {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -81,14 +85,14 @@ public partial class FileNameValidator {
         Exception exception = null;
         try {
             // Throws, and so returns an error, when inputPath is null.
-            if (inputPath.IndexOfAny(aa.PathChars.i) >= 0) {
+            if (inputPath.IndexOfAny(System.IO.Path.GetInvalidPathChars()) >= 0) {
                 retVal = WelbeTix.rcr_ExceptionEncountered;
             }
         }
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }

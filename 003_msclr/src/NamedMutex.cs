@@ -34,7 +34,7 @@ public partial class NamedMutex
             if (result == WelbeTix.WD_SUCCESS)
                 CreateWinMutex(lockName);
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -54,12 +54,12 @@ public partial class NamedMutex
             {
                 object[] o = new object[0];
 
-                Logger.TraceEvent(WDLogLevel.INFO, "Unlock Mutex failed: " + lockName, o);
+                FileLogger.LogFormatted(WDLogLevel.INFO, "Unlock Mutex failed: " + lockName, o);
             }
 
             mutexes.Remove(lockName);
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }
@@ -83,7 +83,7 @@ public partial class NamedMutex
                     {
                         object[] o = new object[0];
 
-                        Logger.TraceEvent(WDLogLevel.INFO, "Timeout on Mutex WAIT_TIMEOUT", o);
+                        FileLogger.LogFormatted(WDLogLevel.INFO, "Timeout on Mutex WAIT_TIMEOUT", o);
                         result = WelbeTix.WD_MUTEX_FAILURE;
                     }
                     break;
@@ -91,13 +91,13 @@ public partial class NamedMutex
                     {
                         object[] o = new object[0];
 
-                        Logger.TraceEvent(WDLogLevel.INFO, "WAIT_FAILED on Mutex", o);
+                        FileLogger.LogFormatted(WDLogLevel.INFO, "WAIT_FAILED on Mutex", o);
                         result = WelbeTix.WD_MUTEX_FAILURE;
                     }
                     break;
             }
         }
-        catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; Logger.TraceException(e); }
+        catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
         return ((WelbeTix)result);
     }

@@ -12,13 +12,13 @@ public partial class OverwriteHelper {
         string str2;
         string path = null;
         str2 = null;
-        path = FileSystemHelper.d(root, "Windisk Data 1");
-        if ((FileSystemHelper.q(path) != WelbeTix.rcr_OK) && (FileSystemHelper.p(path) != WelbeTix.rcr_OK)) {
+        path = EventLogger.d(root, "Windisk Data 1");
+        if ((EventLogger.q(path) != WelbeTix.rcr_OK) && (EventLogger.p(path) != WelbeTix.rcr_OK)) {
             throw new BrasaRo("Failed to create temporary Storage folder: " + path);
         }
         File.SetAttributes(path, FileAttributes.System | FileAttributes.Hidden);
-        str2 = FileSystemHelper.d(root, "Windisk Data 2");
-        if ((FileSystemHelper.q(str2) != WelbeTix.rcr_OK) && (FileSystemHelper.p(str2) != WelbeTix.rcr_OK)) {
+        str2 = EventLogger.d(root, "Windisk Data 2");
+        if ((EventLogger.q(str2) != WelbeTix.rcr_OK) && (EventLogger.p(str2) != WelbeTix.rcr_OK)) {
             throw new BrasaRo("Failed to create temporary Disposal folder: " + str2);
         }
         File.SetAttributes(str2, FileAttributes.System | FileAttributes.Hidden);
@@ -70,7 +70,7 @@ public partial class OverwriteHelper {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }
@@ -119,7 +119,7 @@ public partial class OverwriteHelper {
         catch (Exception exception2) {
             exception = exception2;
             result = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return result;
     }

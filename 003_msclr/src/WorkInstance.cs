@@ -28,7 +28,7 @@ public abstract class WorkInstance {
         catch (Exception ex) {
             exception = ex;
             ret = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
             throw exception;
         }
         return ret;
@@ -43,7 +43,7 @@ public abstract class WorkInstance {
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         finally {
             // Runs even when removal fails, so WaitForStop on another thread can still see the
@@ -58,7 +58,7 @@ public abstract class WorkInstance {
         WelbeTix retVal = WelbeTix.rcr_OK;
         if (this.isRunning) {
             this.stop.Flag = true;
-            Logger.a(WDLogLevel.ll_UnusualCondition, "Stop flag set on instance: " + this.instanceName, new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Stop flag set on instance: " + this.instanceName, new object[0]);
         }
         return retVal;
     }
@@ -67,7 +67,7 @@ public abstract class WorkInstance {
         WelbeTix retVal = WelbeTix.rcr_OK;
         Exception exception = null;
         try {
-            Logger.a(WDLogLevel.ll_UnusualCondition, "Blocking on instance: {0}", new object[] { this.instanceName });
+            FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Blocking on instance: {0}", new object[] { this.instanceName });
             if (this.isRunning) {
                 this.stop.Flag = true;
                 // Raises the global stop as well as this instance's stop, so every user of
@@ -85,12 +85,12 @@ public abstract class WorkInstance {
                 }
             }
             while (this.isRunning);
-            Logger.a(WDLogLevel.ll_UnusualCondition, "Unblocked on stopped instance: {0}", new object[] { this.instanceName });
+            FileLogger.LogFormatted(WDLogLevel.ll_UnusualCondition, "Unblocked on stopped instance: {0}", new object[] { this.instanceName });
         }
         catch (Exception exception2) {
             exception = exception2;
             retVal = WelbeTix.rcr_ExceptionEncountered;
-            Logger.b(exception);
+            FileLogger.LogException(exception);
         }
         return retVal;
     }

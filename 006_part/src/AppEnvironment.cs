@@ -27,7 +27,7 @@ public class AppEnvironment
 	public static string ActiveSettingsName;
 	public static string FallbackRegistryPath;
 	public static bool IsInitialized;
-	public static OsFamily OsInfo;
+	public static OsVersionInfo OsInfo;
 	public static CSpecialFoldersMachine SpecialFolders;
 	public static CRegM RegistryManager;
 	public static CFilesM FileManager;
@@ -35,6 +35,7 @@ public class AppEnvironment
 	public static RegistryHashStore SettingsStore;
 	public static RegistryHashStore PublicKeyStore;
 	public static NamedMutexHolder SingleInstanceMutex;
+	public static bool IsNamedInstance;
 
     static AppEnvironment()
     {
@@ -53,7 +54,7 @@ public class AppEnvironment
         }
         catch (System.Exception ex)
         {
-            global::t.b(ex);
+            FileLogger.LogException(ex);
             throw ex;
         }
         return result;
@@ -74,15 +75,15 @@ public class AppEnvironment
             // never created for Setup.
             switch (AppEnvironment.CurrentApp)
             {
-                case WDApps.ClientTray:
-                case WDApps.ClientUI:
-                case WDApps.ClientHelper:
-                    AppEnvironment.RegistryRoot = global::AppConstants.RegistryHives.p;
+                case WDApps.Notify:
+                case WDApps.ControlPanel:
+                case WDApps.CleanStart: case WDApps.ShellClean:
+                    AppEnvironment.RegistryRoot = Constants.RegistryPaths.CurrentUserRoot;
                     break;
                 case WDApps.Setup:
                     break;
                 default:
-                    AppEnvironment.RegistryRoot = global::AppConstants.RegistryHives.o;
+                    AppEnvironment.RegistryRoot = Constants.RegistryPaths.LocalMachineRoot;
                     break;
             }
             AppEnvironment.RegistryBasePath = "Software\\Jalmerix";
@@ -95,13 +96,13 @@ public class AppEnvironment
             {
                 AppEnvironment.AppRegistryPath = AppEnvironment.AppRegistryPath + "\\" + instanceName;
             }
-            OsDetector osDetector = new OsDetector();
-            osDetector.a(out AppEnvironment.OsInfo);
+            ConfigLoader osDetector = new ConfigLoader();
+            osDetector.GetOsVersion(out AppEnvironment.OsInfo);
             CStop dummyStop = new CStop("regm dummyStop");
             AppEnvironment.RegistryManager = new CRegM(true, 0, 1, useUserRegistry, ref dummyStop);
             AppEnvironment.FileManager = new CFilesM();
             // Any result other than Success aborts the whole initialization.
-            WelbeTix filesResult = AppEnvironment.FileManager.a(true, true, true, 0, 1, ref global::af.a, ref global::af.a, (SecurityIdentifier) null);
+            WelbeTix filesResult = AppEnvironment.FileManager.Initialize(true, true, true, 0, 1, ref WorkInstance.EmergencyStop, ref WorkInstance.EmergencyStop, (SecurityIdentifier) null);
             if (filesResult != WelbeTix.Success)
             {
                 throw new BrasaRo("ENV failed filesm");
@@ -111,10 +112,10 @@ public class AppEnvironment
             switch (AppEnvironment.CurrentApp)
             {
                 case WDApps.Client:
-                    AppEnvironment.ClientSettingsStore = new RegistryHashStore(global::AppConstants.RegistryHives.k, global::AppConstants.RegistryHives.m, true);
+                    AppEnvironment.ClientSettingsStore = new RegistryHashStore(Constants.RegistryPaths.LocalMachineHive, Constants.RegistryPaths.Vp360KeyPath, true);
                     break;
                 case WDApps.WMS:
-                    AppEnvironment.ClientSettingsStore = new RegistryHashStore(global::AppConstants.RegistryHives.k, global::AppConstants.RegistryHives.n, true);
+                    AppEnvironment.ClientSettingsStore = new RegistryHashStore(Constants.RegistryPaths.LocalMachineHive, Constants.RegistryPaths.Xp260KeyPath, true);
                     break;
             }
             if (AppEnvironment.CurrentApp != WDApps.Setup)
@@ -146,7 +147,7 @@ public class AppEnvironment
                 AppEnvironment.SettingsStore.SetGuid(instanceName);
             }
             AppEnvironment.SpecialFolders = new CSpecialFoldersMachine();
-            SpecialFolderRegistrar.a(AppEnvironment.RegistryManager, ref AppEnvironment.SpecialFolders);
+            SpecialFolderLoader.LoadSpecialFolders(AppEnvironment.RegistryManager, ref AppEnvironment.SpecialFolders);
             // LocalApplicationData is per user, CommonApplicationData is machine-wide; an empty
             // path is treated as fatal.
             string appDataFolder = useLocalAppData ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) : System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
@@ -154,26 +155,26 @@ public class AppEnvironment
             {
                 throw new BrasaRo("Failed to get AppData DIR");
             }
-            string rootFolder = global::PathHelper.d(appDataFolder, "Jalmerix");
+            string rootFolder = EventLogger.d(appDataFolder, "Jalmerix");
             switch (AppEnvironment.CurrentApp)
             {
                 case WDApps.Client:
-                case WDApps.ClientTray:
-                case WDApps.ClientUI:
-                case WDApps.ClientHelper:
+                case WDApps.Notify:
+                case WDApps.ControlPanel:
+                case WDApps.CleanStart: case WDApps.ShellClean:
                 case WDApps.Setup:
                     AppEnvironment.ClientRootFolder = rootFolder;
-                    AppEnvironment.ClientRootFolder = global::PathHelper.d(AppEnvironment.ClientRootFolder, "Client");
+                    AppEnvironment.ClientRootFolder = EventLogger.d(AppEnvironment.ClientRootFolder, "Client");
                     // Only Client publishes the base client folder, recorded before the instance
                     // segment is appended.
                     if (appType == WDApps.Client)
                     {
                         AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Client", AppEnvironment.ClientRootFolder);
-                        AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_Client", global::t.t);
+                        AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_Client", FileLogger.LogDirectory);
                     }
                     if (!string.IsNullOrEmpty(instanceName))
                     {
-                        AppEnvironment.ClientRootFolder = global::PathHelper.d(AppEnvironment.ClientRootFolder, instanceName);
+                        AppEnvironment.ClientRootFolder = EventLogger.d(AppEnvironment.ClientRootFolder, instanceName);
                     }
                     AppEnvironment.AppFolder = AppEnvironment.ClientRootFolder;
                     break;
@@ -182,48 +183,48 @@ public class AppEnvironment
                 // stays the unsuffixed root.
                 case WDApps.WMC:
                     AppEnvironment.ServerRootFolder = rootFolder;
-                    AppEnvironment.AppFolder = global::PathHelper.d(AppEnvironment.ServerRootFolder, "Server");
+                    AppEnvironment.AppFolder = EventLogger.d(AppEnvironment.ServerRootFolder, "Server");
                     if (appType == WDApps.WMC)
                     {
-                        AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_WMC", global::t.t);
+                        AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_WMC", FileLogger.LogDirectory);
                     }
                     if (appType == WDApps.WMS)
                     {
-                        AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_WMS", global::t.t);
+                        AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_WMS", FileLogger.LogDirectory);
                         AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Server", AppEnvironment.AppFolder);
                     }
                     break;
                 default:
                     throw new BrasaRo("Unknown application, unable to init Env: " + ((object) AppEnvironment.CurrentApp).ToString());
             }
-            AppEnvironment.MachineId = global::PathHelper.i();
+            AppEnvironment.MachineId = EventLogger.i();
             System.Security.Principal.WindowsIdentity.GetCurrent();
             // CreateDirectory also creates missing parents and does nothing if the folder already
             // exists.
             System.IO.Directory.CreateDirectory(AppEnvironment.AppFolder);
             if (AppEnvironment.CurrentApp == WDApps.Client || AppEnvironment.CurrentApp == WDApps.WMS)
             {
-                AppEnvironment.OptionsFolder = global::PathHelper.d(AppEnvironment.AppFolder, "Options");
+                AppEnvironment.OptionsFolder = EventLogger.d(AppEnvironment.AppFolder, "Options");
                 System.IO.Directory.CreateDirectory(AppEnvironment.OptionsFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.WMC)
             {
-                AppEnvironment.WmcBulkOptionsFolder = global::PathHelper.d(AppEnvironment.AppFolder, "WMC Bulk Options");
+                AppEnvironment.WmcBulkOptionsFolder = EventLogger.d(AppEnvironment.AppFolder, "WMC Bulk Options");
                 System.IO.Directory.CreateDirectory(AppEnvironment.WmcBulkOptionsFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.WMS)
             {
-                AppEnvironment.ServerInstallersFolder = global::PathHelper.d(AppEnvironment.AppFolder, "Server Installers");
+                AppEnvironment.ServerInstallersFolder = EventLogger.d(AppEnvironment.AppFolder, "Server Installers");
                 System.IO.Directory.CreateDirectory(AppEnvironment.ServerInstallersFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.Client)
             {
-                AppEnvironment.ClientInstallersFolder = global::PathHelper.d(AppEnvironment.AppFolder, "Client Installers");
+                AppEnvironment.ClientInstallersFolder = EventLogger.d(AppEnvironment.AppFolder, "Client Installers");
                 System.IO.Directory.CreateDirectory(AppEnvironment.ClientInstallersFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.WMC || AppEnvironment.CurrentApp == WDApps.WMS)
             {
-                AppEnvironment.ClientBackupsFolder = global::PathHelper.d(AppEnvironment.AppFolder, "Client Backups");
+                AppEnvironment.ClientBackupsFolder = EventLogger.d(AppEnvironment.AppFolder, "Client Backups");
                 System.IO.Directory.CreateDirectory(AppEnvironment.ClientBackupsFolder);
             }
             switch (AppEnvironment.CurrentApp)
@@ -252,11 +253,11 @@ public class AppEnvironment
             switch (appType)
             {
                 case WDApps.Client:
-                case WDApps.ClientTray:
-                case WDApps.ClientUI:
+                case WDApps.Notify:
+                case WDApps.ControlPanel:
                 case WDApps.WMS:
                 case WDApps.WMC:
-                case WDApps.ClientHelper:
+                case WDApps.CleanStart: case WDApps.ShellClean:
                 case WDApps.Setup:
                     break;
                 default:
@@ -265,10 +266,10 @@ public class AppEnvironment
         }
         catch (System.Exception ex)
         {
-            global::t.b(ex);
+            FileLogger.LogException(ex);
             string message = "Jalmerix - " + ((object) AppEnvironment.CurrentApp).ToString() + ": Failed to initialize application environment: " + ex.ToString();
-            global::PathHelper.a(message, EventLogEntryType.Error);
-            global::t.a(WDLogLevel.Error, message, new object[0]);
+            EventLogger.a(message, EventLogEntryType.Error);
+            FileLogger.LogFormatted(WDLogLevel.Error, message, new object[0]);
             throw new BrasaRo(message, ex);
         }
         return result;
@@ -280,7 +281,7 @@ public class AppEnvironment
     public static bool IsSupportedWindows()
     {
         bool result = false;
-        if (AppEnvironment.OsInfo.a == OsFamily.WDOSFamily.WindowsXP && AppEnvironment.OsInfo.b == "Windows XP Home Edition")
+        if (AppEnvironment.OsInfo.Family == OsVersionInfo.WDOSFamily.XP && AppEnvironment.OsInfo.Description == "Windows XP Home Edition")
         {
             result = true;
         }

@@ -50,11 +50,11 @@ public partial class PowerMessageHandler
     {
         if (message.Msg == 22)
         {
-            global::t.a(WDLogLevel.Debug, "WM_ENDSESSION", new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.Debug, "WM_ENDSESSION", new object[0]);
         }
         if (message.Msg == 17)
         {
-            global::t.a(WDLogLevel.Debug, "WM_QUERYENDSESSION", new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.Debug, "WM_QUERYENDSESSION", new object[0]);
             // LParam holds the end-session flag bits. Zero means a full shutdown.
             ulong endSessionFlags = (ulong) (long) message.LParam;
             if (endSessionFlags == 0ul)
@@ -66,7 +66,7 @@ public partial class PowerMessageHandler
             }
             else if ((endSessionFlags & this.logoffFlag) == this.logoffFlag)
             {
-                global::t.a(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.LogOff.ToString(), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.LogOff.ToString(), new object[0]);
                 if (this.bm != null)
                 {
                     this.bm(ShutdownSetting.LogOff);
@@ -74,7 +74,7 @@ public partial class PowerMessageHandler
             }
             else if ((endSessionFlags & this.closeAppFlag) == this.closeAppFlag)
             {
-                global::t.a(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.CloseApp.ToString(), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.CloseApp.ToString(), new object[0]);
                 if (this.bm != null)
                 {
                     this.bm(ShutdownSetting.CloseApp);
@@ -82,7 +82,7 @@ public partial class PowerMessageHandler
             }
             else if ((endSessionFlags & this.criticalFlag) == this.criticalFlag)
             {
-                global::t.a(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.Critical.ToString(), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.Critical.ToString(), new object[0]);
                 if (this.bm != null)
                 {
                     this.bm(ShutdownSetting.Critical);
@@ -100,7 +100,7 @@ public partial class PowerMessageHandler
                 case 7:
                     break;
                 case 4:
-                    global::t.a(WDLogLevel.Debug, "Received system Suspend notice", new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.Debug, "Received system Suspend notice", new object[0]);
                     // Handlers are invoked on the message thread, and an exception in one stops
                     // the rest of the chain.
                     if (this.suspendHandlers != null)
@@ -109,7 +109,7 @@ public partial class PowerMessageHandler
                     }
                     break;
                 case 18:
-                    global::t.a(WDLogLevel.Debug, "Received system Resume notice", new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.Debug, "Received system Resume notice", new object[0]);
                     if (this.resumeHandlers != null)
                     {
                         this.resumeHandlers();
@@ -121,11 +121,11 @@ public partial class PowerMessageHandler
                         // Casting an int to an enum never throws, so unlisted values are logged as
                         // a bare number, for example "WM_POWERBROADCAST with wparam: 99".
                         PowerBroadcastEvent powerEvent = (PowerBroadcastEvent) message.WParam.ToInt32();
-                        global::t.a(WDLogLevel.Debug, "WM_POWERBROADCAST with wparam: " + powerEvent + ", ignored", new object[0]);
+                        FileLogger.LogFormatted(WDLogLevel.Debug, "WM_POWERBROADCAST with wparam: " + powerEvent + ", ignored", new object[0]);
                     }
                     catch (Exception)
                     {
-                        global::t.a(WDLogLevel.Debug, "WM_POWERBROADCAST with unknown wparam: 0x" + message.WParam.ToInt32().ToString("X") + ", ignored", new object[0]);
+                        FileLogger.LogFormatted(WDLogLevel.Debug, "WM_POWERBROADCAST with unknown wparam: 0x" + message.WParam.ToInt32().ToString("X") + ", ignored", new object[0]);
                     }
                     break;
             }

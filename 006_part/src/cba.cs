@@ -45,7 +45,7 @@ public class ElevationChecker
 
             case WDAccountType.eAdministrator:
                 {
-                    if (AppEnvironment.OsInfo.vOS >= OsFamily.WDOSFamily.e_WD_OS_FAMILY_WIN_VISTA_OR_LATER)
+                    if (AppEnvironment.OsInfo.Family >= OsVersionInfo.WDOSFamily.Vista)
                     {
                         ret = _UACIsRunAsAdmin();
                     }
@@ -76,34 +76,18 @@ public class ElevationChecker
 
         // LocalSystem is checked first and returns at once, so groups are never looked at for the
         // system account.
-        if (whoami.User.IsWellKnown(WellKnownSidType.LocalSystemSid))
+        // IsSystem asks the LocalSystem question in a form Mono answers too (User throws there).
+        if (whoami.IsSystem)
         {
             type = WDAccountType.eLocalSystem;
             return; // this is admin
         }
-            foreach (IdentityReference grp in whoami.Groups)
+            // The Administrators group asked through WindowsPrincipal, which Mono answers too
+            // (Groups throws there).
+            if (new WindowsPrincipal(whoami).IsInRole(WindowsBuiltInRole.Administrator))
             {
-                // Groups that can't be expressed as a SecurityIdentifier are skipped rather than
-                // translated.
-                if (grp.IsValidTargetType(typeof(SecurityIdentifier)))
-                {
-                    SecurityIdentifier sid = (SecurityIdentifier)grp.Translate(typeof(SecurityIdentifier));
-
-                    if (sid.IsWellKnown(WellKnownSidType.AccountAdministratorSid) ||
-                        sid.IsWellKnown(WellKnownSidType.AccountDomainAdminsSid))
-                    {
-
-                        type = WDAccountType.eAdministrator;
-                    }
-
-                    if (sid.IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid))
-                    {
-                        type = WDAccountType.eAdministrators;
-                    }
-                }
+                type = WDAccountType.eAdministrators;
             }
-        
-        
     }
 
     static WelbeTix _UACIsRunAsAdmin()
@@ -116,7 +100,7 @@ public class ElevationChecker
             StringBuilder output = new StringBuilder();
             // This only accepts the exact Vista-or-later family value. The throw is caught below
             // and turned into eERROR_UNEXPECTED.
-            if (AppEnvironment.OsInfo.vOS != OsFamily.WDOSFamily.e_WD_OS_FAMILY_WIN_VISTA_OR_LATER)
+            if (AppEnvironment.OsInfo.Family != OsVersionInfo.WDOSFamily.Vista)
                 throw new BrasaRo("Vista only function");
 
             WelbeTix retTemp = SessionPrep._GetIsUserAdmin();
@@ -125,7 +109,7 @@ public class ElevationChecker
         }
         catch (Exception exp)
         {
-            log.LogError(exp);
+            FileLogger.LogException(exp);
             retval = WelbeTix.eERROR_UNEXPECTED;
         }
 
@@ -136,14 +120,14 @@ public class ElevationChecker
 
 public class RunScheduler
 {
-    private event TaskCallback m_ScheduleEvent;
+    private event ResultCallback m_ScheduleEvent;
 
     private string m_strRegPathRoot;
 
     private int interval_minutes; // The interval to perform actions.
     private WDLockObject m_rLockObject; // used to lock to this object among several threads
 
-    private IntervalTimer m_CoreM;
+    private TickTimer m_CoreM;
 
     public RunScheduler()
     {
@@ -163,15 +147,15 @@ public class RunScheduler
         WelbeTix timeExists = _GetLastRanDate(out lastRunDate);
         if (timeExists != WelbeTix.eRESULT_SUCCESS)
         {
-            log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, "Scheduler resetting on first run");
+            FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, "Scheduler resetting on first run");
                     // set the last run data in settings to 'long ago' to force a run
                     string lastRan = (new System.DateTime(0)).Ticks.ToString();
-                    AppEnvironment.SettingsStore.SetValue(m_strRegPathRoot, lastRan);
+                    AppEnvironment.SettingsStore.SetRegistryValue(m_strRegPathRoot, lastRan);
 
         }
 
-        m_CoreM = new IntervalTimer();
-        m_CoreM.AddHandler_TimerTickEvent(new TaskCallback(_DoSchedule));
+        m_CoreM = new TickTimer();
+        m_CoreM.AddTickHandler(new ResultCallback(_DoSchedule));
 
         // The scheduler only checks every 45 seconds, so a run can start up to that long after the
         // interval has passed. The 45000 is in milliseconds.
@@ -183,10 +167,14 @@ public class RunScheduler
     public enum Interval : int
     {
         NONE = 0,
+        None = NONE,
         Daily = 1,
+        Second15 = Daily,
         TwoDays = 2,
         Weekly = 3,
+        Minute1 = Weekly,
         Monthly = 4,
+        Minute15 = Monthly,
     };
 
     public void SetInterval(Interval interval)
@@ -221,11 +209,11 @@ public class RunScheduler
         }
     }
 
-    public void AddRunHandler(TaskCallback event_handler)
+    public void AddRunHandler(ResultCallback event_handler)
     {
         this.m_ScheduleEvent += event_handler;
     }
-    public void RemoveRunHandler(TaskCallback event_handler)
+    public void RemoveRunHandler(ResultCallback event_handler)
     {
         this.m_ScheduleEvent -= event_handler;
     }
@@ -256,7 +244,7 @@ public class RunScheduler
                 // minutes), a last run 24h 00m 30s ago is due, and one exactly 24h ago is not.
                 if (compareFlag > 0)
                 {
-                    log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, m_strRegPathRoot + " - Scheduler timer resetting");
+                    FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, m_strRegPathRoot + " - Scheduler timer resetting");
 
                     // Update the last-ran-date
                     _UpdateLastRanDate();
@@ -266,7 +254,7 @@ public class RunScheduler
 
                     if (retTemp != WelbeTix.eRESULT_SUCCESS)
                     {
-                        log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, m_strRegPathRoot + " - Scheduler event returned failed");
+                        FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, m_strRegPathRoot + " - Scheduler event returned failed");
                     }
                 }
             }
@@ -285,7 +273,7 @@ public class RunScheduler
         try
         {
             string strOptionsTime;
-            if (AppEnvironment.SettingsStore.GetValue(m_strRegPathRoot, out strOptionsTime) == WelbeTix.eRESULT_SUCCESS)
+            if (AppEnvironment.SettingsStore.GetRegistryValue(m_strRegPathRoot, out strOptionsTime) == WelbeTix.eRESULT_SUCCESS)
             {
                 // Reinstate the date and timestamp form the dtring that is extracted from the settings
 
@@ -308,7 +296,7 @@ public class RunScheduler
         catch (Exception e)
         {
             retcode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retcode;
@@ -324,11 +312,11 @@ public class RunScheduler
             // convert DateTime to a written version
             long lTicks = System.DateTime.Now.Ticks;
             string Now = lTicks.ToString();
-            AppEnvironment.SettingsStore.SetValue(m_strRegPathRoot, Now);
+            AppEnvironment.SettingsStore.SetRegistryValue(m_strRegPathRoot, Now);
         }
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
     } // end _UpdateLastRanDate
@@ -448,7 +436,7 @@ public class SystemPower
     public static uint GetUserRequestedUpdate()
     {
         uint retCurrent = 0;
-        if (AppEnvironment.RegistryManager.GetUdData(Microsoft.Win32.Registry.CurrentUser,
+        if (AppEnvironment.RegistryManager.ReadRegistryKeyValue(Microsoft.Win32.Registry.CurrentUser,
             @"Software\Microsoft\Windows\CurrentVersion\WindowsUpdate",
             "UserRequestedUpdate",
             ref retCurrent) == WelbeTix.eRESULT_SUCCESS)
@@ -464,7 +452,7 @@ public class SystemPower
 
     public static void SetUserRequestedUpdate(uint seconds)
     {
-        if (AppEnvironment.RegistryManager.SetUdData(Microsoft.Win32.Registry.CurrentUser,
+        if (AppEnvironment.RegistryManager.WriteRegistryKeyValueDword(Microsoft.Win32.Registry.CurrentUser,
            @"Software\Microsoft\Windows\CurrentVersion\WindowsUpdate",
            "UserRequestedUpdate",
            seconds) != WelbeTix.eRESULT_SUCCESS)
@@ -496,19 +484,19 @@ public class SystemPower
     {
         if (interactive == true)
         {
-            PathHelper.LogInstanceMessage("Service issing Reboot (interactive)", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.a("Service issing Reboot (interactive)", System.Diagnostics.EventLogEntryType.Information);
             _ExitWindowsLocal(2 /*reboot*/, 0 /*reason*/);
             return;
         }
 
-        PathHelper.LogInstanceMessage("Service issing Reboot (non-interactive)", System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.a("Service issing Reboot (non-interactive)", System.Diagnostics.EventLogEntryType.Information);
         _InitiateSystemExitEx(true);
     }
     public static void Shutdown(bool interactive)
     {
         if (interactive == true)
         {
-            PathHelper.LogInstanceMessage("Service issing Shutdown (interactive)", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.a("Service issing Shutdown (interactive)", System.Diagnostics.EventLogEntryType.Information);
             _ExitWindowsLocal(1 /*shutdown*/, 0 /*reason*/);
             return;
         }
@@ -530,8 +518,8 @@ public class SystemPower
 
         if (Result == false)
         {
-            string strE = PathHelper._GetOSErrorMessageText();
-            log.LogWriteLine(WDLogLevel.e_WD_LEVEL_ERROR, "InitiateSystemShutdownEx Failed: {0} ", strE);
+            string strE = EventLogger.l();
+            FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_ERROR, "InitiateSystemShutdownEx Failed: {0} ", strE);
         }
 
     }
@@ -551,13 +539,13 @@ public class SystemPower
             if (Result == 0)
             {
                 // failed
-                string strE = PathHelper._GetOSErrorMessageText();
-                log.LogWriteLine(WDLogLevel.e_WD_LEVEL_ERROR, "ExitWindowsEx Failed {0} ", strE);
+                string strE = EventLogger.l();
+                FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_ERROR, "ExitWindowsEx Failed {0} ", strE);
             }
         }
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
         
         
@@ -565,8 +553,8 @@ public class SystemPower
 
     static void _SetBothLogInfo(string strMess)
     {
-        PathHelper.LogInstanceMessage(strMess, System.Diagnostics.EventLogEntryType.Information);
-        log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, strMess);
+        EventLogger.a(strMess, System.Diagnostics.EventLogEntryType.Information);
+        FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, strMess);
 
 
     }
@@ -586,18 +574,18 @@ public class SystemPower
         CImpersonateUser userS = new CImpersonateUser();
         try
         {
-            userS.Impersonate();
-            log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, "Creating shutdown reason");
+            userS.ImpersonateAnonymous();
+            FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, "Creating shutdown reason");
             bool Result = ShutdownBlockReasonCreate(hWnd, szReasonStr);
             if (Result == false)
             {
-                string strOSError = PathHelper._GetOSErrorMessageText();
-                log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonCreate: {0}", strOSError));
+                string strOSError = EventLogger.l();
+                FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonCreate: {0}", strOSError));
             }
         }
         finally
         {
-            userS.Revert();
+            userS.RevertImpersonation();
         }
     }
     public static void DestroyShutdownBlock(IntPtr hWnd)
@@ -605,18 +593,18 @@ public class SystemPower
         CImpersonateUser userS = new CImpersonateUser();
         try
         {
-            userS.Impersonate();
-            log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, "Destroying shutdown reason");
+            userS.ImpersonateAnonymous();
+            FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, "Destroying shutdown reason");
             bool Result = ShutdownBlockReasonDestroy(hWnd);
             if (Result == false)
             {
-                string strOSError = PathHelper._GetOSErrorMessageText();
-                log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonDestroy: {0}", strOSError));
+                string strOSError = EventLogger.l();
+                FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonDestroy: {0}", strOSError));
             }
         }
         finally
         {
-            userS.Revert();
+            userS.RevertImpersonation();
         }
     }
     /// <summary>
@@ -638,13 +626,13 @@ public class SystemPower
             {
                 // Level 1 on Vista-or-later and 3 on earlier systems. Flag 0x1 asks not to show
                 // the retry dialog when the process is ended at shutdown.
-                uint dwLevelH = (uint)(AppEnvironment.OsInfo.vOS >= OsFamily.WDOSFamily.e_WD_OS_FAMILY_WIN_VISTA_OR_LATER ?
+                uint dwLevelH = (uint)(AppEnvironment.OsInfo.Family >= OsVersionInfo.WDOSFamily.Vista ?
                     1 : 3);
 
                 uint dwRetValue = (uint)SetProcessShutdownParameters(dwLevelH, 0x00000001);
                 if (dwRetValue == 0)
                 {
-                    string strText = PathHelper._GetOSErrorMessageText();
+                    string strText = EventLogger.l();
                     throw new BrasaRo("Failed to set parameters for special process. Because: " + strText);
                 }
 
@@ -726,7 +714,7 @@ public class HashStore
         }
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
             throw e;
         }
     }
@@ -742,13 +730,13 @@ public class HashStore
             {
                 // Callers get a deep copy, so changing the returned hash does not affect the
                 // store.
-                PathHelper.vdeep_copy(this.m_rStringData, out rRet);
+                EventLogger.a(this.m_rStringData, out rRet);
             }
         }
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retval;
@@ -768,7 +756,7 @@ public class HashStore
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retval;
@@ -794,7 +782,7 @@ public class HashStore
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retval;
@@ -810,7 +798,7 @@ public class HashStore
             {
                 if (this.m_rStringData.ContainsKey(key))
                 {
-                    PathHelper.vdeep_copy(m_rStringData[key], out value);
+                    EventLogger.a(m_rStringData[key], out value);
                 }
                 else
                     ret = WelbeTix.eERROR_UNEXPECTED;
@@ -819,7 +807,7 @@ public class HashStore
         catch (Exception e)
         {
             ret = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return ret;
@@ -849,7 +837,7 @@ public class HashStore
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retval;
@@ -869,7 +857,7 @@ public class HashStore
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
         return retval;
     }
@@ -893,7 +881,7 @@ public class HashStore
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
         return retval;
     }
@@ -905,18 +893,18 @@ public class HashStore
         {
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                if (PathHelper.s_DoesFileExist(m_strPath) == WelbeTix.eRESULT_SUCCESS)
+                if (EventLogger.s(m_strPath) == WelbeTix.eRESULT_SUCCESS)
                 {
                     // A failed read passes back the helper's result. The stored hash is whatever
                     // the helper assigned through its out argument.
-                    retval = PathHelper.vObjectByReadFromFile(out m_rStringData, m_strPath);
+                    retval = EventLogger.vObjectByReadFromFile(out m_rStringData, m_strPath);
                 }
             }
         }
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
         return retval;
     }
@@ -928,14 +916,14 @@ public class HashStore
         {
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                retval = PathHelper.vObjectByWriteToFile(m_rStringData, m_strPath);
+                retval = EventLogger.vObjectByWriteToFile(m_rStringData, m_strPath);
             }
 
         }
         catch (Exception e)
         {
             retval = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
         return retval;
     }
@@ -962,7 +950,7 @@ public class RecycleBinCleaner
             List<string> sList;
             // Only local hard drives are listed. Each drive's DriveFormat is read below, and an
             // unready drive throws there, which stops the loop for all remaining drives.
-            PathHelper.LocalHardDrivesGet(out sList);
+            EventLogger.GetDriveLettersStatic(out sList);
             // drives might be offline, so don't count on bVerified being sane
             if (sList.Count > 0)
             {
@@ -975,7 +963,9 @@ public class RecycleBinCleaner
 
                     // DriveFormat must match exactly ("NTFS" or "FAT32"). exFAT and FAT volumes
                     // only get logged.
-                    if (driveInfo.DriveFormat.Equals("NTFS"))
+                    // Mono names the host's own file system (ext4, xfs...) where Windows says NTFS;
+                    // a fixed drive there takes the NTFS layout.
+                    if (driveInfo.DriveFormat.Equals("NTFS") || Environment.OSVersion.Platform == PlatformID.Unix)
                     {
                         // must use backslash ... bad OCD :D
                         _RecycleBinEmptyDrive(DefGet, "recycler\\" + strSubExpectedFolderName,
@@ -1020,7 +1010,7 @@ public class RecycleBinCleaner
                     }
                     else
                     {
-                        log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT,
+                        FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT,
                             "Recycle Bin cleaning, unsupported drive '{0}' - {1} detected.",
                              DefGet, driveInfo.DriveFormat);
                     }
@@ -1034,7 +1024,7 @@ public class RecycleBinCleaner
 
                 if (rButton.Flag == true)
                 {
-                    log.LogWriteLine(WDLogLevel.e_WD_LEVEL_INFO, "Recycle bin cleaning is stopped.");
+                    FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_INFO, "Recycle bin cleaning is stopped.");
                 }
 
             } // end sList has any files or folders
@@ -1042,7 +1032,7 @@ public class RecycleBinCleaner
 
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
             ret = WelbeTix.eERROR_UNEXPECTED;
         }
 
@@ -1057,34 +1047,34 @@ public class RecycleBinCleaner
         try
         {
             // Start SHBrowsing
-            string strRecyclerBase = PathHelper.s_MakeFullPath(rootdirectory, hiddenSubDirectory);
+            string strRecyclerBase = EventLogger.d(rootdirectory, hiddenSubDirectory);
 
             // Make sure the current drive has the recycle bin folder
-            if (PathHelper.s_DoesDirectoryExist(strRecyclerBase) == WelbeTix.eRESULT_SUCCESS)
+            if (EventLogger.q(strRecyclerBase) == WelbeTix.eRESULT_SUCCESS)
             {
                 // button?
                 if (rButton.Flag == true)
                 {
-                    log.LogWriteLine(WDLogLevel.e_WD_LEVEL_INFO,
+                    FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_INFO,
                                     "Recycle bin cleaning is stopped.");
                 }
                 else
                 {
                     //do it
-                    log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT,
+                    FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT,
                                     "Cleaning recycle bin: {0}", strRecyclerBase);
 
                     // no system files etc in the recycle bin for some reason, and nor should there be
                     //this was last false false but it does seem some system files get in the way sometimes
-                    rFilesToTrack.PopulateFilesBelow(strRecyclerBase, false, true, false, System.DateTime.MinValue);
+                    rFilesToTrack.RemoveFolder(strRecyclerBase, false, true, false, System.DateTime.MinValue);
                 }
             } // end if directory exists in drive
             else
-                log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, "Recycle bin folder not found: {0}", strRecyclerBase);
+                FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, "Recycle bin folder not found: {0}", strRecyclerBase);
         }
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
             ret = WelbeTix.eERROR_UNEXPECTED;
         }
 
@@ -1113,26 +1103,26 @@ public class RecycleBinCleaner
                 // http://msdn.microsoft.com/en-us/library/bb776906.aspx
                 if (recycle_info.ItemCount > 0)
                 {
-                    rRegM.GetValue(Microsoft.Win32.Registry.CurrentUser,
+                    rRegM.ReadStringValue(Microsoft.Win32.Registry.CurrentUser,
                                         strKeyRoot,
                                         "Full", ref write_string);
                 }
                 else // the bin is entirely empty
                 {
-                    rRegM.GetValue(Microsoft.Win32.Registry.CurrentUser,
+                    rRegM.ReadStringValue(Microsoft.Win32.Registry.CurrentUser,
                                        strKeyRoot,
                                        "Empty", ref write_string);
                 }
 
-                rRegM.SetValue(Microsoft.Win32.Registry.CurrentUser, strKeyRoot, "", write_string);
+                rRegM.WriteRegistryKeyValueRegSZ(Microsoft.Win32.Registry.CurrentUser, strKeyRoot, "", write_string);
             }
             else
-                log.LogWriteLine(WDLogLevel.e_WD_LEVEL_EVENT, "Failed to query Recycle Bin.");
+                FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, "Failed to query Recycle Bin.");
 
         }
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
             retval = WelbeTix.eERROR_UNEXPECTED;
         }
 
@@ -1179,7 +1169,7 @@ public class RegistryHashStore
         }
         catch (Exception e)
         {
-            log.LogError(e);
+            FileLogger.LogException(e);
             throw e;
         }
     }
@@ -1204,13 +1194,13 @@ public class RegistryHashStore
 
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                PathHelper.vdeep_copy(m_rStringData, out rRet);
+                EventLogger.a(m_rStringData, out rRet);
             }
         }
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1257,7 +1247,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e); // still logging error
+            FileLogger.LogException(e); // still logging error
         }
 
         return retCode;
@@ -1279,7 +1269,7 @@ public class RegistryHashStore
 
             using (LockScope LT = LockScope.Acquire(this.m_rLockObject))
             {
-                PathHelper.vdeep_copy(setDataSS, out m_rStringData);
+                EventLogger.a(setDataSS, out m_rStringData);
             }
 
             // Save writes the whole new hash. Keys that were only in the registry and never loaded
@@ -1290,7 +1280,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1311,7 +1301,7 @@ public class RegistryHashStore
                     rStr.Add(kvp.Key, kvp.Value.ToString());
                 }
 
-                PathHelper.vdeep_copy(rStr, out m_rStringData);
+                EventLogger.a(rStr, out m_rStringData);
             }
 
             this.Save();
@@ -1320,7 +1310,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1359,14 +1349,14 @@ public class RegistryHashStore
                     // buffer holds a value the registry lacks.
                     this.m_rStringData[key] = value; // dont read from buffer nessscerily
 
-                    AppEnvironment.RegistryManager.SetStringCoreA(this.m_rRegistryRoot, this.m_PathR, key, value);
+                    AppEnvironment.RegistryManager.WriteRegistryKeyValueRegSZ(this.m_rRegistryRoot, this.m_PathR, key, value);
                 } // end need to set remote
             } // end lock 
         }
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1393,14 +1383,14 @@ public class RegistryHashStore
                 else
                 {
                     string getData = "";
-                    retCode = AppEnvironment.RegistryManager.GetStringCoreA(this.m_rRegistryRoot, this.m_PathR, key, ref getData);
+                    retCode = AppEnvironment.RegistryManager.ReadStringValue(this.m_rRegistryRoot, this.m_PathR, key, ref getData);
                 }
             } // end lock 
         }
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1424,7 +1414,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1449,7 +1439,7 @@ public class RegistryHashStore
                 }
                 else
                 {
-                    retCode = AppEnvironment.RegistryManager.GetStringCoreA(this.m_rRegistryRoot, this.m_PathR, key, ref value);
+                    retCode = AppEnvironment.RegistryManager.ReadStringValue(this.m_rRegistryRoot, this.m_PathR, key, ref value);
                     this.m_rStringData[key] = value; // pull info back into the buffer
                 }
             } // end lock 
@@ -1457,7 +1447,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1485,7 +1475,7 @@ public class RegistryHashStore
                 // 1a. Prepare for reads by pull throug if hardware
                 if (m_bBuffered == false)
                 {
-                    AppEnvironment.RegistryManager.GetStringCoreA(this.m_rRegistryRoot, this.m_PathR, key, ref retVal);
+                    AppEnvironment.RegistryManager.ReadStringValue(this.m_rRegistryRoot, this.m_PathR, key, ref retVal);
                     this.m_rStringData[key] = retVal; // pull info back for set later
                 }
 
@@ -1498,7 +1488,7 @@ public class RegistryHashStore
                     // Any non-empty value is returned as found.
                     if (iLen == 36)
                     {
-                        PathHelper.vCompliantDataIsOk(out g_Test, this.m_rStringData[key]);
+                        Guid.TryParse(this.m_rStringData[key], out g_Test);
                     } // end simple guid length check
 
                     retVal = m_rStringData[key]; // copy, with lock
@@ -1521,7 +1511,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1549,7 +1539,7 @@ public class RegistryHashStore
                 if (this.m_bBuffered == false)
                 {
                     string readFromRegistry = "";
-                    if (AppEnvironment.RegistryManager.GetStringCoreA(this.m_rRegistryRoot, this.m_PathR, key, ref readFromRegistry) == WelbeTix.eRESULT_SUCCESS)
+                    if (AppEnvironment.RegistryManager.ReadStringValue(this.m_rRegistryRoot, this.m_PathR, key, ref readFromRegistry) == WelbeTix.eRESULT_SUCCESS)
                     {
                         this.m_rStringData[key] = readFromRegistry; // sign into buffer for check
                     }
@@ -1570,7 +1560,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1610,7 +1600,7 @@ public class RegistryHashStore
                         this.m_rStringData.Remove(strKeyII);
                     }
 
-                    AppEnvironment.RegistryManager.DeleteStringCoreA(this.m_rRegistryRoot, this.m_PathR, strKeyII);
+                    AppEnvironment.RegistryManager.DeleteRegistryValue(this.m_rRegistryRoot, this.m_PathR, strKeyII);
 
                 } // end foreach
 
@@ -1621,7 +1611,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1640,7 +1630,7 @@ public class RegistryHashStore
                 }
 
                 // The registry delete runs even when the key is not buffered.
-                AppEnvironment.RegistryManager.DeleteStringCoreA(this.m_rRegistryRoot, this.m_PathR, key);
+                AppEnvironment.RegistryManager.DeleteRegistryValue(this.m_rRegistryRoot, this.m_PathR, key);
 
             } // end LOCK
 
@@ -1649,7 +1639,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1666,14 +1656,14 @@ public class RegistryHashStore
             using (LockScope LT = LockScope.Acquire(this.m_rLockObject))
             {
                 // The buffer is refreshed by reference from every string value under the path.
-                retCode = AppEnvironment.RegistryManager.AllStringsOnPath(ref this.m_rStringData,
+                retCode = AppEnvironment.RegistryManager.LoadValuesFromKey(ref this.m_rStringData,
                                             this.m_rRegistryRoot, this.m_PathR);
             }
         }
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;
@@ -1686,7 +1676,7 @@ public class RegistryHashStore
         {
             using (LockScope LT = LockScope.Acquire(this.m_rLockObject))
             {
-                retCode = AppEnvironment.RegistryManager.WriteAllStringsOnPath(this.m_rStringData,
+                retCode = AppEnvironment.RegistryManager.SaveValuesToKey(this.m_rStringData,
                                             this.m_rRegistryRoot, this.m_PathR);
             }
 
@@ -1694,7 +1684,7 @@ public class RegistryHashStore
         catch (Exception e)
         {
             retCode = WelbeTix.eERROR_UNEXPECTED;
-            log.LogError(e);
+            FileLogger.LogException(e);
         }
 
         return retCode;

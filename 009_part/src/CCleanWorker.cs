@@ -69,15 +69,15 @@ using System.Security.Principal;
 				bool secureADS = false; bool secureFILE = false; bool secureEO = false;
 				// The secure mode, repetitions and the ADS, FILE and EO flags are read only when
 				// SECURE_DELETE is on. Otherwise they keep their defaults: 0 and false.
-				cleanWorker.options.GetOption((STokens)STokens.SECURE_DELETE, out cleanWorker.SECURE_DELETE);
+				cleanWorker.options.Get((STokens)STokens.SECURE_DELETE, out cleanWorker.SECURE_DELETE);
 				if (cleanWorker.SECURE_DELETE)
 				{
-					cleanWorker.options.GetOption((STokens)STokens.SECURE_MODE, out cleanWorker.SECURE_MODE);
-					cleanWorker.options.GetOption((STokens)STokens.SECURE_REPETITIONS, out cleanWorker.SECURE_REPETITIONS);
+					cleanWorker.options.Get((STokens)STokens.SECURE_MODE, out cleanWorker.SECURE_MODE);
+					cleanWorker.options.Get((STokens)STokens.SECURE_REPETITIONS, out cleanWorker.SECURE_REPETITIONS);
 
-					cleanWorker.options.GetOption((STokens)STokens.SECURE_ADS, out secureADS);
-					cleanWorker.options.GetOption((STokens)STokens.SECURE_FILE, out secureFILE);
-					cleanWorker.options.GetOption((STokens) STokens.SECURE_EO, out secureEO);
+					cleanWorker.options.Get((STokens)STokens.SECURE_REG_DELETE, out secureADS);
+					cleanWorker.options.Get((STokens)STokens.SECURE_FILE_DELETE, out secureFILE);
+					cleanWorker.options.Get((STokens) STokens.SECURE_FILE_DELETE_SIZES, out secureEO);
 				}
 
 				//registry
@@ -85,12 +85,12 @@ using System.Security.Principal;
 
 				//initiate file manager
 				bool overWriteFileWithX;
-				cleanWorker.options.GetOption((STokens)STokens.OVERWRITE_FILE_WITH_X, out overWriteFileWithX);
+				cleanWorker.options.Get((STokens)STokens.ALLOW_ENTIRE_DRIVES, out overWriteFileWithX);
 
 				cleanWorker.filesm = new CFilesM();
 				// A failure from SetOptions is returned as is. Options and regm are already set,
 				// so the caller receives a partly usable worker.
-				retVal = cleanWorker.filesm.SetOptions(	overWriteFileWithX,
+				retVal = cleanWorker.filesm.Initialize(	overWriteFileWithX,
 														secureFILE,
 														secureEO,
 														cleanWorker.SECURE_MODE,
@@ -104,7 +104,7 @@ using System.Security.Principal;
 			{
 				// On an exception cleanWorker may be null or partly built.
 				retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-				Log.Exception(e);
+				FileLogger.LogException(e);
 			}
 			return retVal;
 		}

@@ -1,9 +1,29 @@
 using System;
 
 /// <summary>
-/// A remoting command message between the service and the programs.
+/// A status or command that the service pushes to the control panel of a session.
 /// </summary>
 [Serializable]
 public class CCommandCPL
 {
+    public enum CommandType
+    {
+        Test,
+        GetControlPanelStatus,
+        StartMonitoringSessionTakeover,
+        TerminateMonitoringSessionTakeover
+    }
+
+    public delegate WelbeTix dPassMe(ref CCommandCPL commandCPL);
+
+    public CommandType commandType;
+    public CClientExport cx;
+    public COptionsMiniSet optionsMiniSet;
+    public CAccountsAndConfigs accountsAndConfigs;
+    public string wmsIPStr;
+
+    public CCommandCPL(CommandType commandType)
+    {
+        this.commandType = commandType;
+    }
 }

@@ -10,8 +10,8 @@ using Microsoft.Win32;
     public class CleanJobs
     {
         public CleaningManager Expander;
-        private PathFilterHandler m_OnCleanFile;
-		private PathFilterHandler m_OnCleanRegistry ;
+        private RefStringResultCallback m_OnCleanFile;
+		private RefStringResultCallback m_OnCleanRegistry ;
 		private CCleanWorker m_cleanWorker;
         private CStop m_stop;
 
@@ -20,25 +20,25 @@ using Microsoft.Win32;
         /// with another add or remove.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void AddFileFilter(PathFilterHandler handler)
+        public void AddFileFilter(RefStringResultCallback handler)
         {
             m_OnCleanFile += handler;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void RemoveFileFilter(PathFilterHandler handler)
+        public void RemoveFileFilter(RefStringResultCallback handler)
         {
             m_OnCleanFile -= handler;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void AddRegistryFilter(PathFilterHandler handler)
+        public void AddRegistryFilter(RefStringResultCallback handler)
         {
             m_OnCleanRegistry += handler;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
-        public void RemoveRegistryFilter(PathFilterHandler handler)
+        public void RemoveRegistryFilter(RefStringResultCallback handler)
         {
             m_OnCleanRegistry -= handler;
         }
@@ -73,11 +73,11 @@ using Microsoft.Win32;
                 // The first lookup only tests whether the token exists. The settings are read only
                 // when it does, so a missing token is not an error and leaves the result at
                 // WD_SUCCESS.
-                m_cleanWorker.options.GetOption(fileToken, out tokenFound);
+                m_cleanWorker.options.Get(fileToken, out tokenFound);
                 if (tokenFound)
                 {
 					CSettings settings;
-                    m_cleanWorker.options.GetOption(fileToken, out settings);
+                    m_cleanWorker.options.Get(fileToken, out settings);
                     foreach(string s in settings.strings)
                     {
                         // The stop flag is checked before each entry. Entries already handled stay
@@ -92,7 +92,7 @@ using Microsoft.Win32;
 						// the one deleted. If no file filter is registered, the delegate is null
 						// and this call throws. That is caught below and reported as a warning.
 						if (m_OnCleanFile(ref fileName) == WelbeTix.WD_SUCCESS)
-							m_cleanWorker.filesm.DeleteFile(fileName);
+							m_cleanWorker.filesm.RemoveFile(fileName);
                     }
                 }
             }
@@ -102,7 +102,7 @@ using Microsoft.Win32;
                 // Any failure ends the whole token, so the remaining entries are skipped. The
                 // caller sees warnings rather than an error.
                 retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-                Log.Exception(e);
+                FileLogger.LogException(e);
             }
             return retVal;
         }
@@ -120,11 +120,11 @@ using Microsoft.Win32;
                 LogProgress("FILECONTENTS");
 
                 bool tokenFound;
-				m_cleanWorker.options.GetOption(fileToken,out tokenFound);
+				m_cleanWorker.options.Get(fileToken,out tokenFound);
                 if (tokenFound)
                 {
 					CSettings settings;
-					m_cleanWorker.options.GetOption(fileToken,out settings);
+					m_cleanWorker.options.Get(fileToken,out settings);
                     foreach(string s in settings.strings)
                     {
                         if (m_stop.Flag)
@@ -135,7 +135,7 @@ using Microsoft.Win32;
 						CleaningManager.ExpandPathMacros(ref fileName);
 						
 						if (m_OnCleanFile(ref fileName) == WelbeTix.WD_SUCCESS)
-							m_cleanWorker.filesm.OverwriteFileContentsWithX(fileName,true);
+							m_cleanWorker.filesm.RemoveFile(fileName,true);
                     }
                 }
             }
@@ -143,7 +143,7 @@ using Microsoft.Win32;
             catch(Exception e)
             {
                 retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-				Log.Exception(e);
+				FileLogger.LogException(e);
             }
 
             return retVal;
@@ -162,11 +162,11 @@ using Microsoft.Win32;
             {
                 LogProgress("PATH");
                 bool tokenFound;
-				m_cleanWorker.options.GetOption(pathToken,out tokenFound);
+				m_cleanWorker.options.Get(pathToken,out tokenFound);
                 if (tokenFound)
                 {
 					CSettings settings;
-                    m_cleanWorker.options.GetOption(pathToken,out settings);
+                    m_cleanWorker.options.Get(pathToken,out settings);
                     foreach(string s in settings.strings)
                     {
                         if (m_stop.Flag)
@@ -177,7 +177,7 @@ using Microsoft.Win32;
 						CleaningManager.ExpandPathMacros(ref path);
 						
 						if (m_OnCleanFile(ref path) == WelbeTix.WD_SUCCESS)
-							m_cleanWorker.filesm.DeletePath(path,true);
+							m_cleanWorker.filesm.RemoveFolder(path,true);
                     }
                 }
             }
@@ -185,7 +185,7 @@ using Microsoft.Win32;
             catch(Exception e)
             {
                 retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-				Log.Exception(e);
+				FileLogger.LogException(e);
             }
 
             return retVal;
@@ -199,11 +199,11 @@ using Microsoft.Win32;
             {
                 LogProgress("PATHCONTENTS");
                 bool tokenFound;
-				m_cleanWorker.options.GetOption(pathToken,out tokenFound);
+				m_cleanWorker.options.Get(pathToken,out tokenFound);
                 if (tokenFound)
                 {
 					CSettings settings;
-					m_cleanWorker.options.GetOption(pathToken,out settings);
+					m_cleanWorker.options.Get(pathToken,out settings);
                     foreach(string s in settings.strings)
                     {
                         if (m_stop.Flag)
@@ -214,7 +214,7 @@ using Microsoft.Win32;
 						CleaningManager.ExpandPathMacros(ref path);
 						
 						if (m_OnCleanFile(ref path) == WelbeTix.WD_SUCCESS)
-							m_cleanWorker.filesm.DeletePath(path,false);
+							m_cleanWorker.filesm.RemoveFolder(path,false);
                     }
                 }
             }
@@ -222,7 +222,7 @@ using Microsoft.Win32;
             catch(Exception e)
             {
                 retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-				Log.Exception(e);
+				FileLogger.LogException(e);
             }
 
             return retVal;
@@ -241,11 +241,11 @@ using Microsoft.Win32;
             {
                 LogProgress("PATHMASK");
                 bool tokenFound;
-				m_cleanWorker.options.GetOption(pathToken,out tokenFound);
+				m_cleanWorker.options.Get(pathToken,out tokenFound);
                 if (tokenFound)
                 {
 					CSettings settings;
-					m_cleanWorker.options.GetOption(pathToken,out settings);
+					m_cleanWorker.options.Get(pathToken,out settings);
 					foreach(CPair pair in settings.pairs)
                     {
                         if (m_stop.Flag)
@@ -257,7 +257,7 @@ using Microsoft.Win32;
 						CleaningManager.ExpandPathMacros(ref path);
 						
 						if (m_OnCleanFile(ref path) == WelbeTix.WD_SUCCESS)
-							m_cleanWorker.filesm.DeletePath(path,mask,true);
+							m_cleanWorker.filesm.RemoveFiles(path,mask,true);
                     }
                 }
             }
@@ -265,7 +265,7 @@ using Microsoft.Win32;
             catch(Exception ex)
             {
                 retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-                Log.Exception(ex);
+                FileLogger.LogException(ex);
             }
 
             return retVal;
@@ -284,11 +284,11 @@ using Microsoft.Win32;
                 LogProgress("REGEDITS");
 
                 bool tokenFound;
-				m_cleanWorker.options.GetOption(regToken,out tokenFound);
+				m_cleanWorker.options.Get(regToken,out tokenFound);
                 if (tokenFound)
                 {
 					CSettings settings;
-					m_cleanWorker.options.GetOption(regToken,out settings);
+					m_cleanWorker.options.Get(regToken,out settings);
 					foreach(CRegEdit set in settings.regedits)
                     {
                         if (m_stop.Flag)
@@ -304,23 +304,23 @@ using Microsoft.Win32;
 							string pathToKey;
 							// A path whose root key cannot be parsed throws, which stops all
 							// remaining edits for this token.
-							if (Cloner.SeparateRootKeyAndPath(regString,out baseKey, out pathToKey) != WelbeTix.WD_SUCCESS)
+							if (EventLogger.SeparateRootKeyAndPath(regString,out baseKey, out pathToKey) != WelbeTix.WD_SUCCESS)
 								throw new BrasaRo("CCommonJobs REGEDITS: Failed to parse registry path: " + regString);
 							
 							switch(action)  
 							{
 								case CRegEdit.Action.DELETE_KEY:
-									m_cleanWorker.regm.DeleteKey(baseKey, pathToKey);
+									m_cleanWorker.regm.DeleteKeyTree(baseKey, pathToKey);
 									break;
 									
 								case CRegEdit.Action.DELETE_VALUE:
-									// DELETE_VALUE passes only the key path. Which value is
-									// removed is left to regm.
-									m_cleanWorker.regm.DeleteValue(baseKey, pathToKey);
+									// DELETE_VALUE passes only the key path, so the key's
+									// default value is the one removed.
+									m_cleanWorker.regm.DeleteRegistryValue(baseKey, pathToKey, "");
 									break;
 									
 								case CRegEdit.Action.SET_VALUE:
-									m_cleanWorker.regm.SetValue(baseKey, pathToKey, value);
+									m_cleanWorker.regm.WriteRegistryKeyValueRegSZ(baseKey, pathToKey, "", value);
 									break;
 									
 								default:
@@ -336,7 +336,7 @@ using Microsoft.Win32;
             catch(Exception ex)
             {
                 retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-                Log.Exception(ex);
+                FileLogger.LogException(ex);
             }
 
             return retVal;
@@ -345,6 +345,6 @@ using Microsoft.Win32;
 
         private void LogProgress(string _token)
         {
-			Log.Write(WDLogLevel.DEBUG_DETAIL, _token);
+			FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, _token);
         }
     }

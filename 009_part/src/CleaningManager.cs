@@ -6,7 +6,7 @@ using System.Security.Principal;
 /// Owns the queue of cleaning jobs and the single background thread that drains it. _lck_main
 /// guards the queue; the shared client status is changed only under ClientCore.StatusLock.
 /// </summary>
-public class CleaningManager : CleaningWorkerBase
+public class CleaningManager : WorkInstance
 {
     private CCleanWorker mo_CleanWorker;
     private WDLockObject _lck_main;
@@ -49,38 +49,38 @@ public class CleaningManager : CleaningWorkerBase
         try
         {
             CClientStatus cleaningStatus;
-            using (LockScope mainScope = LockScope.Enter(this._lck_main))
+            using (LockScope mainScope = LockScope.Acquire(this._lck_main))
             {
-                using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+                using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
                 {
                     // The status is cloned under the status lock so it can be tested after that
                     // lock is released.
-                    Cloner.Clone(ClientCore.ClientStatusInfo, out cleaningStatus);
+                    EventLogger.a(ClientCore.ClientStatusInfo, out cleaningStatus);
                 }
                 if (cleaningStatus.clientStatus != ClientStatus.READY)
                 {
                     return;
                 }
-                using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+                using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
                 {
                     ClientCore.ClientStatusInfo.clientStatus = ClientStatus.POST_CLEANING;
                     ClientCore.ClientStatusInfo.statusMsg = null;
                 }
                 switch (cleaningStartIssuer)
                 {
-                    case WDApps.CONTROLLER:
+                    case WDApps.ControlPanel:
                         {
                             // A controller-issued start sends false for the first flag, while
                             // every other known issuer sends true for all three.
-                            ClientCore.ClientService.ScheduleUpdater(new CWhoToUpdate(false, true, true));
+                            ClientCore.ClientService.QueueUpdate(new CWhoToUpdate(false, true, true));
                             break;
                         }
-                    case WDApps.SCHEDULER:
-                    case WDApps.TRAY_APP:
-                    case WDApps.COMMAND_DISPATCHER:
-                    case WDApps.UPDATER:
+                    case WDApps.Client:
+                    case WDApps.Notify:
+                    case WDApps.WMS:
+                    case WDApps.CleanStart:
                         {
-                            ClientCore.ClientService.ScheduleUpdater(new CWhoToUpdate(true, true, true));
+                            ClientCore.ClientService.QueueUpdate(new CWhoToUpdate(true, true, true));
                             break;
                         }
                     default:
@@ -98,7 +98,7 @@ public class CleaningManager : CleaningWorkerBase
         }
         catch (Exception exc)
         {
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         #endregion Method body
     }
@@ -113,7 +113,7 @@ public class CleaningManager : CleaningWorkerBase
         WelbeTix result = WelbeTix.RESULT_SUCCESS;
         try
         {
-            base.SetWorkerName("Main Work Thread");
+            base.Start("Main Work Thread");
             System.Threading.Thread workThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.ThreadProc));
             // A background thread does not keep the process alive at exit.
             workThread.IsBackground = true;
@@ -123,7 +123,7 @@ public class CleaningManager : CleaningWorkerBase
         catch (Exception exc)
         {
             result = WelbeTix.RESULT_EXCEPTION;
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         return result;
         #endregion Method body
@@ -138,7 +138,7 @@ public class CleaningManager : CleaningWorkerBase
     {
         #region Method body
         bool alreadyOnQueue;
-        using (LockScope mainScope = LockScope.Enter(this._lck_main))
+        using (LockScope mainScope = LockScope.Acquire(this._lck_main))
         {
             // Check 1: is the client currently performing cleaning of this type / scope
             alreadyOnQueue = this.CheckForMatch(_currentJob, job);
@@ -157,7 +157,7 @@ public class CleaningManager : CleaningWorkerBase
             if (!alreadyOnQueue)
             {
                 jobs.Add(job);
-                Log.Write(WDLogLevel.VERBOSE6, "Added job to queue {0}", job.cleaningType.ToString());
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Added job to queue {0}", job.cleaningType.ToString());
             }
         }
         #endregion Method body
@@ -182,7 +182,7 @@ public class CleaningManager : CleaningWorkerBase
                     case CleaningType.ALL_USERS_POST_CSF_FAST:
                         {
                             // A new user profile will be included in these anyway
-                            Log.Write(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress for All Users");
+                            FileLogger.LogFormatted(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress for All Users");
                             found = true;
                             break;
                         }
@@ -195,13 +195,13 @@ public class CleaningManager : CleaningWorkerBase
                     // For single user profile cleaning, look at the SID as well as the type
                     if (existing.SIDOrNull == newJob.SIDOrNull)
                     {
-                        Log.Write(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress for this user");
+                        FileLogger.LogFormatted(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress for this user");
                         found = true;
                     }
                 }
                 else if (existing.cleaningType == newJob.cleaningType)
                 {
-                    Log.Write(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress: {0}", newJob.cleaningType.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.WARNING, "Cleaning was already scheduled or in progress: {0}", newJob.cleaningType.ToString());
                     found = true;
                 }
             }
@@ -220,14 +220,14 @@ public class CleaningManager : CleaningWorkerBase
         this.Info("Getting cleaning job from queue");
         WelbeTix result = WelbeTix.RESULT_EXCEPTION;
         jobOut = null;
-        using (LockScope mainScope = LockScope.Enter(this._lck_main))
+        using (LockScope mainScope = LockScope.Acquire(this._lck_main))
         {
             if (jobs.Count > 0)
             {
                 jobOut = jobs[0];
                 jobs.RemoveAt(0);
                 result = WelbeTix.RESULT_SUCCESS;
-                Log.Write(WDLogLevel.VERBOSE6, "Removed job from queue {0}", jobOut.cleaningType.ToString());
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Removed job from queue {0}", jobOut.cleaningType.ToString());
             }
         }
         return result;
@@ -243,7 +243,7 @@ public class CleaningManager : CleaningWorkerBase
         #region Method body
         this.Info("Clearing queue");
         CCleaningJob cancelledJob;
-        using (LockScope mainScope = LockScope.Enter(this._lck_main))
+        using (LockScope mainScope = LockScope.Acquire(this._lck_main))
         {
             if (jobs.Count > 0)
             {
@@ -251,7 +251,7 @@ public class CleaningManager : CleaningWorkerBase
                 {
                     cancelledJob = jobs[0];
                     jobs.RemoveAt(0);
-                    Log.Write(WDLogLevel.WARNING, "Cleaning job cancelled: {0}", cancelledJob.cleaningType.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.WARNING, "Cleaning job cancelled: {0}", cancelledJob.cleaningType.ToString());
                 }
                 while (jobs.Count > 0);
             }
@@ -270,12 +270,12 @@ public class CleaningManager : CleaningWorkerBase
         CImpersonateUser impersonation = new CImpersonateUser();
         try
         {
-            impersonation.Impersonate();
+            impersonation.ImpersonateAnonymous();
             // When Create fails, no job is taken, but the finally block still runs in full.
-            if (CCleanWorker.Create(out mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel, null) == WelbeTix.RESULT_SUCCESS)
+            if (CCleanWorker.Create(out mo_CleanWorker, ref this.stop, ref WorkInstance.EmergencyStop, null) == WelbeTix.RESULT_SUCCESS)
             {
                 // Everything logged until EndCapture becomes ClientCore.LastCleanedResults.
-                Log.BeginCapture();
+                FileLogger.ResetCleanedResults();
                 bool getOut = false;
                 do
                 {
@@ -295,17 +295,17 @@ public class CleaningManager : CleaningWorkerBase
                             case CleaningType.ALL_USERS_POST_CSF_FAST:
                             case CleaningType.POST_CLEANING_CLEANUP:
                                 {
-                                    if (workingJob.cleaningStartIssuer == WDApps.SCHEDULER)
+                                    if (workingJob.cleaningStartIssuer == WDApps.Client)
                                     {
-                                        ClientCore.ClientService.ShowCleaningMessage("Scheduled cleaning is in progress", "PROGRESS");
+                                        ClientCore.ClientService.ShowBalloonTip("Scheduled cleaning is in progress", "PROGRESS");
                                     }
-                                    else if (workingJob.cleaningStartIssuer == WDApps.COMMAND_DISPATCHER)
+                                    else if (workingJob.cleaningStartIssuer == WDApps.WMS)
                                     {
-                                        ClientCore.ClientService.ShowCleaningMessage("Cleaning has been started by Administrator", "PROGRESS");
+                                        ClientCore.ClientService.ShowBalloonTip("Cleaning has been started by Administrator", "PROGRESS");
                                     }
-                                    else if (workingJob.cleaningStartIssuer == WDApps.UPDATER)
+                                    else if (workingJob.cleaningStartIssuer == WDApps.CleanStart)
                                     {
-                                        ClientCore.ClientService.ShowCleaningMessage("Cleaning started", "PROGRESS");
+                                        ClientCore.ClientService.ShowBalloonTip("Cleaning started", "PROGRESS");
                                     }
                                     break;
                                 }
@@ -331,16 +331,16 @@ public class CleaningManager : CleaningWorkerBase
                                     this.DoFullCleaningProcess(workingJob.SIDOrNull, workingJob.configOrNull);
                                     // The memory is released after each profile pass, before any
                                     // follow-up step runs.
-                                    Cloner.CleanMemory();
+                                    EventLogger.CleanMemory();
                                     break;
                                 }
                             case CleaningType.SINGLE_USER_POST_CSF:
                                 {
                                     this.DoFullCleaningProcess(workingJob.SIDOrNull, workingJob.configOrNull);
-                                    Cloner.CleanMemory();
+                                    EventLogger.CleanMemory();
                                     // The post-cleaning step is skipped when the profile pass was
                                     // cancelled.
-                                    if (!base.Cancel.Flag)
+                                    if (!base.stop.Flag)
                                     {
                                         this.DoPostCleaningCleanupProcess();
                                     }
@@ -349,14 +349,14 @@ public class CleaningManager : CleaningWorkerBase
                             case CleaningType.ALL_USERS_FAST:
                                 {
                                     this.DoFullCleaningProcessFast();
-                                    Cloner.CleanMemory();
+                                    EventLogger.CleanMemory();
                                     break;
                                 }
                             case CleaningType.ALL_USERS_POST_CSF_FAST:
                                 {
                                     this.DoFullCleaningProcessFast();
-                                    Cloner.CleanMemory();
-                                    if (!base.Cancel.Flag)
+                                    EventLogger.CleanMemory();
+                                    if (!base.stop.Flag)
                                     {
                                         this.DoPostCleaningCleanupProcess();
                                     }
@@ -375,40 +375,40 @@ public class CleaningManager : CleaningWorkerBase
                         getOut = true;
                     }
                 }
-                while (!base.Cancel.Flag && !getOut);
+                while (!base.stop.Flag && !getOut);
             }
         }
         catch (Exception exc)
         {
-            Log.WriteException(exc);
-            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            FileLogger.LogException(exc);
+            using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
             {
-                Log.Write(WDLogLevel.VERBOSE6, "Exception occurred in CScript threadproc so Status to Ready");
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Exception occurred in CScript threadproc so Status to Ready");
                 ClientCore.ClientStatusInfo.clientStatus = ClientStatus.READY;
                 ClientCore.ClientStatusInfo.statusMsg = null;
             }
         }
         finally
         {
-            Log.Write(WDLogLevel.VERBOSE5, "Cleaning finished");
-            Log.EndCapture();
-            ClientCore.LastCleanedResults = Log.GetCapture();
-            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            FileLogger.LogFormatted(WDLogLevel.VERBOSE5, "Cleaning finished");
+            FileLogger.MarkCleaned();
+            ClientCore.LastCleanedResults = FileLogger.GetCleanedResults();
+            using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
             {
-                Log.Write(WDLogLevel.VERBOSE6, "Cleaning finished, status ready, updating all");
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Cleaning finished, status ready, updating all");
                 ClientCore.ClientStatusInfo.clientStatus = ClientStatus.READY;
                 ClientCore.ClientStatusInfo.statusMsg = null;
             }
-            ClientCore.ClientService.ScheduleUpdater(new CWhoToUpdate(true, true, true));
-            base.ClearThreadHandle();
+            ClientCore.ClientService.QueueUpdate(new CWhoToUpdate(true, true, true));
+            base.Cleanup();
             _currentJob = null;
             ((IDisposable)mo_CleanWorker).Dispose();
             // This must run before HandleShutdownSetting clears ShutdownInfo. That way the next
             // cleaning starts only when no shutdown is pending.
             this.FinishedCleaning();
             this.HandleShutdownSetting();
-            impersonation.StopImpersonating();
-            Log.Write(WDLogLevel.VERBOSE6, "threadProc Finally end");
+            impersonation.RevertImpersonation();
+            FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "threadProc Finally end");
         }
         #endregion Method body
     }
@@ -424,22 +424,22 @@ public class CleaningManager : CleaningWorkerBase
         try
         {
             CShutdownInfo shutdownSetting;
-            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
             {
-                Cloner.Clone(ClientCore.ShutdownInfo, out shutdownSetting);
+                EventLogger.a(ClientCore.ShutdownInfo, out shutdownSetting);
                 // The setting is cleared before it is acted on, so an exception below still
                 // discards it.
                 ClientCore.ShutdownInfo = null;
             }
             if (shutdownSetting == null)
-                Log.Write(WDLogLevel.VERBOSE6, "_IASS - Stored Setting is null");
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "_IASS - Stored Setting is null");
             else
             {
-                Log.Write(WDLogLevel.VERBOSE6, "_IASS - Stored Setting is: " + shutdownSetting.ToString() + " Issuer: " + shutdownSetting.issuer.ToString());
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "_IASS - Stored Setting is: " + shutdownSetting.ToString() + " Issuer: " + shutdownSetting.issuer.ToString());
                 switch (shutdownSetting.issuer)
                 {
-                    case WDApps.SCHEDULER:
-                    case WDApps.UPDATER:
+                    case WDApps.Client:
+                    case WDApps.CleanStart:
                         {
                             switch (shutdownSetting.shutdownSetting)
                             {
@@ -450,25 +450,25 @@ public class CleaningManager : CleaningWorkerBase
                                         // session exits, so nothing restarts cleaning during
                                         // logoff.
                                         ClientCore.IsCleaningPaused = true;
-                                        ShutdownService.ExitWithLogoff(false);
+                                        SystemPower.Shutdown(false);
                                         break;
                                     }
                                 case ShutdownSetting.RUN_INTERACTIVELY_AND_FORCE_CLOSE:
                                     {
                                         ClientCore.EndIntercepts();
                                         ClientCore.IsCleaningPaused = true;
-                                        ShutdownService.ExitWithRestart(false);
+                                        SystemPower.Reboot(false);
                                         break;
                                     }
                                 case ShutdownSetting.SHUTDOWN_INTERACTIVE:
                                     {
-                                        if (AppPaths.IsActiveSessionControlActive())
+                                        if (AppEnvironment.IsSupportedWindows())
                                         {
                                             // This repeats the case label, so it is always true
                                             // here.
                                             if (shutdownSetting.shutdownSetting == ShutdownSetting.SHUTDOWN_INTERACTIVE)
                                             {
-                                                ShutdownService.RestartOrShutdownNow(shutdownSetting.sessionID);
+                                                SystemPower.LogOffSession(shutdownSetting.sessionID);
                                             }
                                         }
                                         break;
@@ -488,11 +488,11 @@ public class CleaningManager : CleaningWorkerBase
                             }
                             break;
                         }
-                    case WDApps.TRAY_APP:
+                    case WDApps.Notify:
                         {
                             break;
                         }
-                    case WDApps.CONTROLLER:
+                    case WDApps.ControlPanel:
                         {
                             // This throw and the default one skip the ScheduleUpdater call and are
                             // only logged.
@@ -504,12 +504,12 @@ public class CleaningManager : CleaningWorkerBase
                         }
                 }
                 // The updater gets the shutdown info after the shutdown action has been requested.
-                ClientCore.ClientService.ScheduleUpdater(shutdownSetting);
+                ClientCore.ClientService.SendShutdownInfo(shutdownSetting);
             }
         }
         catch (Exception exc)
         {
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         finally
         {
@@ -528,16 +528,16 @@ public class CleaningManager : CleaningWorkerBase
         try
         {
             CShutdownInfo shutdownSetting;
-            using (LockScope statusScope = LockScope.Enter(ClientCore.StatusLock))
+            using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
             {
-                Cloner.Clone(ClientCore.ShutdownInfo, out shutdownSetting);
+                EventLogger.a(ClientCore.ShutdownInfo, out shutdownSetting);
             }
             if (shutdownSetting == null)
-                ClientCore.Commands.StartNextCleaning();
+                ClientCore.Commands.LaunchInstallerIfReady();
         }
         catch (Exception exc)
         {
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         #endregion Method body
     }
@@ -545,7 +545,7 @@ public class CleaningManager : CleaningWorkerBase
     private void DoCsfProcess()
     {
         #region Method body
-        SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.stop, ref WorkInstance.EmergencyStop);
         cleaner.Execute();
         #endregion Method body
     }
@@ -553,7 +553,7 @@ public class CleaningManager : CleaningWorkerBase
     private void DoCsfSingleUserProcess(SecurityIdentifier sid)
     {
         #region Method body
-        SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.stop, ref WorkInstance.EmergencyStop);
         cleaner.CleanUserProfile(sid);
         #endregion Method body
     }
@@ -567,7 +567,7 @@ public class CleaningManager : CleaningWorkerBase
         #region Method body
         if (sid == null)
             throw new BrasaRo("Attempted to clean null SID for user");
-        UserProfileCleaner processor = new UserProfileCleaner(ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        UserProfileCleaner processor = new UserProfileCleaner(ref this.stop, ref WorkInstance.EmergencyStop);
         processor.CleanUser(sid, strConfig);
         #endregion Method body
     }
@@ -575,7 +575,7 @@ public class CleaningManager : CleaningWorkerBase
     private void DoFullCleaningProcessFast()
     {
         #region Method body
-        UserProfileCleaner processor = new UserProfileCleaner(ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
+        UserProfileCleaner processor = new UserProfileCleaner(ref this.stop, ref WorkInstance.EmergencyStop);
         processor.CleanAllUsers();
         #endregion Method body
     }
@@ -589,19 +589,19 @@ public class CleaningManager : CleaningWorkerBase
         #region Method body
         try
         {
-            SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.Cancel, ref CleaningWorkerBase.MasterCancel);
-            mo_CleanWorker.filesm.AddHandler(new FileEventHandler(ClientCore.OnGenericEvent));
+            SystemCleaner cleaner = new SystemCleaner(mo_CleanWorker, ref this.stop, ref WorkInstance.EmergencyStop);
+            mo_CleanWorker.filesm.AddHandler(new SignalHandler(ClientCore.OnGenericEvent));
             cleaner.CleanUpAfterCleaning();
         }
         catch (Exception exc)
         {
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         finally
         {
             // Removal passes a newly created delegate, so it relies on delegate equality, that is,
             // the same target and method.
-            mo_CleanWorker.filesm.RemoveHandler(new FileEventHandler(ClientCore.OnGenericEvent));
+            mo_CleanWorker.filesm.RemoveHandler(new SignalHandler(ClientCore.OnGenericEvent));
         }
         #endregion Method body
     }
@@ -619,18 +619,18 @@ public class CleaningManager : CleaningWorkerBase
         {
             strPath = strPath.Replace("<" + PathMacros.COMPUTER_NAME + ">", System.Environment.MachineName);
             if (strPath.Contains("<" + PathMacros.COMMON_APPDATA + ">"))
-                strPath = Cloner.TranslatePathWithPossibleSubstitutions(AppPaths.SpecialFolders.CommonApplicationData, strPath.Replace("<" + PathMacros.COMMON_APPDATA + ">", ""));
+                strPath = EventLogger.TranslatePathWithPossibleSubstitutions(AppEnvironment.SpecialFolders.CommonApplicationData, strPath.Replace("<" + PathMacros.COMMON_APPDATA + ">", ""));
             if (strPath.Contains("<" + PathMacros.PROGRAM_FILES + ">"))
             {
                 string preSub;
                 #region Assignment Block
 
                 preSub = strPath.Replace("<" + PathMacros.PROGRAM_FILES + ">", "");
-                strPath = Cloner.TranslatePathWithPossibleSubstitutions(AppPaths.SpecialFolders.ProgramFiles, preSub);
+                strPath = EventLogger.TranslatePathWithPossibleSubstitutions(AppEnvironment.SpecialFolders.ProgramFiles, preSub);
 
                 #endregion Assignment Block
             }
-            if (!string.IsNullOrEmpty(AppPaths.SpecialFolders.ProgramFilesx86))
+            if (!string.IsNullOrEmpty(AppEnvironment.SpecialFolders.ProgramFilesx86))
             {
                 if (strPath.Contains("<" + PathMacros.PROGRAM_FILES_X86 + ">"))
                 {
@@ -638,7 +638,7 @@ public class CleaningManager : CleaningWorkerBase
                     #region Assignment Block
 
                     preSub = strPath.Replace("<" + PathMacros.PROGRAM_FILES_X86 + ">", "");
-                    strPath = Cloner.TranslatePathWithPossibleSubstitutions(AppPaths.SpecialFolders.ProgramFilesx86, preSub);
+                    strPath = EventLogger.TranslatePathWithPossibleSubstitutions(AppEnvironment.SpecialFolders.ProgramFilesx86, preSub);
 
                     #endregion Assignment Block
                 }
@@ -647,7 +647,7 @@ public class CleaningManager : CleaningWorkerBase
         catch (Exception exc)
         {
             result = WelbeTix.RESULT_EXCEPTION;
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         return result;
         #endregion Method body
@@ -656,7 +656,7 @@ public class CleaningManager : CleaningWorkerBase
     private void Info(string msg)
     {
         #region Method body
-        Log.Write(WDLogLevel.VERBOSE6, msg);
+        FileLogger.LogFormatted(WDLogLevel.VERBOSE6, msg);
         #endregion Method body
     }
 }

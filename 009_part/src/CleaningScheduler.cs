@@ -1,4 +1,5 @@
 using System;
+using WDBase;
 
 /// <summary>
 /// Polls the two configured cleaning schedules every 45 seconds and sends one session command per
@@ -17,13 +18,13 @@ public class CleaningScheduler
         DayOfWeek.Sunday
     };
 
-    private SeekPinger _pinger;
+    private TickTimer _pinger;
 
     public CleaningScheduler()
     {
         #region Method body
-        _pinger = new SeekPinger();
-        _pinger.AddTickHandler(new SeekTickHandler(this.OnTick));
+        _pinger = new TickTimer();
+        _pinger.AddTickHandler(new ResultCallback(this.OnTick));
         // A schedule is due for the whole matching minute. A 45 s period can tick twice in one
         // minute, for example at :10 and :55, so the same command can be sent twice.
         _pinger.Start(45000, true);
@@ -39,44 +40,44 @@ public class CleaningScheduler
             COptions_Base options = (COptions_Base)ClientCore.AccountSidResolver;
 
             bool firstScheduleDue = IsScheduleDue(options,
-                STokens.SCHEDULE1_ENABLED,
-                STokens.SCHEDULE1_TIME,
-                STokens.SCHEDULE1_WEEKLY,
-                STokens.SCHEDULE1_MONTHLY,
+                STokens.SCHEDULING_ALLUSERS,
+                STokens.SCHEDULING_ALLUSERS_TIME,
+                STokens.SCHEDULING_ALLUSERS_WEEKLY,
+                STokens.SCHEDULING_ALLUSERS_MONTHLY,
                 new STokens[]
                 {
-                    STokens.SCHEDULE1_MONDAY,
-                    STokens.SCHEDULE1_TUESDAY,
-                    STokens.SCHEDULE1_WEDNESDAY,
-                    STokens.SCHEDULE1_THURSDAY,
-                    STokens.SCHEDULE1_FRIDAY,
-                    STokens.SCHEDULE1_SATURDAY,
-                    STokens.SCHEDULE1_SUNDAY
+                    STokens.SCHEDULING_ALLUSERS_MONDAY,
+                    STokens.SCHEDULING_ALLUSERS_TUESDAY,
+                    STokens.SCHEDULING_ALLUSERS_WEDNESDAY,
+                    STokens.SCHEDULING_ALLUSERS_THURSDAY,
+                    STokens.SCHEDULING_ALLUSERS_FRIDAY,
+                    STokens.SCHEDULING_ALLUSERS_SATURDAY,
+                    STokens.SCHEDULING_ALLUSERS_SUNDAY
                 },
-                STokens.SCHEDULE1_DAY_OF_MONTH);
+                STokens.SCHEDULING_ALLUSERS_DAYOFTHEMONTH);
 
             bool secondScheduleDue = IsScheduleDue(options,
-                STokens.SCHEDULE2_ENABLED,
-                STokens.SCHEDULE2_TIME,
-                STokens.SCHEDULE2_WEEKLY,
-                STokens.SCHEDULE2_MONTHLY,
+                STokens.SCHEDULING_SYSTEM,
+                STokens.SCHEDULING_SYSTEM_TIME,
+                STokens.SCHEDULING_SYSTEM_WEEKLY,
+                STokens.SCHEDULING_SYSTEM_MONTHLY,
                 new STokens[]
                 {
-                    STokens.SCHEDULE2_MONDAY,
-                    STokens.SCHEDULE2_TUESDAY,
-                    STokens.SCHEDULE2_WEDNESDAY,
-                    STokens.SCHEDULE2_THURSDAY,
-                    STokens.SCHEDULE2_FRIDAY,
-                    STokens.SCHEDULE2_SATURDAY,
-                    STokens.SCHEDULE2_SUNDAY
+                    STokens.SCHEDULING_SYSTEM_MONDAY,
+                    STokens.SCHEDULING_SYSTEM_TUESDAY,
+                    STokens.SCHEDULING_SYSTEM_WEDNESDAY,
+                    STokens.SCHEDULING_SYSTEM_THURSDAY,
+                    STokens.SCHEDULING_SYSTEM_FRIDAY,
+                    STokens.SCHEDULING_SYSTEM_SATURDAY,
+                    STokens.SCHEDULING_SYSTEM_SUNDAY
                 },
-                STokens.SCHEDULE2_DAY_OF_MONTH);
+                STokens.SCHEDULING_SYSTEM_DAYOFTHEMONTH);
 
             // The backup starts only for schedule 2, independently of the cleaning command.
             if (secondScheduleDue)
             {
                 bool startBackup;
-                options.GetValue(STokens.SCHEDULE2_START_BACKUP, out startBackup);
+                options.Get(STokens.SCHEDULING_BACKUPS, out startBackup);
                 if (startBackup)
                 {
                     ClientCore.StartDelayedBackup();
@@ -107,7 +108,7 @@ public class CleaningScheduler
         catch (Exception exc)
         {
             result = WelbeTix.RESULT_EXCEPTION;
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         return result;
         #endregion Method body
@@ -123,18 +124,18 @@ public class CleaningScheduler
         #region Method body
         bool due = false;
         bool enabled;
-        options.GetValue(enabledToken, out enabled);
+        options.Get(enabledToken, out enabled);
         if (enabled)
         {
             string time;
             int hour, minute;
-            options.GetValue(timeToken, out time);
-            Cloner.ParseTime(time, out hour, out minute);
+            options.Get(timeToken, out time);
+            EventLogger.ParseTime(time, out hour, out minute);
             if (hour == DateTime.Now.Hour && minute == DateTime.Now.Minute)
             {
                 bool weekly, monthly;
-                options.GetValue(weeklyToken, out weekly);
-                options.GetValue(monthlyToken, out monthly);
+                options.Get(weeklyToken, out weekly);
+                options.Get(monthlyToken, out monthly);
                 if (weekly)
                 {
                     DayOfWeek today = DateTime.Now.DayOfWeek;
@@ -143,7 +144,7 @@ public class CleaningScheduler
                     // with WeekDays by index.
                     for (int index = 0; index < dayTokens.Length; index++)
                     {
-                        options.GetValue(dayTokens[index], out dayEnabled[index]);
+                        options.Get(dayTokens[index], out dayEnabled[index]);
                     }
                     for (int index = 0; index < dayTokens.Length; index++)
                     {
@@ -154,7 +155,7 @@ public class CleaningScheduler
                 else if (monthly)
                 {
                     int dayOfMonth;
-                    options.GetValue(dayOfMonthToken, out dayOfMonth);
+                    options.Get(dayOfMonthToken, out dayOfMonth);
                     // A day of 31 never matches in shorter months.
                     if (dayOfMonth == DateTime.Now.Day)
                         due = true;
@@ -174,17 +175,17 @@ public class CleaningScheduler
         #region Method body
         COptions_Base options = (COptions_Base)ClientCore.AccountSidResolver;
         bool shutdownEnabled;
-        options.GetValue(STokens.SCHEDULE_SHUTDOWN_ENABLED, out shutdownEnabled);
+        options.Get(STokens.SCHEDULING_SHUTDOWN, out shutdownEnabled);
         if (shutdownEnabled)
         {
             bool shutdown;
-            options.GetValue(STokens.SCHEDULE_SHUTDOWN_NOT_RESTART, out shutdown);
+            options.Get(STokens.SCHEDULING_SHUTDOWN_SHUTDOWN, out shutdown);
             CShutdownInfo info = new CShutdownInfo();
             // -1 is the session ID used for scheduler-issued requests.
             info.sessionID = -1;
-            info.issuer = WDApps.SCHEDULER;
+            info.issuer = WDApps.Client;
             info.shutdownSetting = shutdown ? ShutdownSetting.SHUTDOWN_INTERACTIVELY_AND_FORCE_CLOSE : ShutdownSetting.RUN_INTERACTIVELY_AND_FORCE_CLOSE;
-            Log.Write(WDLogLevel.VERBOSE6, "Appended shutdownInfo from CScheduler_Cleaning: " + info.shutdownSetting.ToString());
+            FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Appended shutdownInfo from CScheduler_Cleaning: " + info.shutdownSetting.ToString());
             command.shutdownInfo = info;
         }
         #endregion Method body

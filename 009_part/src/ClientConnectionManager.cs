@@ -1,7 +1,5 @@
 using System;
-using brc1;
 using WDRemoting;
-using WDNetwork;
 using System.Net;
 using System.Threading;
 using System.Collections.Generic;
@@ -17,20 +15,20 @@ public class ClientConnectionManager : IDisposable
     /// <summary>
     /// Each store maps a session id, kept as a string key, to the port name of that session's app.
     /// </summary>
-    public PortStore ControlPanelPorts;
-    public PortStore NotifyPorts;
+    public RegistryHashStore ControlPanelPorts;
+    public RegistryHashStore NotifyPorts;
     /// <summary>
     /// Maps a port name to its count of consecutive failed sends, kept as a string. When the count
     /// reaches 3, FailedPortAdd drops that session's port.
     /// </summary>
-    public PortStore FailurePorts;
+    public RegistryHashStore FailurePorts;
     private LocalRemoting transientForcedCheckTcpClient;
     private TcpRemoting tcpPingClient;
     public bool TcpServerRunning;
     public ScanServer NetworkScanner;
     private UpdateSender tcpSendUpdateToServer;
     private WDLockObject localLockObject;
-    private SeekPinger failureSeekerPing;
+    private TickTimer failureSeekerPing;
     private string lastGuidStr;
     private IPAddress lastSeenIP;
     private int startTcpServerPort;
@@ -47,14 +45,14 @@ public class ClientConnectionManager : IDisposable
         {
             localLockObject = new WDLockObject();
 
-            ControlPanelPorts = new PortStore(SessionTimeouts.k.o, AppPaths.e + @"\CPP", true);
-            NotifyPorts = new PortStore(SessionTimeouts.k.o, AppPaths.e + @"\NP", true);
-            FailurePorts = new PortStore(SessionTimeouts.k.o, AppPaths.e + @"\FP", true);
+            ControlPanelPorts = new RegistryHashStore(Constants.RegistryPaths.LocalMachineRoot, AppEnvironment.AppRegistryPath + @"\CPP", true);
+            NotifyPorts = new RegistryHashStore(Constants.RegistryPaths.LocalMachineRoot, AppEnvironment.AppRegistryPath + @"\NP", true);
+            FailurePorts = new RegistryHashStore(Constants.RegistryPaths.LocalMachineRoot, AppEnvironment.AppRegistryPath + @"\FP", true);
             tcpPingClient = new TcpRemoting();
             transientForcedCheckTcpClient = new LocalRemoting();
             tcpSendUpdateToServer = new UpdateSender();
 
-            using (LockScope.a(localLockObject))
+            using (LockScope.Acquire(localLockObject))
             {
                 Status = ConnectionStatus.Disconnected;
                 lastGuidStr = "";
@@ -70,12 +68,12 @@ public class ClientConnectionManager : IDisposable
             // off, so this warning only appears when a start was attempted and failed.
             if (ScanForServer() != WelbeTix.WORKING_OK)
             {
-                Log.a(WDLogLevel.Warning, "Failed to start network scan server - check TCP/IP Network configuration of local machine");
+                FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to start network scan server - check TCP/IP Network configuration of local machine");
             }
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
         }
     }
     #endregion class constructor
@@ -138,7 +136,7 @@ public class ClientConnectionManager : IDisposable
 
         bool adminControl;
 
-        ClientCore.AccountSidResolver.a(STokens.optADMIN_CONTROL, out adminControl);
+        ClientCore.AccountSidResolver.Get(STokens.WMS_CONNECT, out adminControl);
 
         if (!adminControl)
         {
@@ -178,12 +176,12 @@ public class ClientConnectionManager : IDisposable
         {
             bool adminControl;
 
-            ClientCore.AccountSidResolver.a(STokens.optADMIN_CONTROL, out adminControl);
+            ClientCore.AccountSidResolver.Get(STokens.WMS_CONNECT, out adminControl);
 
             // This snapshot is taken but never read below.
             CClientStatus localCpl = null;
-            using (LockScope.a(ClientCore.StatusLock))
-                Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out localCpl);
+            using (LockScope.Acquire(ClientCore.StatusLock))
+                EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out localCpl);
 
             if (ClientCore.ValidateStoredKey() == WelbeTix.WORKING_OK)
             {
@@ -208,7 +206,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception v)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(v);
+            FileLogger.LogException(v);
         }
 
         return result;
@@ -229,7 +227,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -248,8 +246,8 @@ public class ClientConnectionManager : IDisposable
         {
             string myGuidStr;
 
-            using (LockScope.a(ClientCore.StatusLock))
-                Cloner.a<string>(ClientCore.ClientStatusInfo.wmsGuidStr, out myGuidStr);
+            using (LockScope.Acquire(ClientCore.StatusLock))
+                EventLogger.a<string>(ClientCore.ClientStatusInfo.wmsGuidStr, out myGuidStr);
 
             DiscoveryFinder finder = new DiscoveryFinder();
             List<DiscoveryResponse> responses;
@@ -278,7 +276,7 @@ public class ClientConnectionManager : IDisposable
                                 // DoControlSettingsChange.
                                 if (CVersionData.GetMinimumServerVersion().IsArgumentVersionUpToDateWithThisOne(response.wmsVersion) == WelbeTix.WORKING_OK)
                                 {
-                                    using (LockScope.a(localLockObject))
+                                    using (LockScope.Acquire(localLockObject))
                                     {
                                         lastSeenIP = response.wmsIp;
                                         startTcpServerPort = response.wmsTCPPort;
@@ -287,7 +285,7 @@ public class ClientConnectionManager : IDisposable
                                 }
                                 else
                                 {
-                                    Log.a(WDLogLevel.Warning, "Incompatible server found at: " + response.wmsIp + ". Please upgrade the server software");
+                                    FileLogger.LogFormatted(WDLogLevel.Warning, "Incompatible server found at: " + response.wmsIp + ". Please upgrade the server software");
                                     result = WelbeTix.INCOMPATIBLE_SERVER;
                                 }
                             }
@@ -298,7 +296,7 @@ public class ClientConnectionManager : IDisposable
 
                         if (result != WelbeTix.WORKING_OK)
                         {
-                            Log.a(WDLogLevel.Detail, "Server discovery no response for server: {0} attempt: {1}", myGuidStr, attempt);
+                            FileLogger.LogFormatted(WDLogLevel.Detail, "Server discovery no response for server: {0} attempt: {1}", myGuidStr, attempt);
                         }
                     }
 
@@ -312,7 +310,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -328,7 +326,7 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            using (LockScope.a(localLockObject))
+            using (LockScope.Acquire(localLockObject))
             {
                 if (failureSeekerPing == null)
                 {
@@ -336,19 +334,19 @@ public class ClientConnectionManager : IDisposable
                     {
                         // Lock order here is localLockObject first, then StatusLock. Code that
                         // takes both must keep this order.
-                        using (LockScope.a(ClientCore.StatusLock))
+                        using (LockScope.Acquire(ClientCore.StatusLock))
                             ClientCore.ClientStatusInfo.seeking = true;
 
-                        failureSeekerPing = new SeekPinger();
+                        failureSeekerPing = new TickTimer();
 
-                        failureSeekerPing.a(new SeekTickHandler(PerformAutodetect));
+                        failureSeekerPing.AddTickHandler(new ResultCallback(PerformAutodetect));
 
-                        failureSeekerPing.a(60000, true);
+                        failureSeekerPing.Start(60000, true);
 
                     }
             		else
             		{
-            			Log.a(WDLogLevel.Detail, "Avoided starting SeekPing because TCP RServer is not running");
+            			FileLogger.LogFormatted(WDLogLevel.Detail, "Avoided starting SeekPing because TCP RServer is not running");
             		}
             	}
             }
@@ -356,7 +354,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -368,16 +366,16 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            using (LockScope.a(localLockObject))
+            using (LockScope.Acquire(localLockObject))
             {
                 if (failureSeekerPing != null)
                 {
-                    using (LockScope.a(ClientCore.StatusLock))
+                    using (LockScope.Acquire(ClientCore.StatusLock))
                         ClientCore.ClientStatusInfo.seeking = false;
 
                     // A period of -1 halts the timer before the reference is dropped, so no
                     // further ticks fire.
-                    failureSeekerPing.a(-1, false);
+                    failureSeekerPing.Stop();
 
                     failureSeekerPing = null;
                 }
@@ -386,7 +384,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -408,7 +406,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -432,7 +430,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -462,7 +460,7 @@ public class ClientConnectionManager : IDisposable
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
         }
     }
 
@@ -483,13 +481,13 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            imp.b();
+            imp.ImpersonateAnonymous();
 
             FillCommandCPL(ref commandCPL);
 
             WD_HASH_SS __sessions;
 
-            ControlPanelPorts.a(out __sessions);
+            ControlPanelPorts.GetHash(out __sessions);
 
             foreach (KeyValuePair<string, string> kvp in __sessions)
             {
@@ -509,7 +507,7 @@ public class ClientConnectionManager : IDisposable
                 if (commandCPL.accountsAndConfigs == null)
                     throw new BrasaRo("Update control panel all found null accountsAndConfigs");
 
-                string status = commandCPL.cx.s.clientStatus.ToString();
+                string status = commandCPL.cx.StatusInfo.clientStatus.ToString();
 
                 result = comCP.a(portName, commandCPL);
 
@@ -534,12 +532,12 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
         finally
         {
             // Impersonation is reverted even on failure.
-            imp.a();
+            imp.RevertImpersonation();
         }
 
         return result;
@@ -556,12 +554,12 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            imp.b();
+            imp.ImpersonateAnonymous();
 
             FillCommandNotify(ref commandNotify);
 
             WD_HASH_SS __sessions;
-            NotifyPorts.a(out __sessions);
+            NotifyPorts.GetHash(out __sessions);
 
             foreach (KeyValuePair<string, string> kvp in __sessions)
             {
@@ -572,11 +570,11 @@ public class ClientConnectionManager : IDisposable
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
         }
         finally
         {
-            imp.a();
+            imp.RevertImpersonation();
         }
     }
 
@@ -595,7 +593,7 @@ public class ClientConnectionManager : IDisposable
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
             result = WelbeTix.NONE_CAN_CONTINUE;
         }
 
@@ -612,20 +610,20 @@ public class ClientConnectionManager : IDisposable
 
             WelbeTix result;
 
-            using (LockScope.a(ClientCore.StatusLock))
+            using (LockScope.Acquire(ClientCore.StatusLock))
             {
-                Log.a(WDLogLevel.Detail, "Assigning shutdown setting to Notify: {0} sending to sessionID: {1}", shutdownInfo.shutdownSetting, shutdownInfo.sessionID);
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Assigning shutdown setting to Notify: {0} sending to sessionID: {1}", shutdownInfo.shutdownSetting, shutdownInfo.sessionID);
 
-                Cloner.a<CShutdownInfo>(shutdownInfo, out commandNotify.shutdownInfo);
+                EventLogger.a<CShutdownInfo>(shutdownInfo, out commandNotify.shutdownInfo);
             }
 
             result = WelbeTix.WORKING_OK;
 
             // A platform value below 2 is treated as XP, where the notify command goes to every
             // session rather than only the session that started cleaning.
-            if ((int)AppPaths.p.a < 2)
+            if ((int)AppEnvironment.OsInfo.Family < 2)
             {
-                Log.a(WDLogLevel.Detail, "XP, signalling all Notifiers");
+                FileLogger.LogFormatted(WDLogLevel.Detail, "XP, signalling all Notifiers");
 
                 if (shutdownInfo.shutdownSetting == ShutdownSetting.PauseCleaning)
                 {
@@ -642,13 +640,13 @@ public class ClientConnectionManager : IDisposable
 
                 if (result != WelbeTix.WORKING_OK)
                 {
-                    Log.a(WDLogLevel.Detail, "Failed to send ExecuteShutdown update to Notify application which started cleaning in session {0} : {1}. This may be normal if the user Has Forced Logoff during logoff cleaning", commandNotify.shutdownInfo.sessionID.ToString(), result.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.Detail, "Failed to send ExecuteShutdown update to Notify application which started cleaning in session {0} : {1}. This may be normal if the user Has Forced Logoff during logoff cleaning", commandNotify.shutdownInfo.sessionID.ToString(), result.ToString());
                 }
             }
         }
         catch (Exception i)
         {
-            Log.b(new BrasaRo("U_N_ESS", i));
+            FileLogger.LogException(new BrasaRo("U_N_ESS", i));
         }
     }
 
@@ -668,20 +666,20 @@ public class ClientConnectionManager : IDisposable
             // so it is delivered once.
             if (!String.IsNullOrEmpty(ClientCore.PendingMessage))
             {
-                commandNotify.cx.s.clipBoardCleanDueForAccountName = ClientCore.PendingMessage;
+                commandNotify.cx.StatusInfo.clipBoardCleanDueForAccountName = ClientCore.PendingMessage;
                 ClientCore.PendingMessage = null;
             }
 
-            if (NotifyPorts.a(sessionID.ToString(), out portName) != WelbeTix.WORKING_OK)
+            if (NotifyPorts.GetRegistryValue(sessionID.ToString(), out portName) != WelbeTix.WORKING_OK)
             {
-                Log.a(WDLogLevel.Detail,"No portName available for session {0}", sessionID);
+                FileLogger.LogFormatted(WDLogLevel.Detail,"No portName available for session {0}", sessionID);
                 return result;
             }
             else
             {
                 if (String.IsNullOrEmpty(portName))
                 {
-                    Log.a(WDLogLevel.Warning, "Blank portname for session {0}", sessionID);
+                    FileLogger.LogFormatted(WDLogLevel.Warning, "Blank portname for session {0}", sessionID);
                     return result;
                 }
                 else
@@ -712,7 +710,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -739,7 +737,7 @@ public class ClientConnectionManager : IDisposable
 
             ClientCore.LoadMiniOptions(out commandCPL.optionsMiniSet);
 
-            using (LockScope.a(localLockObject))
+            using (LockScope.Acquire(localLockObject))
             {
                 if (lastSeenIP != null)
                 {
@@ -756,7 +754,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -775,7 +773,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -799,8 +797,8 @@ public class ClientConnectionManager : IDisposable
             // Connection status is refreshed before the status is cloned, so the copy holds
             // current values.
             ClientCore.UpdateConnectionStatus();
-            using (LockScope.a(ClientCore.StatusLock))
-                Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out clientExport.s);
+            using (LockScope.Acquire(ClientCore.StatusLock))
+                EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out clientExport.StatusInfo);
 
             if (ClientCore.LastCleanedResults != null)
             {
@@ -809,12 +807,12 @@ public class ClientConnectionManager : IDisposable
                 ClientCore.LastCleanedResults = null;
             }
 
-            clientExport.sessionStatus = ClientCore.ServerLink.e;
+            clientExport.sessionStatus = ClientCore.ServerLink.Status;
         }
         catch(Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -835,12 +833,12 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            imp.b();
+            imp.ImpersonateAnonymous();
 
             bool adminControlActive = false;
-            ClientCore.AccountSidResolver.a(STokens.optADMIN_CONTROL, out adminControlActive);
+            ClientCore.AccountSidResolver.Get(STokens.WMS_CONNECT, out adminControlActive);
 
-            using (LockScope.a(ClientCore.StatusLock))
+            using (LockScope.Acquire(ClientCore.StatusLock))
             {
             }
 
@@ -850,8 +848,8 @@ public class ClientConnectionManager : IDisposable
             if (adminControlActive)
             {
                 CClientStatus xz;
-                using (LockScope.a(ClientCore.StatusLock))
-                    Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out xz);
+                using (LockScope.Acquire(ClientCore.StatusLock))
+                    EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out xz);
 
                 DiscoveryRequest.RequestType reqT;
 
@@ -870,7 +868,7 @@ public class ClientConnectionManager : IDisposable
                     StopSeekPing();
                 }
 
-                using (LockScope.a(localLockObject))
+                using (LockScope.Acquire(localLockObject))
                 {
                     // if the server changed
                     if (!String.IsNullOrEmpty(xz.wmsGuidStr))
@@ -931,11 +929,11 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
         finally
         {
-            imp.a();
+            imp.RevertImpersonation();
         }
 
         return result;
@@ -956,7 +954,7 @@ public class ClientConnectionManager : IDisposable
 
             string serverIPStr;
 
-            using (LockScope.a(localLockObject))
+            using (LockScope.Acquire(localLockObject))
                 serverIPStr = lastSeenIP.ToString();
 
             // The backup is handed over once and cleared before the send, so if the send fails,
@@ -972,19 +970,19 @@ public class ClientConnectionManager : IDisposable
 
            if (result != WelbeTix.WORKING_OK)
            {
-                Log.a(WDLogLevel.Info, "WMS Update transmission failed: " + result.ToString());
+                FileLogger.LogFormatted(WDLogLevel.Info, "WMS Update transmission failed: " + result.ToString());
            }
 
            // A server about to send an installer triggers the local command handler.
            if (cx.serverIsPreparingToSendInstallerFile == true)
            {
-               ClientCore.Commands.b();
+               ClientCore.Commands.MarkInstallerPending();
            }
         }
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -1004,7 +1002,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -1019,11 +1017,11 @@ public class ClientConnectionManager : IDisposable
         try
         {
             // remove failCount portName
-            FailurePorts.b(portName);
+            FailurePorts.RemoveRegistryValue(portName);
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
     }
@@ -1040,27 +1038,27 @@ public class ClientConnectionManager : IDisposable
             int failCount = 0;
             string failCountStr;
 
-            if (FailurePorts.a(portName) != WelbeTix.WORKING_OK)
+            if (FailurePorts.HasValue(portName) != WelbeTix.WORKING_OK)
             {
                 failCount = 1;
 
-                FailurePorts.a(portName, failCount.ToString());
+                FailurePorts.SetRegistryValue(portName, failCount.ToString());
             }
             else
             {
-                if (FailurePorts.a(portName, out failCountStr) == WelbeTix.WORKING_OK)
+                if (FailurePorts.GetRegistryValue(portName, out failCountStr) == WelbeTix.WORKING_OK)
                 {
                     failCount = Convert.ToInt32(failCountStr);
 
                     failCount++;
 
-                    FailurePorts.a(portName, failCount.ToString());
+                    FailurePorts.SetRegistryValue(portName, failCount.ToString());
                 }
             }
 
             if (failCount >= 3)
             {
-                Log.a(WDLogLevel.Detail, "Portname {0} did not respond after {1} attempts, deleting", portName, failCount);
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Portname {0} did not respond after {1} attempts, deleting", portName, failCount);
 
                 // remove session - portName
                 switch (app)
@@ -1080,7 +1078,7 @@ public class ClientConnectionManager : IDisposable
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
     }
@@ -1096,21 +1094,21 @@ public class ClientConnectionManager : IDisposable
 
             string portName;
 
-            WelbeTix thread_result = ControlPanelPorts.a(sessionID.ToString(), out portName);
+            WelbeTix thread_result = ControlPanelPorts.GetRegistryValue(sessionID.ToString(), out portName);
 
             if (thread_result == WelbeTix.WORKING_OK)
             {
-                Log.a(WDLogLevel.Detail, "Attempting to delete ControlPanel port: {0} {1}", portName, sessionID.ToString());
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Attempting to delete ControlPanel port: {0} {1}", portName, sessionID.ToString());
 
-                FailurePorts.b(portName);
+                FailurePorts.RemoveRegistryValue(portName);
 
-                ControlPanelPorts.b(sessionID.ToString());
+                ControlPanelPorts.RemoveRegistryValue(sessionID.ToString());
             }
         }
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -1127,23 +1125,23 @@ public class ClientConnectionManager : IDisposable
 
             string portName;
 
-            WelbeTix thread_result = NotifyPorts.a(sessionID.ToString(), out portName);
+            WelbeTix thread_result = NotifyPorts.GetRegistryValue(sessionID.ToString(), out portName);
 
             if (thread_result == WelbeTix.WORKING_OK)
             {
-                Log.a(WDLogLevel.Detail, "Attempting to delete Notify port: {0} {1}", portName, sessionID.ToString());
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Attempting to delete Notify port: {0} {1}", portName, sessionID.ToString());
 
                 // remove portName
-                FailurePorts.b(portName);
+                FailurePorts.RemoveRegistryValue(portName);
 
                 // remove sessionID
-                NotifyPorts.b(sessionID.ToString());
+                NotifyPorts.RemoveRegistryValue(sessionID.ToString());
             }
         }
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;
@@ -1163,18 +1161,18 @@ public class ClientConnectionManager : IDisposable
         {
             string myGuidStr = null;
 
-            using (LockScope.a(ClientCore.StatusLock))
+            using (LockScope.Acquire(ClientCore.StatusLock))
                 myGuidStr = ClientCore.ClientStatusInfo.wmsGuidStr;
 
             if (String.IsNullOrEmpty(myGuidStr))
             {
-                Log.a(WDLogLevel.Detail, "Discarded Network Scan event, as we are not connected to a Server");
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Discarded Network Scan event, as we are not connected to a Server");
                 return result;
             }
 
             if (!myGuidStr.ToUpper().Equals(incomingWmsGuidStr.ToUpper()))
             {
-                Log.a(WDLogLevel.Detail, "Discarded Network Scan packet aimed for a different Server: " + incomingWmsGuidStr);
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Discarded Network Scan packet aimed for a different Server: " + incomingWmsGuidStr);
                 return result;
             }
 
@@ -1185,7 +1183,7 @@ public class ClientConnectionManager : IDisposable
         catch (Exception i)
         {
             result = WelbeTix.NONE_CAN_CONTINUE;
-            Log.b(i);
+            FileLogger.LogException(i);
         }
 
         return result;

@@ -1,4 +1,5 @@
 using System;
+using WDBase;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Security.Principal;
@@ -9,9 +10,6 @@ using System.Security.AccessControl;
 using Microsoft.Win32;
 using WDRemoting;
 
-using BRC_Main;
-using Options;
-using WModuleClientCommandV2;
 
 public class ClientCore
 {
@@ -52,16 +50,16 @@ public class ClientCore
     // This is the options cache local to the ClientCore
     public static COptions_Client AccountSidResolver;
 
-    public static LockedFileStore LockedFiles;
+    public static HashStore LockedFiles;
 
     public static ClientUpdater Commands;
 
-    public static PortStore RegistryData;
+    public static RegistryHashStore RegistryData;
 
     public static CleaningScheduler CleaningMonitorInstance;
 
     // timer schedule thread used for general purpose
-    public static CleaningScheduler2 Scheduler;
+    public static RunScheduler Scheduler;
 
     public static CLastCleanedResults LastCleanedResults;
 
@@ -83,14 +81,14 @@ public class ClientCore
     #region Initialization and Deinitialization routines
     private static void logentry_i(string logtxt)
     {
-        Log.a(WDLogLevel.LOG_INFORM, logtxt);
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, logtxt);
     }
 
     private static void logEntry_Exception(Exception e, string signalthis)
     {
         string errorMessage = "Windisk: " + signalthis + " - ClientCore, Initialize exception:\r\n" +
             e.Message + " - " + e.ToString() + " - " + e.StackTrace;
-        Cloner.a(errorMessage, EventLogEntryType.Error);
+        EventLogger.a(errorMessage, EventLogEntryType.Error);
         if (!consoleMode) Console.Write(errorMessage);
     }
 
@@ -102,18 +100,18 @@ public class ClientCore
             PendingCleaningType = CleaningType.NONE;
             consoleMode = inConsoleMode;
             StartupContext = appName;
-            Cloner.e();
+            EventLogger.e();
 
             CCreateLoggingDirectories();
 
-            Log.a(WDApps.CLIENT.ToString(), StartupContext, false);
-            AppPaths.a(WDApps.CLIENT, StartupContext, consoleMode, false);
+            FileLogger.StartLoggingInPath(WDApps.Client.ToString(), StartupContext, false);
+            AppEnvironment.InitializeEnvironment(WDApps.Client, StartupContext, consoleMode, false);
 
             StatusLock = new WDLockObject();
             InitLock = new WDLockObject();
             DeinitLock = new WDLockObject();
-            string LockedFilesPath = Cloner.d(AppPaths.h, "LockedFiles.dat");
-            LockedFiles = new LockedFileStore(LockedFilesPath);
+            string LockedFilesPath = EventLogger.d(AppEnvironment.AppFolder, "LockedFiles.dat");
+            LockedFiles = new HashStore(LockedFilesPath);
 
             CheckAdminRights();
             
@@ -141,9 +139,9 @@ public class ClientCore
     {
         // Holding InitLock for the whole sequence makes Deinitialize, which also takes InitLock,
         // wait until start-up has finished. The order matters: the licence (InitializeRegKeys)
-        // must exist before options read ClientStatusInfo.li6, and options before the comm system
+        // must exist before options read ClientStatusInfo.ClientIdentity, and options before the comm system
         // calls ApplySchedulerOptions.
-        using (LockScope.a(InitLock))
+        using (LockScope.Acquire(InitLock))
         {
             InitializeComputerSettings();
             
@@ -155,7 +153,7 @@ public class ClientCore
             
             InitializeStatusReady();
 
-            Log.j();
+            FileLogger.LogCurrentLevel();
             
             InstallScripts();
             
@@ -175,23 +173,23 @@ public class ClientCore
         try
         {
             String shareData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-            String wdath = Cloner.d(shareData, "Windisk");
-            bool exists = (Cloner.q(wdath) == WelbeTix.ERROR_SUCCESS);
+            String wdath = EventLogger.d(shareData, "Windisk");
+            bool exists = (EventLogger.q(wdath) == WelbeTix.ERROR_SUCCESS);
             if (!exists)
                 System.IO.Directory.CreateDirectory(wdath);
 
-            Cloner.n(wdath);
+            EventLogger.p(wdath);
 
             // This path is built from "Windisk" alone, not from the common application data folder
             // used above.
-            String logspth = Cloner.d("Windisk", "Logs");
-            exists = (Cloner.q(logspth) == WelbeTix.ERROR_SUCCESS);
+            String logspth = EventLogger.d("Windisk", "Logs");
+            exists = (EventLogger.q(logspth) == WelbeTix.ERROR_SUCCESS);
             if (!exists)
                 System.IO.Directory.CreateDirectory(logspth);
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
     }
 
@@ -200,7 +198,7 @@ public class ClientCore
         try
         {
             logentry_i("Initialize: Checking Administrator Rights");
-            bool b = (ProductState.b() == WelbeTix.ERROR_SUCCESS);
+            bool b = (ElevationChecker.GetElevation() == WelbeTix.ERROR_SUCCESS);
             if (!b)
             {
                 if (!consoleMode)
@@ -212,7 +210,7 @@ public class ClientCore
         }
         catch (Exception ev)
         {
-            Log.b(ev);
+            FileLogger.LogException(ev);
         }
     }
 
@@ -221,25 +219,25 @@ public class ClientCore
         try
         {
             logentry_i("Initialize: ClientStatus");
-            using (LockScope.a(StatusLock))
+            using (LockScope.Acquire(StatusLock))
             {
                 ClientStatusInfo = new CClientStatus();
                 // Any install type other than OPTIONS_MANAGED, including NOT_SELECTED when nothing
                 // is stored, sets the nw91 flag.
                 bool bAllow = (ReadInstallType() == INSTALLTYPE.OPTIONS_MANAGED);
                 if (!bAllow)
-                    ClientStatusInfo.li6.lf0.nw91 = true;
+                    ClientStatusInfo.ClientIdentity.lf0.nw91 = true;
 
                 ClientStatusInfo.clientIs_x64 = ArchitectureHelper.a();
-                ClientStatusInfo.PopulateInitialFieldsFromThisClientMachine(Cloner.g(), CVersionData.GetMinimumServerVersion());
+                ClientStatusInfo.PopulateInitialFieldsFromThisClientMachine(CVersionData.GetMinimumServerVersion(), CVersionData.GetMinimumServerVersion());
 
-                ClientStatusInfo.clientGuidStr = AppPaths.n;
-                AppPaths.u.a("wmsGuidStr", out ClientStatusInfo.wmsGuidStr);
+                ClientStatusInfo.clientGuidStr = AppEnvironment.ActiveSettingsName;
+                AppEnvironment.ClientSettingsStore.GetRegistryValue("wmsGuidStr", out ClientStatusInfo.wmsGuidStr);
             }
         }
         catch (Exception ev)
         {
-            Log.b(ev);
+            FileLogger.LogException(ev);
         }
     }
 
@@ -251,7 +249,7 @@ public class ClientCore
         }
         catch (Exception ev)
         {
-            Log.b(ev);
+            FileLogger.LogException(ev);
         }
     }
 
@@ -262,29 +260,29 @@ public class ClientCore
             logentry_i("Initialize: Registry hashes");
             MoveTempInstallType();
 
-            RegistryData = new PortStore(Registry.LocalMachine, @"Software\Classes\" + @"Workstation.NT4.WORKGROUP", true);
+            RegistryData = new RegistryHashStore(Registry.LocalMachine, @"Software\Classes\" + @"Workstation.NT4.WORKGROUP", true);
 
             string storedKeyCode = GetStoredKey();
             if (!string.IsNullOrEmpty(storedKeyCode))
                 RegisterKey(storedKeyCode);
 
-            using (LockScope.a(StatusLock))
+            using (LockScope.Acquire(StatusLock))
             {
-                if (ClientStatusInfo.li6.lt7 != ActivationState.Registered)
+                if (ClientStatusInfo.ClientIdentity.activationState != OperationCode.Registered)
                 {
                     // Read Previously Saved Auth File if any
-                    String AuthFileSignalName = Cloner.d(AppPaths.h, "WindiskLicenseAuthorization.xml");
+                    String AuthFileSignalName = EventLogger.d(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
 
                     if (!string.IsNullOrEmpty(StartupContext))
-                          AppPaths.y = true;
+                          AppEnvironment.IsNamedInstance = true;
 
-                    // When StartupContext is non-empty, AppPaths.y is set just above, so this
+                    // When StartupContext is non-empty, AppEnvironment.IsNamedInstance is set just above, so this
                     // branch always runs for a named startup. Any saved authorization file is then
                     // ignored and a limited evaluation is installed instead.
-                    if (AppPaths.y)
+                    if (AppEnvironment.IsNamedInstance)
                     {
-                        ClientStatusInfo.li6 = new cli6(ActivationState.LimitedEvaluation, "options browser 90", new ckc1(), 0, 0);
-                        ClientModeController.a(false, true);
+                        ClientStatusInfo.ClientIdentity = new LicenseInfo(OperationCode.LimitedEvaluation, "options browser 90", new LicenseKeyData(), 0, 0);
+                        FirewallConfigurator.ConfigureFirewall(false, true);
                     }
                     else
                     {
@@ -299,7 +297,7 @@ public class ClientCore
                             // for an options-managed install. The licence status stays as
                             // CClientStatus created it.
                             if (ReadInstallType() != INSTALLTYPE.OPTIONS_MANAGED)
-                                ClientModeController.a(false, true);
+                                FirewallConfigurator.ConfigureFirewall(false, true);
                         }
                     }
                 }
@@ -307,7 +305,7 @@ public class ClientCore
         }
         catch (Exception ex)
         {
-            Log.b(ex);
+            FileLogger.LogException(ex);
         }
     }
 
@@ -316,13 +314,13 @@ public class ClientCore
         try
         {
             logentry_i("Initialize: Options");
-            AccountSidResolver = new COptions_Client(false, AppPaths.i, null);
-            AccountSidResolver.a(ClientStatusInfo.li6);
-            AccountSidResolver.g();
+            AccountSidResolver = new COptions_Client(false, AppEnvironment.OptionsFolder, null);
+            AccountSidResolver.SetLicenseInfo(ClientStatusInfo.ClientIdentity);
+            AccountSidResolver.LoadLive();
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
     }
 
@@ -338,15 +336,15 @@ public class ClientCore
             ClientService = new ClientConnectionManager();
             Commands = new ClientUpdater();
 
-            Scheduler = new CleaningScheduler2(SessionTimeouts.g.c);
-            Scheduler.b(new SeekTickHandler(Commands.StartDownload));
+            Scheduler = new RunScheduler(Constants.TimingSettings.ClientUpdateLastRanValueName);
+            Scheduler.AddRunHandler(new ResultCallback(Commands.StartDownload));
             
             ApplySchedulerOptions();
             ClientService.ResetLocalRemoting();
         }
         catch (Exception ex)
         {
-            Log.b(ex);
+            FileLogger.LogException(ex);
         }
     }
 
@@ -355,7 +353,7 @@ public class ClientCore
         try
         {
             logentry_i("Initialize: Status Ready");
-            using (LockScope.a(StatusLock))
+            using (LockScope.Acquire(StatusLock))
             {
                 ClientStatusInfo.clientStatus = ClientStatus.Ready;
                 ClientStatusInfo.statusMsg = null;
@@ -364,7 +362,7 @@ public class ClientCore
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
     }
 
@@ -372,12 +370,12 @@ public class ClientCore
     {
         try
         {
-            if (AppPaths.p.a == dq.WDOSFamily.XP)
+            if (AppEnvironment.OsInfo.Family == OsVersionInfo.WDOSFamily.XP)
             {
-                if (!AppPaths.a())
+                if (!AppEnvironment.IsSupportedWindows())
                 {
                     uint ClientShutdownProper = 0u;
-                    WelbeTix r = AppPaths.r.a(Registry.LocalMachine,
+                    WelbeTix r = AppEnvironment.RegistryManager.ReadRegistryKeyValue(Registry.LocalMachine,
                @"SOFTWARE\Windisk", "shutdownInProgress", ref ClientShutdownProper);
                     bool bProceed = false;
 
@@ -387,21 +385,21 @@ public class ClientCore
 
                     if (bProceed)
                     {
-                        Log.a(WDLogLevel.LOG_INFORM, @"Skipped installing Scripts (XP PRO) because shutdown in progress");
-                        AppPaths.r.a(Registry.LocalMachine,
+                        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, @"Skipped installing Scripts (XP PRO) because shutdown in progress");
+                        AppEnvironment.RegistryManager.WriteRegistryKeyValueDword(Registry.LocalMachine,
                     @"SOFTWARE\Windisk", "shutdownInProgress", 0u);
                     }
                     else
                     {
-                        Log.a(WDLogLevel.LOG_INFORM, "Installing Scripts (XP PRO)");
-                        global::ad.b();
+                        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Installing Scripts (XP PRO)");
+                        ScriptRegistration.RegisterScripts();
                     }
                 }
             }
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
     }
 
@@ -422,7 +420,7 @@ public class ClientCore
             CCleaningJob job = new CCleaningJob();
             job.cleaningType = CleaningType.ALL;
             job.SIDOrNull = null;
-            job.cleaningStartIssuer = WDApps.CLIENT;
+            job.cleaningStartIssuer = WDApps.Client;
             CleaningController.EnqueueJob(job);
 
             CleaningController.StartCleaning(job.cleaningStartIssuer);
@@ -431,7 +429,7 @@ public class ClientCore
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
     }
 
@@ -446,7 +444,7 @@ public class ClientCore
         }
         catch (Exception ex)
         {
-            Log.b(ex);
+            FileLogger.LogException(ex);
         }
     }
 
@@ -458,9 +456,9 @@ public class ClientCore
             // are cleared even on a repeated call.
             ClearUserAutoclean();
 
-            using (LockScope.a(InitLock))
+            using (LockScope.Acquire(InitLock))
             {
-                using (LockScope.a(DeinitLock))
+                using (LockScope.Acquire(DeinitLock))
                 {
                     // Deinitialize can be reached more than once. The flag is set under both
                     // locks, so only the first call tears objects down and later calls return at
@@ -471,20 +469,20 @@ public class ClientCore
                     // signal our intention first and foremost
                     wasClientCoreShutDown = true;
 
-                    Log.a(WDLogLevel.LOG_INFORM, "DeInitializing Client core module");                    
+                    FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "DeInitializing Client core module");                    
 
-                    LockedFiles.b();
+                    LockedFiles.Save();
 
                     // Cleaning is asked to stop through the normal path first, and only then are
                     // the emergency stops on all workers called. SignalStopCleaning takes
                     // DeinitLock again from the same thread here.
                     SignalStopCleaning();
 
-                    Log.a(WDLogLevel.LOG_INFORM, "Calling emergency stop on all instances");
-                    CleaningWorkerBase.b();
+                    FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Calling emergency stop on all instances");
+                    WorkInstance.NotifyDeleted();
 
-                    Log.a(WDLogLevel.LOG_INFORM, "Setting status to Ready due to app closing");
-                    using (LockScope.a(StatusLock))
+                    FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Setting status to Ready due to app closing");
+                    using (LockScope.Acquire(StatusLock))
                     {
                         ClientStatusInfo.clientStatus = ClientStatus.Ready;
                     }
@@ -492,38 +490,38 @@ public class ClientCore
                     // stop shell thread
                     ShellExtensions.StopShellExtension();
 
-                    ClientModeController.a(false, false);
+                    FirewallConfigurator.ConfigureFirewall(false, false);
 
-                    Log.a(WDLogLevel.LOG_INFORM, "Stopping RServer TCP");
+                    FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Stopping RServer TCP");
                     ClientService.StopTcpServer();
                     ((IDisposable)ClientService).Dispose();
 
                     OdbcInstaller.UninstallDrivers();
 
-                    AppPaths.b();
-                    Log.k();
+                    AppEnvironment.ReleaseRegistryManager();
+                    FileLogger.StopLogging();
                 }
             }
         }
         catch (Exception e)
         {
-            Cloner.a("CClientCore: Unexpected internal exception. Deinitialize: " + e.Message, EventLogEntryType.Error);
+            EventLogger.a("CClientCore: Unexpected internal exception. Deinitialize: " + e.Message, EventLogEntryType.Error);
         }
     }
     #endregion
 
     #region Public Services Available
 
-    public static void SetInstallTypeFromLicenseType(ActivationState lt0)
+    public static void SetInstallTypeFromLicenseType(OperationCode lt0)
     {
         switch (lt0)
         {
-            case ActivationState.Evaluation:
-            case ActivationState.LimitedEvaluation:
+            case OperationCode.Evaluation:
+            case OperationCode.LimitedEvaluation:
                 WriteInstallType(INSTALLTYPE.SCHED_MANAGED);
                 break;
-            case ActivationState.Registered:
-            case ActivationState.Perpetual:
+            case OperationCode.Registered:
+            case OperationCode.Perpetual:
                 WriteInstallType(INSTALLTYPE.OPTIONS_MANAGED);
                 break;
             default:
@@ -534,8 +532,8 @@ public class ClientCore
 
     public static void WriteInstallType(INSTALLTYPE iT)
     {
-        Log.a(WDLogLevel.LOG_INFORM, "Setting INSTALLTYPE to registry: " + iT.ToString());
-        AppPaths.u.a("INSTALLTYPE", iT.ToString());
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Setting INSTALLTYPE to registry: " + iT.ToString());
+        AppEnvironment.ClientSettingsStore.SetRegistryValue("INSTALLTYPE", iT.ToString());
     }
 
     public static void MoveTempInstallType()
@@ -543,24 +541,24 @@ public class ClientCore
         try
         {
             string str_installtypeTemp;
-            AppPaths.u.a("INSTALLTYPE_TEMP", out str_installtypeTemp);
+            AppEnvironment.ClientSettingsStore.GetRegistryValue("INSTALLTYPE_TEMP", out str_installtypeTemp);
             if (!string.IsNullOrEmpty(str_installtypeTemp))
             {
-                Log.a(WDLogLevel.LOG_INFORM, "Moving INSTALLTYPE_TEMP: " + str_installtypeTemp);
-                AppPaths.u.b("INSTALLTYPE_TEMP");
-                AppPaths.u.a("INSTALLTYPE", str_installtypeTemp);
+                FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Moving INSTALLTYPE_TEMP: " + str_installtypeTemp);
+                AppEnvironment.ClientSettingsStore.RemoveRegistryValue("INSTALLTYPE_TEMP");
+                AppEnvironment.ClientSettingsStore.SetRegistryValue("INSTALLTYPE", str_installtypeTemp);
             }
         }
         catch (Exception ex)
         {
-            Log.b(ex);
+            FileLogger.LogException(ex);
         }
     }
 
     public static INSTALLTYPE ReadInstallType()
     {
         String installType;
-        AppPaths.u.a("INSTALLTYPE", out installType);
+        AppEnvironment.ClientSettingsStore.GetRegistryValue("INSTALLTYPE", out installType);
         INSTALLTYPE iSt = INSTALLTYPE.NOT_SELECTED;
         if (installType == INSTALLTYPE.OPTIONS_MANAGED.ToString())
             iSt = INSTALLTYPE.OPTIONS_MANAGED;
@@ -571,19 +569,19 @@ public class ClientCore
 
     public static void SaveKeyCode(string key)
     {
-        ckc1 keyCodeInformation;
-        if (dc.a(key, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
+        LicenseKeyData keyCodeInformation;
+        if (KeyCodeCodec.DecodeKeyCode(key, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
         {
             int ClientPlatform = ArchitectureHelper.a();
             if (ClientPlatform == 1)
             {
-                AppPaths.u.a("keyCode64", key);
-                AppPaths.u.b("keyCode");
+                AppEnvironment.ClientSettingsStore.SetRegistryValue("keyCode64", key);
+                AppEnvironment.ClientSettingsStore.RemoveRegistryValue("keyCode");
             }
             else
             {
-                AppPaths.u.a("keyCode", key);
-                AppPaths.u.b("keyCode64");
+                AppEnvironment.ClientSettingsStore.SetRegistryValue("keyCode", key);
+                AppEnvironment.ClientSettingsStore.RemoveRegistryValue("keyCode64");
             }
         }
     }
@@ -596,7 +594,7 @@ public class ClientCore
         if (string.IsNullOrEmpty(keyCode))
             return rvUpdate;
 
-        rvUpdate = dc.c(keyCode);
+        rvUpdate = KeyCodeCodec.GetResultFromPrefixB(keyCode);
         return rvUpdate;
     }
 
@@ -606,11 +604,11 @@ public class ClientCore
         int ClientPlatform = ArchitectureHelper.a();
         if (ClientPlatform == 1)
         {
-            AppPaths.u.a("keyCode64", out keyCode);
+            AppEnvironment.ClientSettingsStore.GetRegistryValue("keyCode64", out keyCode);
         }
         else
         {
-            AppPaths.u.a("keyCode", out keyCode);
+            AppEnvironment.ClientSettingsStore.GetRegistryValue("keyCode", out keyCode);
         }
         if (!string.IsNullOrEmpty(keyCode))
             keyCode = keyCode.Trim();
@@ -632,7 +630,7 @@ public class ClientCore
         {
             try
             {
-                impersonator.b();
+                impersonator.ImpersonateAnonymous();
                 cla0 authorization = null;
                 r = LicenseService.a(licenseFile, out authorization);
 
@@ -645,7 +643,7 @@ public class ClientCore
 
                         if (r == WelbeTix.ERROR_SUCCESS)
                         {
-                            string xmlFileName = Cloner.d(AppPaths.h, "WindiskLicenseAuthorization.xml");
+                            string xmlFileName = EventLogger.d(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
 
                             if (authorization.LR7R7494J78G75H.rt3 == clr0.rt0.Deactivate)
                             {
@@ -654,15 +652,15 @@ public class ClientCore
                                 // succeeds for the key and EXT25 is false.
                                 File.Delete(xmlFileName);
 
-                                if (!(dc.b(authorization.LR7R7494J78G75H.kc3) == WelbeTix.ERROR_SUCCESS && !authorization.EXT25))
+                                if (!(KeyCodeCodec.GetResultFromSwitchPrefix(authorization.LR7R7494J78G75H.kc3) == WelbeTix.ERROR_SUCCESS && !authorization.EXT25))
                                     SaveRegistrationTicks(authorization.LR7R7494J78G75H.kc3);
 
-                                using (LockScope.a(StatusLock))
+                                using (LockScope.Acquire(StatusLock))
                                 {
-                                    ClientStatusInfo.li6 = new cli6(ActivationState.Unlicensed, string.Empty, (ckc1)null, 0, 0);
-                                    SetInstallTypeFromLicenseType(ActivationState.Unlicensed);
+                                    ClientStatusInfo.ClientIdentity = new LicenseInfo(OperationCode.Unlicensed, string.Empty, (LicenseKeyData)null, 0, 0);
+                                    SetInstallTypeFromLicenseType(OperationCode.Unlicensed);
                                     if (ReadInstallType() != INSTALLTYPE.OPTIONS_MANAGED)
-                                        ClientStatusInfo.li6.lf0.nw91 = true;
+                                        ClientStatusInfo.ClientIdentity.lf0.nw91 = true;
                                 }
 
                                 if (applyOptions)
@@ -670,11 +668,11 @@ public class ClientCore
                             }
                             else
                             {
-                                ckc1 keyCodeInformation = null;
-                                if (dc.a(authorization.LR7R7494J78G75H.kc3, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
+                                LicenseKeyData keyCodeInformation = null;
+                                if (KeyCodeCodec.DecodeKeyCode(authorization.LR7R7494J78G75H.kc3, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
                                 {
                                     DateTime buildDate = GetAssemblyVersionDate();
-                                    DateTime expiryDate = Cloner.a((double)authorization.LED880P38SGS00090001);
+                                    DateTime expiryDate = EventLogger.a((double)authorization.LED880P38SGS00090001);
                                     // A licence whose expiry date is earlier than the build date
                                     // in the assembly informational version is refused as
                                     // ERROR_LICENSE_INVALID_STATE.
@@ -699,49 +697,49 @@ public class ClientCore
 
                                         SaveKeyCode(authorization.LR7R7494J78G75H.kc3);
 
-                                        using (LockScope.a(StatusLock))
+                                        using (LockScope.Acquire(StatusLock))
                                         {
                                             // Options and scheduler settings are applied again
                                             // only when the licence type actually changes. The
                                             // licence record is replaced in the next block either
                                             // way.
-                                            if (ClientStatusInfo.li6.lt7 != authorization.LT2000034G39BBG)
+                                            if (ClientStatusInfo.ClientIdentity.activationState != authorization.LT2000034G39BBG)
                                             {
-                                                ClientStatusInfo.li6 = new cli6(authorization.LT2000034G39BBG, authorization.LR7R7494J78G75H.kc3, keyCodeInformation, authorization.MSR44R0GW49800003, authorization.LED880P38SGS00090001);
+                                                ClientStatusInfo.ClientIdentity = new LicenseInfo(authorization.LT2000034G39BBG, authorization.LR7R7494J78G75H.kc3, keyCodeInformation, authorization.MSR44R0GW49800003, authorization.LED880P38SGS00090001);
 
                                                 if (applyOptions)
                                                     InstanceStopper();
                                             }
                                         }
 
-                                        using (LockScope.a(StatusLock))
+                                        using (LockScope.Acquire(StatusLock))
                                         {
-                                            ClientStatusInfo.li6 = new cli6(authorization.LT2000034G39BBG, authorization.LR7R7494J78G75H.kc3, keyCodeInformation, authorization.MSR44R0GW49800003, authorization.LED880P38SGS00090001);
-                                            // Keys for which dc.b succeeds store their expiry
+                                            ClientStatusInfo.ClientIdentity = new LicenseInfo(authorization.LT2000034G39BBG, authorization.LR7R7494J78G75H.kc3, keyCodeInformation, authorization.MSR44R0GW49800003, authorization.LED880P38SGS00090001);
+                                            // Keys for which GetResultFromSwitchPrefix succeeds store their expiry
                                             // under WindowStation. CheckLicenseTiming later reads
                                             // that value as an upper limit.
-                                            if (dc.b(authorization.LR7R7494J78G75H.kc3) == WelbeTix.ERROR_SUCCESS)
+                                            if (KeyCodeCodec.GetResultFromSwitchPrefix(authorization.LR7R7494J78G75H.kc3) == WelbeTix.ERROR_SUCCESS)
                                                 SaveWindowStation(authorization.LED880P38SGS00090001);
 
-                                            if (ClientStatusInfo.li6.lf0.nw91)
-                                                ClientModeController.a(false, true);
+                                            if (ClientStatusInfo.ClientIdentity.lf0.nw91)
+                                                FirewallConfigurator.ConfigureFirewall(false, true);
 
-                                            SetInstallTypeFromLicenseType(ClientStatusInfo.li6.lt7);
+                                            SetInstallTypeFromLicenseType(ClientStatusInfo.ClientIdentity.activationState);
 
-                                            switch (ClientStatusInfo.li6.lt7)
+                                            switch (ClientStatusInfo.ClientIdentity.activationState)
                                             {
-                                                case ActivationState.Registered:
+                                                case OperationCode.Registered:
                                                 // Registered and perpetual installs stop the TCP
                                                 // server and server pinging, and clear nw91, so they
                                                 // run locally without the management server.
-                                                case ActivationState.Perpetual: // options installation
+                                                case OperationCode.Perpetual: // options installation
                                                     if (ClientService != null)
                                                     {
                                                         ClientService.StopTcpServer();
                                                         ClientService.StopSeekPing();
                                                     }
 
-                                                    ClientStatusInfo.li6.lf0.nw91 = false;
+                                                    ClientStatusInfo.ClientIdentity.lf0.nw91 = false;
                                                     break;
                                             }
                                         }
@@ -752,7 +750,7 @@ public class ClientCore
                     }
                     else
                     {
-                        Log.a(WDLogLevel.LOG_WARNING, "License could not activated because: " + authorization.fr0);
+                        FileLogger.LogFormatted(WDLogLevel.LOG_WARNING, "License could not activated because: " + authorization.fr0);
                         optionalReason = authorization.fr0;
                         r = WelbeTix.ERROR_BAD_CMD;
                     }
@@ -760,11 +758,11 @@ public class ClientCore
             }
             catch (Exception ex) {
                 r = WelbeTix.ERROR_BAD_CMD;
-                Log.b(ex); 
+                FileLogger.LogException(ex); 
             }
         }
         finally { 
-            impersonator.a(); 
+            impersonator.RevertImpersonation(); 
         }
 		return r;
 	}
@@ -781,17 +779,17 @@ public class ClientCore
 
             if (r == WelbeTix.ERROR_SUCCESS)
             {
-                using (LockScope.a(StatusLock))
+                using (LockScope.Acquire(StatusLock))
                 {
-                    if (ClientStatusInfo.li6.lt7 >= ActivationState.Perpetual)
+                    if (ClientStatusInfo.ClientIdentity.activationState >= OperationCode.Perpetual)
                     {
-                        if (dc.b(ClientStatusInfo.li6.kc3) != WelbeTix.ERROR_SUCCESS)
+                        if (KeyCodeCodec.GetResultFromSwitchPrefix(ClientStatusInfo.ClientIdentity.kc3) != WelbeTix.ERROR_SUCCESS)
                         {
                             r = WelbeTix.ERROR_CDEVICE_NOT_AVAILABLE;
                         }
                         else
                         {
-                            if (ClientStatusInfo.li6.kc3 == authorization.LR7R7494J78G75H.kc3)
+                            if (ClientStatusInfo.ClientIdentity.kc3 == authorization.LR7R7494J78G75H.kc3)
                             {
                                 r = WelbeTix.ERROR_CDEVICE_NOT_AVAILABLE;
                             }
@@ -804,9 +802,9 @@ public class ClientCore
             {
                 // The hardware id and Windows InstallDate binding is checked only for keys for
                 // which dc.b fails.
-                if (dc.b(authorization.LR7R7494J78G75H.kc3) != WelbeTix.ERROR_SUCCESS)
+                if (KeyCodeCodec.GetResultFromSwitchPrefix(authorization.LR7R7494J78G75H.kc3) != WelbeTix.ERROR_SUCCESS)
                 {
-                    String sDeviceCode = HardwareIdProvider.a();
+                    String sDeviceCode = HardwareFingerprint.ComputeHardwareHash();
                     if (authorization.LR7R7494J78G75H.hs0 != sDeviceCode)
                     {
                         r = WelbeTix.ERROR_INVALID_ACCESS;
@@ -817,7 +815,7 @@ public class ClientCore
                         uint in_installedPlatformID = 0u;
                         // If InstallDate cannot be read, the value stays 0, and it then has to
                         // equal wid0 to pass.
-                        AppPaths.r.a(Registry.LocalMachine, "SOFTWARE\\MICROSOFT\\WINDOWS NT\\CURRENTVERSION\\", "InstallDate", ref in_installedPlatformID);
+                        AppEnvironment.RegistryManager.ReadRegistryKeyValue(Registry.LocalMachine, "SOFTWARE\\MICROSOFT\\WINDOWS NT\\CURRENTVERSION\\", "InstallDate", ref in_installedPlatformID);
                         if (in_installedPlatformID != authorization.LR7R7494J78G75H.wid0)
                         {
                             r = WelbeTix.ERROR_FILE_EXISTS;
@@ -828,7 +826,7 @@ public class ClientCore
         }
         catch (Exception ex)
         {
-            Log.b(ex);
+            FileLogger.LogException(ex);
             r = WelbeTix.ERROR_BAD_CMD;
         }
         return r;
@@ -836,12 +834,12 @@ public class ClientCore
 
     public static void InstanceStopper()
     {
-        cli6 InstalledLicenseSetting = null;
-        using (LockScope.a(StatusLock))
+        LicenseInfo InstalledLicenseSetting = null;
+        using (LockScope.Acquire(StatusLock))
         {
-            Cloner.a<cli6>(ClientStatusInfo.li6, out InstalledLicenseSetting);
+            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out InstalledLicenseSetting);
         }
-        AccountSidResolver.a(InstalledLicenseSetting);
+        AccountSidResolver.SetLicenseInfo(InstalledLicenseSetting);
         ApplySchedulerOptions();
     }
 
@@ -871,18 +869,18 @@ public class ClientCore
     public static WelbeTix RegisterKey(string keyCode)
     {
         WelbeTix r = WelbeTix.ERROR_BAD_CMD;
-        ckc1 info;
-        if (dc.a(keyCode, out info) == WelbeTix.ERROR_SUCCESS)
+        LicenseKeyData info;
+        if (KeyCodeCodec.DecodeKeyCode(keyCode, out info) == WelbeTix.ERROR_SUCCESS)
         {
-            if (dc.a(keyCode) == WelbeTix.ERROR_SUCCESS)
+            if (KeyCodeCodec.GetResultFromPrefixBC(keyCode) == WelbeTix.ERROR_SUCCESS)
             {
-                using (LockScope.a(StatusLock))
+                using (LockScope.Acquire(StatusLock))
                 {
-                    ClientStatusInfo.li6 = new cli6(ActivationState.Registered, keyCode, info, 0, 0);
+                    ClientStatusInfo.ClientIdentity = new LicenseInfo(OperationCode.Registered, keyCode, info, 0, 0);
                     
                     SaveKeyCode(keyCode);
                     
-                    SetInstallTypeFromLicenseType(ActivationState.Registered);
+                    SetInstallTypeFromLicenseType(OperationCode.Registered);
                     
                     if (ClientService != null)
                     {
@@ -891,7 +889,7 @@ public class ClientCore
                     }
 
                     ClientStatusInfo.wmsGuidStr = "";
-                    AppPaths.u.a("wmsGuidStr", "");
+                    AppEnvironment.ClientSettingsStore.SetRegistryValue("wmsGuidStr", "");
                 }               
 
                 r = WelbeTix.ERROR_SUCCESS;
@@ -905,35 +903,35 @@ public class ClientCore
         // The key is transformed by LicenseService.a before being used as the store name.
         // CheckKeyRegistered uses the same transform, so the two calls must stay matched.
         keyCode = LicenseService.a(keyCode);
-        RegistryData.a(DateTime.Now.Ticks.ToString(), keyCode);
+        RegistryData.SetRegistryValue(DateTime.Now.Ticks.ToString(), keyCode);
     }
 
     public static bool CheckKeyRegistered(string keyCode)
     {
         keyCode = LicenseService.a(keyCode);
-        return RegistryData.c(keyCode) == WelbeTix.ERROR_SUCCESS;
+        return RegistryData.ContainsValueData(keyCode) == WelbeTix.ERROR_SUCCESS;
     }
 
     public static void SaveWindowStation(int value)
     {
-        RegistryData.a("WindowStation", value.ToString());
+        RegistryData.SetRegistryValue("WindowStation", value.ToString());
     }
 
     public static WelbeTix CheckLicenseTiming(cla0 authorization)
     {
         WelbeTix r = WelbeTix.ERROR_SUCCESS;
-        if (dc.b(authorization.LR7R7494J78G75H.kc3) == WelbeTix.ERROR_SUCCESS)
+        if (KeyCodeCodec.GetResultFromSwitchPrefix(authorization.LR7R7494J78G75H.kc3) == WelbeTix.ERROR_SUCCESS)
         {
             if (!authorization.EXT25)
             {
-                if (RegistryData.a("WindowStation") == WelbeTix.ERROR_SUCCESS)
+                if (RegistryData.HasValue("WindowStation") == WelbeTix.ERROR_SUCCESS)
                 {
                     string storedValue = null;
-                    RegistryData.a("WindowStation", out storedValue);
+                    RegistryData.GetRegistryValue("WindowStation", out storedValue);
                     int storedLimit;
                     if (int.TryParse(storedValue, out storedLimit))
                     {
-                        double now = Cloner.a(DateTime.UtcNow);
+                        double now = EventLogger.a(DateTime.UtcNow);
                         if (now > storedLimit)
                             r = WelbeTix.ERROR_BAD_CMD;
 
@@ -954,26 +952,26 @@ public class ClientCore
         {
             try
             {
-                impersonator.b();
+                impersonator.ImpersonateAnonymous();
                 // The options are reloaded before they are read. A TCP server that fails to start
                 // throws, is caught below, and gives ERROR_BAD_CMD, so the scheduler interval is
                 // then never updated.
-                AccountSidResolver.g();
+                AccountSidResolver.LoadLive();
 
                 bool b_optUseNetScanSrv;
-                AccountSidResolver.a(STokens.NETSCANSRV, out b_optUseNetScanSrv);
+                AccountSidResolver.Get(STokens.SYSLOG, out b_optUseNetScanSrv);
                 if (b_optUseNetScanSrv)
                 {
                     int i_LogLevel;
-                    AccountSidResolver.a(STokens.NETSCANSRV_LOGLEVEL, out i_LogLevel);
+                    AccountSidResolver.Get(STokens.SYSLOG_LEVEL, out i_LogLevel);
                     WDLogLevel iWDLogLevel = (WDLogLevel)i_LogLevel;
                     string str_LogFilename;
-                    AccountSidResolver.a(STokens.NETSCANSRV_LOGFILE, out str_LogFilename);
-                    dw.a(b_optUseNetScanSrv, iWDLogLevel, str_LogFilename);
+                    AccountSidResolver.Get(STokens.SYSLOG_IP_OR_DOMAIN, out str_LogFilename);
+                    SysLogWriter.a(b_optUseNetScanSrv, iWDLogLevel, str_LogFilename);
                 }
                 else
                 {
-                    dw.a(false, default(WDLogLevel), "");
+                    SysLogWriter.a(false, default(WDLogLevel), "");
                 }
 
                 if (ClientService.Logger() != WelbeTix.ERROR_SUCCESS)
@@ -982,43 +980,43 @@ public class ClientCore
                 // A server-managed install, or one with the timer switched off, sets the interval
                 // to None. When the timer is on, 15 s takes priority over 1 min and 1 min over 15
                 // min. With none of the three set, an exception is thrown.
-                CleaningScheduler2.Interval intervals = CleaningScheduler2.Interval.None;
+                RunScheduler.Interval intervals = RunScheduler.Interval.None;
                 bool bServerManaged;
-                AccountSidResolver.a(STokens.SERVER_MANAGED, out bServerManaged);
+                AccountSidResolver.Get(STokens.WMS_CONNECT, out bServerManaged);
                 if (!bServerManaged)
                 {
                     bool bTimerActive;
-                    AccountSidResolver.a(STokens.SCHEDULER_TIMER, out bTimerActive);
+                    AccountSidResolver.Get(STokens.SCHEDULING_UPDATES, out bTimerActive);
                     if (bTimerActive)
                     {
                         // INTERVAL*******
                         bool b_15sec_Active, b_1min_Active, b_15min_Active;
-                        AccountSidResolver.a(STokens.SCHEDULER_TIMER_15SEC, out b_15sec_Active);
-                        AccountSidResolver.a(STokens.SCHEDULER_TIMER_1MIN, out b_1min_Active);
-                        AccountSidResolver.a(STokens.SCHEDULER_TIMER_15MIN, out b_15min_Active);
+                        AccountSidResolver.Get(STokens.SCHEDULING_UPDATES_DAILY, out b_15sec_Active);
+                        AccountSidResolver.Get(STokens.SCHEDULING_UPDATES_WEEKLY, out b_1min_Active);
+                        AccountSidResolver.Get(STokens.SCHEDULING_UPDATES_MONTHLY, out b_15min_Active);
 
                         if (b_15sec_Active)
-                            intervals = CleaningScheduler2.Interval.Second15;
+                            intervals = RunScheduler.Interval.Second15;
                         else if (b_1min_Active)
-                            intervals = CleaningScheduler2.Interval.Minute1;
+                            intervals = RunScheduler.Interval.Minute1;
                         else if (b_15min_Active)
-                            intervals = CleaningScheduler2.Interval.Minute15;
+                            intervals = RunScheduler.Interval.Minute15;
                         else
                             throw new BrasaRo("Failed to get interval for scheduler_timer");
                     }
                 }
-                Scheduler.a(intervals);
+                Scheduler.SetInterval(intervals);
                 UpdateKickoffRegistryStatusForCleaningProcessLauchHandling();
             }
             catch (Exception ex)
             {
                 rv = WelbeTix.ERROR_BAD_CMD;
-                Log.b(ex);
+                FileLogger.LogException(ex);
             }
         }
         finally
         {
-            impersonator.a();
+            impersonator.RevertImpersonation();
         }
         return rv;
     }
@@ -1031,11 +1029,11 @@ public class ClientCore
             bool bStartCleanAllUsers_opt = false;
             bool bStartCleanSystem_opt = false;
 
-            AccountSidResolver.a(STokens.AUTOCLEAN_ON_LOGON, out bAutoCleanSomeUsersUponLogon_opt);
+            AccountSidResolver.Get(STokens.AUTO_CLEAN_SHUTDOWN, out bAutoCleanSomeUsersUponLogon_opt);
             if (bAutoCleanSomeUsersUponLogon_opt)
             {
-                AccountSidResolver.a(STokens.AUTOCLEAN_ALLUSERS, out bStartCleanAllUsers_opt);
-                AccountSidResolver.a(STokens.AUTOCLEAN_SYSTEM, out bStartCleanSystem_opt);
+                AccountSidResolver.Get(STokens.AUTO_CLEAN_SHUTDOWN_ALLUSERS, out bStartCleanAllUsers_opt);
+                AccountSidResolver.Get(STokens.AUTO_CLEAN_SHUTDOWN_ALLUSERSANDSYSTEM, out bStartCleanSystem_opt);
             }
 
             // The ACS value is 0 when auto-clean on logon is off. When it is on, the value is 2
@@ -1066,7 +1064,7 @@ public class ClientCore
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }   
     }
     #endregion Public Services Available
@@ -1077,14 +1075,14 @@ public class ClientCore
         try
         {
             options = new COptions_Client(true, null, null);
-            options.a(ClientStatusInfo.li6);
+            options.SetLicenseInfo(ClientStatusInfo.ClientIdentity);
             COptionsBucket_DataOnly theseOptions;
-            AccountSidResolver.c(out theseOptions);
-            options.b(ref theseOptions);
+            AccountSidResolver.GetOptions_DataOnly(out theseOptions);
+            options.SetOptions(ref theseOptions);
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
             // "throw e" rethrows the exception but resets its stack trace.
             throw e;
         }
@@ -1100,41 +1098,41 @@ public class ClientCore
             CreateOptionsSnapshot(out theseOptions);
 
             optionsMini = new COptionsMiniSet();
-            theseOptions.a(STokens.ALLOW_ENTIRE_DRIVES, out optionsMini.ALLOW_ENTIRE_DRIVES);
+            theseOptions.Get(STokens.ALLOW_ENTIRE_DRIVES, out optionsMini.ALLOW_ENTIRE_DRIVES);
 
             bool bSecureFileDeletionActive;
-            theseOptions.a(STokens.SECURE_FILE_DELETION, out bSecureFileDeletionActive);
+            theseOptions.Get(STokens.SECURE_DELETE, out bSecureFileDeletionActive);
             // The secure-delete details are read only when secure deletion is active. Otherwise
             // they keep the defaults of COptionsMiniSet.
             if (bSecureFileDeletionActive)
             {
-                theseOptions.a(STokens.SECURE_FILE_DELETE, out optionsMini.SECURE_FILE_DELETE);
-                theseOptions.a(STokens.SECURE_FILE_DELETE_SIZES, out optionsMini.SECURE_FILE_DELETE_SIZES);
-                theseOptions.a(STokens.SECURE_MODE, out optionsMini.SECURE_MODE);
-                theseOptions.a(STokens.SECURE_REPETITIONS, out optionsMini.SECURE_REPETITIONS);
+                theseOptions.Get(STokens.SECURE_FILE_DELETE, out optionsMini.SECURE_FILE_DELETE);
+                theseOptions.Get(STokens.SECURE_FILE_DELETE_SIZES, out optionsMini.SECURE_FILE_DELETE_SIZES);
+                theseOptions.Get(STokens.SECURE_MODE, out optionsMini.SECURE_MODE);
+                theseOptions.Get(STokens.SECURE_REPETITIONS, out optionsMini.SECURE_REPETITIONS);
             }
              
-            theseOptions.a(STokens.ALLOW_USER_STARTCLEANING, out optionsMini.ALLOW_USER_STARTCLEANING);
-            theseOptions.a(STokens.ALLOW_USER_STARTCLEANING_ALLUSERS, out optionsMini.ALLOW_USER_STARTCLEANING_ALLUSERS);
-            theseOptions.a(STokens.ALLOW_USER_STARTCLEANING_SYSTEM, out optionsMini.ALLOW_USER_STARTCLEANING_SYSTEM);
+            theseOptions.Get(STokens.ALLOW_USER_STARTCLEANING, out optionsMini.ALLOW_USER_STARTCLEANING);
+            theseOptions.Get(STokens.ALLOW_USER_STARTCLEANING_ALLUSERS, out optionsMini.ALLOW_USER_STARTCLEANING_ALLUSERS);
+            theseOptions.Get(STokens.ALLOW_USER_STARTCLEANING_SYSTEM, out optionsMini.ALLOW_USER_STARTCLEANING_SYSTEM);
 
-            theseOptions.a(STokens.ALLOW_USER_LOGS_VIEW, out optionsMini.ALLOW_USER_LOGS_VIEW);
-            theseOptions.a(STokens.ALLOW_USER_LOGS_CLEAR, out optionsMini.ALLOW_USER_LOGS_CLEAR);
-            theseOptions.a(STokens.ALLOW_USER_OPTIONS, out optionsMini.ALLOW_USER_OPTIONS);
+            theseOptions.Get(STokens.ALLOW_USER_LOGS_VIEW, out optionsMini.ALLOW_USER_LOGS_VIEW);
+            theseOptions.Get(STokens.ALLOW_USER_LOGS_CLEAR, out optionsMini.ALLOW_USER_LOGS_CLEAR);
+            theseOptions.Get(STokens.ALLOW_USER_OPTIONS, out optionsMini.ALLOW_USER_OPTIONS);
 
             // The options permission is forced off when the licence lacks mu2, whatever the stored
             // option says.
-            if (!ClientStatusInfo.li6.lf0.mu2)
+            if (!ClientStatusInfo.ClientIdentity.lf0.mu2)
                 optionsMini.ALLOW_USER_OPTIONS = false;
 
-            theseOptions.a(out optionsMini.proxy, out optionsMini.proxyOrNull, out optionsMini.proxyPort);
+            theseOptions.GetProxyAndLoginDetails(out optionsMini.proxy, out optionsMini.proxyOrNull, out optionsMini.proxyPort);
 
-            Log.a(out optionsMini.logSettings);
+            FileLogger.ReadSettings(out optionsMini.logSettings);
         }
         catch (Exception e)
         {
             rv = WelbeTix.ERROR_BAD_CMD;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         return rv;
     }
@@ -1147,18 +1145,18 @@ public class ClientCore
 
         bData.doClientOptions = true;
 
-        bData.info.targetApp = WDApps.CLIENT;
+        bData.info.targetApp = WDApps.Client;
 
         bData.info.versionData = ClientStatusInfo.versionData;
 
-        bData.clientRegistration.appGUID = (string)AppPaths.n.Clone();
-        AppPaths.w.a(out bData.clientRegistration.appRSAKey, true);
+        bData.clientRegistration.appGUID = (string)AppEnvironment.ActiveSettingsName.Clone();
+        ClientKeyRing.a(out bData.clientRegistration.appRSAKey, true);
 
-        bData.clientRegistration.hsData = HardwareIdProvider.a();
+        bData.clientRegistration.hsData = HardwareFingerprint.ComputeHardwareHash();
 
         AccountSidResolver.ExportBackup(ref bData);
 
-        bData.domainNameUnderscoreMachineName = Cloner.a() + "_" + System.Environment.MachineName;
+        bData.domainNameUnderscoreMachineName = EventLogger.a() + "_" + System.Environment.MachineName;
     }
 
     public static void PrepareBackupData()
@@ -1179,7 +1177,7 @@ public class ClientCore
     public static void SendDelayedBackup()
     {
         bool bNoDelay;
-        AccountSidResolver.a(STokens.NO_BACKUP_DELAY, out bNoDelay);
+        AccountSidResolver.Get(STokens.NO_BACKUP_DELAY, out bNoDelay);
         if (!bNoDelay)
         {
             // The delay is a random whole number of seconds from 0 to 7199, so up to about two
@@ -1187,11 +1185,11 @@ public class ClientCore
             int maxDelaySeconds = 7200;
             Random random = new Random();
             int secondsToWait = (int)(random.NextDouble() * maxDelaySeconds);
-            Log.a(WDLogLevel.LOG_INFORM, "Delaying automatic backup send by random time, to ease server load, seconds to wait: " + secondsToWait);
+            FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Delaying automatic backup send by random time, to ease server load, seconds to wait: " + secondsToWait);
             Thread.Sleep(secondsToWait * 1000);
         }
 
-        Log.a(WDLogLevel.LOG_INFORM, "Sending backup to server");
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Sending backup to server");
         CBackupData ClientDataBeingSent;
         BuildBackupData(out ClientDataBeingSent);
         BackupData = ClientDataBeingSent;
@@ -1218,46 +1216,46 @@ public class ClientCore
     // receives notification of display unlock
     public static void OnDisplayUnlock(object sender, SensLogonEventArgs e)
     {
-        Cloner.a("Display unlock event", EventLogEntryType.Information);
+        EventLogger.a("Display unlock event", EventLogEntryType.Information);
     }
 
     //RECEIVES ASYNCHRONOUS NOTIFICATIONS OF IP ADDRESS CHANGE
     public static void OnNetworkConnectionChanged(object sender, NetworkChangeEventArgs e)
     {
         String str = string.Format("Network connection changed: sa_NetworkConnectionChange: {0} IsConnected={1} ConnectionType={2} ",
-                       e.b, e.a.ToString(), e.c.ToString());
-        Log.a(WDLogLevel.LOG_INFORM, str);
+                       e.ConnectionName, e.IsConnected.ToString(), e.ConnectionType.ToString());
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, str);
 
-        if (!e.a)
+        if (!e.IsConnected)
             return;
 
         if (ClientService == null)
             return;
 
-        Log.a(WDLogLevel.LOG_INFORM, "Network connection UP detected, restarting NetworkScanSrv");
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Network connection UP detected, restarting NetworkScanSrv");
         ClientService.ScanForServer();
     }
 
     private static void schedulerFeedback(string username)
     {
-        Log.a(WDLogLevel.LOG_INFORM, "User logoff: {0}", username);
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "User logoff: {0}", username);
     }
 
     private static void schedulerStartFeedback(string username)
     {
-        Log.a(WDLogLevel.LOG_INFORM, "User logon accountName: {0}", username);
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "User logon accountName: {0}", username);
 
-        global::r.a(username, true);
+        global::LogonTimeCache.RecordLogonTime(username, true);
 
         System.Security.Principal.SecurityIdentifier si_user;
 
-        if (global::m.b(username, out si_user, WDLogLevel.LOG_WARNING) == WelbeTix.ERROR_SUCCESS)
+        if (global::AccountResolver.TranslateAccountNameToSid(username, out si_user, WDLogLevel.LOG_WARNING) == WelbeTix.ERROR_SUCCESS)
         {
             List<SecurityIdentifier> userSids;
-            global::m.c(si_user, out userSids, WDLogLevel.LOG_WARNING);
+            global::AccountResolver.GetUserGroups(si_user, out userSids, WDLogLevel.LOG_WARNING);
         }
         else
-            Log.a(WDLogLevel.LOG_WARNING,
+            FileLogger.LogFormatted(WDLogLevel.LOG_WARNING,
                 "Domain Controller/LDAP (Is the LAN disconnected?): Failed to cache/handle user login due to failure to translate SID");
 
         bool goforit_m = false;
@@ -1265,7 +1263,7 @@ public class ClientCore
         // Every shutdown setting of sleep, standby, logoff, reboot or shutdown leaves cleaning
         // running. A pending post-clean shutdown is cancelled. A forced logoff always stops
         // cleaning, and any other setting stops it only if the options require that.
-        using (LockScope.a(StatusLock))
+        using (LockScope.Acquire(StatusLock))
             switch (ShutdownInfo.shutdownSetting)
             {
                 case ShutdownSetting.HIBERNATE:
@@ -1277,7 +1275,7 @@ public class ClientCore
 
                 case ShutdownSetting.POSTCLEAN_SHUTDOWN1:
                 case ShutdownSetting.POSTCLEAN_SHUTDOWN2:
-                    Log.a(WDLogLevel.LOG_NOTICE, "Cancelled shutdown after clean due to user logon");
+                    FileLogger.LogFormatted(WDLogLevel.LOG_NOTICE, "Cancelled shutdown after clean due to user logon");
                     // ShutdownInfo is read here with no null check, and it is set to null just
                     // below.
                     ShutdownInfo = null;
@@ -1297,20 +1295,20 @@ public class ClientCore
         {
             bool bHonourUserLogonsStopCleaningJobInProgress = false;
             bool bActive = false;
-            AccountSidResolver.a(STokens.USER_LOGON_ACTIVE, out bActive);
+            AccountSidResolver.Get(STokens.AUTO_STOP, out bActive);
             if (bActive)
             {
                 bool bActive2 = false;
-                AccountSidResolver.a(STokens.USER_LOGON_STOPS_CLEANING, out bActive2);
+                AccountSidResolver.Get(STokens.AUTO_STOP_ON_LOGON, out bActive2);
                 if (bActive2)
                 {
-                    Log.a(WDLogLevel.LOG_NOTICE, "A user has logged-on. Cleaning is being stopped as per options");
+                    FileLogger.LogFormatted(WDLogLevel.LOG_NOTICE, "A user has logged-on. Cleaning is being stopped as per options");
                     bHonourUserLogonsStopCleaningJobInProgress = true;
                 }
             }
             if (goforit_a)
             {
-                Log.a(WDLogLevel.LOG_NOTICE,
+                FileLogger.LogFormatted(WDLogLevel.LOG_NOTICE,
                     "Issuing Stop Cleaning command because user has forced shutdown or logoff");
                 bHonourUserLogonsStopCleaningJobInProgress = true;
             }
@@ -1323,29 +1321,29 @@ public class ClientCore
     public static WelbeTix CheckLicenseStatus()
     {
         WelbeTix r = WelbeTix.ERROR_SUCCESS;
-        cli6 licenseDetails = null;
-        using (LockScope.a(StatusLock))
+        LicenseInfo licenseDetails = null;
+        using (LockScope.Acquire(StatusLock))
         {
-            Cloner.a<cli6>(ClientStatusInfo.li6, out licenseDetails);
+            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         string message = null;
-        if (licenseDetails.lt7 == ActivationState.Unlicensed)
+        if (licenseDetails.activationState == OperationCode.Unlicensed)
         {
             message = "This software is unlicensed. Please click here to activate your software or go to Windisk Control Panel -> Help Menu";
             r = WelbeTix.ERROR_NOT_LICENSED;
         }
         else
         {
-            ckc1 keyCodeInformation;
-            if (dc.a(licenseDetails.kc3, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
+            LicenseKeyData keyCodeInformation;
+            if (KeyCodeCodec.DecodeKeyCode(licenseDetails.kc3, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
             {
                 // The date is compared in the same whole-number units as led2. Expiry is reported
-                // only for keys for which dc.b succeeds.
-                int today = (int)Cloner.h();
+                // only for keys for which GetResultFromSwitchPrefix succeeds.
+                int today = (int)EventLogger.h();
                 if (licenseDetails.led2 < today)
                 {
-                    if (dc.b(licenseDetails.kc3) == WelbeTix.ERROR_SUCCESS)
+                    if (KeyCodeCodec.GetResultFromSwitchPrefix(licenseDetails.kc3) == WelbeTix.ERROR_SUCCESS)
                     {
                         message = "Your Evaluation License has expired. Please click here to activate your software or go to Windisk Control Panel -> Help Menu";
                         r = WelbeTix.ERROR_NOT_LICENSED;
@@ -1356,7 +1354,7 @@ public class ClientCore
 
         if (!string.IsNullOrEmpty(message))
         {
-            string activationLink = Cloner.i(licenseDetails.kc3);
+            string activationLink = EventLogger.i(licenseDetails.kc3);
             ClientService.ShowBalloonTip(message, activationLink);
         }
         return r;
@@ -1380,12 +1378,12 @@ public class ClientCore
 
     private static void kickedOffProcesses(string appNameOrDisplayUsername)
     {
-        Log.a(WDLogLevel.LOG_INFORM, "Spawning tasks (A)");
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Spawning tasks (A)");
         if (consoleMode)
         {
-            Log.a(WDLogLevel.LOG_INFORM, "Spawning tasks (B)");
-            string installFolder = Cloner.i();
-            ProcessLauncher.a(installFolder + "\\WNotify.exe", !string.IsNullOrEmpty(appNameOrDisplayUsername), appNameOrDisplayUsername);
+            FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Spawning tasks (B)");
+            string installFolder = EventLogger.i();
+            Process.Start(installFolder + "\\WNotify.exe", appNameOrDisplayUsername);
         }
     }
 
@@ -1394,12 +1392,12 @@ public class ClientCore
         WelbeTix r = WelbeTix.ERROR_SUCCESS;
         try
         {
-            r = LockedFiles.a(filePath, owner);
+            r = LockedFiles.SetValue(filePath, owner);
         }
         catch (Exception e)
         {
             r = WelbeTix.ERROR_BAD_CMD;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         return r;
     }
@@ -1407,20 +1405,20 @@ public class ClientCore
     public static WelbeTix CloseOptionsSession()
     {
         WelbeTix r = WelbeTix.ERROR_SUCCESS;
-        Log.a(WDLogLevel.LOG_INFORM, "Obtaining and closing any Options session");
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Obtaining and closing any Options session");
 
         CCommand cCommand = new CCommand(CCommand.CommandType.COMPLETE_HOST_SESSIONCHANGE);
         cCommand.sessionTakeover = CCommand.SessionTakeover.Do_Forced_TAKEOVER;
 
-        cCommand.tsSessionTakeoverGrace = SessionTimeouts.g.q;
+        cCommand.tsSessionTakeoverGrace = Constants.TimingSettings.FiftySecondTimeout;
         
         r = SendSessionCommand(ref cCommand);
 
-        Log.a(WDLogLevel.LOG_INFORM, "Session Get result: " + r);
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Session Get result: " + r);
         if (r != WelbeTix.ERROR_SUCCESS)
             return r;
 
-        Log.a(WDLogLevel.LOG_INFORM, "Options session obtained, closing session...");
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Options session obtained, closing session...");
 
         CCommand cmd2;
         cmd2 = new CCommand(CCommand.CommandType.SESSION_ALLDONE);
@@ -1439,24 +1437,24 @@ public class ClientCore
         WelbeTix r = WelbeTix.ERROR_SUCCESS;
         try
         {
-            using (LockScope.a(DeinitLock))
+            using (LockScope.Acquire(DeinitLock))
             {
-                using (LockScope.a(StatusLock))
+                using (LockScope.Acquire(StatusLock))
                 {
                     if (ClientStatusInfo.clientStatus == ClientStatus.Worker)
                     {
-                        Log.a(WDLogLevel.LOG_INFORM, "Client signalling stop ...");
+                        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Client signalling stop ...");
 
-                        CleaningController.i();
+                        CleaningController.RequestStop();
                         CleaningController.ClearQueue();
 
-                        Log.a(WDLogLevel.LOG_INFORM, "Status to Stopping");
+                        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Status to Stopping");
                         ClientStatusInfo.clientStatus = ClientStatus.Stopping;
                         ClientStatusInfo.statusMsg = null;
                     }
                     else
                     {
-                        Log.a(WDLogLevel.LOG_INFORM, "Client stop request received but not actionable because cleaning not in progress");
+                        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Client stop request received but not actionable because cleaning not in progress");
                     }
                 }
             }
@@ -1464,23 +1462,23 @@ public class ClientCore
         catch (Exception e)
         {
             r = WelbeTix.ERROR_BAD_CMD;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         return r;
     }
     
     public static void UpdateConnectionStatus()
     {
-        using (LockScope.a(StatusLock))
+        using (LockScope.Acquire(StatusLock))
         {
             if (ValidateStoredKey() == WelbeTix.ERROR_SUCCESS)
             {
                 ClientStatusInfo.connectionStatus = ConnectionStatus.Local;
             }
-            else if (ClientStatusInfo.li6.lf0.nw91)
+            else if (ClientStatusInfo.ClientIdentity.lf0.nw91)
             {
                 bool bServerManaged = false;
-                AccountSidResolver.a(STokens.SERVER_MANAGED, out bServerManaged);
+                AccountSidResolver.Get(STokens.WMS_CONNECT, out bServerManaged);
                 if (bServerManaged)
                 {
                     // A server-managed client with no server GUID yet reports NotRegistered and
@@ -1505,78 +1503,78 @@ public class ClientCore
     public static void StartNetworking(bool restartServer)
     {
         ClientStatusInfo.wmsGuidStr = "";
-        AppPaths.u.a("wmsGuidStr", "");
+        AppEnvironment.ClientSettingsStore.SetRegistryValue("wmsGuidStr", "");
         ServerLink.CloseSessionForIssuer();
 
         if (restartServer)
         {
-            AppPaths.w.a();
-            AppPaths.v.a();
+            ClientKeyRing.a();
+            AppEnvironment.PublicKeyStore.ClearRegistryValues();
             ClientService.ResetTcpServer();
             if (ClientService.Logger() != WelbeTix.ERROR_SUCCESS)
                 throw new BrasaRo("Failed to start TCP Server. Check network connection is valid");
         }
 
-        AppPaths.v.a();
+        AppEnvironment.PublicKeyStore.ClearRegistryValues();
     }
 
     #region OTHERS
     public static void SetAcsRegistry(uint regstate)
     {
-        cli6 licenseDetails = null;
-        using (LockScope.a(StatusLock))
+        LicenseInfo licenseDetails = null;
+        using (LockScope.Acquire(StatusLock))
         {
-            Cloner.a<cli6>(ClientStatusInfo.li6, out licenseDetails);
+            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         // An Unlicensed client always writes 0, whatever value the caller passes.
-        if (licenseDetails.lt7 == ActivationState.Unlicensed)
+        if (licenseDetails.activationState == OperationCode.Unlicensed)
             regstate = 0u;
 
-        AppPaths.r.a(Registry.LocalMachine, "SOFTWARE\\Windisk\\Client", "ACS", regstate);
+        AppEnvironment.RegistryManager.WriteRegistryKeyValueDword(Registry.LocalMachine, "SOFTWARE\\Windisk\\Client", "ACS", regstate);
     }
 
     // user registry autoclean setting handler, from options
     public static void SetAcuRegistry(uint regstate, string sid)
     {
-        cli6 licenseDetails = null;
-        using (LockScope.a(StatusLock))
+        LicenseInfo licenseDetails = null;
+        using (LockScope.Acquire(StatusLock))
         {
-            Cloner.a<cli6>(ClientStatusInfo.li6, out licenseDetails);
+            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
-        if (licenseDetails.lt7 == ActivationState.Unlicensed)
+        if (licenseDetails.activationState == OperationCode.Unlicensed)
             regstate = 0u;
 
-        AppPaths.r.a(Registry.LocalMachine, "SOFTWARE\\Windisk\\Client\\ACU\\" + sid, "ACU", regstate);
+        AppEnvironment.RegistryManager.WriteRegistryKeyValueDword(Registry.LocalMachine, "SOFTWARE\\Windisk\\Client\\ACU\\" + sid, "ACU", regstate);
     }
 
     public static void EndIntercepts()
     {
         try
         {
-            Log.a(WDLogLevel.LOG_INFORM, "No more intercepts");
+            FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "No more intercepts");
             NoMoreIntercepts = true;
             SetAcsRegistry(0u);
             ClearUserAutoclean();
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
     }
    
     public static void ClearUserAutoclean()
     {
-        Log.a(WDLogLevel.LOG_INFORM, "NO USER AUTOCLEAN");
-        AppPaths.r.b(Registry.LocalMachine, "SOFTWARE\\Windisk\\Client\\ACU");
+        FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "NO USER AUTOCLEAN");
+        AppEnvironment.RegistryManager.DeleteKeyTree(Registry.LocalMachine, "SOFTWARE\\Windisk\\Client\\ACU");
     }
 
     // per Spawned Notify Task Path Macro filter
     public static string ExpandPathMacros(CUserProfile pSIDAndSubPaths, string pPathToFilter)
     {
         String accountName = pSIDAndSubPaths.accountName;
-        Cloner.a(ref accountName);
+        EventLogger.a(ref accountName);
         pPathToFilter = pPathToFilter.Replace("<" + PathMacros.ACCOUNTNAME + ">", accountName);
         pPathToFilter = pPathToFilter.Replace("<" + PathMacros.COMPUTERNAME + ">", System.Environment.MachineName);
         // The profile macros are replaced only when they are present in the path.
@@ -1600,7 +1598,7 @@ public class ClientCore
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         return r;
     }

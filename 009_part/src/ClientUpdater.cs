@@ -29,7 +29,7 @@ using System.IO;
 		//constructor
 		public ClientUpdater()
 		{
-			updateExe = Cloner.FormatAsDirectoryPath(AppPaths.DefaultProductFolder,"JalmerixInstaller_PlatformSpecific.msi");
+			updateExe = EventLogger.d(AppEnvironment.ClientInstallersFolder,"JalmerixInstaller_PlatformSpecific.msi");
 		}
 		
 		public void SaveInstaller(byte[] updaterData)
@@ -44,15 +44,16 @@ using System.IO;
                 {
                     case ClientInstallerStatus.IDLE:
                     case ClientInstallerStatus.TOO_SOON_TO_RETRY:
-                        Log.Write(WDLogLevel.DEBUG_DETAIL, "Saving client installer update file: " + this.updateExe);
+                        FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Saving client installer update file: " + this.updateExe);
                         this.DeleteInstaller();
-                        Cloner.WriteBufferToFile(updaterData, this.updateExe);
-                        CVersionData savedVersion = Cloner.GetVersion(this.updateExe);
+                        IniFileHelper.WriteAllBytes(this.updateExe, updaterData);
+                        CVersionData savedVersion;
+                        MsiVersionReader.GetMsiVersion(this.updateExe, out savedVersion);
                         // A downloaded file that is not newer than the running build is discarded
                         // instead of being marked as downloaded.
-                        if (WelbeTix.WD_SUCCESS == savedVersion.IsArgumentVersionUpToDateWithThisOne(Cloner.GetBuildVersion()) )
+                        if (WelbeTix.WD_SUCCESS == savedVersion.IsArgumentVersionUpToDateWithThisOne(CVersionData.GetMinimumServerVersion()) )
                         {
-                            Log.Write(WDLogLevel.DEBUG_DETAIL, "Deleting update file because the running version is up-to-date with it");
+                            FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Deleting update file because the running version is up-to-date with it");
                             try { System.IO.File.Delete(this.updateExe); } catch {}
                         }
                         else
@@ -60,15 +61,15 @@ using System.IO;
                             
                             // The signature is checked after writing to disk, because the check
                             // works on the file path.
-                            if (WelbeTix.WD_SUCCESS == SignatureVerifier.VerifyAuthenticode(this.updateExe))
+                            if (WelbeTix.WD_SUCCESS == SignatureValidator.ValidateSignedFile(this.updateExe))
                             {
-                                Log.Write(WDLogLevel.DEBUG_DETAIL, "Saved MSI platform-specific update file. Status is Downloaded" );
+                                FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Saved MSI platform-specific update file. Status is Downloaded" );
                                 ClientCore.ClientStatusInfo.clientInstallerStatus = ClientInstallerStatus.EXE_DOWNLOADED;
                                 this.LaunchInstallerIfReady();
                             }
                             else
                             {
-                                Log.Write(WDLogLevel.DEBUG, "Deleting invalid authenticoded Client installer file after saving: " + this.updateExe);
+                                FileLogger.LogFormatted(WDLogLevel.DEBUG, "Deleting invalid authenticoded Client installer file after saving: " + this.updateExe);
                                 try { System.IO.File.Delete(this.updateExe); } catch { }
                             }
                         }
@@ -96,10 +97,10 @@ using System.IO;
 					{
 						//Check management server is not active
 						bool managementServerConnectionActive;
-						ClientCore.AccountSidResolver.GetOption((STokens)STokens.MANAGEMENT_SERVER, out managementServerConnectionActive);
+						ClientCore.AccountSidResolver.Get((STokens)STokens.WMS_CONNECT, out managementServerConnectionActive);
 						if (managementServerConnectionActive)
 						{
-							Log.Write(WDLogLevel.INFORM,"Skipping download of update file due to active Management Server connection.  When connected to Management Server, you should only get updates automatically from the management server to ensure version compatibility");
+							FileLogger.LogFormatted(WDLogLevel.INFORM,"Skipping download of update file due to active Management Server connection.  When connected to Management Server, you should only get updates automatically from the management server to ensure version compatibility");
 							retVal = WelbeTix.WD_ERROR_UPDATER_MANAGED;
 						}
 						else
@@ -111,7 +112,7 @@ using System.IO;
 							string mgmtServer = null;
 							using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
 							{
-								mgmtServer = ClientCore.ClientStatusInfo.licenseInfo.managementServer;
+								mgmtServer = ClientCore.ClientStatusInfo.ClientIdentity.managementServer;
 							}
 							
 							CVersionData remoteVersionData;
@@ -143,7 +144,7 @@ using System.IO;
 								//----------------------------------------
 								if (remoteVersionData.IsArgumentVersionUpToDateWithThisOne(ClientCore.ClientStatusInfo.versionData) == WelbeTix.WD_SUCCESS)
 								{
-									Log.Write(WDLogLevel.DEBUG, "Client version is up-to-date: " + remoteVersionData.ToFormattedString());
+									FileLogger.LogFormatted(WDLogLevel.DEBUG, "Client version is up-to-date: " + remoteVersionData.ToFormattedString());
 									retVal = WelbeTix.WD_ERROR_UPDATER_NOT_NEEDED;
 								}
 								else
@@ -152,27 +153,28 @@ using System.IO;
 									// Determine whether the file already exists, and is valid
 									//----------------------------------------
 									bool download = true;
-									if (WelbeTix.WD_SUCCESS == Cloner.FileExists(this.updateExe))
+									if (WelbeTix.WD_SUCCESS == EventLogger.s(this.updateExe))
 									{
-										if (WelbeTix.WD_SUCCESS == SignatureVerifier.VerifyAuthenticode(this.updateExe))
+										if (WelbeTix.WD_SUCCESS == SignatureValidator.ValidateSignedFile(this.updateExe))
 										{
 											//----------------------------------------
 											// We know we are still out of date because of the test above, but we determine that we have the correct
 											// file already, so do not download it again
 											//----------------------------------------
-											CVersionData saveVersion = Cloner.GetVersion(this.updateExe);
+											CVersionData saveVersion;
+											MsiVersionReader.GetMsiVersion(this.updateExe, out saveVersion);
 											// An existing signed file is reused only if its
 											// version matches the remote one. A signed but older
 											// file falls through and is downloaded again.
 											if (remoteVersionData.IsArgumentVersionUpToDateWithThisOne(saveVersion) == WelbeTix.WD_SUCCESS)
 											{
-												Log.Write(WDLogLevel.DEBUG, "Valid installer file already exists for version: " + remoteVersionData.ToFormattedString());
+												FileLogger.LogFormatted(WDLogLevel.DEBUG, "Valid installer file already exists for version: " + remoteVersionData.ToFormattedString());
 												download = false;
 											}
 										}
 										else
 										{
-											Log.Write(WDLogLevel.DEBUG_DETAIL, "Authenticode failed on file. Deleting: " + this.updateExe);
+											FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Authenticode failed on file. Deleting: " + this.updateExe);
 											this.DeleteInstaller();
 										}
 									}
@@ -193,7 +195,7 @@ using System.IO;
 									//----------------------------------------
 									else
 									{
-										Log.Write(WDLogLevel.INFORM, "Starting Client Update Download");
+										FileLogger.LogFormatted(WDLogLevel.INFORM, "Starting Client Update Download");
 										this.updaterThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.runUpdaterThreadFunc));
 										this.updaterThread.Name = "CLIENT_UPDATE_DOWNLOADER";
 										this.updaterThread.IsBackground = true;
@@ -212,7 +214,7 @@ using System.IO;
 			catch (Exception e) 
 			{
 				retVal = WelbeTix.WD_CLEAN_COMPLETED_WITH_WARNINGS;
-				Log.Exception(e);
+				FileLogger.LogException(e);
 				this.managerBusy = false;
 			}
 
@@ -225,19 +227,19 @@ using System.IO;
 			try
 			{
 				//Only download new exe if this is a fully licensed software
-				ActivationState remoteLifeTime;
+				OperationCode remoteLifeTime;
 				using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
 				{
-					remoteLifeTime = ClientCore.ClientStatusInfo.licenseInfo.activationState;
+					remoteLifeTime = ClientCore.ClientStatusInfo.ClientIdentity.activationState;
 				}
 					
 				// This relies on the enum order. Only states above ExpiringSoon download the
 				// installer; ExpiringSoon only shows the manual link.
-				if (remoteLifeTime > ActivationState.ExpiringSoon)
+				if (remoteLifeTime > OperationCode.ExpiringSoon)
 				{
 					byte[] exeData = null;
 					
-					int clientType = ArchitectureHelper.GetClientType();
+					int clientType = ArchitectureHelper.a();
 					
 					string downloadFileName = this.updateURL;
 					
@@ -246,7 +248,7 @@ using System.IO;
 					if (clientType == 1)
 						downloadFileName = this.update;
 					
-					ClientCore.ClientService.SetStatusAndLink("Downloading updates", null);
+					ClientCore.ClientService.ShowBalloonTip("Downloading updates", null);
 
 
 					if (WelbeTix.WD_SUCCESS == UpdateServer.Download(downloadFileName, this.useProxy, this.proxyAddress, this.proxyPort, out exeData))
@@ -257,24 +259,24 @@ using System.IO;
 					else
 					{
 						//Download failed, instruct software and user where to go and get file manually
-						ClientCore.ClientService.SetStatusAndLink("Failed to download installer. Click here to attempt manual download", downloadFileName);
-						Log.Write(WDLogLevel.WARNING, "Failed to download client installer file from WWW server. To manually download this file, see documentation, and use this link: {0}", downloadFileName);
+						ClientCore.ClientService.ShowBalloonTip("Failed to download installer. Click here to attempt manual download", downloadFileName);
+						FileLogger.LogFormatted(WDLogLevel.WARNING, "Failed to download client installer file from WWW server. To manually download this file, see documentation, and use this link: {0}", downloadFileName);
 					}
 				}
-				else if (ClientCore.ClientStatusInfo.licenseInfo.activationState == ActivationState.ExpiringSoon)
+				else if (ClientCore.ClientStatusInfo.ClientIdentity.activationState == OperationCode.ExpiringSoon)
 				{
 					string statusMessage = "An update is available for your software. Please click here to install it";
 					string downloadLink = manualUpdateURL;
-					ClientCore.ClientService.SetStatusAndLink(statusMessage, downloadLink);
+					ClientCore.ClientService.ShowBalloonTip(statusMessage, downloadLink);
 				}
 				else
 				{
-					Log.Write(WDLogLevel.INFORM, "Failed to update inactive software. Please Activate software");
+					FileLogger.LogFormatted(WDLogLevel.INFORM, "Failed to update inactive software. Please Activate software");
 				}
 			}
 			catch (Exception e)
 			{
-				Log.Exception(e);
+				FileLogger.LogException(e);
 			}
 			finally
 			{
@@ -298,11 +300,11 @@ using System.IO;
 		{
 			 using (LockScope installerScope = LockScope.Acquire(this.clientDownloadManagerLock))
             {
-                if (WelbeTix.WD_SUCCESS  == Cloner.FileExists(this.updateExe))
+                if (WelbeTix.WD_SUCCESS  == EventLogger.s(this.updateExe))
                 {
-                    Log.Write(WDLogLevel.DEBUG_DETAIL, "Deleting installer file: " + this.updateExe);
+                    FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Deleting installer file: " + this.updateExe);
                     try { System.IO.File.Delete(this.updateExe); }
-                    catch (Exception e) { Log.Exception(e); }
+                    catch (Exception e) { FileLogger.LogException(e); }
                 }   
             }
 		}
@@ -313,7 +315,7 @@ using System.IO;
 			// A copy of the status is taken under the lock, so the checks below read a consistent
 			// snapshot without holding StatusLock.
 			using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
-				Cloner.Clone<CClientStatus>(ClientCore.ClientStatusInfo, out clientStatus);
+				EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out clientStatus);
 			
 			bool isOkToExecute = false;
 			
@@ -325,7 +327,7 @@ using System.IO;
 			}
 			else
 			{
-				ClientCore.ClientService.SetStatusAndLink("Installation of an update was postponed due to cleaning in progress", null);
+				ClientCore.ClientService.ShowBalloonTip("Installation of an update was postponed due to cleaning in progress", null);
 			}
 				
 			if (isOkToExecute == true)
@@ -335,7 +337,7 @@ using System.IO;
 				WelbeTix result = ClientCore.CloseOptionsSession();
 				if (result != WelbeTix.WD_SUCCESS)
 				{
-					Log.Write(WDLogLevel.DEBUG_DETAIL, "Failed to get session, skipping execution of update file");
+					FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Failed to get session, skipping execution of update file");
 					isOkToExecute = false;
 				}
 			}
@@ -344,19 +346,19 @@ using System.IO;
             {
 				using (LockScope installerScope = LockScope.Acquire(this.clientDownloadManagerLock))
 				{
-					Log.Write(WDLogLevel.DEBUG_DETAIL, "ExecuteAnyDownloadedUpdateFile_IfClientIsReady_");
+					FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "ExecuteAnyDownloadedUpdateFile_IfClientIsReady_");
 
 					//Check for authenticode
-					WelbeTix result2 = SignatureVerifier.VerifyAuthenticode(this.updateExe);
+					WelbeTix result2 = SignatureValidator.ValidateSignedFile(this.updateExe);
 					
 					if (result2 == WelbeTix.WD_SUCCESS)
 					{
 						//Kill all client user tasks
-						Log.Write(WDLogLevel.DEBUG_DETAIL,"Killing all client user tasks prior to launching update installer");
-						Cloner.KillClientUserTasks(false);
+						FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL,"Killing all client user tasks prior to launching update installer");
+						EventLogger.KillClientUserTasks(false);
 
 
-						Log.Write(WDLogLevel.INFORM, "Updater executable launching: " + updateExe);
+						FileLogger.LogFormatted(WDLogLevel.INFORM, "Updater executable launching: " + updateExe);
 
 						//OK to spawn
 						using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
@@ -365,7 +367,7 @@ using System.IO;
 						Process p = new System.Diagnostics.Process();
 						p.StartInfo.CreateNoWindow = true;
 						p.StartInfo.UseShellExecute = true;
-						p.StartInfo.WorkingDirectory = AppPaths.WShieldFolder;
+						p.StartInfo.WorkingDirectory = AppEnvironment.AppFolder;
 						p.StartInfo.FileName = this.updateExe;
 						p.StartInfo.Arguments = "/quiet INTERNAL_UPDATE=1";
 						p.Start();
@@ -376,7 +378,7 @@ using System.IO;
 						// already held, as DeleteInstaller does too.
 						using (LockScope retryScope = LockScope.Acquire(this.clientDownloadManagerLock))
 						{
-							Log.Write(WDLogLevel.DEBUG, "Deleting invalid authenticoded Client file before executing " + this.updateExe);
+							FileLogger.LogFormatted(WDLogLevel.DEBUG, "Deleting invalid authenticoded Client file before executing " + this.updateExe);
 							this.DeleteInstaller();
 
 							using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))

@@ -1,4 +1,5 @@
 using System;
+using WDBase;
 using System.Collections.Generic;
 using System.Security.Principal;
 using Microsoft.Win32;
@@ -10,9 +11,9 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            Log.a(WDLogLevel.Fine_6, "Command received: {0} from {1}", command.commandType, command.issuer);
+            FileLogger.LogFormatted(WDLogLevel.Fine_6, "Command received: {0} from {1}", command.commandType, command.issuer);
 
-            if ((command.issuer == WDApps.Card_Control_Panel) || (command.issuer == WDApps.NotifyTrayIcon))
+            if ((command.issuer == WDApps.ControlPanel) || (command.issuer == WDApps.Notify))
             {
                 StoreUserAppPort(ref command);
             }
@@ -24,7 +25,7 @@ public class CommandDispatcher
                 case CCommand.CommandType.Command_LicenseValidateProfile1:
                 case CCommand.CommandType.Command_GetCleanLog:
                 case CCommand.CommandType.Command_ClearSystemCaches:
-                    if (Cloner.b(AppPaths.h) != WelbeTix.Success) result = WelbeTix.ERROR_06928;
+                    if (EventLogger.b(AppEnvironment.AppFolder) != WelbeTix.Success) result = WelbeTix.ERROR_06928;
                     else result = this.ExecuteAuthorized(ref command);
                     break;
                 default:
@@ -35,7 +36,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -47,9 +48,9 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         bool b_secure = true;
 
-        if (command.issuer == WDApps.ManagementDll || command.issuer == WDApps.SecurityManagementDialog)
+        if (command.issuer == WDApps.WMS || command.issuer == WDApps.WMC)
         {
-            ((COptions_Base)ClientCore.AccountSidResolver).a(STokens.SecurityServiceEnabled0, out b_secure);
+            ((COptions_Base)ClientCore.AccountSidResolver).Get(STokens.WMS_CONNECT, out b_secure);
         }
 
         if (b_secure)
@@ -137,7 +138,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -145,8 +146,8 @@ public class CommandDispatcher
 
     public WelbeTix ExecuteAsSystem(ref CCommand command)
     {
-        command.issuer = AppPaths.a;
-        command.issuerGuidStr = AppPaths.n;
+        command.issuer = AppEnvironment.CurrentApp;
+        command.issuerGuidStr = AppEnvironment.ActiveSettingsName;
         command.authStatus = AuthStatus.CALLER_AUTH_ADMIN;
         return this.ExecuteCommand(ref command);
     }
@@ -200,7 +201,7 @@ public class CommandDispatcher
                 case CCommand.CommandType.Command_ConstructLicenseAuthPacket1_BeforeDeactivation:
                 case CCommand.CommandType.Command_ConstructLicenseAuthPacket1_AfterDeactivation:
                 case CCommand.CommandType.Command_ActivateOrDeactivateMsi__IssueLicenseAuth:
-                    result = ClientCore.ServerLink.f(ref command);
+                    result = ClientCore.ServerLink.HandleSessionTakeover(ref command);
                     if (result == WelbeTix.Success_6041)
                     {
                         switch (command.sessionTakeover)
@@ -208,12 +209,12 @@ public class CommandDispatcher
                             case CCommand.SessionTakeover.Start_Monitoring:
                                 if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN) throw new BrasaRo("You must be admin to wait for session takeover");
                                 CCommandCPL command_Monitoring = new CCommandCPL(CCommandCPL.CommandType.StartMonitoringSessionTakeover);
-                                ClientCore.ClientService.d(command_Monitoring);
+                                ClientCore.ClientService.SendControlPanelCommand(command_Monitoring);
                                 DateTime monitoringEnd = DateTime.Now.Add(command.tsSessionTakeoverGrace);
                                 do
                                 {
                                     System.Threading.Thread.Sleep(500);
-                                    result = ClientCore.ServerLink.f(ref command);
+                                    result = ClientCore.ServerLink.HandleSessionTakeover(ref command);
                                     if (result != WelbeTix.Success_6042)
                                     {
                                         if (DateTime.Compare(DateTime.Now, monitoringEnd) > 0)
@@ -236,7 +237,7 @@ public class CommandDispatcher
                     break;
 
                 case CCommand.CommandType.Command_ActivateOrDeactivateMsi:
-                    result = ClientCore.ServerLink.d(ref command);
+                    result = ClientCore.ServerLink.CheckBlockingSession(ref command);
                     if (result == WelbeTix.Success)
                     {
                         result = this.DispatchCommand(ref command);
@@ -260,7 +261,7 @@ public class CommandDispatcher
                     case CCommand.CommandType.Command_ConstructLicenseAuthPacket1_BeforeDeactivation:
                     case CCommand.CommandType.Command_ConstructLicenseAuthPacket1_AfterDeactivation:
                     case CCommand.CommandType.Command_ActivateOrDeactivateMsi__IssueLicenseAuth:
-                        ClientCore.ServerLink.a(command);
+                        ClientCore.ServerLink.CloseSessionIfMatching(command);
                         break;
                     default:
                         break;
@@ -274,7 +275,7 @@ public class CommandDispatcher
                     case CCommand.CommandType.Command_GetListing2:
                         break;
                     default:
-                        ClientCore.ServerLink.a(command);
+                        ClientCore.ServerLink.CloseSessionIfMatching(command);
                         break;
                 }
             }
@@ -285,13 +286,13 @@ public class CommandDispatcher
             }
             else
             {
-                Log.a(WDLogLevel.Fine_6, "Not sending updates after completion, because command failed: " + command.commandType.ToString());
+                FileLogger.LogFormatted(WDLogLevel.Fine_6, "Not sending updates after completion, because command failed: " + command.commandType.ToString());
             }
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -303,14 +304,14 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
 
         command.sessionTakeover = CCommand.SessionTakeover.Takeover_License;
-        result = ClientCore.ServerLink.f(ref command);
+        result = ClientCore.ServerLink.HandleSessionTakeover(ref command);
         if (result == WelbeTix.Success)
         {
-            ClientCore.ClientService.d(new CCommandCPL(CCommandCPL.CommandType.TerminateMonitoringSessionTakeover));
+            ClientCore.ClientService.SendControlPanelCommand(new CCommandCPL(CCommandCPL.CommandType.TerminateMonitoringSessionTakeover));
         }
         else
         {
-            Log.a(WDLogLevel.Fine_6, "Failed to force session, user not notified");
+            FileLogger.LogFormatted(WDLogLevel.Fine_6, "Failed to force session, user not notified");
         }
         return result;
     }
@@ -466,7 +467,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -503,13 +504,13 @@ public class CommandDispatcher
 
             if (command.authStatus == AuthStatus.ANONYMOUS)
             {
-                Log.a(WDLogLevel.Error_3, "A remote command to the service failed system authentication with parameters 0:{0} 1:{1} 2:{2}. The data sent from the server was incorrect", command.commandType.ToString(), command.issuer.ToString(), command.issuerGuidStr);
+                FileLogger.LogFormatted(WDLogLevel.Error_3, "A remote command to the service failed system authentication with parameters 0:{0} 1:{1} 2:{2}. The data sent from the server was incorrect", command.commandType.ToString(), command.issuer.ToString(), command.issuerGuidStr);
             }
             else
             {
                 if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN)
                 {
-                    if (ProductState.b() == WelbeTix.Success)
+                    if (ElevationChecker.GetElevation() == WelbeTix.Success)
                     {
                         command.authStatus = AuthStatus.CALLER_AUTH_ADMIN;
                     }
@@ -519,7 +520,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -567,18 +568,18 @@ public class CommandDispatcher
         {
             if (string.IsNullOrEmpty(command.portName_UserAppIPC)) return result;
 
-            cImpersonate.b();
-            ClientCore.ClientService.c.b(command.portName_UserAppIPC);
+            cImpersonate.ImpersonateAnonymous();
+            ClientCore.ClientService.FailurePorts.RemoveRegistryValue(command.portName_UserAppIPC);
 
             switch (command.issuer)
             {
-                case WDApps.Card_Control_Panel:
-                    Log.a(WDLogLevel.Fine_6, "Storing control panel port: " + command.portName_UserAppIPC);
-                    ClientCore.ClientService.a.a(command.sessionID.ToString(), command.portName_UserAppIPC);
+                case WDApps.ControlPanel:
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "Storing control panel port: " + command.portName_UserAppIPC);
+                    ClientCore.ClientService.ControlPanelPorts.SetRegistryValue(command.sessionID.ToString(), command.portName_UserAppIPC);
                     break;
-                case WDApps.NotifyTrayIcon:
-                    Log.a(WDLogLevel.Fine_6, "Storing notify port: " + command.portName_UserAppIPC);
-                    ClientCore.ClientService.b.a(command.sessionID.ToString(), command.portName_UserAppIPC);
+                case WDApps.Notify:
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "Storing notify port: " + command.portName_UserAppIPC);
+                    ClientCore.ClientService.NotifyPorts.SetRegistryValue(command.sessionID.ToString(), command.portName_UserAppIPC);
                     break;
                 default:
                     throw new BrasaRo("Cannot store port for app: " + command.issuer.ToString());
@@ -589,11 +590,11 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         finally
         {
-            cImpersonate.a();
+            cImpersonate.RevertImpersonation();
         }
 
         return result;
@@ -607,18 +608,18 @@ public class CommandDispatcher
         {
             switch (command.issuer)
             {
-                case WDApps.Card_Control_Panel:
-                case WDApps.NotifyTrayIcon:
-                case WDApps.InstallerNow:
-                case WDApps.InstallerMsi:
-                    m.a();
+                case WDApps.ControlPanel:
+                case WDApps.Notify:
+                case WDApps.CleanStart:
+                case WDApps.ShellClean:
+                    AccountResolver.RegisterCurrentUser();
                     break;
             }
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -633,12 +634,12 @@ public class CommandDispatcher
             switch (command.issuer)
             {
 
-                case WDApps.Card_Control_Panel:
-                    ClientCore.ClientService.e(command.sessionID);
+                case WDApps.ControlPanel:
+                    ClientCore.ClientService.DeleteControlPanelPort(command.sessionID);
                     break;
 
-                case WDApps.NotifyTrayIcon:
-                    ClientCore.ClientService.d(command.sessionID);
+                case WDApps.Notify:
+                    ClientCore.ClientService.DeleteNotifyPort(command.sessionID);
                     break;
 
                 default:
@@ -649,7 +650,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -669,23 +670,23 @@ public class CommandDispatcher
 
             switch (command.issuer)
             {
-                case WDApps.Card_Control_Panel:
-                    if (command.commandCPL != null) ClientCore.ClientService.d(ref command.commandCPL);
+                case WDApps.ControlPanel:
+                    if (command.commandCPL != null) ClientCore.ClientService.FillCommandCPL(ref command.commandCPL);
                     break;
 
-                case WDApps.NotifyTrayIcon:
-                    if (command.commandNotify != null) ClientCore.ClientService.d(ref command.commandNotify);
+                case WDApps.Notify:
+                    if (command.commandNotify != null) ClientCore.ClientService.FillCommandNotify(ref command.commandNotify);
                     break;
 
-                case WDApps.InstallerNow:
+                case WDApps.CleanStart:
                     break;
 
-                case WDApps.ManagementDll:
+                case WDApps.WMS:
                     break;
 
-                case WDApps.PriteRio_PP:
-                case WDApps.SecurityManagementDialog:
-                case WDApps.InstallerMsi:
+                case WDApps.Client:
+                case WDApps.WMC:
+                case WDApps.ShellClean:
                     break;
 
                 default:
@@ -737,14 +738,14 @@ public class CommandDispatcher
 
             if (whoToUpdate.controlPanel || whoToUpdate.notify || whoToUpdate.wms)
             {
-                ClientCore.ClientService.d(whoToUpdate);
+                ClientCore.ClientService.QueueUpdate(whoToUpdate);
             }
         }
 
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -760,7 +761,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -772,13 +773,13 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = ClientCore.Commands.d();
+            result = ClientCore.Commands.StartDownload();
 
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -795,7 +796,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -807,7 +808,7 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = ClientCore.ClientService.s();
+            result = ClientCore.ClientService.UpdateConnection();
             if (result == WelbeTix.Success)
             {
             }
@@ -818,14 +819,14 @@ public class CommandDispatcher
                 }
                 else
                 {
-                    Log.a(WDLogLevel.Fine_6, "Connection test failed with unexpected error code: {0}", result.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "Connection test failed with unexpected error code: {0}", result.ToString());
                 }
             }
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -837,17 +838,17 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            if (command.issuer == WDApps.NotifyTrayIcon)
+            if (command.issuer == WDApps.Notify)
             {
-                Log.a(WDLogLevel.Fine_6, "Possibly setting cached logon time from Notify, for user: " + command.accountName_Authenticated);
-                r.a(command.accountName_Authenticated, false);
+                FileLogger.LogFormatted(WDLogLevel.Fine_6, "Possibly setting cached logon time from Notify, for user: " + command.accountName_Authenticated);
+                LogonTimeCache.RecordLogonTime(command.accountName_Authenticated, false);
             }
             else throw new BrasaRo("App other than notify cannot issue Command.CacheThreadSecurity");
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -856,7 +857,7 @@ public class CommandDispatcher
 
     private WelbeTix HandleConstructLicenseAuthPacket(ref CCommand command)
     {
-        return ClientCore.ServerLink.b();
+        return ClientCore.ServerLink.RefuseTakeover();
     }
 
     private WelbeTix HandleSetWmsGuid(ref CCommand command)
@@ -864,13 +865,13 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            using (LockScope lockScope = LockScope.a(ClientCore.StatusLock))
+            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock))
             {
                 if (string.IsNullOrEmpty(ClientCore.ClientStatusInfo.wmsGuidStr))
                 {
                     ClientCore.ClientStatusInfo.wmsGuidStr = command.newWmsGuidStr;
-                    AppPaths.u.a("wmsGuidStr", ClientCore.ClientStatusInfo.wmsGuidStr);
-                    ClientCore.ClientService.p();
+                    AppEnvironment.ClientSettingsStore.SetRegistryValue("wmsGuidStr", ClientCore.ClientStatusInfo.wmsGuidStr);
+                    ClientCore.ClientService.UpdateConnection();
                 }
                 else
                 {
@@ -888,7 +889,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -915,7 +916,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -927,13 +928,13 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = ClientCore.AccountSidResolver.m(ref command);
+            result = ClientCore.AccountSidResolver.LoadLive();
 
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -945,12 +946,12 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = ClientCore.AccountSidResolver.j(ref command);
+            result = ClientCore.AccountSidResolver.LoadLive();
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -962,14 +963,14 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = ClientCore.AccountSidResolver.l(ref command);
+            result = ClientCore.AccountSidResolver.LoadLive();
 
             ClientCore.ApplySchedulerOptions();
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -986,7 +987,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -998,12 +999,12 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            ClientCore.ServerLink.a(command);
+            ClientCore.ServerLink.CloseSessionIfMatching(command);
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1015,12 +1016,12 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = Log.a(ref command.cLogRequest);
+            result = FileLogger.HandleRequest(ref command.cLogRequest);
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1037,7 +1038,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1049,25 +1050,25 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            result = ClientCore.ClientService.a.a(command.sessionID.ToString(), out command.activeControlPanelIPCPort);
+            result = ClientCore.ClientService.ControlPanelPorts.GetRegistryValue(command.sessionID.ToString(), out command.activeControlPanelIPCPort);
             if (result == WelbeTix.Success)
             {
                 if (string.IsNullOrEmpty(command.activeControlPanelIPCPort))
                 {
-                    Log.a(WDLogLevel.Fine_6, "Empty or null control panel port for session: " + command.sessionID.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "Empty or null control panel port for session: " + command.sessionID.ToString());
                     result = WelbeTix.Error_06016;
                 }
             }
             else
             {
-                Log.a(WDLogLevel.Fine_6, "Failed to get active control panel port for session: " + command.sessionID.ToString());
+                FileLogger.LogFormatted(WDLogLevel.Fine_6, "Failed to get active control panel port for session: " + command.sessionID.ToString());
                 result = WelbeTix.Error_06016;
             }
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1082,9 +1083,9 @@ public class CommandDispatcher
         try
         {
             SecurityIdentifier callerSid = WindowsIdentity.GetCurrent().User;
-            cImpersonate.b();
+            cImpersonate.ImpersonateAnonymous();
             SecurityIdentifier SIDInternalFormat;
-            result = m.b(command.accountName_ForCheckAccess, out SIDInternalFormat, WDLogLevel.Error_3);
+            result = AccountResolver.TranslateAccountNameToSid(command.accountName_ForCheckAccess, out SIDInternalFormat, WDLogLevel.Error_3);
             if (result == WelbeTix.Success)
             {
                 if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN)
@@ -1092,37 +1093,37 @@ public class CommandDispatcher
                     if (callerSid != SIDInternalFormat) throw new BrasaRo("User mismatch for SIDS. Unable to check access rights: " + SIDInternalFormat.ToString());
                 }
 
-                AccessChecker cUser;
-                result = AccessChecker.a(SIDInternalFormat, true, out cUser);
+                FileAccessChecker cUser;
+                result = FileAccessChecker.TryCreate(SIDInternalFormat, true, out cUser);
                 if (result == WelbeTix.Success)
                 {
                     CStop sta_0 = new CStop("stop object for checkAccess");
                     cRegM = new CRegM(false, 0, 0, true, ref sta_0);
-                    if (cRegM.a(SIDInternalFormat) != WelbeTix.Success)
+                    if (cRegM.LoadUserProfile(SIDInternalFormat) != WelbeTix.Success)
                     {
-                        Log.a(WDLogLevel.Error_3, "Failed to load profile for user. Registry may have errors: " + SIDInternalFormat.ToString());
+                        FileLogger.LogFormatted(WDLogLevel.Error_3, "Failed to load profile for user. Registry may have errors: " + SIDInternalFormat.ToString());
                         result = WelbeTix.Error_06203;
                     }
                     else
                     {
-                        if (cRegM.h() != WelbeTix.Success)
+                        if (cRegM.ResolveAccountName() != WelbeTix.Success)
                         {
-                            Log.a(WDLogLevel.Error_3, "Failed to translate internal sid to account name for user: " + SIDInternalFormat.ToString());
+                            FileLogger.LogFormatted(WDLogLevel.Error_3, "Failed to translate internal sid to account name for user: " + SIDInternalFormat.ToString());
                             result = WelbeTix.Error_06203;
                         }
                         else
                         {
-                            cRegM.d();
+                            cRegM.LoadUserHive();
                             List<string> accessSuccessful = new List<string>();
                             foreach (string relPath in command.pathsToCheck)
                             {
                                 string fullPath = ClientCore.ExpandPathMacros(cRegM.userProfile, relPath);
-                                if (cUser.a(fullPath) == WelbeTix.Success)
+                                if (cUser.CheckPathAccess(fullPath) == WelbeTix.Success)
                                 {
                                     accessSuccessful.Add(relPath);
                                     continue;
                                 }
-                                Log.a(WDLogLevel.Info_5, "SID failed to access path: " + SIDInternalFormat.ToString() + " " + fullPath);
+                                FileLogger.LogFormatted(WDLogLevel.Info_5, "SID failed to access path: " + SIDInternalFormat.ToString() + " " + fullPath);
                                 command.errorVerbose_TerminatedWithCRLF += "Access permissions for this user were not available for the path: " + fullPath + "\r\n";
                                 result = WelbeTix.Error_06203;
                             }
@@ -1133,7 +1134,7 @@ public class CommandDispatcher
                                     if (command.pathsToCheck.Contains(path2check)) command.pathsToCheck.Remove(path2check);
                                 }
                             }
-                            cRegM.g();
+                            cRegM.UnloadUserHive();
                         }
                     }
                 }
@@ -1142,7 +1143,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         finally
         {
@@ -1151,7 +1152,7 @@ public class CommandDispatcher
                 ((IDisposable)cRegM).Dispose();
                 cRegM = null;
             }
-            cImpersonate.a();
+            cImpersonate.RevertImpersonation();
         }
 
         return result;
@@ -1164,35 +1165,35 @@ public class CommandDispatcher
         CImpersonateUser cImpersonate = new CImpersonateUser();
         try
         {
-            cImpersonate.b();
+            cImpersonate.ImpersonateAnonymous();
             RegistryKey rKey;
 
             switch (command.getListing.requestType)
             {
                 case CGetListing.RequestType._0_List_Local_Users_And_Groups:
-                    if (m.b(out command.getListing.localUserAccounts) != WelbeTix.Success)
+                    if (AccountResolver.ListLocalUserAccounts(out command.getListing.localUserAccounts) != WelbeTix.Success)
                     {
                         throw new BrasaRo("Failed to load local user account list. Windows Local Security Authority may be corrupted");
                     }
 
                     // If no domain is found, this is okay
                     string domainName = null;
-                    if (UserDirectory.a(out domainName) == WelbeTix.Success)
+                    if (NetworkChecker.GetDomainName(out domainName) == WelbeTix.Success)
                     {
-                        result = m.a(out command.getListing.domainUserAccounts);
+                        result = AccountResolver.ListDomainUserAccounts(out command.getListing.domainUserAccounts);
                     }
 
                     break;
                 case CGetListing.RequestType._1_List_Drives:
-                    Cloner.a(out command.getListing.drives, false);
+                    EventLogger.a(out command.getListing.drives, false);
                     break;
 
                 case CGetListing.RequestType._2_List_Child_Directories:
-                    result = Cloner.a(ref command.getListing.directories, command.getListing.pathRequested);
+                    result = EventLogger.a(ref command.getListing.directories, command.getListing.pathRequested);
                     break;
 
                 case CGetListing.RequestType._3_List_Child_Directories_And_Files:
-                    result = Cloner.a(ref command.getListing.directories, ref command.getListing.files, command.getListing.pathRequested);
+                    result = EventLogger.a(ref command.getListing.directories, ref command.getListing.files, command.getListing.pathRequested);
                     break;
 
                 case CGetListing.RequestType._4_List_Global_Reg_Keys:
@@ -1219,14 +1220,14 @@ public class CommandDispatcher
                     break;
 
                 case CGetListing.RequestType._6_List_Specific_Child_RegKeys:
-                    if (Cloner.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
-                    Cloner.b(command, rKey);
+                    if (EventLogger.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    EventLogger.b(command, rKey);
                     break;
 
                 case CGetListing.RequestType._7_List_Specific_Reg_Keys_And_Specific_Reg_Values:
-                    if (Cloner.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
-                    Cloner.b(command, rKey);
-                    Cloner.a(command, rKey);
+                    if (EventLogger.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    EventLogger.b(command, rKey);
+                    EventLogger.a(command, rKey);
                     break;
 
                 default:
@@ -1235,12 +1236,12 @@ public class CommandDispatcher
         }
         catch (Exception e)
         {
-            Log.a(WDLogLevel.Error_3, "Failed to obtain listing. Path requested: " + command.getListing.pathRequested + " " + e.Message);
+            FileLogger.LogFormatted(WDLogLevel.Error_3, "Failed to obtain listing. Path requested: " + command.getListing.pathRequested + " " + e.Message);
             result = WelbeTix.Error_06016;
         }
         finally
         {
-            cImpersonate.a();
+            cImpersonate.RevertImpersonation();
         }
 
         return result;
@@ -1252,23 +1253,23 @@ public class CommandDispatcher
 
         try
         {
-            Log.a(WDLogLevel.Fine_6, "Received _Command_Notify");
+            FileLogger.LogFormatted(WDLogLevel.Fine_6, "Received _Command_Notify");
 
 
             if (command.notifyFormCloseInfo == null)
             {
-                Log.a(WDLogLevel.Fine_6, "notifyFormCloseInfo null");
+                FileLogger.LogFormatted(WDLogLevel.Fine_6, "notifyFormCloseInfo null");
             }
             else
             {
 
                 if (ClientCore.NoMoreIntercepts)
                 {
-                    Log.a(WDLogLevel.Fine_6, "_Command_Notify: Skipping - No More Intercepts");
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_Notify: Skipping - No More Intercepts");
                 }
                 else
                 {
-                    if (AppPaths.a()) Log.a(WDLogLevel.Fine_6, "_Command_Notify XP HOME");
+                    if (AppEnvironment.IsSupportedWindows()) FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_Notify XP HOME");
                     else ProcessNotify(ref command);
                 }
             }
@@ -1276,7 +1277,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
 
         }
 
@@ -1287,34 +1288,34 @@ public class CommandDispatcher
     {
         string accountForStoredInfo = WindowsIdentity.GetCurrent().Name;
 
-        Log.a(WDLogLevel.Fine_6, "_Command_Notify - User: {0} shutdownSetting: {1}", accountForStoredInfo, command.notifyFormCloseInfo.shutdownSetting.ToString());
+        FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_Notify - User: {0} shutdownSetting: {1}", accountForStoredInfo, command.notifyFormCloseInfo.shutdownSetting.ToString());
 
         CShutdownInfo shutdownInfo = new CShutdownInfo();
         shutdownInfo.shutdownSetting = command.notifyFormCloseInfo.shutdownSetting;
         shutdownInfo.issuer = command.issuer;
         shutdownInfo.sessionID = command.notifyFormCloseInfo.sessionID;
 
-        using (LockScope lockScope = LockScope.a(ClientCore.StatusLock)) Cloner.a<CShutdownInfo>(shutdownInfo, out ClientCore.ShutdownInfo);
+        using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<CShutdownInfo>(shutdownInfo, out ClientCore.ShutdownInfo);
 
         bool oneshot_AutoClean = false;
-        ClientCore.AccountSidResolver.a<bool>(UTokens.AutoCleanAtLogoff0, out oneshot_AutoClean, accountForStoredInfo);
+        ClientCore.AccountSidResolver.DefautToken<bool>(UTokens.AUTO_CLEAN_LOGOFF, out oneshot_AutoClean, accountForStoredInfo);
         bool showShutdownPopup = false;
         bool xpLogoffRememberMyChoice = false;
         bool xpShutdownRememberMyChoice = false;
-        ((COptions_Base)ClientCore.AccountSidResolver).a(STokens.Manage_ShowShutdownPopup_Initial0, out showShutdownPopup);
+        ((COptions_Base)ClientCore.AccountSidResolver).Get(STokens.Manage_ShowShutdownPopup_Initial0, out showShutdownPopup);
         if (showShutdownPopup)
         {
-            ((COptions_Base)ClientCore.AccountSidResolver).a(STokens.Manage_ShowShutdownPopup_LogoffXP2, out xpLogoffRememberMyChoice);
-            ((COptions_Base)ClientCore.AccountSidResolver).a(STokens.Manage_ShowShutdownPopup_RestartShutdownXP3, out xpShutdownRememberMyChoice);
+            ((COptions_Base)ClientCore.AccountSidResolver).Get(STokens.Manage_ShowShutdownPopup_LogoffXP2, out xpLogoffRememberMyChoice);
+            ((COptions_Base)ClientCore.AccountSidResolver).Get(STokens.Manage_ShowShutdownPopup_RestartShutdownXP3, out xpShutdownRememberMyChoice);
         }
 
         CleaningType cleaningTypeSelectedFromShutdownDialog = CleaningType._0_RESERVED_NONE;
-        using (LockScope lockScope = LockScope.a(ClientCore.StatusLock))
+        using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock))
         {
             if (ClientCore.PendingCleaningType != CleaningType._0_RESERVED_NONE)
             {
                 cleaningTypeSelectedFromShutdownDialog = ClientCore.PendingCleaningType;
-                Log.a(WDLogLevel.Fine_6, "Using preset cleaning type from shutdown dialog: " + cleaningTypeSelectedFromShutdownDialog.ToString());
+                FileLogger.LogFormatted(WDLogLevel.Fine_6, "Using preset cleaning type from shutdown dialog: " + cleaningTypeSelectedFromShutdownDialog.ToString());
                 ClientCore.PendingCleaningType = CleaningType._0_RESERVED_NONE;
             }
         }
@@ -1347,7 +1348,7 @@ public class CommandDispatcher
 
 
 
-        if ((int)AppPaths.p.a < 2)
+        if ((int)AppEnvironment.OsInfo.Family < 2)
         {
             ProcessNotifyLegacy(ref command, accountForStoredInfo, shutdownInfo, oneshot_AutoClean, xpLogoffRememberMyChoice, xpShutdownRememberMyChoice);
         }
@@ -1365,14 +1366,14 @@ public class CommandDispatcher
 
         try
         {
-            cImpersonate.b();
-            Log.a(WDLogLevel.Fine_6, "_Command_Notify_XP");
+            cImpersonate.ImpersonateAnonymous();
+            FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_Notify_XP");
 
             uint cleanOptionToBeRecorded = 0; //0 means do not record
             switch (shutdownInfo.shutdownSetting)
             {
                 case ShutdownSetting._1_Logoff:
-                    Log.a(WDLogLevel.Fine_6, "XP LOGOFF. WRITING USER AUTOCLEAN SETTING");
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "XP LOGOFF. WRITING USER AUTOCLEAN SETTING");
                     cleanOptionToBeRecorded = (uint)(userAutoclean ? 1 : 0);
 
                     ClientCore.SetAcuRegistry(cleanOptionToBeRecorded, accountName);
@@ -1383,7 +1384,7 @@ public class CommandDispatcher
                     if (startSystemAutoclean) cleanOptionToBeRecorded = 2;
                     if (stopSystemAutoclean) cleanOptionToBeRecorded = 3;
 
-                    Log.a(WDLogLevel.Fine_6, "XP SHUTDOWN/RESTART. SETTING SYSTEM AUTOCLEAN: " + cleanOptionToBeRecorded.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "XP SHUTDOWN/RESTART. SETTING SYSTEM AUTOCLEAN: " + cleanOptionToBeRecorded.ToString());
 
                     ClientCore.SetAcsRegistry(cleanOptionToBeRecorded);
 
@@ -1391,23 +1392,23 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    Log.a(WDLogLevel.Fine_6, "_Command_Notify_XP other shutdown setting noted and disregarded: " + shutdownInfo.shutdownSetting.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_Notify_XP other shutdown setting noted and disregarded: " + shutdownInfo.shutdownSetting.ToString());
                     break;
             }
 
             if (cleanOptionToBeRecorded != 0)
             {
-                ShutdownController.a(0);
+                SystemPower.LogOffSession(0);
             }
 
         }
         catch (Exception e)
         {
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         finally
         {
-            cImpersonate.a();
+            cImpersonate.RevertImpersonation();
         }
 
     }
@@ -1441,11 +1442,11 @@ public class CommandDispatcher
             cJob.cleaningStartIssuer = command.issuer;
             cJob.SIDOrNull = WindowsIdentity.GetCurrent().User;
 
-            ClientCore.CleaningController.a(cJob);
+            ClientCore.CleaningController.EnqueueJob(cJob);
 
-            ClientCore.CleaningController.a(cJob.cleaningStartIssuer);
+            ClientCore.CleaningController.StartCleaning(cJob.cleaningStartIssuer);
 
-            Log.a(WDLogLevel.Fine_6, "_Command_Notify Setting new command.commandNotify to CancelShutdown");
+            FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_Notify Setting new command.commandNotify to CancelShutdown");
             command.commandNotify = new CCommandNotify(CCommandNotify.CommandType.CancelShutdown);
         }
     }
@@ -1455,14 +1456,14 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            if (AppPaths.a())
+            if (AppEnvironment.IsSupportedWindows())
             {
-                Log.a(WDLogLevel.Error_3, "Shutdown dialog cannot issue _Command_CleanStartApp on XP HOME");
+                FileLogger.LogFormatted(WDLogLevel.Error_3, "Shutdown dialog cannot issue _Command_CleanStartApp on XP HOME");
             }
             else
             {
-                using (LockScope lockScope = LockScope.a(ClientCore.StatusLock)) ClientCore.PendingCleaningType = command.cleanStartOrder.cleaningType;
-                using (LockScope lockScope = LockScope.a(ClientCore.StatusLock))
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) ClientCore.PendingCleaningType = command.cleanStartOrder.cleaningType;
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock))
                 {
                     ClientCore.ShutdownInfo = new CShutdownInfo();
                     ClientCore.ShutdownInfo.sessionID = command.cleanStartOrder.sessionID;
@@ -1474,7 +1475,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1507,21 +1508,21 @@ public class CommandDispatcher
 
             if (command.shutdownInfo != null)
             {
-                using (LockScope lockScope = LockScope.a(ClientCore.StatusLock))
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock))
                 {
-                    Log.a(WDLogLevel.Fine_6, "_Command_StartCleaning storing shutdownInfo with shutdownSetting: " + command.shutdownInfo.shutdownSetting.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.Fine_6, "_Command_StartCleaning storing shutdownInfo with shutdownSetting: " + command.shutdownInfo.shutdownSetting.ToString());
                     ClientCore.ShutdownInfo = command.shutdownInfo;
                 }
             }
 
-            ClientCore.CleaningController.a(cJob);
+            ClientCore.CleaningController.EnqueueJob(cJob);
 
-            result = ClientCore.CleaningController.a(cJob.cleaningStartIssuer);
+            result = ClientCore.CleaningController.StartCleaning(cJob.cleaningStartIssuer);
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1564,7 +1565,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1578,7 +1579,7 @@ public class CommandDispatcher
         {
             ClientCore.SignalStopCleaning();
 
-            using (LockScope lockScope = LockScope.a(ClientCore.StatusLock))
+            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock))
             {
                 if (ClientCore.ShutdownInfo != null)
                 {
@@ -1587,7 +1588,7 @@ public class CommandDispatcher
                         case ShutdownSetting._1_Logoff:
                         case ShutdownSetting._5_StartSystemAutoclean:
                         case ShutdownSetting._6_StopSystemAutoclean:
-                            Log.a(WDLogLevel.Fine_6, "Cancelling stored shutdown due to Stop command");
+                            FileLogger.LogFormatted(WDLogLevel.Fine_6, "Cancelling stored shutdown due to Stop command");
                             ClientCore.ShutdownInfo = null;
 
                             break;
@@ -1599,7 +1600,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         return result;
 
@@ -1610,12 +1611,12 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            ClientCore.Commands.a(command.clientInstaller_MSI_PlatformSpecific);
+            ClientCore.Commands.SaveInstaller(command.clientInstaller_MSI_PlatformSpecific);
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1627,13 +1628,13 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            if (command.issuer == WDApps.InstallerMsi)
+            if (command.issuer == WDApps.ShellClean)
             {
                 CClientStatus out_ = null;
-                using (LockScope lockScope = LockScope.a(ClientCore.StatusLock)) Cloner.a<CClientStatus>(ClientCore.ClientStatusInfo, out out_);
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out out_);
 
 
-                if (ClientCore.ClientStatusInfo.li6.lt7 == default(ActivationState))
+                if (ClientCore.ClientStatusInfo.ClientIdentity.activationState == default(OperationCode))
                 {
                     result = WelbeTix.Error_05000;
                 }
@@ -1649,7 +1650,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
         return result;
 
@@ -1660,12 +1661,12 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            Log.a(command.externalProgramLog, command.externalProgramLogSum);
+            FileLogger.AppendRaw(command.externalProgramLog, command.externalProgramLogSum);
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1684,7 +1685,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1697,23 +1698,23 @@ public class CommandDispatcher
         try
         {
 
-            if (command.backupData.info.versionData.IsArgumentVersionUpToDateWithThisOne(Cloner.g()) != WelbeTix.Success || command.backupData.info.targetApp != WDApps.PriteRio_PP)
+            if (command.backupData.info.versionData.IsArgumentVersionUpToDateWithThisOne(CVersionData.GetMinimumServerVersion()) != WelbeTix.Success || command.backupData.info.targetApp != WDApps.Client)
             {
                 result = WelbeTix.Success_6033;
             }
 
             if (command.backupData.doClientRegistration)
             {
-                string expected_hsData = HardwareIdProvider.a();
+                string expected_hsData = HardwareFingerprint.ComputeHardwareHash();
                 if (!expected_hsData.Equals(command.backupData.clientRegistration.hsData))
                 {
                     result = WelbeTix.Success_6045;
                 }
                 else
                 {
-                    AppPaths.n = (string)command.backupData.clientRegistration.appGUID.Clone();
-                    AppPaths.u.d((string)command.backupData.clientRegistration.appGUID.Clone());
-                    AppPaths.w.a(command.backupData.clientRegistration.appRSAKey);
+                    AppEnvironment.ActiveSettingsName = (string)command.backupData.clientRegistration.appGUID.Clone();
+                    AppEnvironment.ClientSettingsStore.SetGuid((string)command.backupData.clientRegistration.appGUID.Clone());
+                    ClientKeyRing.a(command.backupData.clientRegistration.appRSAKey);
                 }
             }
 
@@ -1726,7 +1727,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1743,7 +1744,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1771,7 +1772,7 @@ public class CommandDispatcher
                     bool dontObtainLicenseDebugReasonFromCache_DEBUG_ONLY;
                     string licenseRequestFromDebugReasonCache_DEBUG_ONLY;
                     int licenseRequestFromDebugReasonCacheHit_DEBUG_ONLY;
-                    ClientCore.AccountSidResolver.a(out dontObtainLicenseDebugReasonFromCache_DEBUG_ONLY, out licenseRequestFromDebugReasonCache_DEBUG_ONLY, out licenseRequestFromDebugReasonCacheHit_DEBUG_ONLY);
+                    ClientCore.AccountSidResolver.GetProxyAndLoginDetails(out dontObtainLicenseDebugReasonFromCache_DEBUG_ONLY, out licenseRequestFromDebugReasonCache_DEBUG_ONLY, out licenseRequestFromDebugReasonCacheHit_DEBUG_ONLY);
                     clap01 debugReason;
                     result = UpdateServer.a(dontObtainLicenseDebugReasonFromCache_DEBUG_ONLY, licenseRequestFromDebugReasonCache_DEBUG_ONLY, licenseRequestFromDebugReasonCacheHit_DEBUG_ONLY, command.licenseRequest, out debugReason);
                     if (result == WelbeTix.Success)
@@ -1792,7 +1793,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1809,7 +1810,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1821,18 +1822,18 @@ public class CommandDispatcher
         WelbeTix result = WelbeTix.Success;
         try
         {
-            cli6 k3 = null;
-            using (LockScope lockScope = LockScope.a(ClientCore.StatusLock)) Cloner.a<cli6>(ClientCore.ClientStatusInfo.li6, out k3);
+            LicenseInfo k3 = null;
+            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<LicenseInfo>(ClientCore.ClientStatusInfo.ClientIdentity, out k3);
 
             licenseRequest.ekc2 = k3.kc3 == null ? string.Empty : k3.kc3;
 
             if (licenseRequest.rt3 == clr0.rt0.DEACTIVATE_1)
             {
-                using (LockScope lockScope = LockScope.a(ClientCore.StatusLock))
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock))
                 {
-                    if (k3.kc3 != ClientCore.ClientStatusInfo.li6.kc3)
+                    if (k3.kc3 != ClientCore.ClientStatusInfo.ClientIdentity.kc3)
                     {
-                        Log.a(WDLogLevel.Error_3, "Attempt was made to deactivate with a KeyCode different from the KeyCode already installed");
+                        FileLogger.LogFormatted(WDLogLevel.Error_3, "Attempt was made to deactivate with a KeyCode different from the KeyCode already installed");
                         result = WelbeTix.Success_6057;
                     }
                 }
@@ -1841,16 +1842,16 @@ public class CommandDispatcher
             if (result == WelbeTix.Success)
             {
                 uint installDate = 0;
-                AppPaths.r.a(Registry.LocalMachine, "SOFTWARE\\MICROSOFT\\WINDOWS NT\\CURRENTVERSION\\", "InstallDate", ref installDate);
+                AppEnvironment.RegistryManager.ReadRegistryKeyValue(Registry.LocalMachine, "SOFTWARE\\MICROSOFT\\WINDOWS NT\\CURRENTVERSION\\", "InstallDate", ref installDate);
                 licenseRequest.wid0 = installDate;
-                licenseRequest.hs0 = HardwareIdProvider.a();
-                licenseRequest.g1 = (string)AppPaths.n.Clone();
+                licenseRequest.hs0 = HardwareFingerprint.ComputeHardwareHash();
+                licenseRequest.g1 = (string)AppEnvironment.ActiveSettingsName.Clone();
             }
         }
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1873,7 +1874,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;
@@ -1895,7 +1896,7 @@ public class CommandDispatcher
         catch (Exception e)
         {
             result = WelbeTix.Error_06016;
-            Log.b(e);
+            FileLogger.LogException(e);
         }
 
         return result;

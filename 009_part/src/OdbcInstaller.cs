@@ -1,5 +1,4 @@
 using System;
-using brc1;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -46,7 +45,7 @@ public class OdbcInstaller
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
             throw i;
         }
     }
@@ -57,7 +56,7 @@ public class OdbcInstaller
     /// </summary>
     static void odbcInstallThreadProc()
     {
-        Log.a(WDLogLevel.Detail, "ODBC Install ThreadProc Start");
+        FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc Start");
 
         int osBitNess = ArchitectureHelper.a();
 
@@ -72,7 +71,7 @@ public class OdbcInstaller
             install_32(IntPtr.Zero, IntPtr.Zero, "[quiet]", 0);
         }
 
-        Log.a(WDLogLevel.Detail, "ODBC Install ThreadProc End");
+        FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc End");
     }
 
     public static void UninstallDrivers()
@@ -92,7 +91,7 @@ public class OdbcInstaller
         }
         catch (Exception i)
         {
-            Log.b(i);
+            FileLogger.LogException(i);
             throw i;
         }
     }

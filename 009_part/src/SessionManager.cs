@@ -6,7 +6,7 @@ using System;
 /// </summary>
 public class SessionManager
 {
-    private SeekPinger _sessionTimer;
+    private TickTimer _sessionTimer;
     private String _sessionGuid;
     private WDApps _sessionIssuer;
     private bool _takeoverRefused;
@@ -18,7 +18,7 @@ public class SessionManager
         #region Method body
         try
         {
-            _sessionTimer = new SeekPinger();
+            _sessionTimer = new TickTimer();
         }
         catch (Exception exc)
         {
@@ -30,7 +30,7 @@ public class SessionManager
     public WelbeTix RefuseTakeover()
     {
         #region Method body
-        Log.Write(WDLogLevel.VERBOSE6, "CSession.UserRefusesOptionsSessionTakeover");
+        FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "CSession.UserRefusesOptionsSessionTakeover");
         this._takeoverRefused = true;
         return WelbeTix.RESULT_SUCCESS;
         #endregion Method body
@@ -48,7 +48,7 @@ public class SessionManager
         CImpersonateUser impersonation = new CImpersonateUser();
         try
         {
-            impersonation.Impersonate();
+            impersonation.ImpersonateAnonymous();
             switch (command.sessionTakeover)
             {
                 case CCommand.SessionTakeover.USE_OPTIONS:
@@ -76,11 +76,11 @@ public class SessionManager
         catch (Exception exc)
         {
             result = WelbeTix.RESULT_EXCEPTION;
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         finally
         {
-            impersonation.StopImpersonating();
+            impersonation.RevertImpersonation();
         }
         return result;
         #endregion Method body
@@ -99,7 +99,7 @@ public class SessionManager
         CImpersonateUser impersonation = new CImpersonateUser();
         try
         {
-            impersonation.Impersonate();
+            impersonation.ImpersonateAnonymous();
             if (this.Status == SessionStatus.NONE)
             {
                 this._takeoverRefused = false;
@@ -108,7 +108,7 @@ public class SessionManager
                 else
                 {
                     string lastSession;
-                    if (AppPaths.Settings.Read("Last Session", out lastSession) == WelbeTix.RESULT_SUCCESS)
+                    if (AppEnvironment.SettingsStore.GetRegistryValue("Last Session", out lastSession) == WelbeTix.RESULT_SUCCESS)
                     {
                         if (command.sessionGuidStr == lastSession)
                             this.RestoreSession(ref command);
@@ -138,11 +138,11 @@ public class SessionManager
         catch (Exception exc)
         {
             result = WelbeTix.RESULT_EXCEPTION;
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         finally
         {
-            impersonation.StopImpersonating();
+            impersonation.RevertImpersonation();
         }
         return result;
         #endregion Method body
@@ -159,7 +159,7 @@ public class SessionManager
         CImpersonateUser impersonation = new CImpersonateUser();
         try
         {
-            impersonation.Impersonate();
+            impersonation.ImpersonateAnonymous();
             if (this.Status == SessionStatus.NONE)
             {
                 result = this.ResumeOrCreateSession(ref command);
@@ -180,11 +180,11 @@ public class SessionManager
         catch (Exception exc)
         {
             result = WelbeTix.RESULT_EXCEPTION;
-            Log.WriteException(exc);
+            FileLogger.LogException(exc);
         }
         finally
         {
-            impersonation.StopImpersonating();
+            impersonation.RevertImpersonation();
         }
         return result;
         #endregion Method body
@@ -196,16 +196,16 @@ public class SessionManager
         CImpersonateUser impersonation = new CImpersonateUser();
         try
         {
-            impersonation.Impersonate();
+            impersonation.ImpersonateAnonymous();
             if (this._sessionGuid == command.sessionGuidStr)
             {
-                Log.Write(WDLogLevel.VERBOSE6, "Guids Matched for session. Attempting close: " + this._sessionGuid);
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Guids Matched for session. Attempting close: " + this._sessionGuid);
                 this.CloseSession();
             }
         }
         finally
         {
-            impersonation.StopImpersonating();
+            impersonation.RevertImpersonation();
         }
         #endregion Method body
     }
@@ -219,12 +219,12 @@ public class SessionManager
         CImpersonateUser impersonation = new CImpersonateUser();
         try
         {
-            impersonation.Impersonate();
+            impersonation.ImpersonateAnonymous();
             switch (this._sessionIssuer)
             {
-                case WDApps.SCHEDULER:
-                case WDApps.OPTIONS_APP:
-                case WDApps.COMMAND_DISPATCHER:
+                case WDApps.Client:
+                case WDApps.ControlPanel:
+                case WDApps.WMS:
                     {
                         this.CloseSession();
                         break;
@@ -233,7 +233,7 @@ public class SessionManager
         }
         finally
         {
-            impersonation.StopImpersonating();
+            impersonation.RevertImpersonation();
         }
         #endregion Method body
     }
@@ -249,12 +249,12 @@ public class SessionManager
         {
             this.Status = SessionStatus.RUNNING;
             this._sessionGuid = System.Guid.NewGuid().ToString();
-            AppPaths.Settings.Write("Last Session", this._sessionGuid);
+            AppEnvironment.SettingsStore.SetRegistryValue("Last Session", this._sessionGuid);
             this.ExtendSession(ref command);
-            Log.Write(WDLogLevel.VERBOSE6, "Session created: " + this._sessionGuid);
-            if (command.issuer == WDApps.UN_INIT)
+            FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Session created: " + this._sessionGuid);
+            if (command.issuer == WDApps.UNINITIALIZED)
             {
-                Log.Write(WDLogLevel.UNEXPECTED_ERROR, "Command issuer uninitialized when creating session");
+                FileLogger.LogFormatted(WDLogLevel.UNEXPECTED_ERROR, "Command issuer uninitialized when creating session");
             }
             this._sessionIssuer = command.issuer;
             command.sessionGuidStr = this._sessionGuid;
@@ -273,7 +273,7 @@ public class SessionManager
         {
             this.Status = SessionStatus.RUNNING;
             this._sessionGuid = command.sessionGuidStr;
-            Log.Write(WDLogLevel.VERBOSE6, "Last Session restored: " + this._sessionGuid);
+            FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Last Session restored: " + this._sessionGuid);
             this.ExtendSession(ref command);
             this._sessionIssuer = command.issuer;
         }
@@ -296,8 +296,8 @@ public class SessionManager
         {
             if (this.Status == SessionStatus.COMPLETE)
                 throw new BrasaRo("Session status not extendable. This flag should not transfer to this class");
-            command.sessionLengthMilliseconds = (int)SessionTimeouts.Current.SessionLength.TotalMilliseconds;
-            int timeout = (int)SessionTimeouts.Current.SessionLength.TotalMilliseconds + (int)SessionTimeouts.Current.SessionGrace.TotalMilliseconds;
+            command.sessionLengthMilliseconds = (int)Constants.TimingSettings.OneMinuteTimeout.TotalMilliseconds;
+            int timeout = (int)Constants.TimingSettings.OneMinuteTimeout.TotalMilliseconds + (int)Constants.TimingSettings.TwentySecondTimeout.TotalMilliseconds;
             this._sessionTimer.Start(timeout, false);
         }
         catch (Exception exc)
@@ -323,9 +323,9 @@ public class SessionManager
                 this._sessionTimer.Stop();
                 this.Status = SessionStatus.NONE;
                 this._sessionGuid = string.Empty;
-                AppPaths.Settings.Delete("Last Session");
-                this._sessionIssuer = WDApps.UN_INIT;
-                Log.Write(WDLogLevel.VERBOSE6, "Session deleted: " + closedGuid);
+                AppEnvironment.SettingsStore.RemoveRegistryValue("Last Session");
+                this._sessionIssuer = WDApps.UNINITIALIZED;
+                FileLogger.LogFormatted(WDLogLevel.VERBOSE6, "Session deleted: " + closedGuid);
             }
         }
         catch (Exception exc)

@@ -22,28 +22,28 @@ using System.IO;
 		{
 			try
 			{
-				string rootDir = Cloner.GetWShieldFolderInCurrentUserAppData();
+				string rootDir = EventLogger.GetWShieldFolderInCurrentUserAppData();
 				
-				storeFolder = Cloner.FormatAsDirectoryPath(rootDir.ToString(),this.jalmerixShellExtensionStoreFolder);
+				storeFolder = EventLogger.d(rootDir.ToString(),this.jalmerixShellExtensionStoreFolder);
 				// dllStorePath is set only when the store folder exists. Start and Stop do nothing
 				// while it is null.
 				if (Directory.Exists(storeFolder))
 				{
-					this.shellExtensionDllForShellReg = Cloner.FormatAsDirectoryPath(rootDir.ToString(),WShellExtDllStoreFolder);
+					this.shellExtensionDllForShellReg = EventLogger.d(rootDir.ToString(),WShellExtDllStoreFolder);
 					
 					if (!Directory.Exists(this.shellExtensionDllForShellReg))
 						Directory.CreateDirectory(this.shellExtensionDllForShellReg);
 
-					dllStorePath = Cloner.FormatAsDirectoryPath(storeFolder,this.jalmerixShellExtensionDll);
+					dllStorePath = EventLogger.d(storeFolder,this.jalmerixShellExtensionDll);
 				}
 				else
 				{
-					Log.Write(WDLogLevel.WARNING, "Shell Extension storeFolder missing. Re-run the installer for this software");
+					FileLogger.LogFormatted(WDLogLevel.WARNING, "Shell Extension storeFolder missing. Re-run the installer for this software");
 				}
 			}
 			catch (Exception e)
 			{
-				Log.Write(WDLogLevel.WARNING, "Failed CShellExtMgr CTOR: " + e.Message);
+				FileLogger.LogFormatted(WDLogLevel.WARNING, "Failed CShellExtMgr CTOR: " + e.Message);
 			}
 		}
 
@@ -67,14 +67,14 @@ using System.IO;
 						}
 						catch(Exception e)
 						{
-							Log.Write(WDLogLevel.DEBUG_DETAIL,"Failed to delete file: " + filePath + " - " + e.Message);
+							FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL,"Failed to delete file: " + filePath + " - " + e.Message);
 						}
 					}
 				}
 			}
 			catch(Exception e)
 			{
-				Log.Write(WDLogLevel.WARNING, "Failed StopShellExtension: " + e.Message);
+				FileLogger.LogFormatted(WDLogLevel.WARNING, "Failed StopShellExtension: " + e.Message);
 			}
 		}
 		
@@ -104,7 +104,7 @@ using System.IO;
 			}
 			catch(Exception e)
 			{
-				Log.Write(WDLogLevel.WARNING,"Failed StartShellExtension: " + e.Message);
+				FileLogger.LogFormatted(WDLogLevel.WARNING,"Failed StartShellExtension: " + e.Message);
 			}
 		}
 		
@@ -132,7 +132,7 @@ using System.IO;
 			}
 			catch(Exception e)
 			{
-				Log.Write(WDLogLevel.DEBUG_DETAIL,"Failed to register dll: {0} {1} - {2}", filePath, register.ToString(), e.Message);
+				FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL,"Failed to register dll: {0} {1} - {2}", filePath, register.ToString(), e.Message);
 			}
 		}
 	}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised by WorkInstance.NotifyDeleted on every running instance.
+/// </summary>
+public delegate WelbeTix DeletedHandler();

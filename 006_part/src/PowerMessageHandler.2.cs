@@ -1,0 +1,7 @@
+using System;
+
+public partial class PowerMessageHandler
+{
+	// Raised with the kind of session end that a window message announces.
+	public event ShutdownSettingHandler bm;
+}
