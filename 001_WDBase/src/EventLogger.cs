@@ -73,10 +73,15 @@ public static class EventLogger
         return sb.ToString();
     }
 
-    /// <summary>Lists the files of a folder that match a pattern.</summary>
+    /// <summary>Lists the files of a folder that match a pattern; a missing folder lists none.</summary>
     public static WelbeTix a(out List<string> a_vFiles, string a_strDir, string a_strPattern, bool a_bRecurse)
     {
-        a_vFiles = new List<string>(Directory.GetFiles(a_strDir, a_strPattern, a_bRecurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly));
+        a_vFiles = new List<string>();
+        if (!Directory.Exists(a_strDir))
+        {
+            return WelbeTix.Fail_File_NotExist;
+        }
+        a_vFiles.AddRange(Directory.GetFiles(a_strDir, a_strPattern, a_bRecurse ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly));
         return WelbeTix.OK;
     }
 

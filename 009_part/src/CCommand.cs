@@ -71,7 +71,7 @@ public class CCommand
     public CommandType commandType;
     public WDApps issuer;
     public string issuerGuidStr;
-    public IPAddress sourceIP = IPAddress.Any;
+    public IPAddress sourceIP;
     public AuthStatus authStatus;
     public int sessionID;
     public string sessionGuidStr;

@@ -1383,7 +1383,7 @@ public class ClientCore
         {
             FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Spawning tasks (B)");
             string installFolder = EventLogger.i();
-            Process.Start(installFolder + "\\WNotify.exe", appNameOrDisplayUsername);
+            ProcessLauncher.a(installFolder + "\\WNotify.exe", !string.IsNullOrEmpty(appNameOrDisplayUsername), appNameOrDisplayUsername);
         }
     }
 

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows SDK headers (windows.h) as far as the win32 stand-in library needs them:
  * the Win32 types, error codes and a few helpers shared by kernel32.c, user32.c, advapi32.c,
- * shell32.c, netapi32.c and wtsapi32.c.
+ * shell32.c, netapi32.c, wtsapi32.c and odbc.c.
  *
  * How the calls arrive here: Mono maps each DllImport library name ("kernel32.dll", "user32", ...)
  * to libwin32stub.so through the <dllmap> entries in WDBase.dll.config. Mono on Linux marshals

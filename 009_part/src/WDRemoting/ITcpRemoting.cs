@@ -1,0 +1,25 @@
+using System;
+
+namespace WDRemoting
+{
+    /// <summary>
+    /// The service's TCP server for the management server, as the connection manager drives it.
+    /// </summary>
+    public interface ITcpRemoting
+    {
+        /// <summary>
+        /// The port the server is bound to, 0 while it is stopped.
+        /// </summary>
+        int b { get; }
+
+        /// <summary>
+        /// Stops the server and starts it again.
+        /// </summary>
+        WelbeTix d();
+
+        /// <summary>
+        /// Stops the server.
+        /// </summary>
+        WelbeTix e();
+    }
+}
