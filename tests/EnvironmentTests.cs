@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using Xunit;
 
@@ -14,19 +13,19 @@ public class EnvironmentTests
 {
     static EnvironmentTests()
     {
-        AppEnvironment.Initialize(WDApps.Client, false, true);
+        AppEnvironment.Initialize(WDApps.WMS, false, true);
     }
 
     [Fact]
     public void ProgramEnvironmentIsSetUpAndASecondInstanceIsRefused()
     {
         Assert.Same(Registry.LocalMachine, AppEnvironment.RegistryRoot);
-        Assert.Equal("Software\\Jalmerix\\Client", AppEnvironment.AppRegistryPath);
+        Assert.Equal("Software\\Jalmerix\\WMS", AppEnvironment.AppRegistryPath);
         Assert.True(Directory.Exists(AppEnvironment.OptionsFolder));
         Assert.Equal("/tmp", AppEnvironment.SpecialFolders.Temp);
         Assert.False(string.IsNullOrEmpty(AppEnvironment.ActiveSettingsName));
 
-        BrasaRo refused = Assert.Throws<BrasaRo>(() => AppEnvironment.Initialize(WDApps.Client, false, true));
+        BrasaRo refused = Assert.Throws<BrasaRo>(() => AppEnvironment.Initialize(WDApps.WMS, false, true));
         Assert.Contains("Another instance is already running", refused.ToString());
     }
 
@@ -90,28 +89,10 @@ public class EnvironmentTests
         Directory.Delete(bin, true);
     }
 
-    [DllImport("libc")] private static extern int dup(int fd);
-    [DllImport("libc")] private static extern int dup2(int fd, int fd2);
-
-    /// <summary>What the native stand-ins write to the process's standard error during an action.</summary>
-    private static string NativeStandardError(Action action)
-    {
-        string file = Path.GetTempFileName();
-        int saved = dup(2);
-        using (FileStream fs = new FileStream(file, FileMode.Create))
-        {
-            dup2(fs.SafeFileHandle.DangerousGetHandle().ToInt32(), 2);
-            try { action(); } finally { dup2(saved, 2); }
-        }
-        string text = File.ReadAllText(file);
-        File.Delete(file);
-        return text;
-    }
-
     [Fact]
     public void PowerActionsReachTheStandInAndNotTheMachine()
     {
-        string log = NativeStandardError(() =>
+        string log = ServiceProcess.NativeStandardError(() =>
         {
             SystemPower.Shutdown(false);
             SystemPower.Reboot(true);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using WDRemoting;
 
@@ -62,6 +63,42 @@ public class ServiceProcess : IDisposable
         string output = Process.StandardOutput.ReadToEnd();
         Process.WaitForExit(60000);
         return output;
+    }
+
+    /// <summary>Runs a program of bin/ as the README starts it, optionally as another user.</summary>
+    public static string Run(string exe, string arguments, string userOrNull)
+    {
+        ProcessStartInfo info = userOrNull == null ? new ProcessStartInfo("mono", exe + " " + arguments) : new ProcessStartInfo("runuser", "-u " + userOrNull + " -- mono " + exe + " " + arguments);
+        info.WorkingDirectory = BinFolder();
+        info.UseShellExecute = false;
+        info.RedirectStandardOutput = true;
+        info.EnvironmentVariables["MONO_IOMAP"] = "all";
+        // A terminal without a desktop: a failure shows no message box to wait on.
+        info.EnvironmentVariables.Remove("DISPLAY");
+        using (Process process = Process.Start(info))
+        {
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+    }
+
+    [DllImport("libc")] private static extern int dup(int fd);
+    [DllImport("libc")] private static extern int dup2(int fd, int fd2);
+
+    /// <summary>What the native stand-ins write to the process's standard error during an action.</summary>
+    public static string NativeStandardError(Action action)
+    {
+        string file = Path.GetTempFileName();
+        int saved = dup(2);
+        using (FileStream fs = new FileStream(file, FileMode.Create))
+        {
+            dup2(fs.SafeFileHandle.DangerousGetHandle().ToInt32(), 2);
+            try { action(); } finally { dup2(saved, 2); }
+        }
+        string text = File.ReadAllText(file);
+        File.Delete(file);
+        return text;
     }
 
     public void Dispose()

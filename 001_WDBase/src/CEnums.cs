@@ -7,6 +7,7 @@ public enum CleaningType
 {
 	UNDEFINED = 0,
     NONE = UNDEFINED,
+    none = UNDEFINED,
     _0_RESERVED_NONE = UNDEFINED,
     Startup = 1,
     ALL = Startup,
@@ -21,13 +22,17 @@ public enum CleaningType
     _4_OnceOnly_UserAutoclean = UserAndSystem,
     AllUsers = 5,
     ALL_USERS_FAST = AllUsers,
+    CleanerAllUsersClean = AllUsers,
     _5_StartSystemAutoclean = AllUsers,
     AllUsersAndSystem = 6,
     ALL_USERS_POST_CSF_FAST = AllUsersAndSystem,
+    CleanerAllUsersClean_SystemClean = AllUsersAndSystem,
     _6_StopSystemAutoclean = AllUsersAndSystem,
     System = 7,
     CSF_CLEANING = System,
-    _7_Start_SystemAutoclean_NO_RESTORE = System
+    CleanerSystemClean = System,
+    _7_Start_SystemAutoclean_NO_RESTORE = System,
+    CleanerAllUsersRegistryClean
 }
 
 /// <summary>
@@ -77,6 +82,7 @@ public enum ShutdownSetting
     Logoff,
     LogOff = Logoff,
     LOGOFF = Logoff,
+    Yes_LogoffWindows = Logoff,
     _1_Logoff = Logoff,
     ShutdownOrRestart,
     Shutdown = ShutdownOrRestart,
@@ -91,12 +97,15 @@ public enum ShutdownSetting
     ScheduledClean_Shutdown,
     SHUTDOWN_INTERACTIVELY_AND_FORCE_CLOSE = ScheduledClean_Shutdown,
     POSTCLEAN_SHUTDOWN1 = ScheduledClean_Shutdown,
+    Yes_ShutdownWindows = ScheduledClean_Shutdown,
     _5_StartSystemAutoclean = ScheduledClean_Shutdown,
     ScheduledClean_Restart,
     RUN_INTERACTIVELY_AND_FORCE_CLOSE = ScheduledClean_Restart,
     POSTCLEAN_SHUTDOWN2 = ScheduledClean_Restart,
+    Yes_RestartWindows = ScheduledClean_Restart,
     _6_StopSystemAutoclean = ScheduledClean_Restart,
 	WD_CLEANSTART_GUI_EXIT,
+    No_ReopenWindisk = WD_CLEANSTART_GUI_EXIT,
     WD_XP_AUTO_LOGOFF,
     RUN_INTERACTIVE = WD_XP_AUTO_LOGOFF,
     WD_XP_AUTO_SHUTDOWN,
@@ -349,17 +358,23 @@ public enum SpecialButtonsType
 {
 	NONE = 0,
 	Elevate = 1,
+	ELEVATION = Elevate,
     UserSessionCloseWarning = 2,
-	Details = 3
+	Details = 3,
+	ERROR_DETAILS = Details
 }
 
 [Serializable()]
 public enum MbxIcons
 {
     Generic = 0,
+    QUESTION = Generic,
     Info = 1,
+    INFORMATION = Info,
     Warning = 2,
-    Error = 3
+    WARNING = Warning,
+    Error = 3,
+    ERROR = Error
 }
 
 /// <summary>

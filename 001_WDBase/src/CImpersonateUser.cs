@@ -53,7 +53,9 @@ public class CImpersonateUser {
     WelbeTix ret = WelbeTix.OK;
     try {
       _isImpersonating = true;
-      _wic = WindowsIdentity.Impersonate(IntPtr.Zero);  // ANONYMOUS LOGON
+      // Mono takes token 0 for root, which only root may become; there the process's own token
+      // asks for the same thing, running as the process's identity.
+      _wic = WindowsIdentity.Impersonate(Environment.OSVersion.Platform == PlatformID.Unix ? WindowsIdentity.GetCurrent().Token : IntPtr.Zero);  // ANONYMOUS LOGON
     } catch (Exception e) {
       ret = WelbeTix.Fail;
       FileLogger.LogException(e);

@@ -4,12 +4,7 @@ using System.Diagnostics;
 
 using Microsoft.Win32;
 
-using VM;
-using VDF;
 using EVVELOR;
-using CBase;
-using UICommon;
-using CCCoreLogic;
 
 
 public enum CleanStart_ShutdownType
@@ -53,7 +48,7 @@ public class CCleanCore
 
                 // An administrator gets all three permissions regardless of what the service's
                 // minimal settings say.
-                if (PerformSystemChecks.VerifyAdministratorRights() == WelbeTix.WD_SUCCESS)
+                if (ElevationChecker.GetElevation() == WelbeTix.WD_SUCCESS)
                 {
                     optionsMiniSet.ALLOW_USER_STARTCLEANING = true;
                     optionsMiniSet.ALLOW_USER_STARTCLEANING_ALLUSERS = true;
@@ -84,7 +79,7 @@ public class CCleanCore
         }
         catch (Exception exc)
         {
-            CLog.WriteToEventLog_("CCleanCore error: " + exc.Message, EventLogEntryType.Error);
+            EventLogger.a("CCleanCore error: " + exc.Message, EventLogEntryType.Error);
         }
     }
 
@@ -94,12 +89,12 @@ public class CCleanCore
     {
         try
         {
-            AppInstance.DeInit_();
-            CGlobal.DeInit();
+            AppEnvironment.ReleaseRegistryManager();
+            FileLogger.StopLogging();
         }
         catch (Exception exc)
         {
-            CLog.WriteToEventLog_("CCleanCore DeInit error: " + exc.Message, EventLogEntryType.Error);
+            EventLogger.a("CCleanCore DeInit error: " + exc.Message, EventLogEntryType.Error);
         }
     }
     #endregion
@@ -110,26 +105,25 @@ public class CCleanCore
     {
         try
         {
-            CLog.Init_();
 
             // Despite the name, this is a session id; it gives each session its own log identity.
-            int hosting_process_id = CLog.GetSessionId_();
+            int hosting_process_id = EventLogger.d();
 
-            string logging_process_id = WDApps.APP_WindisCLI.ToString() +
+            string logging_process_id = WDApps.CleanStart.ToString() +
                 hosting_process_id.ToString();
-            if (CGlobal.bIsLoggingFileGlobal)
+            if (FileLogger.DebugMode)
             {
-                CGlobal.EnableLog(logging_process_id, true);
+                FileLogger.StartLogging(logging_process_id, true);
             }
             else
             {
-                CGlobal.EnableLog(logging_process_id);
+                FileLogger.StartLogging(logging_process_id, false);
             }
-            AppInstance.Init_(WDApps.APP_WindisCLI, false, true);
+            AppEnvironment.Initialize(WDApps.CleanStart, false, true);
         }
         catch (Exception exc)
         {
-            CLog.WriteToEventLog_("CCleanCore Init error: " + exc.Message, EventLogEntryType.Error);
+            EventLogger.a("CCleanCore Init error: " + exc.Message, EventLogEntryType.Error);
         }
     }
     #endregion
@@ -196,7 +190,7 @@ public class CCleanCore
         }
         catch (Exception exc)
         {
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
     }
 
@@ -206,7 +200,7 @@ public class CCleanCore
         // The WIN7 path hands both the cleaning and the power action to the service. The XPHOME
         // path is used only for a non-elevated dialog run: it sends the cleaning order, then
         // performs the log off, shut down or restart from this process.
-        if (AppInstance.IsElevated())
+        if (ElevationChecker.GetElevation() == WelbeTix.OK)
         {
             _IssueCommand_StartCleaning_WIN7(cleanStart_ShutdownType, cleaningType);
         }
@@ -229,7 +223,7 @@ public class CCleanCore
             CCleanCoreOrder cleanStartOrder = new CCleanCoreOrder();
             cmd.cleanStartOrder = cleanStartOrder;
             cmd.cleanStartOrder.cleaningType = cleaningType;
-            cleanStartOrder.sessionID = CLog.GetSessionId_();
+            cleanStartOrder.sessionID = EventLogger.d();
             // The power action is not sent to the service here; it is done locally below, only
             // after the service accepts the command.
             cmd.cleanStartOrder.shutdownSetting = ShutdownSetting.No_ReopenWindisk;
@@ -243,20 +237,20 @@ public class CCleanCore
                     case CleanStart_ShutdownType.NONE:
                         break;
                     case CleanStart_ShutdownType.Logoff:
-                        SystemShutdown.LogoffWindows_();
+                        SystemPower.LogOff();
                         break;
                     case CleanStart_ShutdownType.Shutdown:
-                        SystemShutdown.ShutdownWindows_(true);
+                        SystemPower.Shutdown(true);
                         break;
                     case CleanStart_ShutdownType.Restart:
-                        SystemShutdown.RestartWindows_(true);
+                        SystemPower.Reboot(true);
                         break;
                 }
             }
         }
         catch (Exception exc)
         {
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
     }
 
@@ -288,8 +282,8 @@ public class CCleanCore
 
             CShutdownInfo shInfo = new CShutdownInfo();
 
-            shInfo.issuer = AppInstance.appName;
-            shInfo.sessionID = CLog.GetSessionId_();
+            shInfo.issuer = AppEnvironment.CurrentApp;
+            shInfo.sessionID = EventLogger.d();
            
             switch (cleanStart_ShutdownType)
             {
@@ -320,7 +314,7 @@ public class CCleanCore
         }
         catch (Exception exc)
         {
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
     }
 
@@ -356,14 +350,14 @@ public class CCleanCore
                 }
                 else
                 {
-                    CUIUtils.ShowMBXAndLogStartupFail(AppInstance.appName, ret);
+                    CUIUtils.ShowMBXAndLogStartupFail(AppEnvironment.CurrentApp, ret);
                 }
             }
         }
         catch (Exception exc)
         {
             ret = WelbeTix.ERROR_UNKNOWN;
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
 
         return ret;

@@ -3,14 +3,8 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using DevExpress.Data;
 
-using VM;
-using VDF;
 using EVVELOR;
-using CBase;
-using UICommon;
-using CCCoreLogic;
 
 public class frmShutdownDialog : Form
 {
@@ -283,7 +277,7 @@ public class frmShutdownDialog : Form
         this.tlpShutdowns.Controls.Add(checkBox_Restart, 3, 0);
 
 
-        WelbeTix ret = PerformSystemChecks.VerifyAdministratorRights();
+        WelbeTix ret = ElevationChecker.GetElevation();
         if (ret == WelbeTix.WD_SUCCESS)
         {
             this.btnAdmin.Enabled = false;
@@ -297,7 +291,7 @@ public class frmShutdownDialog : Form
 
     void frmShutdownDialog_Shown(object sender, EventArgs e)
     {
-        CGlobal.LogEventCallback_Invoker += new CBase.LogEventCallback(LogMbxCallback_Invoker);
+        FileLogger.SecondaryListener += new StringResultCallback(LogMbxCallback_Invoker);
 
         OnShownStuff();
     }
@@ -359,7 +353,7 @@ public class frmShutdownDialog : Form
         }
         catch (Exception exc)
         {
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
     }
 
@@ -374,7 +368,7 @@ public class frmShutdownDialog : Form
         }
         catch (Exception exc)
         {
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
     }
 
@@ -389,7 +383,7 @@ public class frmShutdownDialog : Form
         }
         catch (Exception exc)
         {
-            CGlobal.LogError(exc);
+            FileLogger.LogException(exc);
         }
     }
 
@@ -428,7 +422,7 @@ public class frmShutdownDialog : Form
         WelbeTix ret = WelbeTix.WD_SUCCESS;
         try
         {
-            CBase.LogEventCallback h = new CBase.LogEventCallback(LogErrorsCallback_Invoked);
+            StringResultCallback h = new StringResultCallback(LogErrorsCallback_Invoked);
 
             object[] o = { (object)s };
 

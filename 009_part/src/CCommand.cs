@@ -33,26 +33,33 @@ public class CCommand
         Command_GetListing2,
         Command_Notify,
         Command_SimulateCleanStartApp,
+        CleanStart_ChangeCleaningAndShutdownType = Command_SimulateCleanStartApp,
         Command_SimulateCleanStartFile,
         Command_StartCleaning_Now,
         Command_StartCleaning_OnceOnly_Now,
         Command_StartCleaning_OnceOnly_AtLogoff,
         SCHEDULE_1_DUE = Command_StartCleaning_OnceOnly_AtLogoff,
+        CleanStart_NewCleanerAllUsersCleanCommand = Command_StartCleaning_OnceOnly_AtLogoff,
         Command_StartCleaning_OnceOnly_AtShutdown,
         SCHEDULES_1_AND_2_DUE = Command_StartCleaning_OnceOnly_AtShutdown,
+        CleanStart_NewCleanerAllUsersClean_SystemCleaning = Command_StartCleaning_OnceOnly_AtShutdown,
         Command_StartCleaning_Manual,
         SCHEDULE_2_DUE = Command_StartCleaning_Manual,
+        CleanStart_NewCleaningCleanerShutdownSystemClean = Command_StartCleaning_Manual,
+        CleanStart_CleanerAllUsersRegistry = Command_StartCleaning_Manual,
         Command_StopCleaning,
         Command_Install_MsiPlatformSpecific,
         Command_ClearSystemCaches,
         Command_GetClientStatus,
+        MISCommands_GetMinimalSettings = Command_GetClientStatus,
         Command_BackupPrepare,
         Command_BackupRestore,
         Command_BackupFinalize,
         Command_ConstructLicenseAuthPacket1_BeforeActivation,
         Command_ConstructLicenseAuthPacket1_BeforeDeactivation,
         Command_ConstructLicenseAuthPacket1_AfterDeactivation,
-        Command_ActivateOrDeactivateMsi__IssueLicenseAuth
+        Command_ActivateOrDeactivateMsi__IssueLicenseAuth,
+        AGENT_SERVER_COMMAND
     }
 
     public enum SessionTakeover
@@ -64,6 +71,16 @@ public class CCommand
         Start_Monitoring,
         Do_Forced_TAKEOVER,
         Takeover_License
+    }
+
+    public enum CommandStatus
+    {
+        AwaitingCommand,
+        WaitingToSend,
+        Sending,
+        UIOpen,
+        Completed,
+        Failed
     }
 
     public delegate WelbeTix dPassMeRef(ref CCommand command);
@@ -91,6 +108,7 @@ public class CCommand
     public string externalProgramLogSum;
     public List<string> pathsToCheck;
     public string errorVerbose_TerminatedWithCRLF;
+    public bool hideAutomaticMbxFailureDescription;
     public CGetListing getListing;
     public CNotifyFormCloseInfo notifyFormCloseInfo;
     public CCleanCoreOrder cleanStartOrder;

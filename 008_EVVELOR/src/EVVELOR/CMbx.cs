@@ -22,7 +22,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
             return x;
         }
@@ -40,7 +40,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -56,7 +56,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -72,7 +72,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -91,7 +91,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 

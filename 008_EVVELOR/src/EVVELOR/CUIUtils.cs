@@ -116,13 +116,13 @@ namespace EVVELOR
 											RefreshTrayArea(overflowNotificationAreaHandle);
 										}
 										else
-											CLog.WriteToLog(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
+											FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
 									}
 									else
-										CLog.WriteToLog(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
+										FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
 								}
 								else
-									CLog.WriteToLog(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
+									FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
 							}
 							else
 							{
@@ -133,18 +133,18 @@ namespace EVVELOR
 							}
 						}
 						else
-							CLog.WriteToLog(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
+							FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
 					}
 					else
-						CLog.WriteToLog(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
+						FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
 				}
 				else
-					CLog.WriteToLog(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
+					FileLogger.LogFormatted(WDLogLevel.Warning, "Failed to refresh Notify tray icon area, ErrorStep: " + ErrorStep );
 					
 			}
 			catch (Exception ex)
 			{
-                CLog.WriteExceptionToLog(new BrasaRo("Exception refreshing Notify tray icon area, ErrorStep: " + ErrorStep , ex));
+                FileLogger.LogException(new BrasaRo("Exception refreshing Notify tray icon area, ErrorStep: " + ErrorStep , ex));
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace EVVELOR
 			}
 			catch(Exception ex)
 			{
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 
 			// Returns 0 when the call fails or throws, which is the same as "just active".
@@ -214,7 +214,7 @@ namespace EVVELOR
 		{
 			string desc = "The Windisk System Service is not responding to its component application: " + thisApp.ToString() + " when it started up. Check that the Windisk System Service is running. (Administrator Rights Required, under Start Menu -> Control Panel -> Services). It may be that the Service is already starting-up or needs some time to initialize. Windows controls this service and it may be unable to start now due to the computer being busy or slow to respond. Please try again in a minute or two. Technical Result Code was: " + wd_retval.ToString();
 			CMbx.MbxErr(desc);
-			CLog.WriteToLog(WDLogLevel.Error , desc);
+			FileLogger.LogFormatted(WDLogLevel.Error , desc);
 		}
 
 		/// <summary>
@@ -249,7 +249,7 @@ namespace EVVELOR
 			catch(Exception ex)
 			{
 				wd_retval = WelbeTix.WD_ERROR_UNSPECIFIED;
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 
 			return wd_retval;
@@ -260,14 +260,14 @@ namespace EVVELOR
 		{
 			try
 			{
-                CSettings.SetSetting(settingsKey + "Left", f.Left.ToString());
-                CSettings.SetSetting(settingsKey + "Top", f.Top.ToString());
-                CSettings.SetSetting(settingsKey + "Width", f.Width.ToString());
-                CSettings.SetSetting(settingsKey + "Height", f.Height.ToString());
+                AppEnvironment.SettingsStore.SetRegistryValue(settingsKey + "Left", f.Left.ToString());
+                AppEnvironment.SettingsStore.SetRegistryValue(settingsKey + "Top", f.Top.ToString());
+                AppEnvironment.SettingsStore.SetRegistryValue(settingsKey + "Width", f.Width.ToString());
+                AppEnvironment.SettingsStore.SetRegistryValue(settingsKey + "Height", f.Height.ToString());
 			}
 			catch(Exception ex)
 			{
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -283,10 +283,10 @@ namespace EVVELOR
                 // The && chain stops at the first missing key. The position is applied only when
                 // all four values exist and parse as integers, so a partial save leaves the form
                 // unchanged.
-                if (CSettings.GetSetting(settingsKey + "Left", out resultStringLeft) == WelbeTix.WD_OK &&
-                    CSettings.GetSetting(settingsKey + "Top", out resultStringTop) == WelbeTix.WD_OK &&
-                    CSettings.GetSetting(settingsKey + "Width", out resultStringWidth) == WelbeTix.WD_OK &&
-                    CSettings.GetSetting(settingsKey + "Height", out resultStringHeight) == WelbeTix.WD_OK)
+                if (AppEnvironment.SettingsStore.GetRegistryValue(settingsKey + "Left", out resultStringLeft) == WelbeTix.WD_OK &&
+                    AppEnvironment.SettingsStore.GetRegistryValue(settingsKey + "Top", out resultStringTop) == WelbeTix.WD_OK &&
+                    AppEnvironment.SettingsStore.GetRegistryValue(settingsKey + "Width", out resultStringWidth) == WelbeTix.WD_OK &&
+                    AppEnvironment.SettingsStore.GetRegistryValue(settingsKey + "Height", out resultStringHeight) == WelbeTix.WD_OK)
 				{
 
 					int resultInt;
@@ -316,7 +316,7 @@ namespace EVVELOR
 			}
 			catch(Exception ex)
 			{
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 		#endregion
@@ -332,7 +332,7 @@ namespace EVVELOR
 			{
 				string desc = "Failed to open Help File in PDF format. Please install Adobe Reader or view Documentation online at http://www.docs-site.example : " + prospectiveHelpfile + " - " + ex.Message;
 				CMbx.Mbx(desc);
-				CLog.WriteToLog(WDLogLevel.Warning , desc);
+				FileLogger.LogFormatted(WDLogLevel.Warning , desc);
 			}
 		}
 
@@ -342,11 +342,11 @@ namespace EVVELOR
 			{
 				SortedList<string,string> list = new SortedList<string,string>();
 				list.Add("errors", errors);
-				list.Add("osVer", wdutil.OSVer);
+				list.Add("osVer", AppEnvironment.OsInfo.Description);
                 list.Add("wdAssemblyVersion", Application.ProductVersion);
 				list.Add("wdApp", WDApps.Client.ToString());
 
-                int is64 = wdutil.IsOSVerAndNot32Bit();
+                int is64 = ArchitectureHelper.a();
                 list.Add("is64Bit", is64.ToString());
 
                 StringBuilder runningExecs = new StringBuilder();
@@ -378,7 +378,7 @@ namespace EVVELOR
 
 				string responseString = null;
 
-				string url = WDConstants.WINDISK_ERRORLOOKUP_SERVER_URL;
+				string url = Constants.ServiceStrings.AutoSubmitErrorUrl;
 				WelbeTix wd_retval = CHttp.Send_HTTP_POST(url, list, proxy , proxyOrNull ,proxyPort , out responseString);
 
 				if (wd_retval == WelbeTix.WD_OK)
@@ -406,7 +406,7 @@ namespace EVVELOR
 			}
 			catch(Exception ex)
 			{
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -477,7 +477,7 @@ namespace EVVELOR
 			// When the key code matches what KeyCodeDescriptionForChangesEntry accepts, no
 			// security token is asked for. In that case passPhrase keeps its incoming value, which
 			// is null when called from ObtainKeyCodeAndSecurityTokenUI_.
-			if (WDConstants.KeyCodeDescriptionForChangesEntry(keyCode) == WelbeTix.WD_OK)
+			if (KeyCodeCodec.GetResultFromSwitchPrefix(keyCode) == WelbeTix.WD_OK)
 			{
 				wd_retval = WelbeTix.WD_OK;
 			}
@@ -533,7 +533,7 @@ namespace EVVELOR
 				catch(Exception ex2)
 				{
 					string failMsg = "Failed to launch an Internet URL in your Default Web Browser or Internet Explorer. Please ensure you have a Default Web Browser configured. The URL was: " + url;
-					CLog.WriteToLog(WDLogLevel.Warning , failMsg + " - " + ex2);
+					FileLogger.LogFormatted(WDLogLevel.Warning , failMsg + " - " + ex2);
 					CMbx.MbxErr(failMsg);
 				}
 			}
@@ -716,15 +716,15 @@ namespace EVVELOR
 					case WelbeTix.WD_SESSION_LOCKED:
 						switch (command.blockingCommandIssuer)
 						{
-							case WDApps.ClientUI:
+							case WDApps.ControlPanel:
 								fail = "The session is locked by the local user. Please try again shortly.";
 								break;
 
-							case WDApps.ServerUI:
+							case WDApps.WMC:
 								fail = "The session is locked by the Server Administrator. Please try again shortly.";
 								break;
 
-							case WDApps.ServerService:
+							case WDApps.WMS:
 								fail = "The session is locked by the Server Service. Please try again shortly.";
 								break;
 
@@ -777,7 +777,7 @@ namespace EVVELOR
 			}
 			catch(Exception ex)
 			{
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -827,7 +827,7 @@ namespace EVVELOR
 			catch(Exception ex)
 			{
 				wd_retval = WelbeTix.WD_ERROR_UNSPECIFIED;
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 
 			return wd_retval;
@@ -836,7 +836,7 @@ namespace EVVELOR
 		/// <summary>
 		/// An unknown licenseType is logged and returns WD_ERROR_UNSPECIFIED with description null.
 		/// </summary>
-		public static WelbeTix GetLicenseDescription(LicenseType licenseType, out string description)
+		public static WelbeTix GetLicenseDescription(OperationCode licenseType, out string description)
 		{
 			WelbeTix wd_retval = WelbeTix.WD_OK;
 			description = null;
@@ -845,23 +845,23 @@ namespace EVVELOR
 			{
 				switch (licenseType)
 				{
-					case LicenseType.Unlicensed:
+					case OperationCode.Unlicensed:
 						description = "Unlicensed";
 						break;
 
-					case LicenseType.Home:
+					case OperationCode.Home:
 						description = "Home";
 						break;
 
-					case LicenseType.HomeSecure:
+					case OperationCode.HomeSecure:
 						description = "Home Secure";
 						break;
 
-					case LicenseType.Corporate:
+					case OperationCode.Corporate:
 						description = "Corporate";
 						break;
 
-					case LicenseType.CorporateSecure:
+					case OperationCode.CorporateSecure:
 						description = "Corporate Secure";
 						break;
 
@@ -872,7 +872,7 @@ namespace EVVELOR
 			catch(Exception ex)
 			{
 				wd_retval = WelbeTix.WD_ERROR_UNSPECIFIED;
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 
 			return wd_retval;
@@ -900,7 +900,7 @@ namespace EVVELOR
 			}
 			catch(Exception ex)
 			{
-                CLog.WriteToLog(WDLogLevel.Verbose, "Failed to launch process: " + ex.Message);
+                FileLogger.LogFormatted(WDLogLevel.Verbose, "Failed to launch process: " + ex.Message);
 				wd_retval =  WelbeTix.WD_ERROR_UNSPECIFIED;
 			}
 
@@ -919,14 +919,14 @@ namespace EVVELOR
 				// is caught and returns WD_ERROR_UNSPECIFIED.
 				if (text.Length >= 0)
 				{
-					if (Helper.ValidateInputForFilenameChars(text) == WelbeTix.WD_OK)
+					if (EventLogger.ReplaceInvalidFileNameCharacters(ref text, false) == WelbeTix.WD_OK)
 						wd_retval = WelbeTix.WD_OK;
 				}
 			}
 			catch(Exception ex)
 			{
 				wd_retval = WelbeTix.WD_ERROR_UNSPECIFIED;
-				CLog.WriteExceptionToLog(ex);
+				FileLogger.LogException(ex);
 			}
 
 			return wd_retval;

@@ -1,8 +1,6 @@
 using System;
-using CBase;
 using System.Windows.Forms;
-using Plugins;
-using t = CBaseGlobal;
+using t = FileLogger;
 
 namespace EVVELOR
 {
@@ -64,15 +62,15 @@ namespace EVVELOR
 
 				// The command and export are cloned, so the worker sees copies and later changes
 				// by the caller have no effect on the command in flight.
-				CloneUtil.CloneFromTo<CCommand>(command, out m_command);
-                CloneUtil.CloneFromTo<CClientExport>(cx, out m_cx);
+				EventLogger.a<CCommand>(command, out m_command);
+                EventLogger.a<CClientExport>(cx, out m_cx);
 
                 // With TCP data the target reads as machine.domain [ip]. Without it, the text
                 // depends only on the command type.
                 if (m_cx.tcpDataOrNull != null)
                 {
                     targetMachineAndIP = string.Format("{0} [{1}]",
-                        m_cx.s.clientMachineName + "." + m_cx.s.clientDomainName,
+                        m_cx.StatusInfo.clientMachineName + "." + m_cx.StatusInfo.clientDomainName,
                         m_cx.tcpDataOrNull.clientIP.ToString());
                 }
                 else
@@ -142,7 +140,7 @@ namespace EVVELOR
                     }
                     catch (Exception)
                     {
-                        t.TraceLine(WDLogLevel.ERROR,
+                        t.LogFormatted(WDLogLevel.ERROR,
                                     "CVisualCommandMgr was unable to show child form due to it being null");
                     }
                 }
@@ -264,7 +262,7 @@ namespace EVVELOR
 			}
 			catch (Exception excp)
 			{
-                t.TraceLine(WDLogLevel.ERROR, "EH_CF EXCEPTION");
+                t.LogFormatted(WDLogLevel.ERROR, "EH_CF EXCEPTION");
 
 				retval = WelbeTix.E_FAILED;
 				t.LogException(excp);
@@ -277,7 +275,7 @@ namespace EVVELOR
 					// _BlockUntilFinished cannot wait forever.
 					if (false == _finished)
 					{
-						t.TraceLine(WDLogLevel.ERROR, "EH_CF Finally, unexpected");
+						t.LogFormatted(WDLogLevel.ERROR, "EH_CF Finally, unexpected");
 
 						_finished = true;
 					}

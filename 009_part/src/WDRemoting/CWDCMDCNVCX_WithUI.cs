@@ -113,6 +113,10 @@ namespace WDRemoting
         {
             string url;
 
+            // A command goes out under the program that sends it, unless the caller named one.
+            if (c.issuer == WDApps.UNINITIALIZED)
+                c.issuer = AppEnvironment.CurrentApp;
+
             if (cx != null && cx.tcpDataOrNull != null)
             {
                 int port = cx.StatusInfo.clientPortTCP;
