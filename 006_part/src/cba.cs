@@ -534,7 +534,7 @@ public class SystemPower
             _SetBothLogInfo("Exiting Windows: " + dwFlags.ToString());
 
             // ExitWindowsEx returns 0 on failure, with the reason left in the last Win32 error for
-            // _GetOSErrorMessageText.
+            // EventLogger.l.
             int Result = ExitWindowsEx(dwFlags, ReasonCode);
             if (Result == 0)
             {

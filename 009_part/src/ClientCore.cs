@@ -648,7 +648,7 @@ public class ClientCore
                             if (authorization.LR7R7494J78G75H.rt3 == clr0.rt0.Deactivate)
                             {
                                 // Deactivation deletes the saved authorization file and resets the
-                                // licence to Unlicensed. Registration ticks are saved unless dc.b
+                                // licence to Unlicensed. Registration ticks are saved unless GetResultFromSwitchPrefix
                                 // succeeds for the key and EXT25 is false.
                                 File.Delete(xmlFileName);
 
@@ -801,7 +801,7 @@ public class ClientCore
             if (r == WelbeTix.ERROR_SUCCESS)
             {
                 // The hardware id and Windows InstallDate binding is checked only for keys for
-                // which dc.b fails.
+                // which GetResultFromSwitchPrefix fails.
                 if (KeyCodeCodec.GetResultFromSwitchPrefix(authorization.LR7R7494J78G75H.kc3) != WelbeTix.ERROR_SUCCESS)
                 {
                     String sDeviceCode = HardwareFingerprint.ComputeHardwareHash();
