@@ -70,6 +70,21 @@ public static class AccountLookup
     }
 
     /// <summary>
+    /// The identity's SID. Mono cannot give it (User throws there), so there the identity's name is
+    /// looked up instead; Windows answers from the token as before.
+    /// </summary>
+    public static SecurityIdentifier GetUserSid(WindowsIdentity identity)
+    {
+        if (Environment.OSVersion.Platform != PlatformID.Unix)
+            return identity.User;
+        string domain;
+        SID_NAME_USE use;
+        SecurityIdentifier sid;
+        Get(null, identity.Name, out domain, out use, out sid);
+        return sid;
+    }
+
+    /// <summary>
     /// Fixed 1024-byte SID and 1024-character domain buffers; there is no retry on
     /// ERROR_INSUFFICIENT_BUFFER in this overload.
     /// </summary>

@@ -17,7 +17,7 @@ using System.Text;
         {
             //Add cached version of current user
             WindowsIdentity wi = WindowsIdentity.GetCurrent();
-            SecurityIdentifier user = wi.User;
+            SecurityIdentifier user = AccountLookup.GetUserSid(wi);
 
             AccountResolver.StoreAccountSid(wi.Name, user);
 

@@ -1082,7 +1082,7 @@ public class CommandDispatcher
         CImpersonateUser cImpersonate = new CImpersonateUser();
         try
         {
-            SecurityIdentifier callerSid = WindowsIdentity.GetCurrent().User;
+            SecurityIdentifier callerSid = AccountLookup.GetUserSid(WindowsIdentity.GetCurrent());
             cImpersonate.ImpersonateAnonymous();
             SecurityIdentifier SIDInternalFormat;
             result = AccountResolver.TranslateAccountNameToSid(command.accountName_ForCheckAccess, out SIDInternalFormat, WDLogLevel.Error_3);
@@ -1440,7 +1440,7 @@ public class CommandDispatcher
 
             cJob.cleaningType = cleanType;
             cJob.cleaningStartIssuer = command.issuer;
-            cJob.SIDOrNull = WindowsIdentity.GetCurrent().User;
+            cJob.SIDOrNull = AccountLookup.GetUserSid(WindowsIdentity.GetCurrent());
 
             ClientCore.CleaningController.EnqueueJob(cJob);
 
@@ -1495,7 +1495,7 @@ public class CommandDispatcher
             cJob.cleaningType = cleanType;
             if (cJob.cleaningType == CleaningType._3_UserAutoclean_NO_RESTORE || cJob.cleaningType == CleaningType._4_OnceOnly_UserAutoclean)
             {
-                cJob.SIDOrNull = WindowsIdentity.GetCurrent().User;
+                cJob.SIDOrNull = AccountLookup.GetUserSid(WindowsIdentity.GetCurrent());
             }
             else
             {
