@@ -60,7 +60,7 @@ namespace BrowserData
 		public BookmarkFile(string text)
 		{
 			unknownLines = new List<string>();
-			sourceLines = FileHelper.b(text, true);
+			sourceLines = FileHelper.SplitLines(text, true);
 
 			lineCount = sourceLines.Length;
 			position = 0;
@@ -352,7 +352,7 @@ namespace BrowserData
 				if (isLike)
 				{
 					// 删除全部书签
-					this.Context.k(path);
+					this.Context.DeleteFile(path);
 					return;
 				}
 			}
@@ -361,11 +361,11 @@ namespace BrowserData
 			try
 			{
 				bm = new BookmarkStore(path, System.IO.FileAccess.ReadWrite);
-				bm.e(filters, isLike);
+				bm.ApplyHostFilter(filters, isLike);
 			}
 			catch (Exception E_0)
 			{
-				FileHelper.a(E_0);
+				FileHelper.LogError(E_0);
 			}
 			finally
 			{
@@ -373,7 +373,7 @@ namespace BrowserData
 				// throws.
 				if (bm != null)
 				{
-					bm.e(this.Context);
+					bm.Save(this.Context);
 				}
 			}
 		}
@@ -421,28 +421,28 @@ namespace BrowserData
 								switch (lhs)
 								{
 									case "domain":
-										if (cookie.c.cm == rhs)
+										if (cookie.Host.HostName == rhs)
 										{
 											N++;
 										}
 										break;
 
 									case "name":
-										if (cookie.d == rhs)
+										if (cookie.Name == rhs)
 										{
 											N++;
 										}
 										break;
 
 									case "path":
-										if (cookie.f == rhs)
+										if (cookie.Path == rhs)
 										{
 											N++;
 										}
 										break;
 
 									case "value":
-										if (cookie.e == rhs)
+										if (cookie.Value == rhs)
 										{
 											N++;
 										}
@@ -467,12 +467,12 @@ namespace BrowserData
 						item.ParentNode.RemoveChild(item);
 					}
 
-					bc.a(this.Context);
+					bc.Save(this.Context);
 				}
 			}
 			catch (Exception E_0)
 			{
-				FileHelper.a(E_0);
+				FileHelper.LogError(E_0);
 				i = -1;
 			}
 
@@ -503,7 +503,7 @@ namespace BrowserData
 							j++;
 							if (lhs == "domain")
 							{
-								if (host.cm == rhs)
+								if (host.HostName == rhs)
 								{
 									nodes.Add(dict);
 								}
@@ -525,7 +525,7 @@ namespace BrowserData
 			}
 			catch (Exception E_0)
 			{
-				FileHelper.a(E_0);
+				FileHelper.LogError(E_0);
 			}
 			// Always reports 0, even when cookies were removed or an error was logged.
 			return 0;
@@ -539,17 +539,17 @@ namespace BrowserData
 			{
 				ib = new HistoryStore(this.FullPath() + "\\History.plist", System.IO.FileAccess.ReadWrite);
 				// The cutoff is converted to UTC before it is handed to the history store.
-				ib.e(time.ToUniversalTime());
+				ib.DeleteDay(time.ToUniversalTime());
 			}
 			catch (Exception E_0)
 			{
-				FileHelper.a(E_0);
+				FileHelper.LogError(E_0);
 			}
 			finally
 			{
 				if (ib != null)
 				{
-					ib.e(this.Context);
+					ib.Save(this.Context);
 				}
 			}
 			return 0;
@@ -563,7 +563,7 @@ namespace BrowserData
 			// failure.
 			if (entries.Length == 0)
 			{
-				if (!this.Context.k(path))
+				if (!this.Context.DeleteFile(path))
 				{
 					return -1;
 				}
@@ -580,18 +580,18 @@ namespace BrowserData
 					ib = new HistoryStore(path, System.IO.FileAccess.ReadWrite);
 					foreach (var i in entries)
 					{
-						ib.e(i.a);
+						ib.DeleteUrl(i.Url);
 					}
 				}
 				catch (Exception E_0)
 				{
-					FileHelper.a(E_0);
+					FileHelper.LogError(E_0);
 				}
 				finally
 				{
 					if (ib != null)
 					{
-						ib.e(this.Context);
+						ib.Save(this.Context);
 					}
 				}
 			}
@@ -600,7 +600,7 @@ namespace BrowserData
 
 		public override int DeleteAllItems()
 		{
-			if (!this.Context.k(this.FullPath() + "\\Downloads.plist"))
+			if (!this.Context.DeleteFile(this.FullPath() + "\\Downloads.plist"))
 			{
 				return -1;
 			}
@@ -612,7 +612,7 @@ namespace BrowserData
 
 		public override int DeleteAllEntries()
 		{
-			if (!this.Context.k(this.FullPath() + "\\Form Values.plist"))
+			if (!this.Context.DeleteFile(this.FullPath() + "\\Form Values.plist"))
 			{
 				return -1;
 			}
@@ -649,33 +649,33 @@ namespace BrowserData
 							switch (lhs)
 							{
 								case "domain":
-									cookie.c = new CacheContext.HostFilter(rhs);
+									cookie.Host = new CacheContext.HostFilter(rhs);
 									break;
 
 								case "expires":
 									try
 									{
 										// Session cookies carry no valid expiry, so a parse
-										// failure is logged and ck stays at its default value.
-										cookie.ck = DateTime.ParseExact(rhs, "yyyy-MM-ddTHH:mm:ssZ", null);
+										// failure is logged and Expires stays at its default value.
+										cookie.Expires = DateTime.ParseExact(rhs, "yyyy-MM-ddTHH:mm:ssZ", null);
 									}
 									catch (Exception E_0)
 									{
-										FileHelper.a(E_0);
+										FileHelper.LogError(E_0);
 										// Invalid date for Session Cookies
 									}
 									break;
 
 								case "name":
-									cookie.d = rhs;
+									cookie.Name = rhs;
 									break;
 
 								case "path":
-									cookie.f = rhs;
+									cookie.Path = rhs;
 									break;
 
 								case "value":
-									cookie.e = rhs;
+									cookie.Value = rhs;
 									break;
 							}
 						}
@@ -688,7 +688,7 @@ namespace BrowserData
 			}
 			catch (Exception E_0)
 			{
-				FileHelper.a(E_0);
+				FileHelper.LogError(E_0);
 			}
 			return items.ToArray();
 		}
@@ -701,19 +701,19 @@ namespace BrowserData
 			try
 			{
 				ib = new HistoryStore(this.FullPath() + "\\History.plist", System.IO.FileAccess.Read);
-				list = ib.f();
+				list = ib.ReadEntries();
 			}
 			catch (Exception E_0)
 			{
-				FileHelper.a(E_0);
+				FileHelper.LogError(E_0);
 			}
 			finally
 			{
-				// The read-only path calls u() to finish the store, while the write paths call
-				// e(Context).
+				// The read-only path calls Close() to finish the store, while the write paths call
+				// Save(Context).
 				if (ib != null)
 				{
-					ib.u();
+					ib.Close();
 				}
 			}
 

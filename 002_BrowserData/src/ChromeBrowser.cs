@@ -7,7 +7,7 @@ namespace BrowserData
 {
 	public class ChromeBrowser : CacheCleaner
 	{
-		public ChromeBrowser(ProfilePaths profile) : base(profile)
+		public ChromeBrowser(BrowserProfile profile) : base(profile)
 		{
 			this.FilePattern = "index";
 		}
@@ -25,7 +25,7 @@ namespace BrowserData
 			try
 			{
 				JsonDocument document = new JsonDocument(FileHelper.ReadAllText(path));
-				Dictionary<string, object> root = (Dictionary<string, object>)document.Root;
+				Dictionary<string, object> root = (Dictionary<string, object>)document.Result;
 				Dictionary<string, object> roots = (Dictionary<string, object>)root["roots"];
 				foreach (KeyValuePair<string, object> pair in roots)
 				{

@@ -26,7 +26,7 @@ namespace BrowserData
 			{
 				BookmarkFile bookmarks = new BookmarkFile(FileHelper.ReadAllText(path));
 				bookmarks.PruneEntries(hosts, removeEmpty);
-				this.Context.WriteFile(path, bookmarks.ToString());
+				this.Context.WriteFile(path, bookmarks.Serialize());
 			}
 			catch (Exception ex)
 			{

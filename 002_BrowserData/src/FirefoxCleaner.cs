@@ -16,7 +16,7 @@ namespace BrowserData
         /// Initial constructor
         /// </summary>
         /// <param name="p">browser main class as parent</param>
-        public FirefoxCleaner(BrowserApp p): base(p)
+        public FirefoxCleaner(BrowserProfile p): base(p)
         {
             // Cache index file name used to recognise this browser's cache folder.
             FilePattern = "_CACHE_MAP_";
@@ -62,7 +62,7 @@ namespace BrowserData
             if (DeletePlaces(true, where.ToString(), prms.ToArray()) < 0) return;
 
             // Without removing the backups the deleted bookmarks could be restored from them.
-            Context.DeleteDirectory(FullPath() + "\\bookmarkbackups", true); // reset bookmark backups
+            Context.DeleteFolder(FullPath() + "\\bookmarkbackups", true); // reset bookmark backups
             // Runs after the places cleanup so folders emptied by it are found.
             if (p_c) CleanOrphanBookmarks();
         }
@@ -297,7 +297,7 @@ namespace BrowserData
                 CacheContext.CacheItem c = p_c[i];
                 OdbcParameter p1 = new OdbcParameter();
                 p1.OdbcType = OdbcType.Text;
-                p1.Value = c.Host.Host;
+                p1.Value = c.Host.HostName;
                 OdbcParameter p2 = new OdbcParameter();
                 p2.OdbcType = OdbcType.Text;
                 p2.Value = c.Path;
@@ -334,7 +334,7 @@ namespace BrowserData
         {
             OdbcParameter p1 = new OdbcParameter();
             p1.OdbcType = OdbcType.Text;
-            p1.Value = p_dp.Host;
+            p1.Value = p_dp.HostName;
             // Exact host match only; subdomain cookies are not affected.
             return DeleteCookies("host=?", p1);
         }
@@ -437,7 +437,7 @@ namespace BrowserData
                                     c.Title = dtr.GetString(j);
                                     break;
                                 case "time":
-                                    c.Time = FileHelper.FromUnixTime(dtr.GetInt32(j));
+                                    c.LastVisit = FileHelper.FromUnixTime(dtr.GetInt32(j));
                                     break;
                             }
                         }

@@ -34,7 +34,7 @@ namespace BrowserData
             // turns on the check that the file is not already open.
             if (useMainMemory)
             {
-                if (FileHelper.Checked(path))
+                if (FileHelper.IsFileLocked(path))
                 {
                     throw new IOException(ErrorMessages.Get("File_Opened",path));
                 }

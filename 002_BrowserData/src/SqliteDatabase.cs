@@ -30,7 +30,8 @@ namespace BrowserData
 
             // A file held open, such as by a running browser, is refused before connecting.
             if (FileHelper.IsFileLocked(p_fn)) throw new IOException(ErrorMessages.Format("File_Opened", p_fn));
-            Connection = new OdbcConnection(ConnectionPrefix + p_fn);
+            // The driver opens the file natively, where only the host's own separator stands.
+            Connection = new OdbcConnection(ConnectionPrefix + p_fn.Replace('\\', Path.DirectorySeparatorChar));
             Connection.Open();
         }
 		#endregion

@@ -59,6 +59,10 @@ public class UserProfileCleaner
                 {
                     RecycleBinCleaner.CleanRecycleBins(sid.ToString(), worker.filesm, worker.regm, ref _stop);
                 }
+                if (!_stop.Flag)
+                {
+                    new BrowserDataCleaner(worker, ref _stop).CleanBrowsers(_profile);
+                }
             }
             finally
             {

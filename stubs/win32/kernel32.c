@@ -4,8 +4,10 @@
  *   GetVersionEx                                          reports Windows 7 SP1 workstation (6.1.7601)
  *   SetThreadExecutionState                               keeps the thread's state, returns the previous one
  *   SetProcessShutdownParameters / GetProcessShutdownParameters  keep the level and flags
- *   CloseHandle                                           closes nothing (no handle is ever given out)
- * None of these changes anything on the machine except the INI file it is asked to write.
+ *   CreateFile / GetFileSize / CreateFileMapping / MapViewOfFileEx / FlushViewOfFile /
+ *   UnmapViewOfFile                                       real files mapped into memory (mmap)
+ *   CloseHandle                                           closes the file and mapping handles above
+ * None of these changes anything on the machine except the INI or mapped file it is asked to write.
  * Strings are UTF-8 here: the DllImports use CharSet.Ansi or CharSet.Auto, which Mono marshals as
  * UTF-8 on Linux; buffer sizes in "characters" are bytes of that buffer.
  */
@@ -18,6 +20,10 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <fcntl.h>
+#include <sys/mman.h>
+#include <sys/stat.h>
+#include <unistd.h>
 
 /* ---------------------------------------------------------------- INI files */
 
@@ -583,16 +589,213 @@ WIN32_EXPORT BOOL GetProcessShutdownParameters(DWORD *lpdwLevel, DWORD *lpdwFlag
     return TRUE;
 }
 
+/* ---------------------------------------------------------------- memory-mapped files */
+
+#define GENERIC_WRITE 0x40000000u
+#define FILE_MAP_WRITE 0x02u
+#define PAGE_READWRITE 0x04u
+
+/* A file or mapping handle given out here: the file's descriptor (a mapping has its own copy). */
+typedef struct handle_obj {
+    struct handle_obj *next;
+    int fd, writable, is_mapping;
+    off_t size;
+} handle_obj;
+
+/* A mapped view, so that UnmapViewOfFile and FlushViewOfFile know its length. */
+typedef struct view_obj {
+    struct view_obj *next;
+    void *addr;
+    size_t len;
+} view_obj;
+
+static pthread_mutex_t map_lock = PTHREAD_MUTEX_INITIALIZER;
+static handle_obj *handles;
+static view_obj *views;
+
+static int error_of_errno(int e)
+{
+    return e == ENOENT ? ERROR_FILE_NOT_FOUND : e == ENOTDIR ? ERROR_PATH_NOT_FOUND
+        : (e == EACCES || e == EPERM || e == EROFS || e == EISDIR) ? ERROR_ACCESS_DENIED : ERROR_INVALID_PARAMETER;
+}
+
+static HANDLE add_handle(int fd, int writable, int is_mapping, off_t size)
+{
+    handle_obj *h = calloc(1, sizeof *h);
+    if (h == NULL) {
+        close(fd);
+        win32_set_last_error(ERROR_NOT_ENOUGH_MEMORY);
+        return NULL;
+    }
+    h->fd = fd; h->writable = writable; h->is_mapping = is_mapping; h->size = size;
+    pthread_mutex_lock(&map_lock);
+    h->next = handles; handles = h;
+    pthread_mutex_unlock(&map_lock);
+    win32_set_last_error(0);
+    return h;
+}
+
+static handle_obj *find_handle(HANDLE hObject, int unlink_it)
+{
+    handle_obj **p, *h = NULL;
+    pthread_mutex_lock(&map_lock);
+    for (p = &handles; *p != NULL; p = &(*p)->next) {
+        if (*p == hObject) {
+            h = *p;
+            if (unlink_it) *p = h->next;
+            break;
+        }
+    }
+    pthread_mutex_unlock(&map_lock);
+    return h;
+}
+
+/* Path with Windows separators as this host names it; the disposition as open() flags. */
+WIN32_EXPORT HANDLE CreateFile(const char *lpFileName, DWORD dwDesiredAccess, DWORD dwShareMode, void *lpSecurityAttributes,
+                               DWORD dwCreationDisposition, DWORD dwFlagsAndAttributes, HANDLE hTemplateFile)
+{
+    static const int dispositions[] = { 0, O_CREAT | O_EXCL, O_CREAT | O_TRUNC, 0, O_CREAT, O_TRUNC };
+    char *path, *c;
+    int fd, writable = (dwDesiredAccess & GENERIC_WRITE) != 0;
+    (void)dwShareMode; (void)lpSecurityAttributes; (void)dwFlagsAndAttributes; (void)hTemplateFile;
+    if (lpFileName == NULL || dwCreationDisposition < 1 || dwCreationDisposition > 5 || (path = strdup(lpFileName)) == NULL) {
+        win32_set_last_error(ERROR_INVALID_PARAMETER);
+        return (HANDLE)(intptr_t)-1;
+    }
+    for (c = path; *c; c++) if (*c == '\\') *c = '/';
+    fd = open(path, (writable ? O_RDWR : O_RDONLY) | dispositions[dwCreationDisposition], 0644);
+    free(path);
+    if (fd < 0) {
+        win32_set_last_error(error_of_errno(errno));
+        return (HANDLE)(intptr_t)-1;
+    }
+    return add_handle(fd, writable, 0, 0);
+}
+
+WIN32_EXPORT DWORD GetFileSize(HANDLE hFile, DWORD *lpFileSizeHigh)
+{
+    handle_obj *h = find_handle(hFile, 0);
+    struct stat st;
+    if (h == NULL || h->is_mapping || fstat(h->fd, &st) != 0) {
+        win32_set_last_error(ERROR_INVALID_HANDLE);
+        return 0xFFFFFFFFu;
+    }
+    if (lpFileSizeHigh != NULL) *lpFileSizeHigh = (DWORD)((uint64_t)st.st_size >> 32);
+    win32_set_last_error(0);
+    return (DWORD)st.st_size;
+}
+
+/* A mapping of the whole file when no size is given; an empty file cannot be mapped, as on Windows. */
+WIN32_EXPORT HANDLE CreateFileMapping(HANDLE hFile, void *lpAttributes, DWORD flProtect, DWORD dwMaximumSizeHigh,
+                                      DWORD dwMaximumSizeLow, const void *lpName)
+{
+    handle_obj *h = find_handle(hFile, 0);
+    struct stat st;
+    off_t size = (off_t)(((uint64_t)dwMaximumSizeHigh << 32) | dwMaximumSizeLow);
+    int fd;
+    (void)lpAttributes; (void)lpName;
+    if (h == NULL || h->is_mapping || fstat(h->fd, &st) != 0) {
+        win32_set_last_error(ERROR_INVALID_HANDLE);
+        return NULL;
+    }
+    if (size == 0) size = st.st_size;
+    if (size == 0) {
+        win32_set_last_error(1006); /* ERROR_FILE_INVALID */
+        return NULL;
+    }
+    if (size > st.st_size && (flProtect != PAGE_READWRITE || ftruncate(h->fd, size) != 0)) {
+        win32_set_last_error(ERROR_ACCESS_DENIED);
+        return NULL;
+    }
+    if ((fd = dup(h->fd)) < 0) {
+        win32_set_last_error(error_of_errno(errno));
+        return NULL;
+    }
+    return add_handle(fd, flProtect == PAGE_READWRITE, 1, size);
+}
+
+WIN32_EXPORT void *MapViewOfFileEx(HANDLE hFileMappingObject, DWORD dwDesiredAccess, DWORD dwFileOffsetHigh,
+                                   DWORD dwFileOffsetLow, DWORD dwNumberOfBytesToMap, void *lpBaseAddress)
+{
+    handle_obj *h = find_handle(hFileMappingObject, 0);
+    off_t offset = (off_t)(((uint64_t)dwFileOffsetHigh << 32) | dwFileOffsetLow);
+    int write = (dwDesiredAccess & FILE_MAP_WRITE) != 0;
+    view_obj *v;
+    void *addr;
+    size_t len;
+    if (h == NULL || !h->is_mapping || offset > h->size || (write && !h->writable)) {
+        win32_set_last_error(h == NULL ? ERROR_INVALID_HANDLE : ERROR_ACCESS_DENIED);
+        return NULL;
+    }
+    len = dwNumberOfBytesToMap ? dwNumberOfBytesToMap : (size_t)(h->size - offset);
+    addr = mmap(lpBaseAddress, len, PROT_READ | (write ? PROT_WRITE : 0), MAP_SHARED, h->fd, offset);
+    if (addr == MAP_FAILED || (v = calloc(1, sizeof *v)) == NULL) {
+        if (addr != MAP_FAILED) munmap(addr, len);
+        win32_set_last_error(ERROR_NOT_ENOUGH_MEMORY);
+        return NULL;
+    }
+    v->addr = addr; v->len = len;
+    pthread_mutex_lock(&map_lock);
+    v->next = views; views = v;
+    pthread_mutex_unlock(&map_lock);
+    win32_set_last_error(0);
+    return addr;
+}
+
+static view_obj *find_view(const void *addr, int unlink_it)
+{
+    view_obj **p, *v = NULL;
+    pthread_mutex_lock(&map_lock);
+    for (p = &views; *p != NULL; p = &(*p)->next) {
+        if ((*p)->addr == addr) {
+            v = *p;
+            if (unlink_it) *p = v->next;
+            break;
+        }
+    }
+    pthread_mutex_unlock(&map_lock);
+    return v;
+}
+
+WIN32_EXPORT BOOL FlushViewOfFile(const void *lpBaseAddress, DWORD dwNumberOfBytesToFlush)
+{
+    view_obj *v = find_view(lpBaseAddress, 0);
+    if (v == NULL || msync(v->addr, dwNumberOfBytesToFlush ? dwNumberOfBytesToFlush : v->len, MS_SYNC) != 0) {
+        win32_set_last_error(ERROR_INVALID_PARAMETER);
+        return FALSE;
+    }
+    win32_set_last_error(0);
+    return TRUE;
+}
+
+WIN32_EXPORT BOOL UnmapViewOfFile(const void *lpBaseAddress)
+{
+    view_obj *v = find_view(lpBaseAddress, 1);
+    if (v == NULL) {
+        win32_set_last_error(ERROR_INVALID_PARAMETER);
+        return FALSE;
+    }
+    munmap(v->addr, v->len);
+    free(v);
+    win32_set_last_error(0);
+    return TRUE;
+}
+
 /*
- * The stand-in never hands out a handle (LogonUser always fails), so there is nothing to close:
- * NULL and INVALID_HANDLE_VALUE fail as on Windows, anything else is accepted and left alone (it is
- * never passed to close(), so no descriptor of the process is touched).
+ * Closes a file or mapping handle given out above. Any other handle (LogonUser never gives one) is
+ * accepted and left alone: it is never passed to close(), so no other descriptor of the process is
+ * touched. NULL and INVALID_HANDLE_VALUE fail as on Windows.
  */
 WIN32_EXPORT BOOL CloseHandle(HANDLE hObject)
 {
+    handle_obj *h;
     if (hObject == NULL || hObject == (HANDLE)(intptr_t)-1) {
         win32_set_last_error(ERROR_INVALID_HANDLE);
         return FALSE;
+    }
+    if ((h = find_handle(hObject, 1)) != NULL) {
+        close(h->fd);
+        free(h);
     }
     win32_set_last_error(0);
     return TRUE;

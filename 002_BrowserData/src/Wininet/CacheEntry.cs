@@ -63,7 +63,7 @@ namespace BrowserData.Wininet
 		/// <summary>
 		/// 指向HTTP标头信息的指针。
 		/// </summary>
-		public nint/*IntPtr*/ HeaderInfo;
+		public IntPtr HeaderInfo;
 		/// <summary>
 		/// 标头信息的大小。
 		/// </summary>
