@@ -22,6 +22,8 @@ using System.Text;
             AccountResolver.StoreAccountSid(wi.Name, user);
 
             List<SecurityIdentifier> groups = new List<SecurityIdentifier>();
+            // Mono cannot list the token's groups (Groups throws there): the user is cached with none.
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
             foreach (IdentityReference identityRef in wi.Groups)
             {
                 SecurityIdentifier sidRef = (SecurityIdentifier)identityRef.Translate(typeof(SecurityIdentifier));

@@ -15,6 +15,8 @@ private System.Security.Principal.SecurityIdentifier   userSid ;
 private System.Collections.Generic.List<System.Security.Principal.SecurityIdentifier> groupSids ; 
 private System.Security.Principal.IdentityReferenceCollection   groupReferences ; 
 private bool            isLocalSystem ; 
+private bool            isProcessUser ; 
+[System.Runtime.InteropServices.DllImport("libc")] private static extern int access ( string path , int mode ) ;
 #region Public Methods
 // Input For Validation : sid,checkParents
 	public static WelbeTix TryCreate( System.Security.Principal.SecurityIdentifier sid,																			bool checkParents,																			out FileAccessChecker  checker )
@@ -41,6 +43,12 @@ private bool            isLocalSystem ;
 			{
 				// Local system has full access, skip the rest of the calculations
 				checker.isLocalSystem = true ;
+			}
+			// Mono lists no groups and reads no ACL; for the account this program runs as, the
+			// host answers in CheckPathAccess instead.
+			else if ( Environment.OSVersion.Platform == PlatformID.Unix && sid.Equals ( AccountLookup.GetUserSid ( WindowsIdentity.GetCurrent ( ) ) ) )
+			{
+				checker.isProcessUser = true ;
 			}
 			else
 			{ 
@@ -85,6 +93,13 @@ private bool            isLocalSystem ;
 				result = WelbeTix.OK ; 
 				//All powerful system local system can do anything
 			} 
+			else if ( isProcessUser )
+			{
+				// May write the path (W_OK) and remove it from its folder (W_OK | X_OK); backslashes
+				// are separators, as MONO_IOMAP reads them.
+				path = path.Replace ( '\\' , '/' ) ;
+				result = access ( path , 2 ) == 0 && access ( System.IO.Path.GetDirectoryName ( path ) , 3 ) == 0 ? WelbeTix.OK : WelbeTix.Fail ;
+			}
 			else 
 			{
 				System.Security.AccessControl.AuthorizationRuleCollection rules  = null ; 

@@ -19,6 +19,7 @@ public enum WelbeTix : int
     RESULT_SUCCESS = OK,
     WD_OK = OK,
     S_OK = OK,
+    R_OK = OK,
     eRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
@@ -45,6 +46,7 @@ public enum WelbeTix : int
     Fail_AccessDeniedForSpecifiedUser,
     WD_INSUFFICIENT_USER_RIGHTS = Fail_AccessDeniedForSpecifiedUser,
     Error_06203 = Fail_AccessDeniedForSpecifiedUser,
+    R_ERR_ACCESS_DENIED = Fail_AccessDeniedForSpecifiedUser,
     Fail_InsufficientDiskSpace,
     WD_INSUFFICIENT_DISK_SPACE = Fail_InsufficientDiskSpace,
     ERROR_06928 = Fail_InsufficientDiskSpace,
@@ -70,6 +72,7 @@ public enum WelbeTix : int
 
     Fail_File_Locked = 20350,
     rcr_GeneralExceptionOccurred = Fail_File_Locked,
+    R_USR_OPERATION_ABORTED = Fail_File_Locked,
     Fail_File_NotExist,
     Fail_File_SystemSkipped,
     rcr_Skipped = Fail_File_SystemSkipped,
@@ -246,6 +249,7 @@ public enum WDLogLevel : int
     LOG_INFORM = Info,
     LOG_NOTICE = Info,
     LOG_WARNING = Info,
+    INFO_CLIENT = Info,
     WARNING = Info,
     Detail,
     e_WD_LEVEL_INFO = Detail,
@@ -283,6 +287,7 @@ public enum WDApps : int
     WMC,
     CleanStart,
     ShellClean,
+    WDClean = ShellClean,
     Setup
 }
 

@@ -22,7 +22,7 @@ namespace WShellClean
                     parmNum++;
                 }
 
-                EVVELOR.MessageBoxHelper.MbxWarn(wMsg);
+                EVVELOR.CMbx.MbxWarn(wMsg);
                 
 				return;
             }

@@ -62,11 +62,11 @@ namespace WShellClean
             requestFilePath = (string)requestFile.Clone();
             deleteRequestFile = true;
 
-            ShellUtils.e();
-            t.c("" + WDApps.WDClean + "_" + WindowsIdentity.GetCurrent().Name);
-            t.a(WDLogLevel.INFO_CLIENT, "---------- START OF SHELL CLEAN LOG ----------");
-            ServiceConnection.a(WDApps.WDClean, false, true);
-            t.ad += ShowUnexpectedError;
+            EventLogger.e();
+            FileLogger.BeginCapture("" + WDApps.WDClean + "_" + WindowsIdentity.GetCurrent().Name);
+            FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "---------- START OF SHELL CLEAN LOG ----------");
+            AppEnvironment.Initialize(WDApps.WDClean, false, true);
+            FileLogger.bufferListener += ShowUnexpectedError;
             stopFlag = new CStop("WShellClean");
         }
 
@@ -84,13 +84,13 @@ namespace WShellClean
             // reads optionsMiniSet.
             if (result != WelbeTix.R_OK)
             {
-                CUIUtils.ShowMBXAndLogStartupFail(ServiceConnection.a, result);
+                CUIUtils.ShowMBXAndLogStartupFail(AppEnvironment.CurrentApp, result);
                 Close();
                 return;
             }
 
             optionsMiniSet = command.optionsMiniSet;
-            t.a(optionsMiniSet.logSettings);
+            FileLogger.ApplySettings(optionsMiniSet.logSettings);
 
             if (cleanRecycleBin == true)
             {
@@ -120,13 +120,13 @@ namespace WShellClean
                 List<string> validFiles = new List<string>();
                 validFiles.Clear();
                 bool accessDenied = false;
-                m.a();
+                AccountResolver.RegisterCurrentUser();
 
-                SecurityIdentifier logonUser = WindowsIdentity.GetCurrent().User;
-                CleanPermissionChecker IOSecInfoCurrentUser;
+                SecurityIdentifier logonUser = AccountLookup.GetUserSid(WindowsIdentity.GetCurrent());
+                FileAccessChecker IOSecInfoCurrentUser;
                 // The current user's rights are checked once per click. If this fails, nothing is
                 // cleaned and Clean stays disabled, since it was switched off above.
-                WelbeTix checkResult = CleanPermissionChecker.a(logonUser, false, out IOSecInfoCurrentUser);
+                WelbeTix checkResult = FileAccessChecker.TryCreate(logonUser, false, out IOSecInfoCurrentUser);
 
                 if (checkResult == WelbeTix.R_OK)
                 {
@@ -136,7 +136,7 @@ namespace WShellClean
                     foreach (DataGridViewRow dgvr in dgvFFList.Rows)
                     {
                         path = dgvr.Tag.ToString();
-                        access = IOSecInfoCurrentUser.a(path);
+                        access = IOSecInfoCurrentUser.CheckPathAccess(path);
                         ffstate = (FFStates)dgvr.Cells[clmFFState.Index].Tag;
 
                         // Unknown entries are never cleaned and never count as access denied,
@@ -176,7 +176,7 @@ namespace WShellClean
                             "Administrator rights are required to proceed with the cleaning of those Files/Folders.\n\n" +
                             "Select Clean to prompt for elevation with administrator rights, or Ignore to proceed " +
                             "cleaning the remaining Files/Folders.Abort will terminate the cleaning process.";
-                        DialogResult answer = MessageBoxHelper.MbxYNC_WithElevation(message);
+                        DialogResult answer = CMbx.MbxYNC_WithElevation(message);
 
                         if (answer == DialogResult.Yes)
                         {
@@ -189,7 +189,7 @@ namespace WShellClean
                         }
                         else if (answer == DialogResult.Cancel)
                         {
-                            t.a(WDLogLevel.INFO_CLIENT, "User aborted cleaning.");
+                            FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "User aborted cleaning.");
                             Close();
                         }
                     }
@@ -220,7 +220,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 Close();
             }
         }
@@ -257,19 +257,19 @@ namespace WShellClean
                         // result, so its row is marked locked.
                         WelbeTix result = WelbeTix.R_ERR_ACCESS_DENIED;
 
-                        if (ShellUtils.s(procfile) == WelbeTix.R_OK)
+                        if (EventLogger.s(procfile) == WelbeTix.R_OK)
                         {
-                            t.a(WDLogLevel.INFO_CLIENT, "Cleaning file {0}", procfile);
-                            result = filesManager.e(procfile);
+                            FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "Cleaning file {0}", procfile);
+                            result = filesManager.RemoveFile(procfile);
                         }
-                        else if(ShellUtils.q(procfile) == WelbeTix.R_OK)
+                        else if(EventLogger.q(procfile) == WelbeTix.R_OK)
                         {
-                            t.a(WDLogLevel.INFO_CLIENT, "Cleaning folder {0}", procfile);                            
-                            result = filesManager.a(procfile, true);
+                            FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "Cleaning folder {0}", procfile);                            
+                            result = filesManager.RemoveFolder(procfile, true);
                         }
                         else
                         {
-                            t.a(WDLogLevel.WARNING, "Invalid parameter for shell cleaning: {0}", procfile);                            
+                            FileLogger.LogFormatted(WDLogLevel.WARNING, "Invalid parameter for shell cleaning: {0}", procfile);                            
                         }
 
                         // Only this result offers a retry at completion. Any other failure just
@@ -295,7 +295,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 // An exception ends the run without the retry prompt.
                 filesLocked = false;
             }
@@ -331,7 +331,7 @@ namespace WShellClean
             try
             {
                 btnClean.Enabled = false;
-                if (ShellUtils.s(requestFilePath) != WelbeTix.R_OK)
+                if (EventLogger.s(requestFilePath) != WelbeTix.R_OK)
                 {
                     throw new BrasaRo("Failed to access files requested for cleaning.");
                 }
@@ -362,11 +362,11 @@ namespace WShellClean
                     {
                         FFStates ffstate = FFStates.Unknown;
 
-                        if (ShellUtils.s(file) == WelbeTix.R_OK)
+                        if (EventLogger.s(file) == WelbeTix.R_OK)
                         {
                             ffstate = FFStates.File;
                         }
-                        else if (ShellUtils.q(file) == WelbeTix.R_OK)
+                        else if (EventLogger.q(file) == WelbeTix.R_OK)
                         {
                             ffstate = FFStates.Folder;
                         }
@@ -399,7 +399,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
             finally
             {
@@ -478,7 +478,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -496,7 +496,7 @@ namespace WShellClean
                 if (filesLocked == true)
                 {
                     string question = "Certain files are locked by the system\nWould you like to try again?";
-                    DialogResult yn = MessageBoxHelper.MbxYN(question);
+                    DialogResult yn = CMbx.MbxYN(question);
 
                     // On a retry the remaining rows stay listed and Clean is enabled again. The
                     // progress bar restarts from 0.
@@ -515,7 +515,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 Close();
             }
         }
@@ -536,8 +536,8 @@ namespace WShellClean
                         fprocd = r.Tag.ToString();
                         // Rows whose path no longer passes the s or q check are treated as
                         // processed and dropped.
-                        if ((ShellUtils.s(fprocd) != WelbeTix.R_OK) &&
-                            (ShellUtils.q(fprocd) != WelbeTix.R_OK))
+                        if ((EventLogger.s(fprocd) != WelbeTix.R_OK) &&
+                            (EventLogger.q(fprocd) != WelbeTix.R_OK))
                         {
                             rm.Add(r.Index);
                         }
@@ -556,7 +556,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 dgvFFList.ResumeLayout();
             }
         }
@@ -580,7 +580,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 rowIndex = -1;
             }
             return rowIndex;
@@ -622,30 +622,30 @@ namespace WShellClean
                     // is handed to the new manager.
                     stopFlag.Flag = false; // Clear the flag before reuse.
                     filesManager = new CFilesM();
-                    WelbeTix guser = filesManager.a(false, true, true, 3, 1, ref stopFlag, ref stopFlag, null);
+                    WelbeTix guser = filesManager.Initialize(false, true, true, 3, 1, ref stopFlag, ref stopFlag, null);
 
                     if (guser == WelbeTix.R_OK)
                     {
-                        filesManager.e(requestFilePath);
+                        filesManager.RemoveFile(requestFilePath);
                     }
                 }
 
-                t.a(WDLogLevel.INFO_CLIENT, "---------- END OF SHELL CLEAN LOG ----------");
+                FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "---------- END OF SHELL CLEAN LOG ----------");
 
                 CCommand command = new CCommand(CCommand.CommandType.COMMAND_GUI_ToClient);
-                t.a(out command.externalProgramLog, out command.externalProgramLogSum);
+                FileLogger.TakeCapturedText(out command.externalProgramLog, out command.externalProgramLogSum);
 
-                t.k();
-                int sid = ShellUtils.d();
+                FileLogger.StopLogging();
+                int sid = EventLogger.d();
                 string logname = WDApps.WDClean.ToString() + sid.ToString();
 
-                if (t.ae == true)
+                if (FileLogger.DebugMode == true)
                 {
-                    t.a(logname, true);
+                    FileLogger.StartLogging(logname, true);
                 }
                 else
                 {
-                    t.b(logname);
+                    FileLogger.DivertToEventLog(logname);
                 }
 
                 WelbeTix r = SendCommand(ref command);
@@ -653,21 +653,21 @@ namespace WShellClean
                 if (r != WelbeTix.R_OK)
                 {
                     string le_msg = "The client Service is not responding to the Shell Clean application to save its log of this cleaning process. Check that the Windisk Service is running. (Administrator Rights Required, under Control Panel -> Services): " + r.ToString();
-                    t.a(WDLogLevel.WARNING, le_msg);
-                    MessageBoxHelper.MbxErr(le_msg);
+                    FileLogger.LogFormatted(WDLogLevel.WARNING, le_msg);
+                    CMbx.MbxErr(le_msg);
                 }
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
 
             // This runs apart from the first block so that the disconnect still happens when the
             // delete or log step throws. Errors are ignored because the form is already closing.
             try
             {
-                ServiceConnection.b();
-                t.k();
+                AppEnvironment.ReleaseRegistryManager();
+                FileLogger.StopLogging();
             }
             catch
             {
@@ -678,7 +678,7 @@ namespace WShellClean
                 
         private void ShowUnexpectedError(string details)
         {
-            MessageBoxHelper.MbxStackTrace("Unexpected Error occured.\nfurther details displayed below.", details);
+            CMbx.MbxStackTrace("Unexpected Error occured.\nfurther details displayed below.", details);
         }
         #endregion When CANCEL or CLOSE button is clicked.
 
@@ -706,7 +706,7 @@ namespace WShellClean
                     pbProgress.Style = ProgressBarStyle.Marquee;
 
                     deleteRequestFile = false;
-                    DialogResult mbr = MessageBoxHelper.MbxYN("Clean every available Recycle Bin?");
+                    DialogResult mbr = CMbx.MbxYN("Clean every available Recycle Bin?");
                     if (mbr == DialogResult.Yes)
                     {
                         cleanRecycleBin = true;
@@ -719,7 +719,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 Close();
             }
         }
@@ -739,7 +739,7 @@ namespace WShellClean
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -753,12 +753,12 @@ namespace WShellClean
                 {
                     // stopFlag is passed by reference so FormClosing can stop the recycle bin
                     // cleaning.
-                    RecycleBinCleaner.a(WindowsIdentity.GetCurrent().User.ToString(), filesManager, registryManager, ref stopFlag);
+                    RecycleBinCleaner.CleanRecycleBins(AccountLookup.GetUserSid(WindowsIdentity.GetCurrent()).ToString(), filesManager, registryManager, ref stopFlag);
                 }
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
 
             if (this.InvokeRequired)
@@ -781,15 +781,15 @@ namespace WShellClean
             try
             {
                 filesManager = new CFilesM();
-                r = filesManager.a(optionsMiniSet.ALLOW_ENTIRE_DRIVES, optionsMiniSet.SECURE_FILE_DELETE, optionsMiniSet.SECURE_FILE_DELETE_SIZES, optionsMiniSet.SECURE_MODE, optionsMiniSet.SECURE_REPETITIONS, ref stopFlag, ref stopFlag, WindowsIdentity.GetCurrent().User);
-                new CRegM(false, 0, 1, false, ref stopFlag);
+                r = filesManager.Initialize(optionsMiniSet.ALLOW_ENTIRE_DRIVES, optionsMiniSet.SECURE_FILE_DELETE, optionsMiniSet.SECURE_FILE_DELETE_SIZES, optionsMiniSet.SECURE_MODE, optionsMiniSet.SECURE_REPETITIONS, ref stopFlag, ref stopFlag, AccountLookup.GetUserSid(WindowsIdentity.GetCurrent()));
+                registryManager = new CRegM(false, 0, 1, false, ref stopFlag);
             }
             catch (Exception ex)
             {
                 // Any exception during creation is reported as access denied, so callers test only
                 // for R_OK.
                 r = WelbeTix.R_ERR_ACCESS_DENIED;
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
             return r;
         }
@@ -799,7 +799,7 @@ namespace WShellClean
             WelbeTix result = WelbeTix.R_OK;
             try
             {
-                command.sessionID = ShellUtils.d();
+                command.sessionID = EventLogger.d();
                 CVisualCommandMgr commandMgr = new CVisualCommandMgr(10, true, this);
                 CClientExport export = new CClientExport();
                 export.tcpDataOrNull = null;
@@ -814,7 +814,7 @@ namespace WShellClean
                 // Any exception is reported as access denied, so callers see a single failure
                 // code.
                 result = WelbeTix.R_ERR_ACCESS_DENIED;
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
             return result;
         }
