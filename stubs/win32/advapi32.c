@@ -11,6 +11,9 @@
  *   LogonUser  cannot authenticate a Windows account here: fails with ERROR_LOGON_FAILURE (1326).
  *   InitiateSystemShutdownEx  NEVER acts on the machine: one line naming the call and its arguments
  *       goes to stderr, and the call reports success.
+ *   OpenSCManager / OpenService / ControlService / DeleteService / CloseServiceHandle  the service
+ *       manager is part of Windows and this machine has none: they NEVER act on the machine; each
+ *       call on a service (open, stop, delete) writes one line naming it to stderr and succeeds.
  * Strings are UTF-8 (CharSet.Auto and CharSet.Ansi under Mono on Linux); counts of characters are
  * bytes of those buffers.
  */
@@ -381,4 +384,74 @@ WIN32_EXPORT BOOL InitiateSystemShutdownEx(const char *lpMachineName, const char
                  machine, message, dwTimeout, bForceAppsClosed, bRebootAfterShutdown, dwReason);
     win32_set_last_error(0);
     return TRUE;
+}
+
+/* ---------------------------------------------------------------- service manager: report only */
+
+typedef struct {
+    char name[256];
+} service_handle;
+
+static service_handle scm_handle = {"(service manager)"};
+
+WIN32_EXPORT HANDLE OpenSCManager(const char *lpMachineName, const char *lpDatabaseName, DWORD dwDesiredAccess)
+{
+    win32_report("OpenSCManager(lpMachineName=%s, dwDesiredAccess=0x%08X)", lpMachineName ? lpMachineName : "NULL",
+                 dwDesiredAccess);
+    (void)lpDatabaseName;
+    win32_set_last_error(0);
+    return &scm_handle;
+}
+
+WIN32_EXPORT HANDLE OpenService(HANDLE hSCManager, const char *lpServiceName, DWORD dwDesiredAccess)
+{
+    if (hSCManager != &scm_handle || !lpServiceName) {
+        win32_set_last_error(6); /* ERROR_INVALID_HANDLE */
+        return NULL;
+    }
+    service_handle *h = calloc(1, sizeof *h);
+    if (!h) {
+        win32_set_last_error(8); /* ERROR_NOT_ENOUGH_MEMORY */
+        return NULL;
+    }
+    snprintf(h->name, sizeof h->name, "%s", lpServiceName);
+    win32_report("OpenService(\"%s\", dwDesiredAccess=0x%08X)", h->name, dwDesiredAccess);
+    win32_set_last_error(0);
+    return h;
+}
+
+/* SERVICE_STATUS: seven DWORDs; a stopped service is reported as SERVICE_STOPPED (1). */
+WIN32_EXPORT BOOL ControlService(HANDLE hService, DWORD dwControl, DWORD *lpServiceStatus)
+{
+    if (!hService || hService == &scm_handle) {
+        win32_set_last_error(6);
+        return FALSE;
+    }
+    win32_report("ControlService(\"%s\", dwControl=%u)", ((service_handle *)hService)->name, dwControl);
+    if (lpServiceStatus) {
+        memset(lpServiceStatus, 0, 7 * sizeof(DWORD));
+        lpServiceStatus[0] = 0x10; /* SERVICE_WIN32_OWN_PROCESS */
+        lpServiceStatus[1] = 1;
+    }
+    win32_set_last_error(0);
+    return TRUE;
+}
+
+WIN32_EXPORT BOOL DeleteService(HANDLE hService)
+{
+    if (!hService || hService == &scm_handle) {
+        win32_set_last_error(6);
+        return FALSE;
+    }
+    win32_report("DeleteService(\"%s\")", ((service_handle *)hService)->name);
+    win32_set_last_error(0);
+    return TRUE;
+}
+
+WIN32_EXPORT BOOL CloseServiceHandle(HANDLE hSCObject)
+{
+    if (hSCObject && hSCObject != &scm_handle)
+        free(hSCObject);
+    win32_set_last_error(0);
+    return hSCObject != NULL;
 }

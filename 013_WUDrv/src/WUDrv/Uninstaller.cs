@@ -47,7 +47,7 @@ namespace WUDrv
 				}
 				else if (tasks)
 				{
-					EventLogger.b(false);
+					EventLogger.KillClientUserTasks(false);
 				}
 				else if (rulesClient)
 				{
@@ -81,12 +81,12 @@ namespace WUDrv
 			catch
 			{
 			}
-			DriverRemover.a();
+			OdbcInstaller.UninstallDrivers();
 			ServiceRemover.a();
 		}
 		static void RunRulesClient()
 		{
-			RulesClientRunner.a(false, false);
+			FirewallConfigurator.ConfigureFirewall(false, false);
 		}
 	}
 }
