@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -31,6 +32,11 @@ public class UninstallTests : IClassFixture<ServiceProcess>
     [Fact]
     public void UninstallRemovesTheOdbcDriverAndDataSourceAndTheService()
     {
+        // The service registers the driver on a thread of its own as it starts.
+        for (int n = 0; n < 100 && !Odbcinst("-d").Contains("[WD_SQL3 ODBC Driver]"); n++)
+        {
+            Thread.Sleep(200);
+        }
         Assert.Contains("[WD_SQL3 ODBC Driver]", Odbcinst("-d"));
         string output = ServiceProcess.Run("WUDrv.exe", "uninstall", null);
         Assert.Contains("Uninstalling drivers", output);
