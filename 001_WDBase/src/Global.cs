@@ -20,6 +20,11 @@ public enum WelbeTix : int
     WD_OK = OK,
     S_OK = OK,
     R_OK = OK,
+    RC_OK = OK,
+    WD_S_PLUGK_CALL_SUCCESS = OK,
+    wd_OK = OK,
+    SUCCEEDED = OK,
+    TYPE_VALID = OK,
     eRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
@@ -40,6 +45,11 @@ public enum WelbeTix : int
     E_FAILED = Fail,
     ERROR_UNKNOWN = Fail,
     WD_REGISTRY_ERROR = Fail,
+    RC_ERROR = Fail,
+    WD_E_PLUGK_CALL_FAILED = Fail,
+    aV_i = Fail,
+    FAILED_TRY_EXCEPTION = Fail,
+    FAILED = Fail,
     Fail_UserCancelled,
     Fail_LogRequest,
     WD_FINELOGMSG = Fail_LogRequest,
@@ -178,6 +188,10 @@ public enum WelbeTix : int
     Success_6057 = Fail_License_IncorrectKeycodeForDeactivation,
 
     Fail_InvalidPlugin = 20512,
+    WD_E_PLUGINS_UNKNOWN_CLIENT_PLUGIN_ID = Fail_InvalidPlugin,
+    cs_s = Fail_InvalidPlugin,
+    DATA_NOT_FOUND = Fail_InvalidPlugin,
+    RC_PLUGIN_NOTFOUND = Fail_InvalidPlugin,
 
     ExceptionCode_Socket = 20600,
     WD_NO_SOCKET_AVAILABLE = ExceptionCode_Socket,
@@ -250,11 +264,14 @@ public enum WDLogLevel : int
     LOG_NOTICE = Info,
     LOG_WARNING = Info,
     INFO_CLIENT = Info,
+    WD_LOGLEVEL_INFO = Info,
     WARNING = Info,
     Detail,
     e_WD_LEVEL_INFO = Detail,
     Info_5 = Detail,
     VERBOSE5 = Detail,
+    LL_LOW = Detail,
+    e6_d = Detail,
     Diagnostic,
     Gen_Debug = Diagnostic,
     Debug = Diagnostic,
@@ -263,6 +280,7 @@ public enum WDLogLevel : int
     VERBOSE6 = Diagnostic,
     DEBUG_DETAIL = Diagnostic,
     Verbose = Diagnostic,
+    LOG_DEBUG = Diagnostic,
 }
 
 [Serializable]

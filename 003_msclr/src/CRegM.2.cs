@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Microsoft.Win32;
 
 public partial class CRegM
@@ -158,6 +159,26 @@ public partial class CRegM
             {
                 if (rSubKey != null)
                     rSubKey.DeleteValue(valueName, false);
+                result = WelbeTix.WD_SUCCESS;
+            }
+        }
+        catch (Exception ex) { FileLogger.LogException(ex); }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Adds the names of the subkeys of a key to the list; a missing key adds none.
+    /// </summary>
+    public WelbeTix EnumerateSubKeys(ref List<string> subKeys, RegistryKey hKey, string subKey)
+    {
+        WelbeTix result = WelbeTix.WD_REGISTRY_ERROR;
+        try
+        {
+            using (RegistryKey rSubKey = hKey.OpenSubKey(subKey, false))
+            {
+                if (rSubKey != null)
+                    subKeys.AddRange(rSubKey.GetSubKeyNames());
                 result = WelbeTix.WD_SUCCESS;
             }
         }

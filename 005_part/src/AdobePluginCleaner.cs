@@ -46,7 +46,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -79,7 +79,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_upResult = UPluginsAdobe.INVALID;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _upResult;
 	}
@@ -109,7 +109,7 @@ public class AdobePluginCleaner:PluginBase
 		{
 
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(_ex);
+			FileLogger.LogException(_ex);
 		}
 		return _result;
 	}
@@ -218,7 +218,7 @@ public class AdobePluginCleaner:PluginBase
 					// in a batch does not surface as a failure.
 					case AdobePluginCleaner.UPluginsAdobe.UNSUPPORTED:
 						{
-							Logger.a(WDLogLevel.LL_LOW, "Unsupported plugin '{0}' for version {1} found and skipped from cleaning."
+							FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Unsupported plugin '{0}' for version {1} found and skipped from cleaning."
 								, new object[] { _uPlugin, pluginVersion });
 							break;
 						}
@@ -237,7 +237,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -258,7 +258,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 5.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 5.0");
 
 			// Each routine cleans independently. An exception stops the remaining steps of that
 			// routine only, and returns FAILED_TRY_EXCEPTION to the caller.
@@ -268,7 +268,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -285,7 +285,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 6.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 6.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Acrobat Reader\6.0\AVGeneral\cRecentFiles");
 			this.DeleteCurrentUserKey(@"Software\Adobe\Acrobat\6.0\Weblink\6.0\OpenURL");
@@ -293,7 +293,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -310,7 +310,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 7.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 7.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Acrobat Reader\7.0\AVGeneral\cRecentFiles");
 			this.DeleteCurrentUserKey(@"Software\Adobe\Acrobat\7.0\Weblink\7.0\OpenURL");
@@ -329,7 +329,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -346,7 +346,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 8.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 8.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Acrobat Reader\8.0\AVGeneral\cRecentFiles");
 			// Versions 8 and later keep a second recent-files list under "Adobe Acrobat", beside
@@ -363,7 +363,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -380,7 +380,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 9.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 9.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Acrobat Reader\9.0\AVGeneral\cRecentFiles");
 			this.DeleteCurrentUserKey(@"Software\Adobe\Adobe Acrobat\9.0\AVGeneral\cRecentFiles");
@@ -398,7 +398,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -415,7 +415,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 10.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Reader 10.0");
 
 			//hand for registry mru list 
 			DeleteCurrentUserKey(@"Software\Adobe\Acrobat Reader\10.0\AVGeneral\cRecentFiles");
@@ -428,7 +428,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception _ex)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(_ex);
+			FileLogger.LogException(_ex);
 		}
 		return _result;
 	}
@@ -445,7 +445,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Image Ready 7.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Image Ready 7.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\ImageReady 7.0\Preferences\URLHistory");
 			// SaveDir is a single value inside the Preferences key. It is reset through
@@ -458,7 +458,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -475,7 +475,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Image Ready CS");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Image Ready CS");
 
 			// Unlike every other registry path in this class, this one carries an "HKCU\" prefix
 			// even though DeleteCurrentUserKey is used throughout.
@@ -486,7 +486,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -503,7 +503,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop 6.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop 6.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\6.0\VisitedDirs");
 			this.DeleteFilesInPaths(PluginPaths.APP_DATA, @"Adobe\Photoshop\6.0\Adobe Photoshop 6 Settings\Adobe Photoshop 6 Prefs.psp");
@@ -511,7 +511,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -528,7 +528,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop 7.0");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop 7.0");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\7.0\VisitedDirs");
 			this.DeleteFilesInPaths(PluginPaths.APP_DATA, @"Adobe\Photoshop\7.0\Adobe Photoshop 7.0 Settings\Adobe Photoshop 7.0 Prefs.psp");
@@ -536,7 +536,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -553,7 +553,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\8.0\VisitedDirs");
 			this.DeleteFilesInPaths(PluginPaths.APP_DATA, @"Adobe\Photoshop\8.0\Adobe Photoshop CS Settings\Adobe Photoshop CS Prefs.psp");
@@ -561,7 +561,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -578,7 +578,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS2");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS2");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\9.0\VisitedDirs");
 			// The MediaBrowser file list is shared across Photoshop versions. CS2, CS3 and CS4 all
@@ -592,7 +592,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -609,7 +609,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS3");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS3");
 
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\10.0\VisitedDirs");
 			this.DeleteCurrentUserKey(@"Software\Adobe\MediaBrowser\MRU\Photoshop\FileList");
@@ -621,7 +621,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -638,7 +638,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS4");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS4");
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\11.0\VisitedDirs");
 			this.DeleteCurrentUserKey(@"Software\Adobe\MediaBrowser\MRU\Photoshop\FileList");
 			this.DeleteFilesInPaths(PluginPaths.APP_DATA, @"Adobe\Adobe Photoshop CS4\Adobe Photoshop CS4 Settings\Adobe Photoshop CS4 Prefs.psp");
@@ -646,7 +646,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -665,7 +665,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS5");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Photoshop CS5");
 			this.DeleteCurrentUserKey(@"Software\Adobe\Photoshop\12.0\VisitedDirs");
 			this.DeleteCurrentUserKey(@"Software\Adobe\MediaBrowser\MRU\Photoshop\FileList");
 			this.DeleteFilesInPaths(PluginPaths.APP_DATA, @"Adobe\Adobe Photoshop CS4\Adobe Photoshop CS4 Settings\Adobe Photoshop CS4 Prefs.psp");
@@ -673,7 +673,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}
@@ -690,7 +690,7 @@ public class AdobePluginCleaner:PluginBase
 		WelbeTix _result = WelbeTix.SUCCEEDED;
 		try
 		{
-			Logger.a(WDLogLevel.LL_LOW, "Cleaning Adobe Illustrator");
+			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Adobe Illustrator");
 			// Only the MediaBrowser recent-file list is cleared for this product; no files on disk
 			// are touched.
 			this.DeleteCurrentUserKey(@"Software\Adobe\MediaBrowser\MRU\illustrator\FileList");
@@ -698,7 +698,7 @@ public class AdobePluginCleaner:PluginBase
 		catch (Exception e)
 		{
 			_result = WelbeTix.FAILED_TRY_EXCEPTION;
-			Logger.b(e);
+			FileLogger.LogException(e);
 		}
 		return _result;
 	}

@@ -74,20 +74,20 @@ public class ArchiverCleaner : PluginBase
     public override WelbeTix Validate (String plugin)
     {
         // Failure is the default, so only a supported plugin returns success.
-        WelbeTix result = (WelbeTix) w.aV_i;
+        WelbeTix result = WelbeTix.aV_i;
         try
         {
             UPluginsCmprsn pluginType = GetPluginType(plugin);
         	// Only names that parse to a real plugin and pass CheckVersion count as supported.
         	if(UPluginsCmprsn.INVALID != pluginType && UPluginsCmprsn.UNSUPPORTED != pluginType)
         	{
-        	    result = (WelbeTix) w.wd_OK;
+        	    result = WelbeTix.wd_OK;
         	}
         }
         catch(Exception e)
         {
-            result = (WelbeTix) w.aV_i ;
-            Logger.b(e);
+            result = WelbeTix.aV_i ;
+            FileLogger.LogException(e);
         }
         return result;
     }
@@ -108,7 +108,7 @@ public class ArchiverCleaner : PluginBase
             pluginType = (UPluginsCmprsn) this.ParseEnum<UPluginsCmprsn>(plugin);
             // A known plugin that fails CheckVersion becomes UNSUPPORTED, so it is reported and
             // skipped rather than cleaned.
-            if(UPluginsCmprsn.INVALID != pluginType && (WelbeTix) w.wd_OK != this.CheckVersion(pluginType))
+            if(UPluginsCmprsn.INVALID != pluginType && WelbeTix.wd_OK != this.CheckVersion(pluginType))
             {
                 pluginType = UPluginsCmprsn.UNSUPPORTED;
             }
@@ -116,27 +116,27 @@ public class ArchiverCleaner : PluginBase
         catch(Exception e)
         {
             pluginType = UPluginsCmprsn.INVALID;
-            Logger.b(e);
+            FileLogger.LogException(e);
         }
         return pluginType;
     }
     
     protected override WelbeTix CheckVersion(Object value)
     {
-        WelbeTix result = (WelbeTix) w.aV_i;
+        WelbeTix result = WelbeTix.aV_i;
     	try
     	{
     	    // Success requires a value of this enum type and a plugin version. The version is
     	    // checked only for null, so any non-null version passes.
     	    if(null != value && value.GetType().Equals(typeof(UPluginsCmprsn)) && null != this.pluginVersion)
     	    {
-    	        result = (WelbeTix) w.wd_OK;
+    	        result = WelbeTix.wd_OK;
     	    }
         }
         catch(Exception e)
         {
-            result = (WelbeTix)w.aV_i ;
-            Logger.b(e);
+            result = WelbeTix.aV_i ;
+            FileLogger.LogException(e);
         }
         return result;
     }
@@ -144,7 +144,7 @@ public class ArchiverCleaner : PluginBase
     {
         // The result starts as failure and no case sets success, so only the INVALID case changes
         // it. The helper's own status is discarded.
-        WelbeTix result = (WelbeTix) w.aV_i;
+        WelbeTix result = WelbeTix.aV_i;
 		try
 		{
 		    // An object built without registry and file contexts does no cleaning and returns
@@ -193,12 +193,12 @@ public class ArchiverCleaner : PluginBase
 		            case UPluginsCmprsn.UNSUPPORTED:
 		            	// Unsupported plugins are logged and skipped, and the result stays at its
 		            	// failure default.
-		            	Logger.a(w.e6_d, "Unsupported plugin '{0}' for version {1} found and skipped from cleaning.", pluginType, this.pluginVersion);
+		            	FileLogger.LogFormatted(WDLogLevel.e6_d, "Unsupported plugin '{0}' for version {1} found and skipped from cleaning.", pluginType, this.pluginVersion);
 		                break;
 		            case UPluginsCmprsn.INVALID:
 		                // An unknown plugin name returns a status distinct from the general
 		                // failure.
-		                result = (WelbeTix) w.cs_s;
+		                result = WelbeTix.cs_s;
 		                break;
 		        }
 		        
@@ -206,8 +206,8 @@ public class ArchiverCleaner : PluginBase
 		}
 		catch(Exception e)
 		{
-    	    result = (WelbeTix)w.aV_i;
-    	    Logger.b(e);
+    	    result = WelbeTix.aV_i;
+    	    FileLogger.LogException(e);
 		}
         return result;
     }
@@ -222,16 +222,16 @@ public class ArchiverCleaner : PluginBase
         // Each DeleteCurrentUserKey or SetCurrentUserValue below catches and logs its own
         // failures, so one failed step does not stop the next and this method still reports
         // success.
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-    	    Logger.a(w.e6_d, "Cleaning {0}", "MasterSplitter 2.1");    	
+    	    FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "MasterSplitter 2.1");    	
 	        this.DeleteCurrentUserKey("Software\\Tomasoft\\MasterSplitter\\Recent Dir List");
         }
         catch(Exception e)
         {
-            result = (WelbeTix)w.aV_i ;
-            Logger.b(e);	        
+            result = WelbeTix.aV_i ;
+            FileLogger.LogException(e);	        
         }
         return result;
     }
@@ -243,10 +243,10 @@ public class ArchiverCleaner : PluginBase
      */
     private WelbeTix CleanWinRar26()
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
 		{
-			Logger.a(w.e6_d, "Cleaning {0}", "WinRar 2.6");	
+			FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "WinRar 2.6");	
             this.DeleteCurrentUserKey("Software\\WinRAR\\ArcHistory");
             // The two-argument setter gets a key path and a value name, and acts on the named
             // value inside that key rather than on the whole key.
@@ -254,8 +254,8 @@ public class ArchiverCleaner : PluginBase
         }
         catch(Exception e)
         {
-    	    result = (WelbeTix)w.aV_i ;
-    	    Logger.b(e);		
+    	    result = WelbeTix.aV_i ;
+    	    FileLogger.LogException(e);		
         }
         return result;
     }
@@ -267,17 +267,17 @@ public class ArchiverCleaner : PluginBase
      */
     private WelbeTix CleanWinRar27()
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-			Logger.a(w.e6_d, "Cleaning {0}", "WinRar 2.7");	
+			FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "WinRar 2.7");	
 	        this.DeleteCurrentUserKey("Software\\WinRAR\\DialogEditHistory\\ExtrPath");
             this.DeleteCurrentUserKey("Software\\WinRAR\\DialogEditHistory\\ArcName");
 		}
 		catch(Exception e)
 		{
-    	    result = (WelbeTix)w.aV_i;
-    	    Logger.b(e);			
+    	    result = WelbeTix.aV_i;
+    	    FileLogger.LogException(e);			
 		}
         return result;
     }
@@ -289,10 +289,10 @@ public class ArchiverCleaner : PluginBase
     */
     private WelbeTix CleanWinRar3()
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-			Logger.a(w.e6_d, "Cleaning {0}", "WinRar 3.0");	
+			FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "WinRar 3.0");	
             this.DeleteCurrentUserKey("Software\\WinRAR\\ArcHistory");
             // Deleting the whole DialogEditHistory key also removes the ExtrPath and ArcName sub
             // keys that the 2.7 cleaning handles one by one.
@@ -301,8 +301,8 @@ public class ArchiverCleaner : PluginBase
 		}
 		catch(Exception e)
 		{
-    	    result = (WelbeTix)w.aV_i;
-    	    Logger.b(e);			
+    	    result = WelbeTix.aV_i;
+    	    FileLogger.LogException(e);			
 		}
         return result;
     }
@@ -314,10 +314,10 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanWinZip()
         {
-        	WelbeTix result = (WelbeTix) w.wd_OK;
+        	WelbeTix result = WelbeTix.wd_OK;
         	try
         	{
-        	    Logger.a(w.e6_d, "Cleaning {0}", "WinZip");		
+        	    FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "WinZip");		
                 // The extract and filemenu keys are removed whole; the directories key is kept and
                 // only its named values are passed to the setter.
                 this.DeleteCurrentUserKey("Software\\Nico Mak Computing\\WinZip\\extract");
@@ -332,8 +332,8 @@ public class ArchiverCleaner : PluginBase
             }
         	catch(Exception e)
         	{
-        	    result = (WelbeTix)w.aV_i ;
-        	    Logger.b(e);
+        	    result = WelbeTix.aV_i ;
+        	    FileLogger.LogException(e);
         	}
             return result;
         }
@@ -345,10 +345,10 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanZipMagic()
         {
-        	WelbeTix result = (WelbeTix) w.wd_OK;
+        	WelbeTix result = WelbeTix.wd_OK;
         	try
         	{
-			    Logger.a(w.e6_d, "Cleaning {0}", "ZipMagic 2000");	
+			    FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "ZipMagic 2000");	
                 this.DeleteCurrentUserKey("Software\\Mijenix\\ZipMagic\\CurrentVersion\\Recent");
                 this.DeleteCurrentUserKey("Software\\Mijenix\\ZipMagic\\CurrentVersion\\Archive Manager\\UnZip To");
                 this.DeleteCurrentUserKey("Software\\Mijenix\\ZipMagic\\CurrentVersion\\UnZip To");
@@ -356,8 +356,8 @@ public class ArchiverCleaner : PluginBase
             }
         	catch(Exception e)
         	{
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);
         	}
             return result;
         }
@@ -369,17 +369,17 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanWinAce()
         {
-            WelbeTix result = (WelbeTix) w.wd_OK;
+            WelbeTix result = WelbeTix.wd_OK;
             try
             {
-                Logger.a(w.e6_d, "Cleaning {0}", "WinAce 2.0");                
+                FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "WinAce 2.0");                
                 this.DeleteCurrentUserKey("Software\\e-merge\\WinAce\\2.0\\Favorites");
                 this.DeleteCurrentUserKey("Software\\e-merge\\WinAce\\2.0\\MRU Items");
             }
             catch(Exception e)
             {
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);
             }
             return result;
         }
@@ -391,10 +391,10 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix Clean7Zip()
         {
-            WelbeTix result = (WelbeTix) w.wd_OK;
+            WelbeTix result = WelbeTix.wd_OK;
             try
             {
-                Logger.a(w.e6_d, "Cleaning {0}", "7-Zip");                
+                FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "7-Zip");                
                 this.DeleteCurrentUserKey("Software\\7-Zip\\Compression\\ArcHistory");
                 this.DeleteCurrentUserKey("Software\\7-Zip\\Extraction\\PathHistory");
                 this.SetCurrentUserValue("Software\\7-Zip\\FM", "CopyHistory");
@@ -406,8 +406,8 @@ public class ArchiverCleaner : PluginBase
             }
             catch(Exception e)
             {
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);            
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);            
             }
             return result;
         }
@@ -419,10 +419,10 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanPowerArchiver()
         {
-            WelbeTix result = (WelbeTix) w.wd_OK;
+            WelbeTix result = WelbeTix.wd_OK;
             try
             {
-                Logger.a(w.e6_d, "Cleaning {0}", "PowerArchiver");                
+                FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "PowerArchiver");                
                 // Affects the values Active_File1 through Active_File5, and likewise Extract1
                 // through Extract5 below.
                 this.SetNumberedValues("Software\\PowerArchiver\\Files", "Active_File", 5, 1);
@@ -433,8 +433,8 @@ public class ArchiverCleaner : PluginBase
             }
             catch(Exception e)
             {
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);                
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);                
             }
             return result;
         }
@@ -446,17 +446,17 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanPicoZip()
         {
-            WelbeTix result = (WelbeTix) w.wd_OK;
+            WelbeTix result = WelbeTix.wd_OK;
             try
             {
-                Logger.a(w.e6_d, "Cleaning {0}", "PicoZip");                
+                FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "PicoZip");                
                 this.DeleteCurrentUserKey("Software\\PicoZip\\MRU Items");
                 this.DeleteCurrentUserKey("Software\\PicoZip\\MRUExtract");
             }
             catch(Exception e)
             {
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);                
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);                
             }
             return result;
         }
@@ -468,18 +468,18 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanTugZip()
         {
-            WelbeTix result = (WelbeTix) w.wd_OK;
+            WelbeTix result = WelbeTix.wd_OK;
             try
             {
-                Logger.a(w.e6_d, "Cleaning {0}", "TUGZip");                
+                FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "TUGZip");                
                 this.SetCurrentUserValue("Software\\TUGZip", "mainRecent");
                 this.SetCurrentUserValue("Software\\TUGZip", "extrRecent");
                 this.SetCurrentUserValue("Software\\TUGZip", "cmpWorkingDir");
             }
             catch(Exception e)
             {
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);                
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);                
             }
             return result;
         }
@@ -491,10 +491,10 @@ public class ArchiverCleaner : PluginBase
          */
         private WelbeTix CleanIzArc()
         {
-            WelbeTix result = (WelbeTix) w.wd_OK;
+            WelbeTix result = WelbeTix.wd_OK;
             try
             {
-                Logger.a(w.e6_d, "Cleaning {0}", "IZArc");                
+                FileLogger.LogFormatted(WDLogLevel.e6_d, "Cleaning {0}", "IZArc");                
                 // The current directory value is passed to the setter first; the History and
                 // Recent sub keys are deleted whole.
                 this.SetCurrentUserValue("Software\\IZSoftware\\IZArc", "AppCurrentDir");
@@ -503,8 +503,8 @@ public class ArchiverCleaner : PluginBase
             }
             catch(Exception e)
             {
-        	    result = (WelbeTix) w.aV_i;
-        	    Logger.b(e);                
+        	    result = WelbeTix.aV_i;
+        	    FileLogger.LogException(e);                
             }
             return result;
         }

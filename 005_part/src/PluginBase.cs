@@ -122,7 +122,7 @@ public abstract class PluginBase
                     String allUsers = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
                     if(!String.IsNullOrEmpty(allUsers))
                     {
-                        path = PathHelper.c(allUsers, subPath);
+                        path = EventLogger.d(allUsers, subPath);
                         if(!String.IsNullOrEmpty(path))
                         {
                             paths.Add(path);
@@ -132,7 +132,7 @@ public abstract class PluginBase
                 case PluginPaths.APP_DATA:
                     // These cases read the folders from the registry context's user profile, so
                     // they depend on the parameterised constructor.
-                    path = PathHelper.c(this.registryContext.userProfile.specialFolders.AppData, subPath);
+                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.AppData, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
@@ -142,7 +142,7 @@ public abstract class PluginBase
                     String commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                     if(!String.IsNullOrEmpty(commonAppData))
                     {
-                        path = PathHelper.c(commonAppData, subPath);
+                        path = EventLogger.d(commonAppData, subPath);
                         if(!String.IsNullOrEmpty(path))
                         {
                             paths.Add(path);
@@ -150,35 +150,35 @@ public abstract class PluginBase
                     }
                     break;
                 case PluginPaths.DOCUMENTS:
-                    path = PathHelper.c(this.registryContext.userProfile.specialFolders.Personal, subPath);
+                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Personal, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.LOCAL_APP_DATA:
-                    path = PathHelper.c(this.registryContext.userProfile.specialFolders.Local_AppData, subPath);
+                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Local_AppData, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.LOCAL_LOW:
-                    path = PathHelper.c(this.registryContext.userProfile.specialFolders.Local_Low, subPath);
+                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Local_Low, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.NETHOOD:
-                    path = PathHelper.c(this.registryContext.userProfile.specialFolders.Nethood, subPath);
+                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Nethood, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.PROFILE:
-                    path = PathHelper.c(this.registryContext.userProfile.profileImagePath, subPath);
+                    path = EventLogger.d(this.registryContext.userProfile.profileImagePath, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
@@ -190,13 +190,13 @@ public abstract class PluginBase
                     path = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
                     if(!String.IsNullOrEmpty(path))
                     {
-                        path = PathHelper.c(path, subPath);
+                        path = EventLogger.d(path, subPath);
                         paths.Add(path);
                     }
                     path = Environment.GetEnvironmentVariable("ProgramFiles");
                     if(!String.IsNullOrEmpty(path))
                     {
-                        path = PathHelper.c(path, subPath);
+                        path = EventLogger.d(path, subPath);
                         paths.Add(path);
                     }
                     break;
@@ -206,9 +206,9 @@ public abstract class PluginBase
                     // characters throws and is caught below.
                     String systemDrive = Environment.GetFolderPath(Environment.SpecialFolder.System).Substring(0,3);
                     // The drive root is used only when the path helper reports it as valid.
-                    if(w.TYPE_VALID == PathHelper.j(systemDrive))
+                    if(WelbeTix.TYPE_VALID == EventLogger.q(systemDrive))
                     {
-                        path = PathHelper.c(systemDrive, subPath);
+                        path = EventLogger.d(systemDrive, subPath);
                         if(!String.IsNullOrEmpty(path))
                         {
                             paths.Add(path);
@@ -221,7 +221,7 @@ public abstract class PluginBase
                     path = Environment.GetEnvironmentVariable("SystemRoot");
                     if(!String.IsNullOrEmpty(path))
                     {
-                        path = PathHelper.c(path, subPath);
+                        path = EventLogger.d(path, subPath);
                         paths.Add(path);
                     }
                     else
@@ -229,7 +229,7 @@ public abstract class PluginBase
                         path = Environment.GetEnvironmentVariable("WinDir");
                         if(!String.IsNullOrEmpty(path))
                         {
-                            path = PathHelper.c(path, subPath);
+                            path = EventLogger.d(path, subPath);
                             paths.Add(path);
                         }
                     }
@@ -242,7 +242,7 @@ public abstract class PluginBase
                         // A copy of the system folder is kept before the sub path is appended, so
                         // the SysWOW64 sibling can be derived from the bare folder.
                         wowPath = (String) path.Clone();
-                        path = PathHelper.c(path, subPath);
+                        path = EventLogger.d(path, subPath);
                         paths.Add(path);
                         // The last path segment is swapped for SysWOW64, for example
                         // "C:\Windows\system32" becomes "C:\Windows\SysWOW64". Replace substitutes
@@ -250,9 +250,9 @@ public abstract class PluginBase
                         wowPath = wowPath.Replace(wowPath.Substring(wowPath.LastIndexOf("\\") + 1), "SysWOW64");
                         // The SysWOW64 folder is added only when the path helper reports it as
                         // valid, so 32-bit systems get just the system folder.
-                        if(!String.IsNullOrEmpty(wowPath) && w.TYPE_VALID == PathHelper.q(wowPath))
+                        if(!String.IsNullOrEmpty(wowPath) && WelbeTix.TYPE_VALID == EventLogger.q(wowPath))
                         {
-                            wowPath = PathHelper.c(wowPath, subPath);
+                            wowPath = EventLogger.d(wowPath, subPath);
                             paths.Add(wowPath);
                         }
                     }
@@ -269,7 +269,7 @@ public abstract class PluginBase
             // Any failure discards paths already collected, so callers never act on a partial
             // list.
             paths = null;
-            Logger.b(e);
+            FileLogger.LogException(e);
         }
         return paths;
     }
@@ -289,13 +289,13 @@ public abstract class PluginBase
         {
             List<String> subKeys = new List<String>();
         	// Sub keys are always read from HKCU, so these helpers cannot address other hives.
-        	this.registryContext.a(ref subKeys, Registry.CurrentUser, keyPath);
+        	this.registryContext.EnumerateSubKeys(ref subKeys, Registry.CurrentUser, keyPath);
         	if(subKeys.Count > 0)
         	{
         	    foreach(String subKey in subKeys)
         	    {
-        	        String subKeyPath = PathHelper.c(keyPath, subKey);
-        	        String fullPath = PathHelper.c(subKeyPath, subPath);
+        	        String subKeyPath = EventLogger.d(keyPath, subKey);
+        	        String fullPath = EventLogger.d(subKeyPath, subPath);
         	        paths.Add(fullPath);
         	    }
         	}
@@ -303,7 +303,7 @@ public abstract class PluginBase
         catch(Exception e)
         {
             paths = null;
-            Logger.b(e);
+            FileLogger.LogException(e);
         }
         return paths;
     }
@@ -321,15 +321,15 @@ public abstract class PluginBase
     {
         // Success is the default; only an exception from the registry context turns the result
         // into failure.
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-	        this.registryContext.d(Registry.LocalMachine, keyPath);
+	        this.registryContext.DeleteKeyTree(Registry.LocalMachine, keyPath);
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result; 
     }
@@ -341,15 +341,15 @@ public abstract class PluginBase
      */
     protected WelbeTix DeleteCurrentUserKey(String keyPath)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-	        this.registryContext.d(Registry.CurrentUser, keyPath);
+	        this.registryContext.DeleteKeyTree(Registry.CurrentUser, keyPath);
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result; 
     }
@@ -362,7 +362,7 @@ public abstract class PluginBase
      */
     protected WelbeTix DeleteMatchingKeys(String keyPath, String subPath)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
             // A null list from the sub key lookup makes Count throw; that is caught below and
@@ -374,14 +374,14 @@ public abstract class PluginBase
                 // untouched.
                 foreach(String path in paths)
                 {
-                    this.registryContext.d(Registry.CurrentUser, path);
+                    this.registryContext.DeleteKeyTree(Registry.CurrentUser, path);
                 }
             }
         }
         catch(Exception e)
         {
-        	Logger.b(e);
-        	result = (WelbeTix) w.aV_i;
+        	FileLogger.LogException(e);
+        	result = WelbeTix.aV_i;
         }
         return result; 
     }
@@ -394,15 +394,15 @@ public abstract class PluginBase
      */
     protected WelbeTix SetLocalMachineValue(String keyPath, String value)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-	        this.registryContext.a(Registry.LocalMachine, keyPath, value);
+	        this.registryContext.DeleteRegistryValue(Registry.LocalMachine, keyPath, value);
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result; 
     }
@@ -415,15 +415,15 @@ public abstract class PluginBase
      */
     protected WelbeTix SetCurrentUserValue(String keyPath, String value)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-	        this.registryContext.a(Registry.CurrentUser, keyPath, value);
+	        this.registryContext.DeleteRegistryValue(Registry.CurrentUser, keyPath, value);
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result; 
     }
@@ -437,7 +437,7 @@ public abstract class PluginBase
      */
     protected WelbeTix SetValueForPaths(String keyPath, String subPath, String value)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
             // As in DeleteMatchingKeys, a null list is reported as failure through the catch block
@@ -447,14 +447,14 @@ public abstract class PluginBase
             {
                 foreach(String path in paths)
                 {
-                    this.registryContext.a(Registry.CurrentUser, path, value);
+                    this.registryContext.DeleteRegistryValue(Registry.CurrentUser, path, value);
                 }
             }
         }
         catch(Exception e)
         {
-        	Logger.b(e);
-        	result = (WelbeTix) w.aV_i;
+        	FileLogger.LogException(e);
+        	result = WelbeTix.aV_i;
         }
         return result; 
     }
@@ -489,7 +489,7 @@ public abstract class PluginBase
      */
     protected WelbeTix SetNumberedValuesWithSuffix(String keyPath, String prefix, int count, int start, String suffix)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
             // Value names run from start to start + count - 1; a count of zero or less does
@@ -504,13 +504,13 @@ public abstract class PluginBase
                 {
                     valueName = valueName + suffix;
                 }
-                this.registryContext.a(Registry.CurrentUser, keyPath, valueName);
+                this.registryContext.DeleteRegistryValue(Registry.CurrentUser, keyPath, valueName);
             }
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result;    	
     }
@@ -526,15 +526,15 @@ public abstract class PluginBase
      */
     protected WelbeTix DeleteFile(String path)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-    	    this.filesContext.e(path);
+    	    this.filesContext.RemoveFile(path);
         }
         catch(Exception e)
         {
-        	Logger.b(e);
-        	result = (WelbeTix) w.aV_i;
+        	FileLogger.LogException(e);
+        	result = WelbeTix.aV_i;
         }
         return result;
     }
@@ -548,7 +548,7 @@ public abstract class PluginBase
      */
     protected WelbeTix DeleteFilesInPaths(PluginPaths pathType, String subPath)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
 	        // Each formed path goes to DeleteFile, whose own failures are logged there and do not
@@ -564,8 +564,8 @@ public abstract class PluginBase
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result;
     }
@@ -579,15 +579,15 @@ public abstract class PluginBase
      */
     protected WelbeTix MoveFile(String path, String fileName, bool recursive)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
-    	    this.filesContext.a(path, fileName, recursive);
+    	    this.filesContext.RemoveFiles(path, fileName, recursive);
         }
         catch(Exception e)
         {
-        	Logger.b(e);
-        	result = (WelbeTix) w.aV_i;
+        	FileLogger.LogException(e);
+        	result = WelbeTix.aV_i;
         }
         return result;
     }
@@ -639,7 +639,7 @@ public abstract class PluginBase
      */
     protected WelbeTix ProcessFilesExcept(PluginPaths pathType, String subPath, String fileName, List<String> exceptions, bool recursive)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
             List<String> paths = GetPluginPaths(pathType, subPath);
@@ -654,7 +654,7 @@ public abstract class PluginBase
                         List<String> files = new List<String>();
                         // The file list is used only when the search reports success and returns
                         // at least one entry.
-                        if(w.wd_OK == PathHelper.a(out files, s, fileName, recursive) && null != files && files.Count > 0)
+                        if(WelbeTix.wd_OK == EventLogger.a(out files, s, fileName, recursive) && null != files && files.Count > 0)
                         {
                             foreach(String file in files)
                             {
@@ -676,8 +676,8 @@ public abstract class PluginBase
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result;
     }
@@ -692,7 +692,7 @@ public abstract class PluginBase
      */
     protected WelbeTix ApplyFileOption(PluginPaths pathType, String subPath, bool recursive)
     {
-        WelbeTix result = (WelbeTix) w.wd_OK;
+        WelbeTix result = WelbeTix.wd_OK;
     	try
     	{
 	        List<String> paths = GetPluginPaths(pathType, subPath);
@@ -701,14 +701,14 @@ public abstract class PluginBase
 	            foreach(String s in paths)
 	            {
                     // Per-path failures surface as exceptions that abandon the remaining paths.
-                    this.filesContext.a(s, recursive);	            
+                    this.filesContext.RemoveFolder(s, recursive);	            
 	            }
 	        }
     	}
     	catch(Exception e)
     	{
-    		Logger.b(e);
-    		result = (WelbeTix) w.aV_i;
+    		FileLogger.LogException(e);
+    		result = WelbeTix.aV_i;
     	}
         return result;
     }

@@ -121,7 +121,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -150,7 +150,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lPlugin = UPluginsWeb.INVALID;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lPlugin;
     }
@@ -182,7 +182,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -431,7 +431,7 @@ public class PluginCleaner : PluginBase {
                     // pluginVersion and lRes is left unchanged.
                     case UPluginsWeb.UNSUPPORTED:
                         {
-                            Logger.a(WDLogLevel.LOG_DEBUG,
+                            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG,
                                 "Unsupported plugin '{0}' for version " +
                                 "{1} found and skipped from cleaning.",
                                 lPlugin, pluginVersion);
@@ -450,7 +450,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -462,14 +462,14 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Absolute FTP");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Absolute FTP");
             // Removes the whole Recent File List key under the current user, not just its values.
             DeleteCurrentUserKey("Software\\Van Dyke Technologies\\AbsoluteFTP\\Recent File List");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -480,7 +480,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Avant Browser");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Avant Browser");
             // Each DeleteFilesInPaths call names one file relative to the chosen base folder. The
             // four Avant Browser files are independent, so their order does not matter.
             DeleteFilesInPaths(PluginBase.PluginPaths.APP_DATA, "avant browser\\blockedpopups.dat");
@@ -491,7 +491,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -502,7 +502,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning GetRight");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning GetRight");
             // TypedURLS here and TypedURLs in CleanGetRightDownloadManager name the same key,
             // because Windows registry key names are case-insensitive. The MRU key is deleted by
             // both cleaners as well.
@@ -516,7 +516,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -527,13 +527,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning GetRight Explorer Bar");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning GetRight Explorer Bar");
             DeleteCurrentUserKey("Software\\VB and VBA Program Settings\\GetRightExplorerBar\\CachedData");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -549,7 +549,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning GetRight Download Manager");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning GetRight Download Manager");
             DeleteCurrentUserKey("Software\\Headlight\\GetRight\\MRU");
             DeleteCurrentUserKey("Software\\Headlight\\GetRight\\RecentServers");
             DeleteCurrentUserKey("Software\\Headlight\\GetRight\\TypedURLs");
@@ -559,7 +559,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -571,7 +571,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Toolbar");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Toolbar");
             // Only the 1.1 NavClient subtree is handled here. CleanGoogleNavClient matches History
             // keys under the whole NavClient root instead.
             DeleteCurrentUserKey("Software\\Google\\NavClient\\1.1\\History");
@@ -583,7 +583,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -594,14 +594,14 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Deskbar");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Deskbar");
             DeleteCurrentUserKey("Software\\Google\\Deskbar\\urlhistory");
             DeleteCurrentUserKey("Software\\Google\\Deskbar\\termhistory");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -612,7 +612,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Quick Search Box");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Quick Search Box");
             // The .db files and their .backup twins are all deleted. The three databases each have
             // a backup copy, six files in all.
             DeleteFilesInPaths(PluginBase.PluginPaths.LOCAL_APP_DATA, "Google\\Quick Search Box\\cache.db");
@@ -625,7 +625,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -637,7 +637,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Navigation Client");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Navigation Client");
             // Matches History keys under Software\Google\NavClient rather than naming one version
             // subkey, so every NavClient version present is covered.
             DeleteMatchingKeys("Software\\Google\\NavClient", "History");
@@ -645,7 +645,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -657,7 +657,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Calendar Sync");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Calendar Sync");
             // Only files matching *.log inside the logs folder are processed. Other files there
             // are left as they are.
             ProcessFilesInPaths(PluginBase.PluginPaths.LOCAL_APP_DATA, "Google\\Google Calendar Sync\\logs",
@@ -666,7 +666,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -677,7 +677,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Talk");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Talk");
             // Status text files and chat logs live in separate folders, so each needs its own call
             // with its own pattern.
             ProcessFilesInPaths(PluginBase.PluginPaths.LOCAL_APP_DATA, "Google\\Google Talk\\status", "*.txt", false);
@@ -686,7 +686,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -697,7 +697,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Google Earth");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Google Earth");
             // The same two cache files are tried under three base folders: roaming, local and
             // LocalLow. Each base is handled independently.
             DeleteFilesInPaths(PluginBase.PluginPaths.APP_DATA, "Google\\GoogleEarth\\dbcache.dat");
@@ -714,7 +714,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -725,7 +725,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Cute FTP 7.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Cute FTP 7.0");
             // The registry part is identical in CleanCuteFtp7 and CleanCuteFtp8. Only the
             // versioned cache folders differ, so cleaning either version also clears the shared
             // GlobalSCAPE history.
@@ -741,7 +741,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -752,7 +752,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Cute FTP 8.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Cute FTP 8.0");
             SetValueForPaths("Software\\GlobalSCAPE", "QCToolbar", "QCHistory");
             DeleteMatchingKeys("Software\\GlobalSCAPE", "Recent");
             ApplyFileOption(PluginBase.PluginPaths.LOCAL_APP_DATA, "GlobalSCAPE\\CuteFTP Pro\\8.0\\Cache", false);
@@ -763,7 +763,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -774,7 +774,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Copernic Agent");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Copernic Agent");
             // This is the only ApplyFileOption call in the class that passes true; every other
             // call passes false.
             ApplyFileOption(PluginBase.PluginPaths.APP_DATA, "Copernic\\Agent\\Searches", true);
@@ -782,7 +782,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -793,7 +793,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Download Accelerator");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Download Accelerator");
             // Shares the SpeedBit registry root with CleanDownloadAcceleratorPlus. FileList is
             // deleted here under the current user, while the Plus cleaner deletes it under the
             // local machine.
@@ -806,7 +806,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -818,7 +818,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Eudora Mail");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Eudora Mail");
             // The Trash mailbox is stored as a .toc and .mbx pair. Both files are deleted.
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, "Qualcomm\\Eudora\\Trash.toc");
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, "Qualcomm\\Eudora\\Trash.mbx");
@@ -826,7 +826,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -838,7 +838,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Gozilla Download Manager");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Gozilla Download Manager");
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, "go!zilla\\filelist.gzl");
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, "go!zilla\\golog.htm");
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, "go!zilla\\leech.hst");
@@ -846,7 +846,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -858,7 +858,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning LimeWire 4.8");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning LimeWire 4.8");
             // The path is relative to the user profile folder itself, where the .limewire folder
             // lives.
             DeleteFilesInPaths(PluginBase.PluginPaths.PROFILE, ".limewire\\fileurns.cache");
@@ -867,7 +867,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -879,14 +879,14 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash 4.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash 4.0");
             // Flash 4 and 5 map straight to their numbers. Flash MX and MX 2004 use 6 and 7.
             MacromediaFlash(4);
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -899,13 +899,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash 5.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash 5.0");
             MacromediaFlash(5);
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -917,13 +917,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash MX");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash MX");
             MacromediaFlash(6);
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -935,13 +935,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash MX 2004");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Flash MX 2004");
             MacromediaFlash(7);
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -973,7 +973,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
     }
@@ -984,13 +984,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Homesite 5.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Homesite 5.0");
             DeleteCurrentUserKey("Software\\Macromedia\\HomeSite5\\RecentFiles");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1002,7 +1002,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Fireworks 6.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Fireworks 6.0");
             // The key name is "Firework 6", written exactly as it appears here. Changing the
             // spelling would target a different key.
             DeleteCurrentUserKey("Software\\Macromedia\\Firework 6\\Recent File List");
@@ -1010,7 +1010,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1022,14 +1022,14 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Dreamweaver MX");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Macromedia Dreamweaver MX");
             // The Dreamweaver MX cleaner targets the "Dreamweaver MX 2004" key.
             DeleteCurrentUserKey("Software\\Macromedia\\Dreamweaver MX 2004\\Recent File List");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1041,14 +1041,14 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Web Ferret 3.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Web Ferret 3.0");
             // Resets one value inside the Web key and leaves the key itself in place.
             SetCurrentUserValue("Software\\FerretSoft\\NetFerret\\CurrentVersion\\Web", "Search History");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1060,7 +1060,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Yahoo Messenger");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Yahoo Messenger");
             // Files are handled under Program Files, while the registry side matches
             // IMVironments\Recent keys below the profiles root.
             ApplyFileOption(PluginBase.PluginPaths.PROGRAM_FILES, "yahoo!\\messenger\\profiles", false);
@@ -1071,7 +1071,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1083,13 +1083,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Yahoo Toolbar");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Yahoo Toolbar");
             DeleteCurrentUserKey("Software\\Yahoo\\Companion\\SearchHistory");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1101,7 +1101,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Windows Live Toolbar");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Windows Live Toolbar");
             // Two different keys under MSN Apps each hold one history value. Each value is reset
             // separately.
             SetCurrentUserValue("Software\\Microsoft\\MSN Apps\\SearchBox", "History");
@@ -1110,7 +1110,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1122,7 +1122,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Kazaa");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Kazaa");
             // Both the Lite and the regular Kazaa db folders are tried. Usually only one of them
             // is present.
             ApplyFileOption(PluginBase.PluginPaths.PROGRAM_FILES, "Kazaa Lite\\db", false);
@@ -1134,7 +1134,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1146,7 +1146,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning eMule");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning eMule");
             // Each eMule file is tried under three base folders: Program Files, local app data and
             // common app data. That is three files times three bases, nine calls in all.
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, "eMule\\config\\AC_SearchStrings.dat");
@@ -1165,7 +1165,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1177,7 +1177,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Java");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Java");
             // The applet cache and the Web Start cache are separate folders. Both are processed.
             ApplyFileOption(PluginBase.PluginPaths.APP_DATA, "Sun\\Java\\Deployment\\cache", false);
             ApplyFileOption(PluginBase.PluginPaths.APP_DATA, "Sun\\Java\\Deployment\\javaws\\cache", false);
@@ -1185,7 +1185,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1197,13 +1197,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Fresh Download");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Fresh Download");
             DeleteCurrentUserKey("Software\\FreshDevices\\FreshDownload\\History");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1215,7 +1215,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning AceHTML 5.0 Freeware");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning AceHTML 5.0 Freeware");
             DeleteCurrentUserKey("Software\\Visicom Media\\AceHTML 5 Freeware\\Last URLs");
             DeleteCurrentUserKey("Software\\Visicom Media\\AceHTML 5 Freeware\\Last Projects");
             DeleteCurrentUserKey("Software\\Visicom Media\\AceHTML 5 Freeware\\Last Open");
@@ -1224,7 +1224,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1236,13 +1236,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning LeechGet");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning LeechGet");
             DeleteCurrentUserKey("Software\\Cronosoft\\LeechGet\\History");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1254,7 +1254,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Download Accelerator Plus");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Download Accelerator Plus");
             // This key is deleted from the local machine hive, which may require write access to
             // it.
             DeleteLocalMachineKey("SOFTWARE\\SpeedBit\\Download Accelerator\\FileList");
@@ -1267,7 +1267,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1279,13 +1279,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Morpheus");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Morpheus");
             DeleteCurrentUserKey("Software\\Morpheus\\Morpheus\\Recent File List");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1297,13 +1297,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning VNC Viewer 3.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning VNC Viewer 3.0");
             DeleteCurrentUserKey("Software\\ORL\\VNCviewer\\MRU");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1315,13 +1315,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning VNC Viewer 4.0");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning VNC Viewer 4.0");
             DeleteCurrentUserKey("Software\\RealVNC\\VNCviewer4\\MRU");
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1333,7 +1333,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning Vuze (Azureus)");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning Vuze (Azureus)");
             // The Azureus root and its active, logs and logs\save folders are each listed
             // explicitly. Nothing in these calls implies that subfolders are searched, so each
             // folder has its own call.
@@ -1349,7 +1349,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1361,13 +1361,13 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning BitTorrent");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning BitTorrent");
             ProcessFilesInPaths(PluginBase.PluginPaths.APP_DATA, "BitTorrent", "*.old", false);
         }
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 
@@ -1379,7 +1379,7 @@ public class PluginCleaner : PluginBase {
         WelbeTix lRes = WelbeTix.RC_OK;
         try
         {
-            Logger.a(WDLogLevel.LOG_DEBUG, "Cleaning LogMeIn (Hamachi)");
+            FileLogger.LogFormatted(WDLogLevel.LOG_DEBUG, "Cleaning LogMeIn (Hamachi)");
             // Three patterns in the same folder need three calls, because each call takes a single
             // pattern.
             ProcessFilesInPaths(PluginBase.PluginPaths.LOCAL_APP_DATA, "LogMeIn Hamachi", "*.log", false);
@@ -1389,7 +1389,7 @@ public class PluginCleaner : PluginBase {
         catch (Exception oEx)
         {
             lRes = WelbeTix.RC_ERROR;
-            Logger.b(oEx);
+            FileLogger.LogException(oEx);
         }
         return lRes;
 

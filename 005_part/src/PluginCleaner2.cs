@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-using CBase;
-using CBase.Properties;
 
 /// <summary>
 /// Cleaner for the miscellaneous desktop applications listed in UPluginsOther. Clean returns
@@ -96,7 +94,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -128,7 +126,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = UPluginsOther.INVALID;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -151,7 +149,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -245,7 +243,7 @@ public class PluginCleaner2 : PluginBase
                     // A known but unsupported plugin must not return the unknown-ID code, or the
                     // general cleaner would also run on it.
                     case UPluginsOther.UNSUPPORTED:
-                        Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Unsupported plugin '{0}' for version {1} found and skipped from cleaning.", lPluginName, pluginVersion);
+                        FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Unsupported plugin '{0}' for version {1} found and skipped from cleaning.", lPluginName, pluginVersion);
                         break;
                     case UPluginsOther.INVALID:
                     default:
@@ -257,7 +255,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -273,7 +271,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Delphi 5.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Delphi 5.0");
 
             //Files
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, @"Borland\Delphi5\Bin\DELPHI32.dsk");
@@ -288,7 +286,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -300,7 +298,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning FTP Explorer (FTPx)");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning FTP Explorer (FTPx)");
 
             //Registry
             DeleteCurrentUserKey(@"Software\FTP Explorer\FTP Explorer\Recent File List");
@@ -308,7 +306,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -320,7 +318,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Helios Textpad 4.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Helios Textpad 4.0");
 
             //Registry
             DeleteCurrentUserKey(@"Software\Helios\TextPad 4\Recent File List");
@@ -329,7 +327,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -341,7 +339,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Helios Textpad 5.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Helios Textpad 5.0");
 
             //Registry
             DeleteCurrentUserKey(@"Software\Helios\TextPad 5\Recent File List");
@@ -350,7 +348,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -362,7 +360,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Install Shield Express");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Install Shield Express");
 
             //Registry
             DeleteCurrentUserKey(@"Software\InstallShield\Express\Recent File List");
@@ -373,7 +371,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -385,7 +383,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning J2 Messenger");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning J2 Messenger");
 
             //Registry
             DeleteCurrentUserKey(@"Software\eFax.com\j2 Messenger\Recent File List");
@@ -393,7 +391,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -405,7 +403,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Personal Ancestral File");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Personal Ancestral File");
 
             //Registry
             DeleteCurrentUserKey(@"Software\LDS Church\FamilySearch\Personal Ancestral File\Recent File List");
@@ -413,7 +411,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -425,7 +423,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Roxio CD Creator 6.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Roxio CD Creator 6.0");
 
             //Registry
             DeleteCurrentUserKey(@"Software\Roxio\Roxio Shared\Creator API\2.0\Recent File List");
@@ -437,7 +435,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -449,7 +447,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Sure Thing CD Labeler");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Sure Thing CD Labeler");
 
             //Files
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, @"SureThing\STCD\STCD.app");
@@ -457,7 +455,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -469,7 +467,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning XML Spy");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning XML Spy");
 
             //Registry
             DeleteCurrentUserKey(@"Software\Altova\XML Spy\Recent File List");
@@ -478,7 +476,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -490,7 +488,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning InstallShield Developer 7.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning InstallShield Developer 7.0");
 
             //Registry
             DeleteCurrentUserKey(@"Software\InstallShield\Developer\7.0\Recent File List");
@@ -498,7 +496,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -510,7 +508,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Driver Cleaner Pro");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Driver Cleaner Pro");
 
             //Direcctory
             ProcessFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, @"Driver Cleaner Pro\Log", "*.log", false);
@@ -518,7 +516,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -530,7 +528,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning IsoBuster");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning IsoBuster");
 
             //Registry
             SetCurrentUserValue(@"Software\Smart Projects\IsoBuster", @"ImageFilePath");
@@ -538,7 +536,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -550,7 +548,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Acronis True Image");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Acronis True Image");
 
             //Directory
             ProcessFilesInPaths(PluginBase.PluginPaths.APP_DATA, @"Acronis\TrueImage\Logs", "*.log", false);
@@ -563,7 +561,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -575,7 +573,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning TiVo Desktop");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning TiVo Desktop");
 
             //Direcctory
             ApplyFileOption(PluginBase.PluginPaths.LOCAL_APP_DATA, @"TiVo Desktop\Cache", false);
@@ -583,7 +581,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -595,7 +593,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning PerfectDisk 7.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning PerfectDisk 7.0");
 
             //Files
             DeleteFilesInPaths(PluginBase.PluginPaths.COMMON_APPDATA, @"Raxco\PerfectDisk\7.0\PerfectDisk.log");
@@ -603,7 +601,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -615,7 +613,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Foxit Reader");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning Foxit Reader");
 
             //Registry
             DeleteCurrentUserKey(@"Software\Foxit Software\Foxit Reader\Recent File List");
@@ -624,7 +622,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -636,7 +634,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning OpenOffice 1.14");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning OpenOffice 1.14");
 
             //Files
             DeleteFilesInPaths(PluginBase.PluginPaths.PROGRAM_FILES, @"OpenOffice.org1.1.4\user\registry\data\org\openoffice\Office\Common.xcu");
@@ -644,7 +642,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -656,7 +654,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning OpenOffice 2.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning OpenOffice 2.0");
 
             //Files
             DeleteFilesInPaths(PluginBase.PluginPaths.APP_DATA, @"OpenOffice.org2\user\registry\data\org\openoffice\Office\Common.xcu");
@@ -664,7 +662,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -676,7 +674,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning OpenOffice 3.0");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning OpenOffice 3.0");
 
             //Files
             DeleteFilesInPaths(PluginBase.PluginPaths.APP_DATA, @"OpenOffice.org\3\user\registry\data\org\openoffice\Office\Histories.xcu");
@@ -684,7 +682,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -696,7 +694,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning ExamDiff");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning ExamDiff");
 
             //Registry
             DeleteCurrentUserKey(@"Software\PrestoSoft\ExamDiff\AutoPick");
@@ -710,7 +708,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -722,7 +720,7 @@ public class PluginCleaner2 : PluginBase
         try
         {
             // Log Entry
-            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning ExamDiff Pro");
+            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Cleaning ExamDiff Pro");
 
             //Registry
             DeleteCurrentUserKey(@"Software\PrestoSoft\ExamDiff Pro\AutoPick");
@@ -737,7 +735,7 @@ public class PluginCleaner2 : PluginBase
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }

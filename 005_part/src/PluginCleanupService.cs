@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 
-using CBase;
 
 /// <summary>
 /// Entry point that fans each selected ID out over the specialised cleaners, with generalCleaner as
@@ -71,7 +70,7 @@ public class PluginCleanupService
                         }
                         if (aStopCleaning.Flag)
                         {
-                            Logger.WriteEntry(CTypes.WDLogLevel.WD_LOGLEVEL_INFO, "Plugin stopped by user request.");
+                            FileLogger.LogFormatted(WDLogLevel.WD_LOGLEVEL_INFO, "Plugin stopped by user request.");
                             break;
                         }
                     }
@@ -81,7 +80,7 @@ public class PluginCleanupService
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -95,14 +94,14 @@ public class PluginCleanupService
         {
             // A null result from a failed read makes the foreach throw, which is caught below and
             // reported as WD_E_PLUGK_CALL_FAILED.
-            List<CPairInfo> lXML = ReadPluginsXML();
+            List<CPair> lXML = ReadPluginsXML();
 
             // Validation only needs the version, so the cleaners are built without machines here.
             Paranoid();
 
             // Scan things now :)
             aIDList = new List<CPair>();
-            foreach (CPairInfo lPairInfo in lXML)
+            foreach (CPair lPairInfo in lXML)
             {
                 // Items that no cleaner validates are dropped from the list offered to the user.
                 if (Enabled(lPairInfo.k) == WelbeTix.WD_S_PLUGK_CALL_SUCCESS)
@@ -122,7 +121,7 @@ public class PluginCleanupService
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -133,13 +132,13 @@ public class PluginCleanupService
 
         try
         {
-            List<CPairInfo> lXML = ReadPluginsXML();
+            List<CPair> lXML = ReadPluginsXML();
 
             Paranoid();
 
             foreach (CPair lPair in aIDList)
             {
-                foreach (CPairInfo lXML_Pair in lXML)
+                foreach (CPair lXML_Pair in lXML)
                 {
                     // Matching is by key, and a later duplicate key in the XML overwrites an
                     // earlier one. Pairs with no match keep their old info.
@@ -154,15 +153,15 @@ public class PluginCleanupService
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
 
     //// Internal Methods
-    private static List<CPairInfo> ReadPluginsXML()
+    private static List<CPair> ReadPluginsXML()
     {
-        List<CPairInfo> lResult = null;
+        List<CPair> lResult = null;
 
         try
         {
@@ -175,15 +174,15 @@ public class PluginCleanupService
             XmlTextReader lTextReader = new XmlTextReader(lXMLStream);
             // Disables external entity and DTD resolution for the embedded document.
             lTextReader.XmlResolver = null;
-            XmlSerializer lXMLSerializer = new XmlSerializer(typeof(List<CPairInfo>));
+            XmlSerializer lXMLSerializer = new XmlSerializer(typeof(List<CPair>));
             // Any parse failure or a missing resource is caught and returns null, so callers must
             // handle null.
-            lResult = (List<CPairInfo>)lXMLSerializer.Deserialize(lTextReader);
+            lResult = (List<CPair>)lXMLSerializer.Deserialize(lTextReader);
         }
         catch (Exception lEx)
         {
             lResult = null;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }
@@ -234,7 +233,7 @@ public class PluginCleanupService
         catch (Exception lEx)
         {
             lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
-            Logger.HandleException(lEx);
+            FileLogger.LogException(lEx);
         }
         return lResult;
     }

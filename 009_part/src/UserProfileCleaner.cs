@@ -59,6 +59,14 @@ public class UserProfileCleaner
                 {
                     RecycleBinCleaner.CleanRecycleBins(sid.ToString(), worker.filesm, worker.regm, ref _stop);
                 }
+
+                worker.options.Get(UTokens.PLUGINS, out clean);
+                if (clean && !_stop.Flag)
+                {
+                    CSettings plugins;
+                    worker.options.Get(UTokens.PLUGINS, out plugins);
+                    new PluginCleanupService(new Version(1, 0, 0, 0)).CleanSelected(plugins.pairs, worker.regm, worker.filesm, ref _stop);
+                }
             }
             finally
             {
