@@ -19,6 +19,12 @@ public enum WelbeTix : int
     RESULT_SUCCESS = OK,
     WD_OK = OK,
     S_OK = OK,
+    R_OK = OK,
+    RC_OK = OK,
+    WD_S_PLUGK_CALL_SUCCESS = OK,
+    wd_OK = OK,
+    SUCCEEDED = OK,
+    TYPE_VALID = OK,
     eRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
@@ -39,12 +45,18 @@ public enum WelbeTix : int
     E_FAILED = Fail,
     ERROR_UNKNOWN = Fail,
     WD_REGISTRY_ERROR = Fail,
+    RC_ERROR = Fail,
+    WD_E_PLUGK_CALL_FAILED = Fail,
+    aV_i = Fail,
+    FAILED_TRY_EXCEPTION = Fail,
+    FAILED = Fail,
     Fail_UserCancelled,
     Fail_LogRequest,
     WD_FINELOGMSG = Fail_LogRequest,
     Fail_AccessDeniedForSpecifiedUser,
     WD_INSUFFICIENT_USER_RIGHTS = Fail_AccessDeniedForSpecifiedUser,
     Error_06203 = Fail_AccessDeniedForSpecifiedUser,
+    R_ERR_ACCESS_DENIED = Fail_AccessDeniedForSpecifiedUser,
     Fail_InsufficientDiskSpace,
     WD_INSUFFICIENT_DISK_SPACE = Fail_InsufficientDiskSpace,
     ERROR_06928 = Fail_InsufficientDiskSpace,
@@ -70,6 +82,7 @@ public enum WelbeTix : int
 
     Fail_File_Locked = 20350,
     rcr_GeneralExceptionOccurred = Fail_File_Locked,
+    R_USR_OPERATION_ABORTED = Fail_File_Locked,
     Fail_File_NotExist,
     Fail_File_SystemSkipped,
     rcr_Skipped = Fail_File_SystemSkipped,
@@ -175,6 +188,10 @@ public enum WelbeTix : int
     Success_6057 = Fail_License_IncorrectKeycodeForDeactivation,
 
     Fail_InvalidPlugin = 20512,
+    WD_E_PLUGINS_UNKNOWN_CLIENT_PLUGIN_ID = Fail_InvalidPlugin,
+    cs_s = Fail_InvalidPlugin,
+    DATA_NOT_FOUND = Fail_InvalidPlugin,
+    RC_PLUGIN_NOTFOUND = Fail_InvalidPlugin,
 
     ExceptionCode_Socket = 20600,
     WD_NO_SOCKET_AVAILABLE = ExceptionCode_Socket,
@@ -246,11 +263,15 @@ public enum WDLogLevel : int
     LOG_INFORM = Info,
     LOG_NOTICE = Info,
     LOG_WARNING = Info,
+    INFO_CLIENT = Info,
+    WD_LOGLEVEL_INFO = Info,
     WARNING = Info,
     Detail,
     e_WD_LEVEL_INFO = Detail,
     Info_5 = Detail,
     VERBOSE5 = Detail,
+    LL_LOW = Detail,
+    e6_d = Detail,
     Diagnostic,
     Gen_Debug = Diagnostic,
     Debug = Diagnostic,
@@ -259,6 +280,7 @@ public enum WDLogLevel : int
     VERBOSE6 = Diagnostic,
     DEBUG_DETAIL = Diagnostic,
     Verbose = Diagnostic,
+    LOG_DEBUG = Diagnostic,
 }
 
 [Serializable]
@@ -283,6 +305,7 @@ public enum WDApps : int
     WMC,
     CleanStart,
     ShellClean,
+    WDClean = ShellClean,
     Setup
 }
 
