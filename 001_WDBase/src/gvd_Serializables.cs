@@ -264,8 +264,11 @@ public class CLogRequest
 	public enum Target
 	{
 		CLIENT,
+		LOCAL = CLIENT,
 		LOCAL_LOGS,
-		WMS
+		REMOTE = LOCAL_LOGS,
+		WMS,
+		DISK = WMS
 	}
 	public LogRequestType logRequestType;
 	public bool clearAllLogs;

@@ -6,4 +6,16 @@ using System;
 [Serializable]
 public class CCommandWMS
 {
+    public enum CommandType
+    {
+        LogRequest
+    }
+
+    public CommandType commandType;
+    public CLogRequest logRequest;
+
+    public CCommandWMS(CommandType commandType)
+    {
+        this.commandType = commandType;
+    }
 }

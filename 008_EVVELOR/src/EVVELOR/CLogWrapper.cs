@@ -4,7 +4,7 @@ namespace EVVELOR {
     public class CLogWrapper : IDisposable{
         frmLogBrowser formLogBrowser;
         
-        public event MyCommon.Event_Wrapper_Closing Event_WrapperClosing;
+        public event StringResultCallback Event_WrapperClosing;
 
         StartArgs_LogWrapper StartArgs;
         bool disposed = false;
@@ -15,7 +15,7 @@ namespace EVVELOR {
 
         }
 
-        void IDisposable.Dispose() {
+        public void Dispose() {
             Dispose(true);
         }
 
@@ -54,11 +54,11 @@ namespace EVVELOR {
 
                 formLogBrowser = new frmLogBrowser(lwStartArgs);
                 formLogBrowser.Event_LogCommand += new CCommand.dPassMeRef(EventHandler_LogFormCommand);
-                formLogBrowser.Event_FormReallyClosing += new MyCommon.Event_Form_ReallyClosing(EventHandler_FormReallyClosing);
+                formLogBrowser.Event_FormReallyClosing += new ResultCallback(EventHandler_FormReallyClosing);
 
                 formLogBrowser.LoadAndShowDialog();
             }catch(Exception ex) {
-                MyCommon.ReportException(ex);
+                FileLogger.LogException(ex);
                 
                 wdRetVal = WelbeTix.WD_RET_VAL_EXCEPTION_ERR;
             }
@@ -75,7 +75,7 @@ namespace EVVELOR {
                 switch(command.cLogRequest.target) {
                     case CLogRequest.Target.REMOTE:
                         command.cLogRequest.target = CLogRequest.Target.REMOTE;
-                        MyCommon.DoCommandRemote(ref command.cLogRequest);
+                        wdRetVal = FileLogger.HandleRequest(ref command.cLogRequest);
                         break;
                     case CLogRequest.Target.LOCAL:
                         CVisualCommandMgr cVisualCommandMgr;
@@ -86,7 +86,7 @@ namespace EVVELOR {
                         } else {
                             cVisualCommandMgr = new CVisualCommandMgr(1, true, null);
                         }
-                        cVisualCommandMgr.Command(command, StartArgs.cx);
+                        cVisualCommandMgr.Command(command, StartArgs.cdata);
                         wdRetVal = cVisualCommandMgr.result_eargs.command_wd_retval;
                         // The command is replaced by the manager's result, so the caller sees it
                         // through the ref parameter.
@@ -112,7 +112,7 @@ namespace EVVELOR {
                         throw new NotImplementedException("Invalid log target");
                 }
             } catch(Exception ex) {
-                MyCommon.ReportException(ex);
+                FileLogger.LogException(ex);
                 wdRetVal = WelbeTix.WD_RET_VAL_EXCEPTION_ERR;
             }
             return wdRetVal;
@@ -124,14 +124,14 @@ namespace EVVELOR {
                 string sClient = null;
 
                 // Listeners receive a null client identifier when there is no TCP data.
-                if(StartArgs.cx.tcpDataOrNull != null) {
-                    sClient = StartArgs.cx.s.clientGuidStr;
+                if(StartArgs.cdata.tcpDataOrNull != null) {
+                    sClient = StartArgs.cdata.StatusInfo.clientGuidStr;
                 }
                 if(Event_WrapperClosing != null) {
                     Event_WrapperClosing(sClient);
                 }
             } catch(Exception ex) {
-                MyCommon.ReportException(ex);
+                FileLogger.LogException(ex);
                 wdRetVal = WelbeTix.WD_RET_VAL_EXCEPTION_ERR;
             }
             return wdRetVal;

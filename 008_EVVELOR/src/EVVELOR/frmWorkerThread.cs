@@ -298,7 +298,7 @@ namespace EVVELOR
                         {
                             if (UserCancelled)
                             {
-                                CLogger.Log(WDLogLevel.Warning, "Reading Log stopped by user.");
+                                FileLogger.LogFormatted(WDLogLevel.Warning, "Reading Log stopped by user.");
                                 break;
                             }
 
@@ -390,19 +390,19 @@ namespace EVVELOR
                     }
                     else
                     {
-                        CLogger.Log(WDLogLevel.Warning, "No valid lines found in the Log File.");
+                        FileLogger.LogFormatted(WDLogLevel.Warning, "No valid lines found in the Log File.");
                         OpResult = DialogResult.Abort;
                     }
                 }
                 else
                 {
-                    CLogger.Log(WDLogLevel.Warning, "Empty Log File is passed.");
+                    FileLogger.LogFormatted(WDLogLevel.Warning, "Empty Log File is passed.");
                     OpResult = DialogResult.Abort;
                 }
             }
             catch (Exception exp)
             {
-                CLogger.LogException(exp);
+                FileLogger.LogException(exp);
                 OpResult = DialogResult.Abort;
             }
             // Always closes the dialog, with OK, or Abort on empty input or failure.
@@ -461,7 +461,7 @@ namespace EVVELOR
             }
             catch (Exception exp)
             {
-                CLogger.LogException(exp);
+                FileLogger.LogException(exp);
 
                 OpResult = DialogResult.Abort;
             }
@@ -475,7 +475,7 @@ namespace EVVELOR
 
             try
             {
-                if (WDFile.Exists(AnalyzeLogString) == WelbeTix.kRESULT_SUCCESS)
+                if (File_Configurations.Exists(AnalyzeLogString) == WelbeTix.kRESULT_SUCCESS)
                 {
                     // Reads the whole file into memory as a single string for AnalyzeLog.
                     StreamReader sr = new StreamReader(AnalyzeLogString);
@@ -484,13 +484,13 @@ namespace EVVELOR
                 }
                 else
                 {
-                    CLogger.Log(WDLogLevel.Warning, "File '{0}' doesn't exist.", AnalyzeLogString);
+                    FileLogger.LogFormatted(WDLogLevel.Warning, "File '{0}' doesn't exist.", AnalyzeLogString);
                     OpResult = DialogResult.Abort;
                 }
             }
             catch (Exception exp)
             {
-                CLogger.LogException(exp);
+                FileLogger.LogException(exp);
                 // Any read failure is both logged and shown to the user before closing with Abort.
                 CMbx.MbxErr("Failed to read file: " + exp.Message);
                 OpResult = DialogResult.Abort;

@@ -50,7 +50,8 @@ namespace EVVELOR
             // 
             // ilBtnArrows
             // 
-            this.ilBtnArrows.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilBtnArrows.ImageStream")));
+            // Mono can neither read nor write an ImageListStreamer, so the images come as one strip.
+            this.ilBtnArrows.Images.AddStrip((System.Drawing.Image)(resources.GetObject("ilBtnArrows.ImageStream")));
             this.ilBtnArrows.TransparentColor = System.Drawing.Color.Transparent;
             this.ilBtnArrows.Images.SetKeyName(0, "Sorting_DownArrow_2.png");
             this.ilBtnArrows.Images.SetKeyName(1, "Sorting_UpArrow_2.png");

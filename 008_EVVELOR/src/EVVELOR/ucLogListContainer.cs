@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using CBase;
 using System.Globalization;
 
 namespace EVVELOR
@@ -42,7 +41,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -119,7 +118,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -216,7 +215,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -271,7 +270,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -297,7 +296,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
             finally
             {
@@ -386,7 +385,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
             }
 
             return startDate;
@@ -567,7 +566,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                t.b(ex);
+                FileLogger.LogException(ex);
                 welbeTix = WelbeTix.WD_GUI_LOG_HISTORY_ERROR;
             }
 

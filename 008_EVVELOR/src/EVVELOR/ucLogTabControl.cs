@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using CBase;
-using Options;
-using General;
-using Plugins;
-using t = CBaseGlobal;
+using t = FileLogger;
 using System.Drawing;
 
 namespace EVVELOR

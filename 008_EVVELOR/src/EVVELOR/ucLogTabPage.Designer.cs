@@ -96,7 +96,8 @@ namespace EVVELOR
             // 
             // ilLogLevelIcons
             // 
-            this.ilLogLevelIcons.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilLogLevelIcons.ImageStream")));
+            // Mono can neither read nor write an ImageListStreamer, so the images come as one strip.
+            this.ilLogLevelIcons.Images.AddStrip((System.Drawing.Image)(resources.GetObject("ilLogLevelIcons.ImageStream")));
             this.ilLogLevelIcons.TransparentColor = System.Drawing.Color.Transparent;
             this.ilLogLevelIcons.Images.SetKeyName(0, "Unknown");
             this.ilLogLevelIcons.Images.SetKeyName(1, "ExSpecial");
@@ -436,7 +437,8 @@ namespace EVVELOR
             // 
             // ilTextWrap
             // 
-            this.ilTextWrap.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilTextWrap.ImageStream")));
+            // Mono can neither read nor write an ImageListStreamer, so the images come as one strip.
+            this.ilTextWrap.Images.AddStrip((System.Drawing.Image)(resources.GetObject("ilTextWrap.ImageStream")));
             this.ilTextWrap.TransparentColor = System.Drawing.Color.Transparent;
             this.ilTextWrap.Images.SetKeyName(0, "TextWrap");
             this.ilTextWrap.Images.SetKeyName(1, "TextUnwrap");
@@ -525,7 +527,7 @@ namespace EVVELOR
             mIsTextWrapChecked = true;
             m_CurrTdLogOffset = 0;
             m_listBrws = new List<CLogBrowserDS>();
-            m_oRegistry = new dl(aa.k.p, @"Software\Jalmerix\Log Browser", true);
+            m_oRegistry = new RegistryHashStore(Constants.RegistryPaths.CurrentUserRoot, @"Software\Jalmerix\Log Browser", true);
 
             LoadFormatInfo();
         }
@@ -617,6 +619,7 @@ namespace EVVELOR
                         btnSearchPrevious.Enabled = false;
                     }
                     cbSearchFilter.EndUpdate();
+                    retVal = WelbeTix.S_OK;
                 }
                 else if (dres == DialogResult.Abort)
                 {
@@ -631,7 +634,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
                 retVal = WelbeTix.EVVELOR_LOG_PARSE_FAIL;
             }
 
@@ -662,7 +665,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
                 retVal = false;
             }
             return retVal;
@@ -722,7 +725,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -764,7 +767,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -805,7 +808,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -852,7 +855,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -877,7 +880,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -895,7 +898,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
                 retVal = false;
             }
             return retVal;
@@ -928,7 +931,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -936,7 +939,7 @@ namespace EVVELOR
         {
             try
             {
-                m_oRegistry.Read(out formatinfo);
+                m_oRegistry.GetHashInts(out formatinfo);
                 if (formatinfo != null && formatinfo.Count > 0)
                 {
                     RestoreGridLayout();
@@ -949,7 +952,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -970,11 +973,11 @@ namespace EVVELOR
                  formatinfo.Add(clmDateTime.FieldName, clmDateTime.Width);
                  formatinfo.Add(clmThreadID.FieldName, clmThreadID.Width);
 
-                m_oRegistry.Save(formatinfo);
+                m_oRegistry.SetHashInts(formatinfo);
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -982,7 +985,7 @@ namespace EVVELOR
         {
             try
             {
-                m_oRegistry.Read(out formatinfo);
+                m_oRegistry.GetHashInts(out formatinfo);
                 if (formatinfo != null && formatinfo.Count > 0)
                 {
                     dgvLogControl.SuspendLayout();
@@ -996,7 +999,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -1021,7 +1024,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -1039,7 +1042,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -1058,7 +1061,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 
@@ -1099,7 +1102,7 @@ namespace EVVELOR
             }
             catch (Exception exc)
             {
-                t.b(exc);
+                FileLogger.LogException(exc);
             }
         }
 

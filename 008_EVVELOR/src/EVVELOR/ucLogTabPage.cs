@@ -14,7 +14,7 @@ namespace EVVELOR
         /// Static, so every tab shares it, and each new instance replaces it with its own registry
         /// handle.
         /// </summary>
-        private static dl m_oRegistry;
+        private static RegistryHashStore m_oRegistry;
         /// <summary>
         /// Stays true only when no loaded row is multiline; the expand column is then kept hidden.
         /// </summary>

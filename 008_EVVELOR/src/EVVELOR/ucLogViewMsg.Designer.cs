@@ -71,7 +71,8 @@ namespace EVVELOR
             // 
             // ilShowHideMsgIcons
             // 
-            this.ilShowHideMsgIcons.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilShowHideMsgIcons.ImageStream")));
+            // Mono can neither read nor write an ImageListStreamer, so the images come as one strip.
+            this.ilShowHideMsgIcons.Images.AddStrip((System.Drawing.Image)(resources.GetObject("ilShowHideMsgIcons.ImageStream")));
             this.ilShowHideMsgIcons.TransparentColor = System.Drawing.Color.Transparent;
             this.ilShowHideMsgIcons.Images.SetKeyName(0, "Expand");
             this.ilShowHideMsgIcons.Images.SetKeyName(1, "Collapse");
