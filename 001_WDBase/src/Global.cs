@@ -231,11 +231,8 @@ public enum WDLogLevel : int
     UNINITIALIZED = 0,
 
     Terminate = 21000,
-    WDLOG_EXIT_UNEXPECTED = Terminate,
     ExSpecial,
-    WDLOG_EXIT_SPECIAL = ExSpecial,
     ExKnown,
-    WDLOG_EXIT_KNOWN = ExKnown,
     Error,
     Gen_Error = Error,
     ll_Error = Error,

@@ -256,30 +256,39 @@ namespace DevExpress.XtraGrid.Views.Grid
             }
             for (int i = 0; i < Rows.Count; i++)
                 FillRow(i);
-            Dgv.AutoSizeRowsMode = OptionsView.RowAutoHeight ? DataGridViewAutoSizeRowsMode.AllCells : DataGridViewAutoSizeRowsMode.None;
             Dgv.ResumeLayout();
         }
 
         private void FillRow(int row)
         {
             DataGridViewRow r = Dgv.Rows[row];
+            int lines = 1;
             foreach (GridColumn c in Columns)
             {
                 DataGridViewCell cell = r.Cells[c.dgvColumn.Index];
                 object value = GetRowCellValue(row, c);
                 RepositoryItemCheckEdit check = c.ColumnEdit as RepositoryItemCheckEdit;
                 if (check != null)
-                    value = (value is bool) ? ((bool)value ? check.PictureChecked : check.PictureUnchecked) : null;
-                cell.Value = value;
-
+                    value = (value is bool) ? ((bool)value ? check.PictureChecked : check.PictureUnchecked) : check.PictureGrayed;
                 CustomRowCellEditEventArgs edit = new CustomRowCellEditEventArgs();
                 edit.Column = c;
                 edit.RowHandle = row;
                 edit.RepositoryItem = c.ColumnEdit;
                 if (CustomRowCellEdit != null)
                     CustomRowCellEdit(this, edit);
-                cell.Style.WrapMode = (edit.RepositoryItem is RepositoryItemMemoEdit) ? DataGridViewTriState.True : DataGridViewTriState.False;
+                bool memo = edit.RepositoryItem is RepositoryItemMemoEdit;
+                cell.Style.WrapMode = memo ? DataGridViewTriState.True : DataGridViewTriState.False;
+                // A text editor shows one line; the memo editor all of them.
+                if (value is string)
+                    value = memo ? ((string)value).Replace("\r\n", "\n") : ((string)value).Split('\r', '\n')[0];
+                cell.Value = value;
+                if (value is string)
+                    lines = Math.Max(lines, ((string)cell.Value).Split('\n').Length);
             }
+            // With RowAutoHeight a row is as high as its most lines (Mono's own measure of a
+            // multi-line cell comes out a line short).
+            if (OptionsView.RowAutoHeight)
+                r.Height = lines * (Dgv.Font.Height + 4) + 4;
             RowStyleEventArgs style = new RowStyleEventArgs();
             style.RowHandle = row;
             if (RowStyle != null)
@@ -384,6 +393,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             object value = GetRowCellValue(e.RowIndex, column);
             if (check != null && value is bool)
             {
+                FocusedRowHandle = e.RowIndex;
                 pendingEditValue = !(bool)value;
                 check.RaiseEditValueChanged();
             }

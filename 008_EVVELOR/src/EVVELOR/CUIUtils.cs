@@ -378,7 +378,7 @@ namespace EVVELOR
 
 				string responseString = null;
 
-				string url = Constants.ServiceStrings.AutoSubmitErrorUrl;
+				string url = System.Configuration.ConfigurationManager.AppSettings["AutoSubmitErrorUrl"] ?? Constants.ServiceStrings.AutoSubmitErrorUrl;
 				WelbeTix wd_retval = CHttp.Send_HTTP_POST(url, list, proxy , proxyOrNull ,proxyPort , out responseString);
 
 				if (wd_retval == WelbeTix.WD_OK)

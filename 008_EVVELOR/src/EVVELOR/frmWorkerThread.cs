@@ -320,7 +320,9 @@ namespace EVVELOR
                                 {
                                     if (Enum.IsDefined(typeof(WDLogLevel), tmpstr))
                                     {
-                                        logType = ((WDLogLevel)Convert.ToInt32(crntLine[0])).ToString();
+                                        // A level has several spellings; its name is the one
+                                        // declared first (Error, not ll_Error).
+                                        logType = typeof(WDLogLevel).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).First(f => (int)f.GetValue(null) == tmpstr).Name;
                                         // Only levels numbered 21003 or lower are offered as
                                         // search options, each name once.
                                         if (tmpstr <= 21003 && !tmpErrors.Contains(logType))

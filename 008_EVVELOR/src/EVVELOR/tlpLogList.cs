@@ -7,7 +7,7 @@ namespace EVVELOR
 {
     /// <summary>
     /// One period of the log history ("This Week", "Last Month", ...): a title and a list with a
-    /// row per log, showing its date and how many entries of each summary level it holds. A click
+    /// row per log, showing its date and how many errors and exceptions it holds. A click
     /// selects a log, a double click displays it.
     /// </summary>
     public class tlpLogList : TableLayoutPanel
@@ -70,13 +70,13 @@ namespace EVVELOR
                 return;
             }
             DateTime logDate = DateTime.FromFileTime(log.logDate);
-            List<string> counts = new List<string>();
+            int errors = 0;
             foreach (CPairII pair in log.logErrorSum)
             {
-                counts.Add(String.Format("{0} {1}", pair.v, (WDLogLevel)pair.k));
+                errors += pair.v;
             }
             logs.Add(log);
-            dgvLogs.Rows.Add(logDate.ToString("ddd d MMM yyyy HH:mm"), String.Join(", ", counts.ToArray()));
+            dgvLogs.Rows.Add(logDate.ToString("ddd d MMM yyyy HH:mm"), errors + " errors");
             FitHeight();
         }
 

@@ -656,9 +656,9 @@ namespace EVVELOR
             bool retVal = false;
             try
             {
-                if (LogLevel.Equals(WDLogLevel.WDLOG_EXIT_UNEXPECTED.ToString()) ||
-                    LogLevel.Equals(WDLogLevel.WDLOG_EXIT_KNOWN.ToString()) ||
-                    LogLevel.Equals(WDLogLevel.WDLOG_EXIT_SPECIAL.ToString()))
+                if (LogLevel.Equals(WDLogLevel.Terminate.ToString()) ||
+                    LogLevel.Equals(WDLogLevel.ExKnown.ToString()) ||
+                    LogLevel.Equals(WDLogLevel.ExSpecial.ToString()))
                 {
                     retVal = true;
                 }
@@ -912,17 +912,17 @@ namespace EVVELOR
                 {
                     GridView view = sender as GridView;
                     string fieldValue = (string)view.GetRowCellValue(e.RowHandle, clmLevel.FieldName);
-                    if (fieldValue.Equals(WDLogLevel.WDLOG_EXIT_UNEXPECTED.ToString()))
+                    if (fieldValue.Equals(WDLogLevel.Terminate.ToString()))
                     {
                         e.Appearance.BackColor = ErrorBG;
                         e.Appearance.ForeColor = ErrorFG;
                     }
-                    else if (fieldValue.Equals(WDLogLevel.WDLOG_EXIT_KNOWN.ToString()))
+                    else if (fieldValue.Equals(WDLogLevel.ExKnown.ToString()))
                     {
                         e.Appearance.BackColor = ExKnownBG;
                         e.Appearance.ForeColor = ExKnownFG;
                     }
-                    else if (fieldValue.Equals(WDLogLevel.WDLOG_EXIT_SPECIAL.ToString()))
+                    else if (fieldValue.Equals(WDLogLevel.ExSpecial.ToString()))
                     {
                         e.Appearance.BackColor = ExSpecialBG;
                         e.Appearance.ForeColor = ExSpecialFG;
@@ -1050,6 +1050,9 @@ namespace EVVELOR
         {
             try
             {
+                // Clearing is offered where the options or administrator rights allow it, on the
+                // tab that passes the request on (today's log).
+                clearAllLogsToolStripMenuItem.Visible = m_startArgs.allowClear && Event_ClearAllLogs != null;
                 if (isErrorLogEntry())
                 {
                     miLookup.Enabled = true;
