@@ -26,6 +26,8 @@ public enum WelbeTix : int
     SUCCEEDED = OK,
     TYPE_VALID = OK,
     eRESULT_SUCCESS = OK,
+    WD_RET_VAL_SUCCESS_INIT = OK,
+    kRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
     Fail = 20200,
@@ -50,9 +52,14 @@ public enum WelbeTix : int
     aV_i = Fail,
     FAILED_TRY_EXCEPTION = Fail,
     FAILED = Fail,
+    WD_RET_VAL_EXCEPTION_ERR = Fail,
+    WD_FAIL = Fail,
+    WD_UNEXPECTED_ERROR = Fail,
     Fail_UserCancelled,
     Fail_LogRequest,
     WD_FINELOGMSG = Fail_LogRequest,
+    EVVELOR_LOG_PARSE_FAIL = Fail_LogRequest,
+    WD_GUI_LOG_HISTORY_ERROR = Fail_LogRequest,
     Fail_AccessDeniedForSpecifiedUser,
     WD_INSUFFICIENT_USER_RIGHTS = Fail_AccessDeniedForSpecifiedUser,
     Error_06203 = Fail_AccessDeniedForSpecifiedUser,
