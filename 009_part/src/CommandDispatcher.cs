@@ -1703,7 +1703,9 @@ public class CommandDispatcher
                 result = WelbeTix.Success_6033;
             }
 
-            if (command.backupData.doClientRegistration)
+            // A backup of another version or program, or of other hardware, is refused and
+            // nothing of it is restored.
+            if (result == WelbeTix.Success && command.backupData.doClientRegistration)
             {
                 string expected_hsData = HardwareFingerprint.ComputeHardwareHash();
                 if (!expected_hsData.Equals(command.backupData.clientRegistration.hsData))
@@ -1718,7 +1720,7 @@ public class CommandDispatcher
                 }
             }
 
-            if (command.backupData.doClientOptions)
+            if (result == WelbeTix.Success && command.backupData.doClientOptions)
             {
                 result = ClientCore.AccountSidResolver.a(command.backupData);
             }
