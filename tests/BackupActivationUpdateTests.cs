@@ -92,6 +92,12 @@ public class BackupActivationUpdateTests : IClassFixture<VendorFixture>
         command.licenseRequest.kc3 = "AAAAAAAAA-AAAAAA-AAAAAAA-AAAAAA-A";
         Assert.Equal(WelbeTix.Fail_License_CannotVerifyLicensePacket, ServiceProcess.Send(ref command));
 
+        // A malformed key is refused by the registration before anything is kept.
+        command = new CCommand(CCommand.CommandType.Command_ActivateOrDeactivateMsi__IssueLicenseAuth);
+        command.issuer = WDApps.ControlPanel;
+        command.keyCode = "AAAA-BBBB";
+        Assert.Equal(WelbeTix.ERROR_BAD_CMD, ServiceProcess.Send(ref command));
+
         WelbeTix result;
         command = Send(CCommand.CommandType.Command_TestConnection, out result);
         Assert.Equal(OperationCode.Unlicensed, command.commandCPL.cx.StatusInfo.ClientIdentity.activationState);
