@@ -137,6 +137,8 @@ namespace EVVELOR
                         // ShowDialog returns once the completion handler hides the dialog, so
                         // execution continues only after the command has ended.
                         _childUIForm.ShowDialog(_parentForm);
+                        // Mono leaves the owner disabled when a modal dialog ends by Hide.
+                        _EnableParentForm();
                     }
                     catch (Exception)
                     {
