@@ -140,6 +140,6 @@ public class ServicePowerActionTests
         ClientCore.CleaningController.InitiateCleaning(WDApps.CleanStart);
         Thread.Sleep(1000);
         WaitForStatus(ClientStatus.Ready);
-        ClientCore.Deinitialize();
+        CleaningTests.Stop();
     }
 }

@@ -40,6 +40,9 @@ public class ServiceProcess : IDisposable
             Thread.Sleep(500);
             command = new CCommand(CCommand.CommandType.Command_TestDebugging);
         }
+        // The service answers from the moment its channels are up; its cleaning manager comes
+        // about two seconds later, after the management-server discovery.
+        Thread.Sleep(4000);
     }
 
     /// <summary>Sends a command and waits for its answer.</summary>

@@ -390,9 +390,9 @@ using System.Text;
             {
                  try
                 {
-                    NTAccount nTAccount = (NTAccount)sid.Translate(typeof(NTAccount));
-                    accountName = nTAccount.ToString();
-                    welbeTix = WelbeTix.OK;
+                    // LookupAccountSid gives the DOMAIN\name that NTAccount translation gives,
+                    // which Mono does not implement.
+                    welbeTix = EventLogger.a(sid, out accountName);
                 }
                 catch (System.Exception translateEx)
                 {

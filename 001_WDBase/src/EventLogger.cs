@@ -346,7 +346,7 @@ public static class EventLogger
         int n = a_strKeyPath.IndexOf('\\');
         string root = n < 0 ? a_strKeyPath : a_strKeyPath.Substring(0, n);
         a_strPath = n < 0 ? string.Empty : a_strKeyPath.Substring(n + 1);
-        a_root = IniFileHelper.OpenRegistryKey(root, true);
+        a_root = root == "HKEY_LOCAL_MACHINE" ? Registry.LocalMachine : root == "HKEY_CURRENT_USER" ? Registry.CurrentUser : root == "HKEY_USERS" ? Registry.Users : null;
         return a_root != null ? WelbeTix.OK : WelbeTix.Fail;
     }
 

@@ -88,6 +88,8 @@ using System.Security.Principal;
 				cleanWorker.options.Get((STokens)STokens.ALLOW_ENTIRE_DRIVES, out overWriteFileWithX);
 
 				cleanWorker.filesm = new CFilesM();
+				// A file that cannot be moved is recorded for the clean-up after the next run.
+				cleanWorker.filesm.Event_FileLocked += new FileLockedHandler(ClientCore.StoreLockedFile);
 				// A failure from SetOptions is returned as is. Options and regm are already set,
 				// so the caller receives a partly usable worker.
 				retVal = cleanWorker.filesm.Initialize(	overWriteFileWithX,

@@ -51,9 +51,13 @@ public class SystemCleaner
         new UserProfileCleaner(ref _stop, ref _emergencyStop).CleanUser(sid, null);
     }
 
-    /// <summary>Removes the files that earlier runs found locked and marked for later removal.</summary>
+    /// <summary>
+    /// The system part that follows a profile pass, then the files that earlier runs found locked
+    /// and marked for later removal.
+    /// </summary>
     public void CleanUpAfterCleaning()
     {
+        Execute();
         WD_HASH_SS lockedFiles;
         if (ClientCore.LockedFiles.GetHash(out lockedFiles) != WelbeTix.OK)
         {

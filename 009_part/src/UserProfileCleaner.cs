@@ -28,7 +28,9 @@ public class UserProfileCleaner
     public void CleanUser(SecurityIdentifier sid, string config)
     {
         CCleanWorker worker;
-        if (CCleanWorker.Create(out worker, ref _stop, ref _emergencyStop, sid) != WelbeTix.OK)
+        // The user's access check reads the user's groups and the files' access lists, which Mono
+        // cannot give (WinNT:// entries, GetAccessControl): there the worker checks no access.
+        if (CCleanWorker.Create(out worker, ref _stop, ref _emergencyStop, Environment.OSVersion.Platform == PlatformID.Unix ? null : sid) != WelbeTix.OK)
         {
             return;
         }
