@@ -50,7 +50,8 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
             ucLogTabPage today = b.Page(0);
             int rows = b.Do(() => b.Rows(today).Count);
             Assert.True(rows > 0);
-            CCommand command = new CCommand(CCommand.CommandType.Command_TestDebugging);
+            // A command the service does not know: its failure is written to today's log.
+            CCommand command = new CCommand((CCommand.CommandType)999);
             ServiceProcess.Send(ref command);
             b.Do(() => b.Field<ToolStripButton>(today, "btnRefresh").PerformClick());
             Assert.True(b.Do(() => b.Rows(today).Count) > rows);
