@@ -52,8 +52,10 @@ public enum OptionsRoots
 public enum OptionsMode
 {
     Client = 0,
+    USER = Client,
     System = Client,
     Bulk = 1,
+    BULK = Bulk,
 	Server = 2
 }
 
@@ -68,7 +70,9 @@ public enum TreeNodeType
 	BulkUsersOD = 5,
 	BulkUsersFilterOD = 6,
     BulkProfileControlOD = 7,
-	ServerOD = 8
+	ServerOD = 8,
+	ADVANCED = 9,
+	BLOCKUSBDEVICES = 10
 }
 
 /// <summary>
@@ -141,9 +145,13 @@ public enum AutoCleanMode
 public enum BulkSaveType // used when saving the bulk profile
 {
 	NONE = 0,
+	Unspecified = NONE,
 	SAVE = 1,
+	SaveThisBulkToCurrentFolder = SAVE,
 	SAVEAS = 2,
-	SAVEAS_LASTDEPLOYED = 3
+	SaveBulkAs = SAVEAS,
+	SAVEAS_LASTDEPLOYED = 3,
+	SaveAsLastOptionUsedInADeployment = SAVEAS_LASTDEPLOYED
 }
 
 /// <summary>
@@ -436,6 +444,7 @@ public enum FeatureGrade
     MULTIUSER = 2,
     [System.Xml.Serialization.XmlEnumAttribute("EXCLUDE_XPH")]
     EXCLUDE_XPH = 3,
+    x64 = 4,
 }
 
 [Serializable()]

@@ -264,6 +264,21 @@ public static class EventLogger
         return WelbeTix.OK;
     }
 
+    /// <summary>The names of the subfolders of a folder; Fail when the folder is missing.</summary>
+    public static WelbeTix GetSubfolderNames(string a_strPath, out List<string> a_vNames)
+    {
+        a_vNames = new List<string>();
+        if (!Directory.Exists(a_strPath))
+        {
+            return WelbeTix.Fail;
+        }
+        foreach (string dir in Directory.GetDirectories(a_strPath))
+        {
+            a_vNames.Add(Path.GetFileName(dir));
+        }
+        return WelbeTix.OK;
+    }
+
     /// <summary>Adds the subfolders and the files of a folder to the lists.</summary>
     public static WelbeTix a(ref List<CDirectory> a_vDirs, ref List<CFile> a_vFiles, string a_strPath)
     {

@@ -20,6 +20,8 @@ public enum WelbeTix : int
     WD_OK = OK,
     S_OK = OK,
     eRESULT_SUCCESS = OK,
+    DD_OK = OK,
+    kRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
     Fail = 20200,
@@ -39,7 +41,10 @@ public enum WelbeTix : int
     E_FAILED = Fail,
     ERROR_UNKNOWN = Fail,
     WD_REGISTRY_ERROR = Fail,
+    DDERR_GENERIC = Fail,
+    WD_FAILUNK = Fail,
     Fail_UserCancelled,
+    WD_FAILCANCEL = Fail_UserCancelled,
     Fail_LogRequest,
     WD_FINELOGMSG = Fail_LogRequest,
     Fail_AccessDeniedForSpecifiedUser,
@@ -62,6 +67,7 @@ public enum WelbeTix : int
     WD_ERROR_BUSY = Fail_AlreadyDownloadingUpdate,
     Fail_LockUnavailable,
     WD_MUTEX_FAILURE = Fail_LockUnavailable,
+    kRESULT_ACCESS_DENIED = Fail_LockUnavailable,
     Fail_AccessCheckUnavailable,
     Fail_RegistryOversizedData,
     WD_REGISTRY_KEYOVERSIZED = Fail_RegistryOversizedData,
@@ -265,6 +271,7 @@ public enum WDLogLevel : int
 public enum ValidationTypeSettings
 {
     [XmlEnum(Name = "NONE")] NONE,
+    None = NONE,
     [XmlEnum(Name = "PATH")] PATH,
     [XmlEnum(Name = "REGISTRYPATH")] REGISTRYPATH
 }
@@ -291,6 +298,8 @@ public enum WDDataGridType : int
 {
     [XmlEnum(Name = "LIST")] LIST,
     [XmlEnum(Name = "CHECKLIST")] CHECKLIST,
+    Bool = CHECKLIST,
+    CheckBoxes = CHECKLIST,
     [XmlEnum(Name = "CHECKLISTINFO")] CHECKLISTINFO,
     [XmlEnum(Name = "ELIST")] ELIST,
     [XmlEnum(Name = "EFILE")] EFILE,

@@ -20,6 +20,9 @@ public enum ValidationTypeODI
 {
     [XmlEnum(Name = "NONE")] NONE,
     [XmlEnum(Name = "USERNAMES")] USERNAMES,
+    MULTILINE_USERNAMES = USERNAMES,
     [XmlEnum(Name = "IPADDRESS")] IPADDRESS,
-    [XmlEnum(Name = "CONFIG")] CONFIG
+    EMAIL_SMTP_IP_ADDRESS = IPADDRESS,
+    [XmlEnum(Name = "CONFIG")] CONFIG,
+    NONEMPTY = CONFIG
 }

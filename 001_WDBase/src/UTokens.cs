@@ -144,4 +144,5 @@ public enum UTokens : int
     BROWSER_SAFARI_FORM_DATA,
 
     licence_type,
+    NET_BrowserHives,
 }

@@ -8,13 +8,18 @@ using System.Collections.Generic;
 [Serializable]
 public class COptionDataItem
 {
+    /// <summary>
+    /// NONE is a plain item (check box, number, text...); a section is a radio group (WIDEGROUP in
+    /// the options panel) and ro one of its radio options.
+    /// </summary>
     public enum Display
     {
-        WIDEGROUP,
+        NONE,
         section,
+        WIDEGROUP = section,
         ro,
-        RADIOBUTTON,
-        DD_EXCLUSIVE_CLICK = RADIOBUTTON
+        RADIOBUTTON = ro,
+        DD_EXCLUSIVE_CLICK = ro
     }
 
     public enum BulkType
@@ -24,6 +29,7 @@ public class COptionDataItem
     }
 
     public string token;
+    public string tsb;
     public string name;
     public string about;
     public string type;
@@ -32,6 +38,8 @@ public class COptionDataItem
     public Display display;
     public BulkType bulkType;
     public CSettings settings;
-    public List<string> featureGrades;
+    public CWidget widget;
+    public ValidationTypeODI validationTypeODI;
+    public List<string> featureGrades = new List<string>();
     public List<COptionDataItem> subitems = new List<COptionDataItem>();
 }

@@ -11,4 +11,5 @@ public class COptionsBucket_DataOnly
     public WD_A_OPTIONDATA_LIVE bol;
     public WD_A_OPTIONDATA_LIVE serverl;
     public WD_HASH_SS scheduledConfigs;
+    public string bulkSetName;
 }

@@ -16,6 +16,7 @@ public class COptionsBucket_ForEditing
     public WD_A_OPTIONDATA_LIVE bol;
     public WD_A_OPTIONDATA_LIVE serverl;
     public WD_HASH_SS scheduledConfigs;
+    public string bulkSetName;
     public List<string> drivesStatic;
     public string machineName;
 }

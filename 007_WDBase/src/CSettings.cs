@@ -8,6 +8,7 @@ using System.Collections.Generic;
 public class CSettings
 {
     public WDDataGridType type;
+    public ValidationTypeSettings validationType;
     public bool pairsListIsFixed;
     public CSettingsBulkMerge bulkMerge;
     public List<CPair> pairs = new List<CPair>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
+using WDBase;
 
 namespace EVVELOR
 {
@@ -68,7 +69,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }            
             return res;
         }
@@ -84,15 +85,15 @@ namespace EVVELOR
                 if (EventHelp_GetListOfBulkOptionSetsPerPromptForLoad(out trueFolder) == WelbeTix.DD_OK) // on DD_OK, trueFolder is a good and actual path
                 {
                     options = new COptions_Base(OptionsMode.Bulk, false, trueFolder, openOptionSetName);
-                    options.BT_SetLoadMode(new BulkLoadArgs(BulkLoadType.OpenFromFilePath, string.Empty, null, 0, 0));
-                    res = options.Load_To_OBFE(ref ob_fe);                        
+                    options.SetLicenseInfo(new LicenseInfo(OperationCode.Phase00, string.Empty, null, 0, 0));
+                    res = options.GetOptions_ForEditing(ref ob_fe);                        
                     ob_fe.bulkSetName = openOptionSetName;
                 }
             }
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -109,7 +110,7 @@ namespace EVVELOR
                     case BulkSaveType.SaveThisBulkToCurrentFolder:
                         {
                             string trueFolder;
-                            options.BT_GetMode(out trueFolder);
+                            options.GetPath_FolderOptions(out trueFolder);
                             if (trueFolder.EndsWith("\\[Default Bulk Options Set]")
                                 || trueFolder.EndsWith("\\[Last Deployed Bulk Options Set]"))
                             {
@@ -118,7 +119,7 @@ namespace EVVELOR
                             }
                             else
                             {
-                                wdr = options.SaveCurrentToCurrentBT(ref sea.ob_do);
+                                wdr = options.SetOptions(ref sea.ob_do);
                             }                            
                         }
                         break;
@@ -129,8 +130,8 @@ namespace EVVELOR
                         break;
                     case BulkSaveType.SaveAsLastOptionUsedInADeployment:       
                         {                                                        
-                            options.SaveCurrentToBT(ref sea.ob_do,
-                                FileSystemUtils.CombinePaths(CAppPaths.RootOon_BulkOptions, "[Last Deployed Bulk Options Set]"), "[Last Deployed Bulk Options Set]");
+                            options.SetOptions_Special(ref sea.ob_do,
+                                EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, "[Last Deployed Bulk Options Set]"), "[Last Deployed Bulk Options Set]");
                         }
                         break;
                     case BulkSaveType.Unspecified:
@@ -146,7 +147,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 wdr = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return wdr;
         }
@@ -162,9 +163,9 @@ namespace EVVELOR
 
                 if (wdr == WelbeTix.DD_OK)
                 {
-                    options.BT_SetMode(dontUse1);
-                    options.BT_SetNewBulkSetName(bulkOptionSetName);
-                    wdr = options.SaveCurrentToCurrentBT(ref sea.ob_do);
+                    options.SetPath_FolderOptions(dontUse1);
+                    options.SetBulkSetName(bulkOptionSetName);
+                    wdr = options.SetOptions(ref sea.ob_do);
                 }
                 if (wdr == WelbeTix.DD_OK)
                 {
@@ -174,7 +175,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 wdr = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return wdr;
         }
@@ -198,7 +199,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -215,14 +216,14 @@ namespace EVVELOR
                 {
                     
                     openOptionSetName = openHint;
-                    trueFolder = FileSystemUtils.CombinePaths(CAppPaths.RootOon_BulkOptions, openOptionSetName);
+                    trueFolder = EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, openOptionSetName);
                     openHint = null;                    
                 }
                 else
                 {
 
                     List<string> names;
-                    FileSystemUtils.GetSubfolderNames(CAppPaths.RootOon_BulkOptions, out names);
+                    EventLogger.GetSubfolderNames(AppEnvironment.WmcBulkOptionsFolder, out names);
                     names.Insert(0, "[Default Bulk Options Set]");
                     names.Sort();
                     {
@@ -233,7 +234,7 @@ namespace EVVELOR
                             if (frm.ShowDialog() == DialogResult.OK)
                             {
                                 openOptionSetName = frm.outText;
-                                trueFolder = FileSystemUtils.CombinePaths(CAppPaths.RootOon_BulkOptions, openOptionSetName);
+                                trueFolder = EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, openOptionSetName);
                             }
                             else
                             {
@@ -246,7 +247,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }            
             return res;
         }
@@ -258,7 +259,7 @@ namespace EVVELOR
             try
             {
                 List<string> existingBulks;
-                FileSystemUtils.GetSubfolderNames(CAppPaths.RootOon_BulkOptions, out existingBulks);
+                EventLogger.GetSubfolderNames(AppEnvironment.WmcBulkOptionsFolder, out existingBulks);
 
                 if (existingBulks.Contains("[Default Bulk Options Set]"))
                 {
@@ -286,7 +287,7 @@ namespace EVVELOR
                             }
                             else if (CUIUtils.ValidateInputForFilenameChars(frm.outText) == WelbeTix.DD_OK)
                             {
-                                trueFolder = FileSystemUtils.CombinePaths(CAppPaths.RootOon_BulkOptions, frm.outText);
+                                trueFolder = EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, frm.outText);
                                 bulkOptionSetName = frm.outText;
                             }
                             else
@@ -305,7 +306,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -319,7 +320,7 @@ namespace EVVELOR
                 toDelete = new List<string>();
 
                 List<string> existingBulks;
-                if (FileSystemUtils.GetSubfolderNames(CAppPaths.RootOon_BulkOptions, out existingBulks) != WelbeTix.DD_OK)
+                if (EventLogger.GetSubfolderNames(AppEnvironment.WmcBulkOptionsFolder, out existingBulks) != WelbeTix.DD_OK)
                 {
                     CMbx.MbxErr("No Bulk Options Sets to delete");
                     res = WelbeTix.DDERR_GENERIC;
@@ -365,7 +366,7 @@ namespace EVVELOR
                                     {
                                         if (p.v == bool.TrueString)
                                         {
-                                            toDelete.Add(FileSystemUtils.CombinePaths(CAppPaths.RootOon_BulkOptions, p.k));
+                                            toDelete.Add(EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, p.k));
                                         }
                                     }
                                     if (toDelete.Count > 0)
@@ -392,7 +393,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -409,7 +410,7 @@ namespace EVVELOR
 	        catch(Exception ex)
 	        {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
 	        }
 	        return res;
 	    }
@@ -430,7 +431,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.DDERR_GENERIC;
-                CAppD.Instance.LogReport(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }		

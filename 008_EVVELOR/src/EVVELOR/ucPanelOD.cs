@@ -9,15 +9,7 @@ using System.Reflection;
 using System.Resources;
 using System.Text;
 using System.Windows.Forms;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Grid;
-using UIComponents;
-using UIComponents.Properties;
 using RenroVio;
-using RenroVio.Plugins;
 
 #endregion
 
@@ -52,7 +44,7 @@ namespace EVVELOR
 		public class StartArgs
 		{
 			public OptionsMode optionsMode = OptionsMode.USER;
-			public cli6 licenseInfo;
+			public LicenseInfo licenseInfo;
 			public CClientExport cx;
 			public ToolStripStatusLabel toolStripStatusLabel;
 			public frmOptions parent;
@@ -343,7 +335,7 @@ namespace EVVELOR
 				// In USER mode the Advanced page is hidden on 64-bit systems.
 				if (startArgs.optionsMode == OptionsMode.USER)
 				{
-					if (CUserOptions.IsSystem64())
+					if (ArchitectureHelper.a() == 1)
 					{
 						tsbAdvanced.Visible = false;
 					}
@@ -369,7 +361,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 				throw ex;
 			}
 			
@@ -458,7 +450,7 @@ namespace EVVELOR
 						COptionDataItem_Live live = new COptionDataItem_Live();
 						// Every shown definition must have a live value with the same token,
 						// otherwise the whole redraw fails.
-						if (COptions_Lib.LiveHasToken(_odil, out live, i.token) != WelbeTix.WD_OK)
+						if (COptions_Lib.find(_odil, out live, i.token) != WelbeTix.WD_OK)
 						{
 							throw new BrasaRo("Failed to lookup token to display in odl.options: " + i.token);
 						}
@@ -482,7 +474,7 @@ namespace EVVELOR
 			catch (Exception ex)
 			{
 				rv = WelbeTix.WD_FAILUNK;
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 			return rv;
 		}
@@ -498,22 +490,22 @@ namespace EVVELOR
 			{
 				if (_startArgs.optionsMode == OptionsMode.USER)
 				{
-					if (odi.featureGrades.Contains(FeatureGrade.A.ToString()) && !this._startArgs.licenseInfo.lf0.s77)
+					if (odi.featureGrades.Contains(FeatureGrade.SECURE.ToString()) && !this._startArgs.licenseInfo.lf0.s77)
 					{
 						rv = false;
 					}
 
-					if (odi.featureGrades.Contains(FeatureGrade.B.ToString()) && !this._startArgs.licenseInfo.lf0.nw91)
+					if (odi.featureGrades.Contains(FeatureGrade.NETWORKABLE.ToString()) && !this._startArgs.licenseInfo.lf0.nw91)
 					{
 						rv = false;
 					}
 
-					if (odi.featureGrades.Contains(FeatureGrade.C.ToString()) && !this._startArgs.licenseInfo.lf0.mu2)
+					if (odi.featureGrades.Contains(FeatureGrade.MULTIUSER.ToString()) && !this._startArgs.licenseInfo.lf0.mu2)
 					{
 						rv = false;
 					}
 
-					if (odi.featureGrades.Contains(FeatureGrade.x64.ToString()) && CUserOptions.IsSystem64())
+					if (odi.featureGrades.Contains(FeatureGrade.x64.ToString()) && ArchitectureHelper.a() == 1)
 					{
 						rv = false;
 					}
@@ -521,7 +513,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 				rv = false;
 			}
 			return rv;	
@@ -543,7 +535,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -564,7 +556,7 @@ namespace EVVELOR
 			catch (Exception ex)
 			{
 				rv = WelbeTix.WD_FAILUNK;
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 			return rv;
 		}
@@ -581,7 +573,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -641,10 +633,10 @@ namespace EVVELOR
 					{
 						if (pi.Name == "Font" && pi.PropertyType == typeof(Font))
 						{
-							Object o = CUIUtils.GetPropertyValue_(a_propertyName: pi.Name, a_object: c);
+							Object o = CUIUtils.GetPropertyValue_(pName: pi.Name, control: c);
 							Font f = (Font)o;
 							f = new Font(f, FontStyle.Regular);
-							CUIUtils.SetPropertyValue_(a_propertyName: pi.Name, a_object: c, a_value: f);
+							CUIUtils.SetPropertyValue_(pName: pi.Name, control: c, property: f);
 						}
 					}
 				}
@@ -654,7 +646,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -673,7 +665,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 		
@@ -742,7 +734,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 			return rv;
 		}
@@ -764,7 +756,7 @@ namespace EVVELOR
 					cpa = new CPtrs_ControlActive();
 					cpa.pc_parent = pc_parent;
 					cpa.odi = option;
-					if (COptions_Lib.LiveHasToken(odil.subitems, out cpa.odil, option.token) != WelbeTix.WD_OK)
+					if (COptions_Lib.find(odil.subitems, out cpa.odil, option.token) != WelbeTix.WD_OK)
 					{
 						throw new BrasaRo("Failed to lookup i->subitems[c]->token: " + option.token);
 					}
@@ -826,7 +818,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 		
@@ -845,7 +837,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -920,7 +912,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1040,7 +1032,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1080,7 +1072,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1117,7 +1109,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1148,6 +1140,9 @@ namespace EVVELOR
 				rb.Left = 0;
 				rb.Top = _coords.vPos;
 				rb.Refresh();
+				// Mono sizes an auto-sized radio button without text wider than its glyph, over its label.
+				rb.AutoSize = false;
+				rb.Width = rb.Height;
 
 				Label l = new Label();
 				l.Enabled = false;
@@ -1187,7 +1182,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1232,7 +1227,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1252,7 +1247,7 @@ namespace EVVELOR
 				dt.MaximumSize = new Size(_coords.availableWidth, 0);
 				dt.Name = pc.odi.token;
 				int hours, mins;
-				Util.DecomposeTime(pc.odil.value, out hours, out mins);
+				EventLogger.ParseTime(pc.odil.value, out hours, out mins);
 				// Builds a DateTime from ticks 0 plus the parsed time, then moves to year 2001 so
 				// the value falls inside the picker's MinDate..MaxDate range; only hour and minute
 				// are read back.
@@ -1275,7 +1270,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1314,7 +1309,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1436,7 +1431,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1457,7 +1452,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 		
@@ -1501,7 +1496,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1579,7 +1574,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 				rv = WelbeTix.WD_FAILUNK;
 			}
 			return rv;
@@ -1606,7 +1601,7 @@ namespace EVVELOR
 			catch (Exception ex)
 			{
 				rv = WelbeTix.WD_FAILUNK;
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 			return rv;
 		}
@@ -1627,7 +1622,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1646,7 +1641,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1666,7 +1661,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1690,7 +1685,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1709,7 +1704,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1737,7 +1732,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1795,7 +1790,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 
 		}
@@ -1831,7 +1826,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1871,7 +1866,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1897,13 +1892,13 @@ namespace EVVELOR
 				_sa.validationType = cpbs.odil.settings.validationType;
 				// The dialog edits a clone; the live settings are replaced only when the dialog
 				// returns OK.
-				Util.Clone<CSettings>(cpbs.odil.settings, out _sa.settings);
+				EventLogger.a<CSettings>(cpbs.odil.settings, out _sa.settings);
 
 				//Update drives because they can change on the fly
 				string driveInfo = null;
 				// Drive pairs are rebuilt from the current drive list each time, keeping a drive
 				// ticked only if it was ticked before.
-				if (cpbs.odil.token == STokens._9T.ToString())
+				if (cpbs.odil.token == STokens.GLOBAL_DRIVES.ToString())
 				{
 					_sa.settings.pairs.Clear();
 					foreach (CDrive d in _drives)
@@ -1926,10 +1921,10 @@ namespace EVVELOR
 					}
 				}
 
-				if (cpbs.odil.token == UTokens.ACT_AppScanExec.ToString())
+				if (cpbs.odil.token == UTokens.PLUGINS.ToString())
 				{
-					CAppScanList appScanList = new CAppScanList(Assembly.GetExecutingAssembly().GetName().Version);
-					appScanList.FillIn(ref _sa.settings.pairs);
+					// The application scan list is PluginCleanupService.LoadPairs (005), which is not
+					// in the build yet: until it is, the list is the one the options hold.
 				}
 				else if (cpbs.odil.token == UTokens.NET_BrowserHives.ToString() && _accountName == Util.GetCurrentWindowsAccountName()) 
 				{
@@ -1966,7 +1961,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -1983,7 +1978,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -2006,7 +2001,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -2046,7 +2041,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 				rv = WelbeTix.WD_FAILUNK;
 			}
 			return rv;
@@ -2105,7 +2100,7 @@ namespace EVVELOR
 			catch (Exception ex)
 			{
 				COptionsLock.ReleaseLock();
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -2139,7 +2134,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -2196,7 +2191,7 @@ namespace EVVELOR
 			catch (Exception ex)
 			{
 				COptionsLock.ReleaseLock();
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 		
@@ -2218,7 +2213,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -2310,7 +2305,7 @@ namespace EVVELOR
 								string strippedUser = user.Trim();
 								if (strippedUser.Length > 0)
 								{
-									if (PrireMex.RunAndLog(strippedUser) != WelbeTix.WD_OK)
+									if (EventLogger.ReplaceInvalidFileNameCharacters(ref strippedUser, false) != WelbeTix.WD_OK)
 									{
 										this.SetError((Control)sender, "Invalid characters were found in UserName: " + strippedUser);
 										e.Cancel = true;
@@ -2372,7 +2367,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 
 		}
@@ -2398,7 +2393,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 
@@ -2415,7 +2410,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-				CLog.Log(ex);
+				FileLogger.LogException(ex);
 			}
 		}
 

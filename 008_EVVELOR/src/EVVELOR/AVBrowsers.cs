@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using Microsoft.Win32;
+
+namespace RenroVio
+{
+    /// <summary>
+    /// The installed browsers as Windows registers them for the Start menu
+    /// (HKLM\SOFTWARE\Clients\StartMenuInternet): one key per browser, its name as default value.
+    /// </summary>
+    public class AVBrowsers : IBrowserLookup
+    {
+        IEnumerable<ObbeRa> IBrowserLookup.LookUpAll_()
+        {
+            List<ObbeRa> browsers = new List<ObbeRa>();
+            using (RegistryKey clients = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet"))
+            {
+                if (clients != null)
+                {
+                    foreach (string name in clients.GetSubKeyNames())
+                    {
+                        using (RegistryKey browser = clients.OpenSubKey(name))
+                        {
+                            ObbeRa b = new ObbeRa();
+                            b.longName = (browser.GetValue(null) as string) ?? name;
+                            browsers.Add(b);
+                        }
+                    }
+                }
+            }
+            return browsers;
+        }
+    }
+}

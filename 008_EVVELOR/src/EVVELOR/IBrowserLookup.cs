@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace RenroVio
+{
+    /// <summary>
+    /// Finds the web browsers installed on this machine.
+    /// </summary>
+    public interface IBrowserLookup
+    {
+        IEnumerable<ObbeRa> LookUpAll_();
+    }
+}

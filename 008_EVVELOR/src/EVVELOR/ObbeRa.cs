@@ -1,0 +1,10 @@
+namespace RenroVio
+{
+    /// <summary>
+    /// An installed web browser, by the name it registers.
+    /// </summary>
+    public class ObbeRa
+    {
+        public string longName;
+    }
+}
