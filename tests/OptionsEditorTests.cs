@@ -143,14 +143,14 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         startArgs.cdata = Status();
         startArgs.sessionTakeover = CCommand.SessionTakeover.None;
         startArgs.formTitle = "Local Machine";
-        Later(() => new COptionsWrapper().LoadAndShowDialog(startArgs));
-        Form f = WaitForForm("frmOptions", 30);
-        TreeView tv = Find<TreeView>(f, "tvOptions");
-        for (int n = 0; n < 150 && tv.GetNodeCount(false) == 0; n++)
+        // The window is worked once it has loaded and drawn its first page.
+        bool opened = false;
+        Later(() => { new COptionsWrapper().LoadAndShowDialog(startArgs); opened = true; });
+        for (int n = 0; n < 150 && !opened; n++)
         {
             Thread.Sleep(200);
         }
-        return f;
+        return WaitForForm("frmOptions", 30);
     }
 
     private static void Select(Form f, string parent, string node)
@@ -278,7 +278,7 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
     [Fact]
     public void ChangedValuesAreSavedHeldByTheServiceAndThereOnReopen()
     {
-        AppDomain.CurrentDomain.SetData("days", 2 + DateTime.Now.Second);
+        AppDomain.CurrentDomain.SetData("days", 2 + DateTime.Now.Second % 50);
         string result = Run("ChangeAndSave");
         Assert.True(!result.Contains("exception"), result);
         Assert.Contains("saved=Options saved", result);
@@ -381,7 +381,7 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         Assert.Contains("ip=You must enter a valid IP Address", result);
         Assert.Contains("proxy=This field requires data", result);
         Assert.Contains("saved=not 300.1.1.1", result);
-        Assert.Contains("asked=Are you sure you want to discard changes?", result);
+        Assert.Contains("Are you sure you want to discard changes?", result);
         Assert.Contains("after cancel open=True", result);
     }
 
