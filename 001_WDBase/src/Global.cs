@@ -27,6 +27,7 @@ public enum WelbeTix : int
     TYPE_VALID = OK,
     eRESULT_SUCCESS = OK,
     WD_RET_VAL_SUCCESS_INIT = OK,
+    DD_OK = OK,
     kRESULT_SUCCESS = OK,
 
     // Code Exit: Failure
@@ -55,7 +56,10 @@ public enum WelbeTix : int
     WD_RET_VAL_EXCEPTION_ERR = Fail,
     WD_FAIL = Fail,
     WD_UNEXPECTED_ERROR = Fail,
+    DDERR_GENERIC = Fail,
+    WD_FAILUNK = Fail,
     Fail_UserCancelled,
+    WD_FAILCANCEL = Fail_UserCancelled,
     Fail_LogRequest,
     WD_FINELOGMSG = Fail_LogRequest,
     EVVELOR_LOG_PARSE_FAIL = Fail_LogRequest,
@@ -81,6 +85,7 @@ public enum WelbeTix : int
     WD_ERROR_BUSY = Fail_AlreadyDownloadingUpdate,
     Fail_LockUnavailable,
     WD_MUTEX_FAILURE = Fail_LockUnavailable,
+    kRESULT_ACCESS_DENIED = Fail_LockUnavailable,
     Fail_AccessCheckUnavailable,
     Fail_RegistryOversizedData,
     WD_REGISTRY_KEYOVERSIZED = Fail_RegistryOversizedData,
@@ -294,6 +299,7 @@ public enum WDLogLevel : int
 public enum ValidationTypeSettings
 {
     [XmlEnum(Name = "NONE")] NONE,
+    None = NONE,
     [XmlEnum(Name = "PATH")] PATH,
     [XmlEnum(Name = "REGISTRYPATH")] REGISTRYPATH
 }
@@ -321,6 +327,8 @@ public enum WDDataGridType : int
 {
     [XmlEnum(Name = "LIST")] LIST,
     [XmlEnum(Name = "CHECKLIST")] CHECKLIST,
+    Bool = CHECKLIST,
+    CheckBoxes = CHECKLIST,
     [XmlEnum(Name = "CHECKLISTINFO")] CHECKLISTINFO,
     [XmlEnum(Name = "ELIST")] ELIST,
     [XmlEnum(Name = "EFILE")] EFILE,
