@@ -9,10 +9,13 @@ public enum ClientStatus
     UNKNOWN_CLIENT_SERVICE_STATUS = 0,
     Ready = 1,
     READY = Ready,
+    IDLE = Ready,
     INITIALISED = Ready,
     Cleaning = 2,
     POST_CLEANING = Cleaning,
     Worker = Cleaning,
+    STARTED = Cleaning,
+    STOPPED = Stopping,
     Stopping = 3
 }
 
@@ -23,18 +26,25 @@ public enum ClientStatus
 public enum ConnectionStatus
 {
     SERVICE_UNAVAILABLE = 0,
+    SERVICE_ERROR = SERVICE_UNAVAILABLE,
     NotConnected = 1,
     Disconnected = NotConnected,
     Local = NotConnected,
     Disabled = NotConnected,
+    DISCONNECTED = NotConnected,
     Available = 2,
     NotRegistered = Available,
+    CONNECTED_VERIFYING = Available,
     Connected = 3,
+    CONNECTED_ESTABLISHED = Connected,
     WMS_Unreachable = 4,
     ServerChanged = WMS_Unreachable,
+    ESTABLISHED_UNREACHABLE = WMS_Unreachable,
     WMS_Version_Incorrect = 5,
     ServerIncompatible = WMS_Version_Incorrect,
+    ERROR = WMS_Version_Incorrect,
     UNKNOWN = 6,
+    MAX_STATES = UNKNOWN,
     Discovery = UNKNOWN
 }
 

@@ -11,10 +11,11 @@ public class CCommandCPL
         Test,
         GetControlPanelStatus,
         StartMonitoringSessionTakeover,
-        TerminateMonitoringSessionTakeover
+        TerminateMonitoringSessionTakeover,
+        OpenOptionsForm
     }
 
-    public delegate WelbeTix dPassMe(ref CCommandCPL commandCPL);
+    public delegate WelbeTix dPassMe(CCommandCPL commandCPL);
 
     public CommandType commandType;
     public CClientExport cx;

@@ -6,11 +6,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
-using Base;
-using General;
-using UIComponents;
-using UIDlg;
-
 using System.Diagnostics;
 
 using WDRemoting;
@@ -59,7 +54,7 @@ namespace EVVELOR
                 tsmiTestConnection.Enabled = false;
 
                 //Callbacks
-                DIPCServer.SetRaiseMainWindowCallback(new ResultCallback(RestoreWindowThreadSafe));
+                WDRemoting.t.b(new ResultCallback(RestoreWindowThreadSafe));
 
                 this.Text = "Jalmerix Control Panel";
                 // Sets the initial administrator-only restrictions. UpdateControlPanelState
@@ -68,16 +63,16 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
                 throw ex;
             }
         }
 
         private void AdjustFormForRestrictedGroup()
         {
-            using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+            using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
             {
-                if (AdminChecker.IsUserAdmin() != WelbeTix.WD_ERROR_SUCCESS)
+                if (ElevationChecker.GetElevation() != WelbeTix.WD_ERROR_SUCCESS)
                 {
                     tsmiBackupRestore.Enabled = false;
                     tsmiBackupRestore.ToolTipText = "Requires Administrator rights";
@@ -105,11 +100,11 @@ namespace EVVELOR
                 Application.DoEvents();
                 // This is subscribed in Shown rather than in the constructor, so the form handle
                 // exists before WriteLogOutput calls BeginInvoke on it.
-                ClientLog.OutputCallback += new StringResultCallback(WriteLogOutput);
+                FileLogger.SecondaryListener += new StringResultCallback(WriteLogOutput);
 
                 CUIUtils.MoveToForeground(this);
 
-                WelbeTix res2 = AdminChecker.IsUserAdmin();
+                WelbeTix res2 = ElevationChecker.GetElevation();
 
                 //Admin button only needed when not running as administrator
                 tsbAdmin.Enabled = !(res2 == WelbeTix.WD_ERROR_SUCCESS);
@@ -122,9 +117,9 @@ namespace EVVELOR
                 if (res3 == WelbeTix.WD_ERROR_SUCCESS)
                 {
                     ConnectionStatus connectionStatus;
-                    using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+                    using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                     {
-                        connectionStatus = ServiceContext.State.cdata.s.connectionStatus;
+                        connectionStatus = ServiceContext.State.cx.StatusInfo.connectionStatus;
                     }
 
                     if (connectionStatus == ConnectionStatus.CONNECTED_ESTABLISHED
@@ -135,7 +130,7 @@ namespace EVVELOR
                 }
                 else
                 {
-                    CUIUtils.ShowMBXAndLogStartupFail(StartupState.ControlPanel, res3);
+                    CUIUtils.ShowMBXAndLogStartupFail(WDApps.ControlPanel, res3);
                     Close();
                 }
 
@@ -146,7 +141,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
                 CMbx.MbxErr("Failed to start Control Panel because: " + ex.Message);
                 Close();
                 return;
@@ -183,13 +178,13 @@ namespace EVVELOR
             try
             {
                 CClientExport currentClientData;
-                using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
-                    ClientUtils.Copy<CClientExport>(ServiceContext.State.cdata, out currentClientData);
+                    EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
                 }
-                // A missing li6 throws into the catch below, which only logs. The form then stays
-                // open without any license decision.
-                if (currentClientData.s.li6 == null)
+                // A missing ClientIdentity throws into the catch below, which only logs. The form
+                // then stays open without any license decision.
+                if (currentClientData.StatusInfo.ClientIdentity == null)
                 {
                     throw new BrasaRo("Invalid li6 object type in frmControlPanel.Test. Assert failure - Object should exist");
                 }
@@ -197,9 +192,9 @@ namespace EVVELOR
                 {
                     // With no license, an administrator gets the registration form and the panel
                     // stays open. Anyone else gets a message and the panel closes.
-                    if (currentClientData.s.li6.lt7 == LicenseState.LE_NONE)
+                    if (currentClientData.StatusInfo.ClientIdentity.activationState == OperationCode.Unlicensed)
                     {
-                        if (AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+                        if (ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
                         {
                             ShowActivationForm(true);
                         }
@@ -217,7 +212,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -227,7 +222,7 @@ namespace EVVELOR
 
         private void frmControlPanel_FormClosing(object sender, FormClosingEventArgs e)
         {
-            ClientLog.Log(WDLogLevel.DETAIL, "frmControlPanel FormClosing");
+            FileLogger.LogFormatted(WDLogLevel.DETAIL, "frmControlPanel FormClosing");
         }
 
         private void frmControlPanel_FormClosed(object sender, FormClosedEventArgs e)
@@ -252,9 +247,9 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                // Failures go to the event log rather than ClientLog, because this method is
-                // ClientLog's OutputCallback.
-                ClientUtils.LogEvent("frmCP: LogOutputCallback_Invoker failed: " + ex.Message, EventLogEntryType.Error);
+                // Failures go to the event log rather than FileLogger, because this method is
+                // FileLogger's SecondaryListener.
+                EventLogger.a("frmCP: LogOutputCallback_Invoker failed: " + ex.Message, EventLogEntryType.Error);
             }
             return res;
         }
@@ -272,7 +267,7 @@ namespace EVVELOR
                 // A null message throws here and is returned as WD_ERROR_FAILURE.
                 msg = msg.Trim();
                 frmErrorDisplay frm;
-                using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
                     // Proxy settings are read under the lock, and the modal dialog is shown only
                     // after the lock is released.
@@ -283,7 +278,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientUtils.LogEvent("frmCP: LogOutputCallback_Invoked failed: " + ex.Message, EventLogEntryType.Error);
+                EventLogger.a("frmCP: LogOutputCallback_Invoked failed: " + ex.Message, EventLogEntryType.Error);
             }
             return res;
         }
@@ -306,13 +301,13 @@ namespace EVVELOR
                 }
                 else
                 {
-                    ClientLog.Log(WDLogLevel.DETAIL, "InvokeRequired false, RMWIV");
+                    FileLogger.LogFormatted(WDLogLevel.DETAIL, "InvokeRequired false, RMWIV");
                 }
             }
             catch (Exception)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(WDLogLevel.DETAIL, "BeginInvoke failed, RMWIV");
+                FileLogger.LogFormatted(WDLogLevel.DETAIL, "BeginInvoke failed, RMWIV");
             }
             return res;
         }
@@ -329,7 +324,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -347,7 +342,7 @@ namespace EVVELOR
                 // dropped with a log entry, as in RestoreWindowThreadSafe.
                 if (commandCPL == null)
                 {
-                    ClientLog.Log(WDLogLevel.WARNING, "Null object received commandCPL");
+                    FileLogger.LogFormatted(WDLogLevel.WARNING, "Null object received commandCPL");
                 }
                 else if (InvokeRequired)
                 {
@@ -360,13 +355,13 @@ namespace EVVELOR
                 }
                 else
                 {
-                    ClientLog.Log(WDLogLevel.DETAIL, "Command not imported due to no form handle, frmControlPanel: {0}", commandCPL.cdata.s.clientStatus.ToString());
+                    FileLogger.LogFormatted(WDLogLevel.DETAIL, "Command not imported due to no form handle, frmControlPanel: {0}", commandCPL.cx.StatusInfo.clientStatus.ToString());
                 }
             }
             catch (Exception)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(WDLogLevel.DETAIL, "BeginInvoke failed, ImportCommandCPL");
+                FileLogger.LogFormatted(WDLogLevel.DETAIL, "BeginInvoke failed, ImportCommandCPL");
             }
             return res;
         }
@@ -386,7 +381,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -397,16 +392,16 @@ namespace EVVELOR
             try
             {
                 CCommandCPL commandCPL;
-                using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
                     // Shared state is read once under the lock, and every control below is set
                     // from this snapshot, so the lock is not held while the UI updates.
-                    ClientUtils.Copy<CCommandCPL>(ServiceContext.State, out commandCPL);
+                    EventLogger.a<CCommandCPL>(ServiceContext.State, out commandCPL);
                 }
 
-                SetPermissionsAndStatus(commandCPL.cdata.s);
+                SetPermissionsAndStatus(commandCPL.cx.StatusInfo);
 
-                SetStatusLabel(commandCPL.cdata.s);
+                SetStatusLabel(commandCPL.cx.StatusInfo);
 
                 SetCPLMenus(commandCPL);
 
@@ -425,7 +420,7 @@ namespace EVVELOR
                 // STOPPED neither enables the toolbar nor touches the Clean button. ts1 is
                 // disabled in the designer, so it stays disabled until a STARTED or IDLE state has
                 // been seen. Any other status leaves the buttons as they were.
-                switch (commandCPL.cdata.s.clientStatus)
+                switch (commandCPL.cx.StatusInfo.clientStatus)
                 {
                     case ClientStatus.STARTED:
                         SetStartedState();
@@ -445,7 +440,7 @@ namespace EVVELOR
                 {
                     allowOptions = true;
                 }
-                if (AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+                if (ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
                 {
                     allowOptions = true;
                 }
@@ -461,7 +456,7 @@ namespace EVVELOR
                     tsbOptions.ToolTipText = "Requires Administrator rights";
                 }
 
-                if (commandCPL.optionsMiniSet.ALLOW_USER_LOGS_VIEW || AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+                if (commandCPL.optionsMiniSet.ALLOW_USER_LOGS_VIEW || ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
                 {
                     tsbLogs.Enabled = true;
                     tsbLogs.ToolTipText = "Logs";
@@ -479,7 +474,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -498,7 +493,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -511,7 +506,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -538,7 +533,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -560,7 +555,7 @@ namespace EVVELOR
         {
             // Administrators get every start-cleaning and log permission, whatever options were
             // received.
-            if (AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+            if (ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
             {
                 commandCPL.optionsMiniSet.ALLOW_USER_STARTCLEANING = true;
                 commandCPL.optionsMiniSet.ALLOW_USER_STARTCLEANING_ALLUSERS = true;
@@ -572,7 +567,7 @@ namespace EVVELOR
 
         private void ShowAllowedServerDisconnectKeyChange()
         {
-            if (AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+            if (ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
             {
                 return;
             }
@@ -717,7 +712,7 @@ namespace EVVELOR
                 tsmiDisconnect.Visible = true;
             }
 
-            if (AdminChecker.IsUserAdmin() != WelbeTix.WD_ERROR_SUCCESS)
+            if (ElevationChecker.GetElevation() != WelbeTix.WD_ERROR_SUCCESS)
             {
                 tsmiDisconnect.Enabled = false;
                 tsmiDisconnect.ToolTipText = "Requires Administrator rights";
@@ -786,21 +781,21 @@ namespace EVVELOR
                 startArgs.sessionTakeover = CCommand.SessionTakeover.None;
 
                 CClientExport currentClientData;
-                using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
-                    ClientUtils.Copy<CClientExport>(ServiceContext.State.cdata, out currentClientData);
+                    EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
                 }
 
                 bool optionsDenied = false;
-                if (currentClientData.s.li6 == null)
+                if (currentClientData.StatusInfo.ClientIdentity == null)
                 {
                     throw new BrasaRo("Invalid li6 object type in frmControlPanel.SpawnOptionsForm. Assert failure - Object should exist");
                 }
                 // When unlicensed, administrators still get the options form after the message,
                 // while non-administrators are refused it.
-                if (currentClientData.s.li6.lt7 == LicenseState.LE_NONE)
+                if (currentClientData.StatusInfo.ClientIdentity.activationState == OperationCode.Unlicensed)
                 {
-                    if (AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+                    if (ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
                     {
                         CMbx.MbxErr("This product is unlicensed. Only limited Options will be displayed to allow proxy set-up for Activation. Please Activate this software from Jalmerix Control Panel -> Help Menu");
                     }
@@ -828,7 +823,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -845,7 +840,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
                 res = WelbeTix.WD_ERROR_FAILURE;
             }
             return res;
@@ -877,13 +872,13 @@ namespace EVVELOR
             try
             {
                 StartArgs_LogWrapper startArgs = new StartArgs_LogWrapper();
-                using (LockScope iga = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
                     startArgs.proxy = ServiceContext.State.optionsMiniSet.proxy;
                     startArgs.proxyOrNull = ServiceContext.State.optionsMiniSet.proxyOrNull;
                     startArgs.proxyPort = ServiceContext.State.optionsMiniSet.proxyPort;
                     // Clearing logs is allowed either by the option or by administrator rights.
-                    if (ServiceContext.State.optionsMiniSet.ALLOW_USER_LOGS_CLEAR || AdminChecker.IsUserAdmin() == WelbeTix.WD_ERROR_SUCCESS)
+                    if (ServiceContext.State.optionsMiniSet.ALLOW_USER_LOGS_CLEAR || ElevationChecker.GetElevation() == WelbeTix.WD_ERROR_SUCCESS)
                     {
                         startArgs.allowClear = true;
                     }
@@ -900,7 +895,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -918,7 +913,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
                 res = WelbeTix.WD_ERROR_FAILURE;
             }
             return res;
@@ -1019,7 +1014,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -1030,7 +1025,7 @@ namespace EVVELOR
             try
             {
                 // Checked again here even though the menu item is disabled for non-administrators.
-                WelbeTix adminResult = AdminChecker.IsUserAdmin();
+                WelbeTix adminResult = ElevationChecker.GetElevation();
                 if (adminResult == WelbeTix.WD_ERROR_SUCCESS)
                 {
                     if (CMbx.MbxOC("You will disconnect from any Jalmerix Management Server, and/or will Renew your Encryption Keys. Are you sure you want to proceed?") == DialogResult.OK)
@@ -1040,7 +1035,7 @@ namespace EVVELOR
                         // regenerate keys. Cancelling the first box sends nothing.
                         if (CMbx.MbxYN("Do you wish to regenerate encryption keys for this machine? This will require confirmation at the server by the Administrator to reconnect this client?") == DialogResult.Yes)
                         {
-                            ClientLog.Log(WDLogLevel.INFO, "Deleting encryption keys for this machine's system service");
+                            FileLogger.LogFormatted(WDLogLevel.INFO, "Deleting encryption keys for this machine's system service");
                             command.regenerateClientKeyPair = true;
                         }
                         res = ClientService.Instance.SendStandardCommand(ref command);
@@ -1054,7 +1049,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
             return res;
         }
@@ -1071,7 +1066,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1083,7 +1078,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1107,7 +1102,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1129,7 +1124,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1142,7 +1137,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1160,7 +1155,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1173,7 +1168,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1186,7 +1181,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1199,7 +1194,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1212,7 +1207,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1265,7 +1260,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1283,40 +1278,40 @@ namespace EVVELOR
                 DialogResult dres = openFileDialog1.ShowDialog();
                 if (dres == DialogResult.OK && !String.IsNullOrEmpty(openFileDialog1.FileName))
                 {
-                    BackupReader reader = new BackupReader(openFileDialog1.FileName);
-                    List<BackupReader.BackupEntry> sectionsList;  //Read
-                    reader.ExportSections(out sectionsList);
+                    ZipArchiveReader reader = new ZipArchiveReader(openFileDialog1.FileName);
+                    List<ZipArchiveReader.ExtractedFile> sectionsList;  //Read
+                    reader.ReadEntries(out sectionsList);
                     CBackupData data = new CBackupData();
 
                     //Process sections
-                    foreach (BackupReader.BackupEntry dp in sectionsList)
+                    foreach (ZipArchiveReader.ExtractedFile dp in sectionsList)
                     {
                         //Import information
-                        if (dp.filename == "BackupInformation.xml")
+                        if (dp.FileName == "BackupInformation.xml")
                         {
                             data.doClientRegistration = true;
                             XmlSerializer ser = new XmlSerializer(typeof(CBackupInfo));
-                            MemoryStream stm = new MemoryStream(dp.buffer);
+                            MemoryStream stm = new MemoryStream(dp.FileData);
                             data.info = ser.Deserialize(stm) as CBackupInfo;
                             stm.Close();
                         }
 
                         //Import registration
-                        if (dp.filename == "JalmerixLicenseAuthorization.xml")
+                        if (dp.FileName == "JalmerixLicenseAuthorization.xml")
                         {
                             data.doClientRegistration = true;
                             XmlSerializer ser = new XmlSerializer(typeof(CBackupClientRegistration));
-                            MemoryStream stm = new MemoryStream(dp.buffer);
+                            MemoryStream stm = new MemoryStream(dp.FileData);
                             data.clientRegistration = ser.Deserialize(stm) as CBackupClientRegistration;
                             stm.Close();
                         }
 
                         //Import options
-                        if (dp.filename == "OptionsBackup.xml")
+                        if (dp.FileName == "OptionsBackup.xml")
                         {
                             data.doClientOptions = true;
                             XmlSerializer ser = new XmlSerializer(typeof(CBackupClientOptions));
-                            MemoryStream stm = new MemoryStream(dp.buffer);
+                            MemoryStream stm = new MemoryStream(dp.FileData);
                             data.clientOptions = ser.Deserialize(stm) as CBackupClientOptions;
                             stm.Close();
                         }
@@ -1346,7 +1341,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1356,11 +1351,11 @@ namespace EVVELOR
             {
                 frmAbout about;
                 CClientExport currentClientData;
-                using (LockScope iga1 = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga1 = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
-                    using (LockScope iga2 = LockScope.Enter(ServiceContext.SyncRoot))
+                    using (LockScope iga2 = LockScope.Acquire(ServiceContext.SyncRoot))
                     {
-                        ClientUtils.Copy<CClientExport>(ServiceContext.State.cdata, out currentClientData);
+                        EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
                     }
                     about = new frmAbout(currentClientData);
                 }
@@ -1369,7 +1364,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1388,7 +1383,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1400,7 +1395,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 
@@ -1409,11 +1404,11 @@ namespace EVVELOR
             try
             {
                 CClientExport currentClientData;
-                using (LockScope iga1 = LockScope.Enter(ServiceContext.SyncRoot))
+                using (LockScope iga1 = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
-                    using (LockScope iga2 = LockScope.Enter(ServiceContext.SyncRoot))
+                    using (LockScope iga2 = LockScope.Acquire(ServiceContext.SyncRoot))
                     {
-                        ClientUtils.Copy<CClientExport>(ServiceContext.State.cdata, out currentClientData);
+                        EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
                     }
                 }
                 CActivation activation = new CActivation(this, currentClientData);
@@ -1428,7 +1423,7 @@ namespace EVVELOR
             }
             catch (Exception ex)
             {
-                ClientLog.Log(ex);
+                FileLogger.LogException(ex);
             }
         }
 

@@ -177,7 +177,7 @@ namespace WDRemoting
                 if (handler == null)
                     return WelbeTix.Fail_Uninitialized;
 
-                result = handler(ref commandCPL);
+                result = handler(commandCPL);
             }
             catch (Exception ex)
             {
