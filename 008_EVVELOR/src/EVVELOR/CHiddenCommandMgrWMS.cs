@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
-using CBase;
-using Plugins;
-using t = CBaseGlobal;
+using t = FileLogger;
 
 namespace EVVELOR
 {
@@ -48,7 +46,7 @@ namespace EVVELOR
 				_finished = false;
 
 				// The command is cloned so the worker operates on its own copy.
-				CloneUtil.CloneFromTo<CCommandWMS>(commandWMS, out m_commandWMS);
+				EventLogger.a<CCommandWMS>(commandWMS, out m_commandWMS);
 
 
 				//
@@ -100,7 +98,7 @@ namespace EVVELOR
 			}
 			catch (Exception excp)
 			{
-                t.TraceLine(WDLogLevel.ERROR, "EH_CF_WMS EXCEPTION");
+                t.LogFormatted(WDLogLevel.ERROR, "EH_CF_WMS EXCEPTION");
 
                 retval = WelbeTix.E_FAILED;
                 t.LogException(excp);
@@ -111,7 +109,7 @@ namespace EVVELOR
 				// the result threw.
 				if (false == _finished)
                 {
-                    t.TraceLine(WDLogLevel.ERROR, "EH_CF_WMS Finally, unexpected");
+                    t.LogFormatted(WDLogLevel.ERROR, "EH_CF_WMS Finally, unexpected");
                     
                     _finished = true;
 				}

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using EVVELOR;
+using Microsoft.Win32;
+using Xunit;
+
+/// <summary>
+/// The management-server stand-in and the service, both started from bin/ as the README starts
+/// them, with the service's "connect to a management server" option on and no server bound.
+/// </summary>
+public class ManagementServer : IDisposable
+{
+    private readonly Process standIn;
+    private readonly List<string> lines = new List<string>();
+    public readonly string GuidStr = Guid.NewGuid().ToString().ToUpper();
+    public readonly ServiceProcess Service;
+    /// <summary>The service's TCP port, which tells its lines from those of other clients.</summary>
+    public readonly int Port;
+
+    public ManagementServer() : this("") { }
+
+    protected ManagementServer(string arguments)
+    {
+        Prepare(true);
+        ProcessStartInfo info = new ProcessStartInfo("mono", "WmsStandIn.exe -guid " + GuidStr + " " + arguments);
+        info.WorkingDirectory = ServiceProcess.BinFolder();
+        info.UseShellExecute = false;
+        info.RedirectStandardInput = true;
+        info.RedirectStandardOutput = true;
+        info.EnvironmentVariables["MONO_IOMAP"] = "all";
+        standIn = Process.Start(info);
+        standIn.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e) { lock (lines) lines.Add(e.Data); };
+        standIn.BeginOutputReadLine();
+        WaitFor("is running", 0);
+        Service = new ServiceProcess();
+        Port = Status().clientPortTCP;
+    }
+
+    /// <summary>Sets the option and forgets any server the client was bound to.</summary>
+    private static void Prepare(bool connect)
+    {
+        LicenseInfo licence = new LicenseInfo(OperationCode.Phase00, string.Empty, null, 0, 0);
+        licence.lf0.nw91 = true;
+        COptions_Client options = new COptions_Client(false, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Jalmerix", "Client", "Options"), null);
+        options.SetLicenseInfo(licence);
+        options.LoadLive();
+        options.Set(STokens.WMS_CONNECT, connect);
+        COptionsBucket_DataOnly bucket;
+        options.GetOptions_DataOnly(out bucket);
+        options.SetOptions(ref bucket);
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Constants.RegistryPaths.Vp360KeyPath))
+            key.SetValue("wmsGuidStr", "");
+    }
+
+    public int Count
+    {
+        get { lock (lines) return lines.Count; }
+    }
+
+    /// <summary>The first line from the stand-in at or after index that holds text.</summary>
+    public string WaitFor(string text, int index, int seconds = 40)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (DateTime.Now < end)
+        {
+            lock (lines)
+                for (int i = index; i < lines.Count; i++)
+                    if (lines[i] != null && lines[i].Contains(text))
+                        return lines[i];
+            Thread.Sleep(200);
+        }
+        return null;
+    }
+
+    /// <summary>The result the client answered to a command the stand-in sent, at or after index.</summary>
+    public WelbeTix? Answer(string commandType, int index)
+    {
+        string answer = WaitFor(commandType + " to port " + Port + " answered ", index);
+        if (answer == null)
+            return null;
+        return (WelbeTix)Enum.Parse(typeof(WelbeTix), answer.Split(' ')[5].TrimEnd(','));
+    }
+
+    /// <summary>Types a line into the stand-in and returns the result the client answered.</summary>
+    public WelbeTix? Ask(string line)
+    {
+        int index = Count;
+        standIn.StandardInput.WriteLine(line + " to " + Port);
+        return Answer(line.Split(' ')[0], index);
+    }
+
+    public CClientStatus Status()
+    {
+        CCommand command = new CCommand(CCommand.CommandType.Command_TestConnection);
+        command.issuer = WDApps.ControlPanel;
+        Assert.Equal(WelbeTix.OK, ServiceProcess.Send(ref command));
+        return command.commandCPL.cx.StatusInfo;
+    }
+
+    public void Dispose()
+    {
+        Service.Dispose();
+        standIn.StandardInput.WriteLine("quit");
+        standIn.WaitForExit(10000);
+        Prepare(false);
+    }
+}
+
+public class OutdatedManagementServer : ManagementServer
+{
+    public OutdatedManagementServer() : base("-version 1.0.22") { }
+}
+
+[Collection("Service")]
+public class ManagementServerTests : IClassFixture<ManagementServer>
+{
+    private readonly ManagementServer server;
+
+    public ManagementServerTests(ManagementServer server)
+    {
+        this.server = server;
+        Assert.Equal(WelbeTix.OK, server.Answer("Command_SetWMSGuid", 0));
+    }
+
+    [Fact]
+    public void DiscoveryBindsTheClientAndTheConnectionTestSucceeds()
+    {
+        CClientStatus status = server.Status();
+        Assert.Equal(server.GuidStr, status.wmsGuidStr);
+        Assert.Equal(ConnectionStatus.Connected, status.connectionStatus);
+
+        CCommand test = new CCommand(CCommand.CommandType.Command_TestAccess);
+        test.issuer = WDApps.ControlPanel;
+        Assert.Equal(WelbeTix.OK, ServiceProcess.Send(ref test));
+    }
+
+    [Fact]
+    public void ClientPushesItsStatusAndABackupToTheServer()
+    {
+        CClientStatus status = server.Status();
+        Assert.NotNull(server.WaitFor("Update from " + status.clientMachineName + " (" + status.clientGuidStr + ") port " + server.Port, 0));
+
+        int index = server.Count;
+        Assert.Equal(WelbeTix.OK, server.Ask("Command_BackupFinalize"));
+        Assert.NotNull(server.WaitFor("backup data", index));
+    }
+
+    [Fact]
+    public void ServerCommandsAreCarriedOutAndAnotherServersRefused()
+    {
+        Assert.Equal(WelbeTix.OK, server.Ask("Command_GetCleanLog"));
+        Assert.Equal(WelbeTix.ERROR_05005, server.Ask("Command_Install as " + Guid.NewGuid()));
+
+        Assert.Equal(WelbeTix.OK, server.Ask("Command_Install"));
+        Assert.Equal(ConnectionStatus.NotRegistered, server.Status().connectionStatus);
+        Assert.Equal(WelbeTix.OK, server.Ask("Command_SetWMSGuid"));
+        Assert.Equal(ConnectionStatus.Connected, server.Status().connectionStatus);
+    }
+
+    [Fact]
+    public void ConsoleReadsTheServersLogThroughItsLocalService()
+    {
+        CCommandWMS command = new CCommandWMS(CCommandWMS.CommandType.LogRequest);
+        command.logRequest = new CLogRequest();
+        command.logRequest.logRequestType = CLogRequest.LogRequestType.GET_TODAYS_LOG;
+        CHiddenCommandMgrWMS console = new CHiddenCommandMgrWMS();
+        Assert.Equal(WelbeTix.OK, console.CommandWMS(command));
+        Assert.Equal(WelbeTix.OK, console.result_eargs.command_wd_retval);
+        Assert.Contains("Update from", console.result_eargs.commandWMS.logRequest.logDataBuf);
+    }
+}
+
+[Collection("Service")]
+public class OutdatedManagementServerTests : IClassFixture<OutdatedManagementServer>
+{
+    private readonly ManagementServer server;
+
+    public OutdatedManagementServerTests(OutdatedManagementServer server)
+    {
+        this.server = server;
+    }
+
+    [Fact]
+    public void ServerOfAnOlderVersionIsReportedAsSuch()
+    {
+        Assert.Equal(WelbeTix.OK, server.Answer("Command_SetWMSGuid", 0));
+        Assert.Equal(ConnectionStatus.WMS_Version_Incorrect, server.Status().connectionStatus);
+        Assert.Null(server.WaitFor(") port " + server.Port + ":", 0, 1));
+    }
+}
