@@ -56,9 +56,41 @@ public class ServiceProcess : IDisposable
         return answer.command_wd_retval;
     }
 
+    /// <summary>
+    /// In console mode the service starts the notifier (WNotify.exe) as a logon would; it shares
+    /// the service's output and waits for the service to come back, so the service's programs are
+    /// ended first.
+    /// </summary>
+    public void EndStartedNotifiers()
+    {
+        foreach (Process p in Process.GetProcesses())
+        {
+            if (ParentId(p.Id) == Process.Id)
+            {
+                p.Kill();
+                p.WaitForExit(10000);
+            }
+        }
+    }
+
+    /// <summary>The parent of a process, 0 once it has gone.</summary>
+    public static int ParentId(int pid)
+    {
+        try
+        {
+            string stat = File.ReadAllText("/proc/" + pid + "/stat");
+            return int.Parse(stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1]);
+        }
+        catch (IOException)
+        {
+            return 0;
+        }
+    }
+
     /// <summary>Tells the service to stop, as Enter does in its console; the text it wrote.</summary>
     public string Stop()
     {
+        EndStartedNotifiers();
         Process.StandardInput.WriteLine();
         string output = Process.StandardOutput.ReadToEnd();
         Process.WaitForExit(60000);

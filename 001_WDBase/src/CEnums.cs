@@ -79,35 +79,44 @@ public enum TreeNodeType
 public enum ShutdownSetting
 {
     NONE = 0,
+    ESS_NONE = NONE,
+    NOTIFY_DELAYED = NONE,
     Logoff,
     LogOff = Logoff,
     LOGOFF = Logoff,
     Yes_LogoffWindows = Logoff,
     _1_Logoff = Logoff,
+    ESS_LOGOFF_WITH_PROMPT = Logoff,
     ShutdownOrRestart,
     Shutdown = ShutdownOrRestart,
     SHUTDOWN = ShutdownOrRestart,
     _2_RestartShutdown = ShutdownOrRestart,
+    ESS_SHUTDOWN_WITH_PROMPT = ShutdownOrRestart,
     Critical,
     FORCED_LOGOFF = Critical,
     _3_BeforeSessionEndInfo = Critical,
+    ESS_SHUTDOWN_PROMPT_BY_USER = Critical,
     CloseApp_RestartManager,
     CloseApp = CloseApp_RestartManager,
     _4_AfterSessionEndInfo = CloseApp_RestartManager,
+    ESS_RESTART_MANAGER = CloseApp_RestartManager,
     ScheduledClean_Shutdown,
     SHUTDOWN_INTERACTIVELY_AND_FORCE_CLOSE = ScheduledClean_Shutdown,
     POSTCLEAN_SHUTDOWN1 = ScheduledClean_Shutdown,
     Yes_ShutdownWindows = ScheduledClean_Shutdown,
     _5_StartSystemAutoclean = ScheduledClean_Shutdown,
+    ESS_SHUTDOWN_WITHOUT_PROMPT = ScheduledClean_Shutdown,
     ScheduledClean_Restart,
     RUN_INTERACTIVELY_AND_FORCE_CLOSE = ScheduledClean_Restart,
     POSTCLEAN_SHUTDOWN2 = ScheduledClean_Restart,
     Yes_RestartWindows = ScheduledClean_Restart,
     _6_StopSystemAutoclean = ScheduledClean_Restart,
+    ESS_REBOOT_WITHOUT_PROMPT = ScheduledClean_Restart,
 	WD_CLEANSTART_GUI_EXIT,
     No_ReopenWindisk = WD_CLEANSTART_GUI_EXIT,
     WD_XP_AUTO_LOGOFF,
     RUN_INTERACTIVE = WD_XP_AUTO_LOGOFF,
+    DELAYED_THEN_YES = WD_XP_AUTO_LOGOFF,
     WD_XP_AUTO_SHUTDOWN,
     SHUTDOWN_INTERACTIVE = WD_XP_AUTO_SHUTDOWN,
     HIBERNATE,
@@ -131,10 +140,15 @@ public enum AutoCleanMode
 {
 	NONE = 0,
     OFF = NONE,
+    ACM_None = NONE,
+    EACS_OFF = NONE,
 	User,
     ON = User,
+    EACS_SHUTDOWN = User,
 	AllUsers,
-	AllUsersAndSystem
+    EACS_START_WITHOUT_CLEAN = AllUsers,
+	AllUsersAndSystem,
+    EACS_RESTART = AllUsersAndSystem
 }
 
 [Serializable()]
@@ -406,8 +420,14 @@ public enum PathMacros
 public enum NotifyScriptOperationMode
 {
     NONE = 0,
+    NOSM_NONE = NONE,
+    ECMD_NOT_SCRIPTED = NONE,
     System = 1,
+    NOSM_ACS = System,
+    ECMD_CLNSCR_SERVICE_BASED = System,
     User = 2,
+    NOSM_ACU = User,
+    ECMD_CLNSCR_FORM_LOAD = User,
 }
 
 [Serializable()]

@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Principal;
+using System.ServiceProcess;
 using System.Text;
 using Microsoft.Win32;
 
@@ -227,6 +228,44 @@ public static class EventLogger
             {
                 a_vDrives.Add(di.Name);
             }
+        }
+    }
+
+    /// <summary>The account this program runs under, as DOMAIN\name.</summary>
+    public static string c()
+    {
+        return WindowsIdentity.GetCurrent().Name;
+    }
+
+    /// <summary>OK when the Windows service of that name is running.</summary>
+    public static WelbeTix a(string a_strServiceName)
+    {
+        try
+        {
+            using (ServiceController sc = new ServiceController(a_strServiceName))
+            {
+                return sc.Status == ServiceControllerStatus.Running ? WelbeTix.OK : WelbeTix.Fail;
+            }
+        }
+        catch (NotImplementedException)
+        {
+            // Mono has no service manager: the service runs as its program, mono WClientSvc.exe.
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    if (File.ReadAllText(Path.Combine(process, "cmdline")).Contains("WClientSvc.exe"))
+                        return WelbeTix.OK;
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return WelbeTix.Fail;
+        }
+        catch (InvalidOperationException)
+        {
+            return WelbeTix.Fail;
         }
     }
 

@@ -12,6 +12,7 @@ public enum WelbeTix : int
     OK = 20000,
     Success = OK,
     WD_SUCCESS = OK,
+    WD_S_OP = OK,
     Error_Fatal = OK,
     rcr_OK = OK,
     ERROR_SUCCESS = OK,
@@ -25,6 +26,8 @@ public enum WelbeTix : int
     Fail = 20200,
     Failure = Fail,
     WD_FAILURE = Fail,
+    WD_E_OP = Fail,
+    WD_E_FAILED = Fail,
     Error_NonFatal = Fail,
     eERROR_UNEXPECTED = Fail,
     rcr_ExceptionEncountered = Fail,
@@ -247,10 +250,13 @@ public enum WDLogLevel : int
     LOG_NOTICE = Info,
     LOG_WARNING = Info,
     WARNING = Info,
+    GUI = Info,
+    WD_DLL_INFO_1 = Info,
     Detail,
     e_WD_LEVEL_INFO = Detail,
     Info_5 = Detail,
     VERBOSE5 = Detail,
+    WD_LL_DEBUG_1 = Detail,
     Diagnostic,
     Gen_Debug = Diagnostic,
     Debug = Diagnostic,
@@ -259,6 +265,7 @@ public enum WDLogLevel : int
     VERBOSE6 = Diagnostic,
     DEBUG_DETAIL = Diagnostic,
     Verbose = Diagnostic,
+    WD_LL_DEBUG_2 = Diagnostic,
 }
 
 [Serializable]

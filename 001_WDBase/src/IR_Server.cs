@@ -10,10 +10,15 @@ public enum ClientStatus
     Ready = 1,
     READY = Ready,
     INITIALISED = Ready,
+    ECS_IDLE = Ready,
+    STATUS_INITIALIZATION = Ready,
     Cleaning = 2,
     POST_CLEANING = Cleaning,
     Worker = Cleaning,
-    Stopping = 3
+    ECS_OPERATION_IN_PROGRESS = Cleaning,
+    STATUS_COMPLETED = Cleaning,
+    Stopping = 3,
+    STATUS_CLEANING = Stopping
 }
 
 /// <summary>

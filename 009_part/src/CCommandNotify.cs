@@ -11,14 +11,23 @@ public class CCommandNotify
         Test,
         GetNotifyStatus,
         ExecuteShutdown,
+        WD_CMD_CLIENT_SHUTDOWN = ExecuteShutdown,
         CancelShutdown,
+        ECNT_BLOCK_SHUTDOWN = CancelShutdown,
         WAIT_FOR_MUTEX,
+        WD_CMD_MUTEX_ACQUIRE = WAIT_FOR_MUTEX,
         RELEASE_MUTEX,
+        WD_CMD_MUTEX_RELEASE = RELEASE_MUTEX,
         SH_CHANGE_NOTIFY,
-        TILE_MESSAGE
+        WD_CMD_NOTIFY_SHFLUSH = SH_CHANGE_NOTIFY,
+        TILE_MESSAGE,
+        WD_CMD_POST_NOTIFY_BALLOONTIP = TILE_MESSAGE,
+        WD_CMD_SHOW_PROGRESS,
+        WD_CMD_NOTIFY_SHCHANGENOTIFY,
+        WD_CMD_EXECUTE_SCRIPT
     }
 
-    public delegate WelbeTix dPassMe(ref CCommandNotify commandNotify);
+    public delegate WelbeTix dPassMe(CCommandNotify commandNotify);
 
     public CommandType commandType;
     public CClientExport cx;

@@ -1,13 +1,7 @@
 using System;
 using System.Text;
 using System.Windows.Forms;
-using WDApi;
-using WDDebug;
-using WDLevels;
-using WDLog;
 using WDRemoting;
-using WDShellUtils;
-using WDUtils;
 using WNotify;
 
 public class NotifyCore
@@ -15,7 +9,7 @@ public class NotifyCore
     private const string ExplorerPoliciesKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer";
     private const string NoLowDiskSpaceChecksValue = "NoLowDiskSpaceChecks";
 
-    private static InstanceChecker instanceChecker;
+    private static SingleInstanceGuard instanceChecker;
     public static ProgressForm progressForm;
     public static MainForm mainForm;
     public static BackgroundForm backgroundForm;
@@ -29,7 +23,6 @@ public class NotifyCore
     public static string lastStatusText;
     public static bool shutdownRequested;
     public static ShutdownSetting shutdownMode;
-    private static RemotingEndpoint remotingEndpoint;
     private static int flickerCounter;
 
     public static void b(string[] A_0)
@@ -41,11 +34,11 @@ public class NotifyCore
             {
                 lv_SB.Append(lv_I + "|");
             }
-            Logger.a("CNotifyCore Run, args: " + lv_SB.ToString(), System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.a("CNotifyCore Run, args: " + lv_SB.ToString(), System.Diagnostics.EventLogEntryType.Information);
 
             if (_SUSIFCARGS_(A_0) != WelbeTix.WD_S_OP)
             {
-                Logger.a("Notify exiting, script mode fault, required script argument", System.Diagnostics.EventLogEntryType.Information);
+                EventLogger.a("Notify exiting, script mode fault, required script argument", System.Diagnostics.EventLogEntryType.Information);
                 return;
             }
 
@@ -56,48 +49,48 @@ public class NotifyCore
 
             StartupHelper.b();
 
-            Logger.e();
-            int lv_Session = Logger.d();
+            EventLogger.e();
+            int lv_Session = EventLogger.d();
 
             // process name for logging in this process:
-            string lv_ProcessName = WDApps.WD_NOTIFY.ToString() + lv_Session.ToString();
+            string lv_ProcessName = WDApps.Notify.ToString() + lv_Session.ToString();
 
-            if (TraceLog.ae)
+            if (FileLogger.DebugMode)
             {
                 bool lv_SendWarning = true;
                 if (NotifyCore.scriptMode == NotifyScriptOperationMode.NOSM_ACS)
                 {
                     lv_SendWarning = false;
                 }
-                TraceLog.a(lv_ProcessName, lv_SendWarning);
+                FileLogger.StartLogging(lv_ProcessName, lv_SendWarning);
             }
             else
             {
-                TraceLog.b(lv_ProcessName);
+                FileLogger.DivertToEventLog(lv_ProcessName);
             }
 
-            SystemUtils.a(WDApps.WD_NOTIFY, false, true);
+            AppEnvironment.Initialize(WDApps.Notify, false, true);
 
-            NotifyCore.instanceChecker = new InstanceChecker();
-            NotifyCore.instanceChecker.a("", false);
+            NotifyCore.instanceChecker = new SingleInstanceGuard();
+            NotifyCore.instanceChecker.Initialize("", false);
 
-            bool lv_HaveMutex = NotifyCore.instanceChecker.e();
+            bool lv_HaveMutex = NotifyCore.instanceChecker.TryAcquire();
             if (lv_HaveMutex == false)
             {
                 // Notify app detected its own process running, must be another copy
                 String lv_Msg = "Notify App detected its own process running, terminating";
-                TraceLog.a(WDLogLevel.GUI, lv_Msg);
+                FileLogger.LogFormatted(WDLogLevel.GUI, lv_Msg);
                 if (NotifyCore.scriptMode != NotifyScriptOperationMode.NOSM_NONE)
                 {
                     //if scripting, display in mbx.
                     EVVELOR.CMbx.Mbx(lv_Msg);
                 }
-                SystemUtils.b();
-                TraceLog.k();
+                AppEnvironment.ReleaseRegistryManager();
+                FileLogger.StopLogging();
                 return;
             }
 
-            TraceLog.a(WDLogLevel.GUI, "Notify App starting winforms app");
+            FileLogger.LogFormatted(WDLogLevel.GUI, "Notify App starting winforms app");
             
             NotifyCore._StartWinformsApp();
 
@@ -119,12 +112,12 @@ public class NotifyCore
                 if (lv_S.ToUpper().Equals("acs".ToUpper()))
                 {
                     NotifyCore.scriptMode = NotifyScriptOperationMode.NOSM_ACS;
-                    Logger.a("ACS detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.a("ACS detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
                 }
                 if (lv_S.ToUpper().Equals("acu".ToUpper()))
                 {
                     NotifyCore.scriptMode = NotifyScriptOperationMode.NOSM_ACU;
-                    Logger.a("ACU detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.a("ACU detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
                 }
             }
 
@@ -133,8 +126,8 @@ public class NotifyCore
             switch (NotifyCore.scriptMode)
             {
                 case NotifyScriptOperationMode.NOSM_ACS:
-                    Logger.a("CNotifyCore: NSOM: System", System.Diagnostics.EventLogEntryType.Information);
-                    lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Jalmerix\\Client");
+                    EventLogger.a("CNotifyCore: NSOM: System", System.Diagnostics.EventLogEntryType.Information);
+                    lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Windisk\\Client");
                     if (lv_StateKey != null)
                     {
                         lv_OV = lv_StateKey.GetValue("ACS");
@@ -146,9 +139,9 @@ public class NotifyCore
                     }
                     break;
                 case NotifyScriptOperationMode.NOSM_ACU:
-                    Logger.a("CNotifyCore: NSOM: User", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.a("CNotifyCore: NSOM: User", System.Diagnostics.EventLogEntryType.Information);
                     string lv_UPath = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
-                    lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Jalmerix\\Client\\ACU\\" + lv_UPath);
+                    lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Windisk\\Client\\ACU\\" + lv_UPath);
                     if (lv_StateKey != null)
                     {
                         lv_OV = lv_StateKey.GetValue("ACU");
@@ -160,8 +153,8 @@ public class NotifyCore
                     }
                     if (NotifyCore.autoCleanMode == AutoCleanMode.ACM_None)
                     {
-                        Logger.a("CNotifyCore: NSOM: User nothing, so testing for ALL USERS", System.Diagnostics.EventLogEntryType.Information);
-                        lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Jalmerix\\Client\\ACU\\[All Users]");
+                        EventLogger.a("CNotifyCore: NSOM: User nothing, so testing for ALL USERS", System.Diagnostics.EventLogEntryType.Information);
+                        lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Windisk\\Client\\ACU\\[All Users]");
                         if (lv_StateKey != null)
                         {
                             lv_OV = lv_StateKey.GetValue("ACU");
@@ -174,7 +167,7 @@ public class NotifyCore
                     }
                     break;
                 default:
-                    Logger.a("CNotifyCore - Normal launch, no scripting", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.a("CNotifyCore - Normal launch, no scripting", System.Diagnostics.EventLogEntryType.Information);
                     break;
             }
             if ((NotifyCore.scriptMode > 0) && (NotifyCore.autoCleanMode == AutoCleanMode.ACM_None))
@@ -185,7 +178,7 @@ public class NotifyCore
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            Logger.a("_SUSIFCARGS_ exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+            EventLogger.a("_SUSIFCARGS_ exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
         }
         return lv_RetVal;
     }
@@ -194,11 +187,9 @@ public class NotifyCore
     {
         try
         {
-            ShutdownHelper.a();
+            SystemPower.ConfigureSpecialProcess();
 
-            NotifyCore.remotingEndpoint = new RemotingEndpoint();
             WDRemoting.t.b(new CCommandNotify.dPassMe(NotifyCore._PassMeNotificationFromParent));
-            NotifyCore.remotingEndpoint.c(WDApps.WD_NOTIFY);
 
             NotifyCore.progressForm = new ProgressForm();
             IntPtr lv_Dummy = NotifyCore.progressForm.Handle;
@@ -212,26 +203,25 @@ public class NotifyCore
 
             WDRemoting.t.a(new CCommandNotify.dPassMe(NotifyCore._PassMeNotificationFromParent));
 
-            ((RemotingClient)NotifyCore.remotingEndpoint).d();
             if (NotifyCore.autoCleanMode > AutoCleanMode.ACM_None)
             {
-                Logger.a("CNotifyCore restoring script timeout", System.Diagnostics.EventLogEntryType.Information);
+                EventLogger.a("CNotifyCore restoring script timeout", System.Diagnostics.EventLogEntryType.Information);
                 TimeoutHelper.a();
             }
 
             _CloseNotifyPanel();
 
 
-            SystemUtils.b();
-            TraceLog.k();
+            AppEnvironment.ReleaseRegistryManager();
+            FileLogger.StopLogging();
         }
         catch (Exception lv_Ex)
         {
-            Logger.a("CNotifyCore _StartWinformsApp exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+            EventLogger.a("CNotifyCore _StartWinformsApp exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
         }
         finally
         {
-            NotifyCore.instanceChecker.f();
+            NotifyCore.instanceChecker.Release();
             _CloseNotifyPanel();
         }
 
@@ -246,13 +236,13 @@ public class NotifyCore
                 case NotifyScriptOperationMode.NOSM_ACS:
                 case NotifyScriptOperationMode.NOSM_ACU:
                     _CreateNotifyOverlay();
-                    NotifyCore.progressForm.a(NotifyCore.backgroundForm);
+                    NotifyCore.progressForm.ShowForScriptedRun(NotifyCore.backgroundForm);
                     break;
             }
         }
         catch (Exception lv_Ex)
         {
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
     }
 
@@ -281,7 +271,7 @@ public class NotifyCore
         }
         catch (Exception lv_Ex)
         {
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
     }
 
@@ -293,7 +283,7 @@ public class NotifyCore
         {
             string lv_Wallp = null;
             WelbeTix lv_WDR;
-            lv_WDR = SystemUtils.r.a(Microsoft.Win32.Registry.CurrentUser,
+            lv_WDR = AppEnvironment.RegistryManager.ReadStringValue(Microsoft.Win32.Registry.CurrentUser,
                     /*SUBKEY*/     "Control Panel\\Desktop",
                     /*NAME*/       "Wallpaper",
                     /*RETURN*/ ref lv_Wallp);
@@ -301,15 +291,15 @@ public class NotifyCore
 
             if (lv_WDR != WelbeTix.WD_S_OP)
             {
-                TraceLog.a(WDLogLevel.GUI, "Failed to read wallpaper file string");
+                FileLogger.LogFormatted(WDLogLevel.GUI, "Failed to read wallpaper file string");
             }
             else if (String.IsNullOrEmpty(lv_Wallp))
             {
-                TraceLog.a(WDLogLevel.GUI, "Empty wallpaper file string");
+                FileLogger.LogFormatted(WDLogLevel.GUI, "Empty wallpaper file string");
             }
-            else if (Logger.s(lv_Wallp) != WelbeTix.WD_S_OP)
+            else if (EventLogger.s(lv_Wallp) != WelbeTix.WD_S_OP)
             {
-                TraceLog.a(WDLogLevel.GUI, "Wallpaper file does not exist: " + lv_Wallp);
+                FileLogger.LogFormatted(WDLogLevel.GUI, "Wallpaper file does not exist: " + lv_Wallp);
             }
             else
             {
@@ -319,7 +309,7 @@ public class NotifyCore
         }
         catch (Exception lv_Ex)
         {
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
             lv_RetVal = WelbeTix.WD_E_OP;
         }
 
@@ -337,7 +327,7 @@ public class NotifyCore
         }
         catch (Exception lv_Ex)
         {
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
 
     }
@@ -347,9 +337,9 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            if (NotifyCore.remotingEndpoint != null)
+            if (WDRemoting.t.PortName != null)
             {
-                A_0.portName_UserAppIPC = ((RemotingClient)NotifyCore.remotingEndpoint).a;
+                A_0.portName_UserAppIPC = WDRemoting.t.PortName;
             }
 
             lv_RetVal = _Command(ref A_0);
@@ -357,7 +347,7 @@ public class NotifyCore
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
@@ -367,7 +357,7 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            A_0.sessionID = Logger.d();
+            A_0.sessionID = EventLogger.d();
 
             EVVELOR.CVisualCommandMgr lv_Comm = new EVVELOR.CVisualCommandMgr(10, false, null);
 
@@ -386,7 +376,7 @@ public class NotifyCore
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
@@ -403,7 +393,7 @@ public class NotifyCore
         {
             if (NotifyCore.shutdownRequested == false)
             {
-                using (LockScope cw_lock = LockScope.a(NotifyCore.lockObject))
+                using (LockScope cw_lock = LockScope.Acquire(NotifyCore.lockObject))
                 {
                     if (A_0 != null)
                     {
@@ -419,7 +409,7 @@ public class NotifyCore
                             case CCommandNotify.CommandType.WD_CMD_EXECUTE_SCRIPT:
                                 break;
                             default:
-                                using (LockScope cw_lock_new = LockScope.a(NotifyCore.lockObject))
+                                using (LockScope cw_lock_new = LockScope.Acquire(NotifyCore.lockObject))
                                 {
                                     if (NotifyCore.pendingNotify != null)
                                     {
@@ -427,11 +417,11 @@ public class NotifyCore
                                     }
 
                                     bool lv_IsPostANDgtELSE = false;
-                                    if (A_0.cx.s.clientStatus == ClientStatus.STATUS_CLEANING)
+                                    if (A_0.cx.StatusInfo.clientStatus == ClientStatus.STATUS_CLEANING)
                                     {
                                         if (NotifyCore.pendingNotify != null)
                                         {
-                                            if (A_0.cx.s.clientStatus != ClientStatus.STATUS_COMPLETED)
+                                            if (A_0.cx.StatusInfo.clientStatus != ClientStatus.STATUS_COMPLETED)
                                             {
                                                 lv_IsPostANDgtELSE = true;
                                             }
@@ -444,31 +434,31 @@ public class NotifyCore
                                         NotifyCore.currentOptions = A_0.optionsMiniSet;
                                         NotifyCore.pendingNotify = A_0;
 
-                                        if (!String.IsNullOrEmpty(A_0.cx.s.statusMsg))
+                                        if (!String.IsNullOrEmpty(A_0.cx.StatusInfo.statusMsg))
                                         {
-                                            NotifyCore.statusText = A_0.cx.s.statusMsg;
+                                            NotifyCore.statusText = A_0.cx.StatusInfo.statusMsg;
                                         }
-                                        else if (A_0.cx.s.clientStatus == ClientStatus.STATUS_INITIALIZATION)
+                                        else if (A_0.cx.StatusInfo.clientStatus == ClientStatus.STATUS_INITIALIZATION)
                                         {
                                             NotifyCore.statusText = string.Empty;
                                         }
                                         else
                                         {
-                                            NotifyCore.statusText = A_0.cx.s.clientStatus.ToString();
+                                            NotifyCore.statusText = A_0.cx.StatusInfo.clientStatus.ToString();
                                         }
                                         NotifyCore.lastStatusText = NotifyCore.statusText;
 
                                         _UpdateClientStatusFlicker(ref A_0);
 
-                                        if (A_0.cx.s.clipBoardCleanDueForAccountName == Logger.c())
+                                        if (A_0.cx.StatusInfo.clipBoardCleanDueForAccountName == EventLogger.c())
                                         {
                                             if (NotifyCore.mainForm != null)
                                             {
                                                 try
                                                 {
                                                     //clear this so we don't keep acting on it, until it's set again on the next status update
-                                                    A_0.cx.s.clipBoardCleanDueForAccountName = null;
-                                                    NotifyCore.mainForm.m = true;
+                                                    A_0.cx.StatusInfo.clipBoardCleanDueForAccountName = null;
+                                                    NotifyCore.mainForm.ClipboardClearPending = true;
                                                 }
                                                 catch
                                                 {
@@ -480,7 +470,7 @@ public class NotifyCore
                                         {
                                             try
                                             {
-                                                NotifyCore.progressForm.ap();
+                                                NotifyCore.progressForm.RefreshUi();
                                             }
                                             catch
                                             {
@@ -491,7 +481,7 @@ public class NotifyCore
                                         {
                                             try
                                             {
-                                                NotifyCore.mainForm.i();
+                                                NotifyCore.mainForm.RefreshUi();
                                             }
                                             catch
                                             {
@@ -511,21 +501,21 @@ public class NotifyCore
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
 
     private static void _UpdateLowDiskSpaceChecks(CCommandNotify A_0)
     {
-        if (A_0.cx.s.clientStatus == ClientStatus.STATUS_COMPLETED)
+        if (A_0.cx.StatusInfo.clientStatus == ClientStatus.STATUS_COMPLETED)
         {
-            if (NotifyCore.pendingNotify.cx.s.clientStatus == ClientStatus.STATUS_INITIALIZATION)
+            if (NotifyCore.pendingNotify.cx.StatusInfo.clientStatus == ClientStatus.STATUS_INITIALIZATION)
             {
                 bool lv_LowDiskSpaceChecksDisabled = false;
                 uint lv_LDSC = 0;
                 WelbeTix lv_WDR;
-                lv_WDR = SystemUtils.r.a(Microsoft.Win32.Registry.CurrentUser,
+                lv_WDR = AppEnvironment.RegistryManager.ReadRegistryKeyValue(Microsoft.Win32.Registry.CurrentUser,
                         /* SUBKEY */     ExplorerPoliciesKey,
                         /* NAME   */     NoLowDiskSpaceChecksValue,
                         /*OUT PARAM*/ ref lv_LDSC);
@@ -538,8 +528,8 @@ public class NotifyCore
                 }
                 if (lv_LowDiskSpaceChecksDisabled == false)
                 {
-                    SystemUtils.u.a("DISK_SPACE", "1");
-                    SystemUtils.r.a(Microsoft.Win32.Registry.CurrentUser,
+                    AppEnvironment.SettingsStore.SetRegistryValue("DISK_SPACE", "1");
+                    AppEnvironment.RegistryManager.WriteRegistryKeyValueDword(Microsoft.Win32.Registry.CurrentUser,
                             /* SUBKEY */     ExplorerPoliciesKey,
                             /* NAME   */     NoLowDiskSpaceChecksValue,
                             /* DWORD  */     1u);
@@ -548,18 +538,18 @@ public class NotifyCore
         }
 
 
-        if (A_0.cx.s.clientStatus == ClientStatus.STATUS_INITIALIZATION)
+        if (A_0.cx.StatusInfo.clientStatus == ClientStatus.STATUS_INITIALIZATION)
         {
-            if ((NotifyCore.pendingNotify.cx.s.clientStatus == ClientStatus.STATUS_COMPLETED) || (NotifyCore.pendingNotify.cx.s.clientStatus == ClientStatus.STATUS_CLEANING))
+            if ((NotifyCore.pendingNotify.cx.StatusInfo.clientStatus == ClientStatus.STATUS_COMPLETED) || (NotifyCore.pendingNotify.cx.StatusInfo.clientStatus == ClientStatus.STATUS_CLEANING))
             {
-                if (SystemUtils.u.b("DISK_SPACE", "1") == WelbeTix.WD_S_OP)
+                if (AppEnvironment.SettingsStore.ValidateRegistryValue("DISK_SPACE", "1") == WelbeTix.WD_S_OP)
                 {
-                    SystemUtils.r.a(Microsoft.Win32.Registry.CurrentUser,
+                    AppEnvironment.RegistryManager.WriteRegistryKeyValueDword(Microsoft.Win32.Registry.CurrentUser,
                             /* SUBKEY */     ExplorerPoliciesKey,
                             /* NAME   */     NoLowDiskSpaceChecksValue,
                             /* DWORD  */     0u);
 
-                    SystemUtils.u.b("DISK_SPACE");
+                    AppEnvironment.SettingsStore.RemoveRegistryValue("DISK_SPACE");
                 }
             }
         }
@@ -567,7 +557,7 @@ public class NotifyCore
 
     private static void _UpdateClientStatusFlicker(ref CCommandNotify A_0)
     {
-        if (A_0.cx.s.seeking == true)
+        if (A_0.cx.StatusInfo.seeking == true)
         {
             NotifyCore.flickerCounter++;
             if (NotifyCore.flickerCounter > 15)
@@ -587,7 +577,7 @@ public class NotifyCore
                         {
                             string[] lv_Parms = new string[2];
                             lv_Parms[0] = "This Corporate Jalmerix Version seeks a Jalmerix LAN Management Server. Contact your System Administrator or adjust your Jalmerix Options";
-                            NotifyCore.mainForm.BeginInvoke(new dy(NotifyCore.mainForm.a), lv_Parms);
+                            NotifyCore.mainForm.BeginInvoke(new StringPairResultCallback(NotifyCore.mainForm.ShowBalloonTip), lv_Parms);
                         }
                         catch
                         {
@@ -629,7 +619,7 @@ public class NotifyCore
                 {
                     try
                     {
-                        NotifyCore.mainForm.BeginInvoke(new dy(NotifyCore.mainForm.a), lv_Parms);
+                        NotifyCore.mainForm.BeginInvoke(new StringPairResultCallback(NotifyCore.mainForm.ShowBalloonTip), lv_Parms);
                     }
                     catch
                     {
@@ -648,15 +638,15 @@ public class NotifyCore
 
     private static void _Command_ExecuteShutdown(ref CCommandNotify A_0)
     {
-        Logger.a("Notify _Command_ExecuteShutdown", System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.a("Notify _Command_ExecuteShutdown", System.Diagnostics.EventLogEntryType.Information);
 
-        if ((int)SystemUtils.p.a >= (int)WindowsVersion.VISTA)
+        if ((int)AppEnvironment.OsInfo.Family >= (int)OsVersionInfo.WDOSFamily.Vista)
         {
             if (NotifyCore.mainForm != null)
             {
                 try
                 {
-                    NotifyCore.mainForm.BeginInvoke(new MethodInvoker(NotifyCore.mainForm.j));
+                    NotifyCore.mainForm.BeginInvoke(new MethodInvoker(NotifyCore.mainForm.CloseCleaningNotice));
                 }
                 catch
                 {
@@ -689,20 +679,20 @@ public class NotifyCore
         }
         else
         {
-            if (SystemUtils.a())
+            if (AppEnvironment.IsSupportedWindows())
             {
                 if (A_0.shutdownInfo != null)
                 {
-                    Logger.a("Notify: Received shutdownInfo: " + A_0.shutdownInfo.ToString(), System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.a("Notify: Received shutdownInfo: " + A_0.shutdownInfo.ToString(), System.Diagnostics.EventLogEntryType.Information);
                     if (A_0.shutdownInfo.shutdownSetting == ShutdownSetting.DELAYED_THEN_YES)
                     {
                         NotifyCore.shutdownRequested = true;
-                        ShutdownHelper.c();
+                        SystemPower.LogOff();
                     }
                 }
             }
             string lv_Setting = (A_0.shutdownInfo != null) ? A_0.shutdownInfo.shutdownSetting.ToString() : string.Empty;
-            TraceLog.a(WDLogLevel.GUI, "_Command_ExecuteShutdown (XP) Closing Form: " + lv_Setting);
+            FileLogger.LogFormatted(WDLogLevel.GUI, "_Command_ExecuteShutdown (XP) Closing Form: " + lv_Setting);
 
             NotifyCore.shutdownRequested = true;
 
@@ -728,12 +718,12 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            lv_RetVal = MutexManager.e(A_0.mutexName);
+            lv_RetVal = NamedMutex.AcquireMutex(A_0.mutexName);
         }
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
@@ -743,12 +733,12 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            lv_RetVal = MutexManager.d(A_0.mutexName);
+            lv_RetVal = NamedMutex.ReleaseMutex(A_0.mutexName);
         }
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
@@ -758,12 +748,12 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            global::b.a();
+            ShellNotifier.NotifyAssocChanged();
         }
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
@@ -773,12 +763,12 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            global::b.a(A_0.SHChangeNotify_Path);
+            ShellNotifier.NotifyPathChanged(A_0.SHChangeNotify_Path);
         }
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            TraceLog.b(lv_Ex);
+            FileLogger.LogException(lv_Ex);
         }
         return lv_RetVal;
     }
@@ -791,9 +781,9 @@ public class NotifyCore
 
             if (NotifyCore.pendingNotify != null)
             {
-                using (LockScope cw_lock = LockScope.a(NotifyCore.lockObject))
+                using (LockScope cw_lock = LockScope.Acquire(NotifyCore.lockObject))
                 {
-                    if (NotifyCore.pendingNotify.cx.s.clientStatus == ClientStatus.STATUS_COMPLETED)
+                    if (NotifyCore.pendingNotify.cx.StatusInfo.clientStatus == ClientStatus.STATUS_COMPLETED)
                     {
                         lv_IsPostANDgtELSE = true;
                     }
@@ -805,7 +795,7 @@ public class NotifyCore
                 {
                     try
                     {
-                        NotifyCore.progressForm.BeginInvoke(new MethodInvoker(NotifyCore.progressForm.e));
+                        NotifyCore.progressForm.BeginInvoke(new MethodInvoker(NotifyCore.progressForm.ShowToForeground));
                     }
                     catch
                     {
@@ -825,7 +815,7 @@ public class NotifyCore
         {
             try
             {
-                NotifyCore.progressForm.BeginInvoke(new MethodInvoker(NotifyCore.progressForm.f));
+                NotifyCore.progressForm.BeginInvoke(new MethodInvoker(NotifyCore.progressForm.ShowCleaningInProgress));
             }
             catch
             {

@@ -7,7 +7,7 @@
  *                           bin (a deleted file or folder); its size is the size of its files. The
  *                           bookkeeping entries desktop.ini, INFO2 and the $I... metadata files are
  *                           not items. A NULL or empty root queries every mounted file system.
- *   SHChangeNotify          nothing to notify: there is no shell here
+ *   SHChangeNotify          there is no shell to notify: one line naming the call goes to stderr
  *   SHSimpleIDListFromPath  a one-item ID list holding the path, freed by the caller with
  *                           Marshal.FreeCoTaskMem (free() under Mono)
  * The root path is UTF-8 (no CharSet: Ansi, UTF-8 under Mono); SHSimpleIDListFromPath's is UTF-16
@@ -208,10 +208,11 @@ WIN32_EXPORT HRESULT SHQueryRecycleBin(const char *pszRootPath, SHQUERYRBINFO *p
 
 WIN32_EXPORT void SHChangeNotify(LONG wEventId, UINT uFlags, const void *dwItem1, const void *dwItem2)
 {
-    (void)wEventId;
-    (void)uFlags;
-    (void)dwItem1;
     (void)dwItem2;
+    /* An SHCNF_IDLIST item is an ID list from SHSimpleIDListFromPath: its path follows the cb. */
+    char *path = (dwItem1 && (uFlags & 0xFF) == 0) ? win32_utf16_to_utf8((const WCHAR *)((const BYTE *)dwItem1 + 2)) : NULL;
+    win32_report("SHChangeNotify(wEventId=0x%x, uFlags=0x%x, dwItem1=%s)", (unsigned)wEventId, uFlags, path ? path : "NULL");
+    free(path);
 }
 
 /* A one-item ID list: SHITEMID { USHORT cb; BYTE abID[cb - 2]; } holding the UTF-16 path, then cb = 0. */

@@ -2,7 +2,8 @@
  * Stand-in for user32.dll: the functions that WDBase calls.
  *   GetSystemMetrics                 answers as a plain workstation: 0 (no R2 server, no Media
  *                                    Center, no Tablet PC, not remote, not shutting down)
- *   ShutdownBlockReasonCreate/Destroy keep the reason per window; they block nothing
+ *   ShutdownBlockReasonCreate/Destroy keep the reason per window and write one line naming the
+ *                                    call to stderr; they block nothing
  *   ExitWindowsEx, LockWorkStation   NEVER act on the machine: one line naming the call and its
  *                                    arguments goes to stderr, and the call reports success
  */
@@ -61,6 +62,8 @@ WIN32_EXPORT BOOL ShutdownBlockReasonCreate(HWND hWnd, const WCHAR *pwszReason)
         free(reason);
     }
     pthread_mutex_unlock(&block_lock);
+    if (r)
+        win32_report("ShutdownBlockReasonCreate(hWnd=%p, pwszReason=%s)", hWnd, r->reason);
     win32_set_last_error(r ? 0 : ERROR_NOT_ENOUGH_MEMORY);
     return r != NULL;
 }
@@ -82,6 +85,7 @@ WIN32_EXPORT BOOL ShutdownBlockReasonDestroy(HWND hWnd)
         free(r);
     }
     pthread_mutex_unlock(&block_lock);
+    win32_report("ShutdownBlockReasonDestroy(hWnd=%p)", hWnd);
     win32_set_last_error(0);
     return TRUE;
 }

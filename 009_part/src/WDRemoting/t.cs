@@ -221,7 +221,7 @@ namespace WDRemoting
                 if (handler == null)
                     return WelbeTix.Fail_Uninitialized;
 
-                result = handler(ref commandNotify);
+                result = handler(commandNotify);
             }
             catch (Exception ex)
             {

@@ -142,7 +142,7 @@ namespace WNotify
         public ProgressForm()
         {
             this.InitializeComponent();
-            TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "frmProgress CTOR", new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "frmProgress CTOR", new object[0]);
             this.clientStatusDelegate_Handler();
         }
 
@@ -166,11 +166,11 @@ namespace WNotify
                 }
                 else
                 {
-                    TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "InvokeRequired false, UIRefresh", new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "InvokeRequired false, UIRefresh", new object[0]);
                 }
             }
             catch (Exception x)
-            { TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "BeginInvoke failed, UIRefresh: " + x.Message, new object[0]); }
+            { FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "BeginInvoke failed, UIRefresh: " + x.Message, new object[0]); }
             
         }
 
@@ -178,11 +178,11 @@ namespace WNotify
         {
             this.lblStatus.Text = NotifyCore.statusText;
 
-            using (LockScope.a(NotifyCore.lockObject))
+            using (LockScope.Acquire(NotifyCore.lockObject))
             {
                 if (NotifyCore.pendingNotify != null)
                 {
-                    switch (NotifyCore.pendingNotify.cx.s.clientStatus)
+                    switch (NotifyCore.pendingNotify.cx.StatusInfo.clientStatus)
                     {
                         case ClientStatus.ECS_IDLE:
                             if (NotifyCore.autoCleanMode == AutoCleanMode.EACS_OFF)
@@ -223,7 +223,7 @@ namespace WNotify
                 NotifyCore.b(ref c);
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
 
         private void frmProgress_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
@@ -244,7 +244,7 @@ namespace WNotify
                 EVVELOR.CUIUtils.MoveToForeground(this);
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
 
         public void ShowCleaningInProgress()
@@ -274,7 +274,7 @@ namespace WNotify
                 }
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
     }
 }

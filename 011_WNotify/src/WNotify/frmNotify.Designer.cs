@@ -94,7 +94,7 @@ namespace WNotify
         private System.Windows.Forms.ToolStripMenuItem miControlPanel;
         private System.Windows.Forms.ToolStripMenuItem miExit;
         private System.Windows.Forms.ToolStripMenuItem miShutdownWindowsAndClean;
-        private MessageDispatcher m_clientSink;
+        private PowerMessageHandler m_clientSink;
         private string m_texttobrowse;
         public Boolean ClipboardClearPending;
         private bool m_bServiceUp;
@@ -205,10 +205,10 @@ namespace WNotify
             this.Text = "Windisk";
 
             //Need this constructed before we get the shutdown request
-            m_clientSink = new MessageDispatcher();
-            m_clientSink.a(new global::b(this.setPendingShutdown));
-            m_clientSink.a(new System.Windows.Forms.MethodInvoker(this.showWaitingInformation));
-            m_clientSink.c(new System.Windows.Forms.MethodInvoker(this.showPatienceStatus));
+            m_clientSink = new PowerMessageHandler();
+            m_clientSink.bm += new ShutdownSettingHandler(this.setPendingShutdown);
+            m_clientSink.AddSuspendHandler(new System.Windows.Forms.MethodInvoker(this.showWaitingInformation));
+            m_clientSink.AddResumeHandler(new System.Windows.Forms.MethodInvoker(this.showPatienceStatus));
 
             this.notifyIcon1.BalloonTipClicked += new EventHandler(this.notifyIcon1_BalloonTipClicked);
         }
@@ -219,7 +219,7 @@ namespace WNotify
 
         private void frmNotify_Shown(object sender, EventArgs e)
         {
-            TraceLog.ac += new ServiceCallback(this.ShowErrorDialogAsync);
+            FileLogger.SecondaryListener += new StringResultCallback(this.ShowErrorDialogAsync);
             try
             {
                 this.Hide();
@@ -229,21 +229,21 @@ namespace WNotify
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(100);
-                    TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "FormNotVisible", new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "FormNotVisible", new object[0]);
                 }
 
                 Boolean shouldQuit = false;
                 if (NotifyCore.scriptMode == NotifyScriptOperationMode.ECMD_CLNSCR_SERVICE_BASED)
                 {
     
-                    WelbeTix res = Logger.a("WindiskClient");
+                    WelbeTix res = EventLogger.a("WindiskClient");
                     if (res != WelbeTix.WD_SUCCESS)
                     { shouldQuit = true; }
                 }
 
                 if (shouldQuit)
                 {
-                    TraceLog.a(WDLogLevel.WD_DLL_INFO_1, "User mode Notify exiting as service is not running", new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.WD_DLL_INFO_1, "User mode Notify exiting as service is not running", new object[0]);
                     NotifyCore.shutdownRequested = true;
                     this.Close();
                 }
@@ -256,15 +256,15 @@ namespace WNotify
 
                     Boolean clientIdle = false;
 
-                    using (LockScope.a(NotifyCore.lockObject))
+                    using (LockScope.Acquire(NotifyCore.lockObject))
                     {
                         try
                         {
-                            if (NotifyCore.pendingNotify != null && NotifyCore.pendingNotify.cx.s.clientStatus == ClientStatus.ECS_IDLE)
+                            if (NotifyCore.pendingNotify != null && NotifyCore.pendingNotify.cx.StatusInfo.clientStatus == ClientStatus.ECS_IDLE)
                             { clientIdle = true; }
                         }
                         catch (Exception)
-                        { TraceLog.a(WDLogLevel.WD_DLL_INFO_1, "Failed to read client status before beginning scripted clean", new object[0]); }
+                        { FileLogger.LogFormatted(WDLogLevel.WD_DLL_INFO_1, "Failed to read client status before beginning scripted clean", new object[0]); }
                     }
 
                     if (clientIdle)
@@ -280,7 +280,7 @@ namespace WNotify
                         NotifyCore.progressForm.ShowCleaningInProgress();
                         Application.DoEvents();
                         System.Threading.Thread.Sleep(2000);
-                        TraceLog.a(WDLogLevel.WD_LL_DEBUG_2, "Automatic cleaning skipped because service was busy", new object[0]);
+                        FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_2, "Automatic cleaning skipped because service was busy", new object[0]);
 
                         NotifyCore.shutdownRequested = true;
                         this.Close();
@@ -313,9 +313,9 @@ namespace WNotify
         {
             CCommand c = new CCommand(type);
             c.shutdownInfo = new CShutdownInfo();
-            c.shutdownInfo.issuer = WDApps.EAT_NOTIFY;
+            c.shutdownInfo.issuer = WDApps.Notify;
 
-            int sessionID = Logger.d();
+            int sessionID = EventLogger.d();
             c.shutdownInfo.sessionID = sessionID;
 
             ShutdownSetting setting;
@@ -323,12 +323,12 @@ namespace WNotify
             else { setting = ShutdownSetting.ESS_REBOOT_WITHOUT_PROMPT; }
 
             c.shutdownInfo.shutdownSetting = setting;
-            TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "Assigning to command, shutdownSetting: " + c.shutdownInfo.shutdownSetting.ToString(), new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "Assigning to command, shutdownSetting: " + c.shutdownInfo.shutdownSetting.ToString(), new object[0]);
             WelbeTix r = NotifyCore.b(ref c);
 
             if (r != WelbeTix.WD_SUCCESS)
             {
-                TraceLog.a(WDLogLevel.WD_DLL_INFO_1, "Notify, terminating in scripting, failed to send its script cleaning command because: " + r.ToString(), new object[0]);
+                FileLogger.LogFormatted(WDLogLevel.WD_DLL_INFO_1, "Notify, terminating in scripting, failed to send its script cleaning command because: " + r.ToString(), new object[0]);
                 NotifyCore.shutdownRequested = true;
                 this.Close();
             }
@@ -343,7 +343,7 @@ namespace WNotify
                 Int32 sleepTime = 100;
                 while (stRes != WelbeTix.WD_SUCCESS && !NotifyCore.shutdownRequested)
                 {
-                    stRes = Logger.a("WindiskClient");
+                    stRes = EventLogger.a("WindiskClient");
                     this.updateMenuItems();
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(sleepTime);
@@ -379,7 +379,7 @@ namespace WNotify
                 }
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
 
             return stRes;
         }
@@ -396,10 +396,10 @@ namespace WNotify
                 else if (IsHandleCreated)
                 { this.updateMenuItems(); }
                 else
-                { TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "InvokeRequired false, UIRefresh", new object[0]); }
+                { FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "InvokeRequired false, UIRefresh", new object[0]); }
             }
             catch (Exception)
-            { TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "BeginInvoke failed, UIRefresh", new object[0]); }
+            { FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "BeginInvoke failed, UIRefresh", new object[0]); }
         }
         private void updateMenuItems()
         {
@@ -419,11 +419,11 @@ namespace WNotify
             this.miShutdownWindowsAndClean.Enabled = true;
             this.miControlPanel.Enabled = true;
 
-            using (LockScope.a(NotifyCore.lockObject))
+            using (LockScope.Acquire(NotifyCore.lockObject))
             {
                 if (NotifyCore.pendingNotify != null)
                 {
-                    ClientStatus s = NotifyCore.pendingNotify.cx.s.clientStatus;
+                    ClientStatus s = NotifyCore.pendingNotify.cx.StatusInfo.clientStatus;
                     if(s == ClientStatus.ECS_IDLE)
                     { this.miShowProgress.Enabled = false; }
                     else
@@ -448,7 +448,7 @@ namespace WNotify
             {
                 if (NotifyCore.shutdownRequested) //We've already said we're closing and we're just closing all forms
                 {
-                    Logger.a("frmNotify_FormClosing (pre-ordered)", EventLogEntryType.Information);
+                    EventLogger.a("frmNotify_FormClosing (pre-ordered)", EventLogEntryType.Information);
                     try { NotifyCore.progressForm.Close(); }
                     catch { }
 
@@ -456,13 +456,13 @@ namespace WNotify
                 }
 
                 //Check with the service to find out if we're allowed to close down
-                WelbeTix res = Logger.a("WindiskClient");
+                WelbeTix res = EventLogger.a("WindiskClient");
                 this.m_bServiceUp = res == WelbeTix.WD_SUCCESS;
                 if (m_bServiceUp)
                 {
                     ShutdownSetting ss = NotifyCore.shutdownMode;
                     NotifyCore.shutdownMode = ShutdownSetting.ESS_NONE;
-                    TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "frmNotify_FormClosing. shutdownSetting last detected from WM is: {0}", new object[] { ss.ToString() });
+                    FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "frmNotify_FormClosing. shutdownSetting last detected from WM is: {0}", new object[] { ss.ToString() });
 
                     switch (ss)
                     {
@@ -471,33 +471,33 @@ namespace WNotify
                             if (!this.showOrLogoffOrShutdown(ss))
                             { break; }
                             
-                            Logger.a("FrmNotify setting e.cancel", EventLogEntryType.Information);
+                            EventLogger.a("FrmNotify setting e.cancel", EventLogEntryType.Information);
                             e.Cancel = true;
                             break;
 
                         case ShutdownSetting.ESS_RESTART_MANAGER:
-                            TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "Restart manager command. App terminating", new object[0]);
+                            FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "Restart manager command. App terminating", new object[0]);
                             break;
 
                         case ShutdownSetting.ESS_SHUTDOWN_PROMPT_BY_USER:
-                            TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "Critical shutdown order received, presumed to be VISTA+ USER shutdown order. App terminating", new object[0]);
+                            FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "Critical shutdown order received, presumed to be VISTA+ USER shutdown order. App terminating", new object[0]);
                             break;
 
                         case ShutdownSetting.ESS_REBOOT_WITHOUT_PROMPT:
                         case ShutdownSetting.ESS_SHUTDOWN_WITHOUT_PROMPT:
-                            TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "Auto shutdown order received. App terminating", new object[0]);
+                            FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "Auto shutdown order received. App terminating", new object[0]);
                             break;
                         case ShutdownSetting.ESS_NONE:
                             break;
                         default:
-                            Logger.a("Notify App closing for an unexpected or undefined reason: " + ss.ToString(), EventLogEntryType.Error);
+                            EventLogger.a("Notify App closing for an unexpected or undefined reason: " + ss.ToString(), EventLogEntryType.Error);
                             break;
                     }
 
                     if (!e.Cancel)
                     {
                         NotifyCore.shutdownRequested = true;
-                        TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, "Ordering frmProgress to close", new object[0]);
+                        FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "Ordering frmProgress to close", new object[0]);
                         try { NotifyCore.progressForm.Close(); }
                         catch {/*Swallow*/}
                     }
@@ -505,12 +505,12 @@ namespace WNotify
                 else
                 {
                     String s = "frmNotify_FormClosing skipped because service not up";
-                    Logger.a(s, EventLogEntryType.Information);
+                    EventLogger.a(s, EventLogEntryType.Information);
                     NotifyCore.shutdownRequested = true; //if it's not running, Close and don't bother to check. Must be user trying to close open dialog.
                 }
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
 
         private Boolean showOrLogoffOrShutdown(ShutdownSetting eShutdown)
@@ -518,11 +518,11 @@ namespace WNotify
             Boolean blocked = false; //Method is not blocked, or cannot be confirmed to be blocked - default false
 
             String s = "Notify: Informing service of shutdown request";
-            TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, s, new object[0]);
+            FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, s, new object[0]);
             CNotifyFormCloseInfo c = new CNotifyFormCloseInfo();
             c.shutdownSetting = eShutdown;
 
-            int sessionID = Logger.d();
+            int sessionID = EventLogger.d();
             c.sessionID = sessionID;
             CCommand com = new CCommand(CCommand.CommandType.ECMD_NOTIFY_FORM_CLOSING);
             com.notifyFormCloseInfo = c;
@@ -533,17 +533,17 @@ namespace WNotify
                 if (com.commandNotify != null && com.commandNotify.commandType == CCommandNotify.CommandType.ECNT_BLOCK_SHUTDOWN)
                 {
                     s = "Notify: Cancelling/blocking shutdown";
-                    TraceLog.a(WDLogLevel.WD_LL_DEBUG_1, s, new object[0]);
+                    FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, s, new object[0]);
                     blocked = true;
 
-                    if (SystemUtils.p.a < PlatformIDs.EWINDOWS_NT_VISTA_PLUS)
+                    if (AppEnvironment.OsInfo.Family < OsVersionInfo.WDOSFamily.Vista)
                     { throw new BrasaRo("No cancel available on this OS"); }
 
                     this.ShowCleaningNotice();
                 }
             }
             else
-            { TraceLog.a(WDLogLevel.WD_DLL_INFO_1, "frmNotify _Logoff_Or_Shutdown_ failed to send initial command to service: " + wr.ToString(), new object[0]); }
+            { FileLogger.LogFormatted(WDLogLevel.WD_DLL_INFO_1, "frmNotify _Logoff_Or_Shutdown_ failed to send initial command to service: " + wr.ToString(), new object[0]); }
 
             return blocked;
         }
@@ -551,7 +551,7 @@ namespace WNotify
         private void frmNotify_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             String s = "frmNotify closed";
-            Logger.a(s, EventLogEntryType.Information);
+            EventLogger.a(s, EventLogEntryType.Information);
         }
 
         public WelbeTix ShowBalloonTip(string balloonText, string textToOpenInBrowser)
@@ -574,7 +574,7 @@ namespace WNotify
                 notifyIcon1.ShowBalloonTip(30000);
             }
             catch (Exception x)
-            { res = WelbeTix.WD_E_FAILED; TraceLog.b(x); }
+            { res = WelbeTix.WD_E_FAILED; FileLogger.LogException(x); }
 
             return res;
         }
@@ -595,7 +595,7 @@ namespace WNotify
         protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             if (m_clientSink != null)
-            { m_clientSink.a(m); }
+            { m_clientSink.ProcessWindowMessage(m); }
 
             base.WndProc(ref m);
         }
@@ -629,7 +629,7 @@ namespace WNotify
                 }
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
 
         public WelbeTix ShowErrorDialogAsync(string errorText)
@@ -637,7 +637,7 @@ namespace WNotify
             WelbeTix res = WelbeTix.WD_SUCCESS;
             try
             {
-                ServiceCallback mi = new ServiceCallback(this.ShowErrorDialog);
+                StringResultCallback mi = new StringResultCallback(this.ShowErrorDialog);
                 object[] args = { errorText };
                 this.BeginInvoke((System.Delegate)mi, args);
             }
@@ -677,7 +677,7 @@ namespace WNotify
                 MouseButtons j = m.Button;
             }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
 
         private void miShowProgress_Click(object sender, EventArgs e)
@@ -685,7 +685,7 @@ namespace WNotify
             try
             { NotifyCore.b(); }
             catch (Exception x)
-            { TraceLog.b(x); }
+            { FileLogger.LogException(x); }
         }
 
 
@@ -712,12 +712,12 @@ namespace WNotify
         {
             string s = "Automated Cleaning is in progress. This may take a long time";
 
-            ShutdownHelper.a(this.Handle, s);
+            SystemPower.CreateShutdownBlock(this.Handle, s);
         }
 
         public void CloseCleaningNotice()
         {
-            ShutdownHelper.a(this.Handle);
+            SystemPower.DestroyShutdownBlock(this.Handle);
         } 
         #endregion
     }
