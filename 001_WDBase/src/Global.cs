@@ -12,6 +12,7 @@ public enum WelbeTix : int
     OK = 20000,
     Success = OK,
     WD_SUCCESS = OK,
+    WD_S_OP = OK,
     Error_Fatal = OK,
     rcr_OK = OK,
     ERROR_SUCCESS = OK,
@@ -36,6 +37,8 @@ public enum WelbeTix : int
     Failure = Fail,
     WD_FAILURE = Fail,
     WD_ERROR_FAILURE = Fail,
+    WD_E_OP = Fail,
+    WD_E_FAILED = Fail,
     Error_NonFatal = Fail,
     eERROR_UNEXPECTED = Fail,
     rcr_ExceptionEncountered = Fail,
@@ -281,6 +284,8 @@ public enum WDLogLevel : int
     INFO_CLIENT = Info,
     WD_LOGLEVEL_INFO = Info,
     WARNING = Info,
+    GUI = Info,
+    WD_DLL_INFO_1 = Info,
     Detail,
     e_WD_LEVEL_INFO = Detail,
     Info_5 = Detail,
@@ -288,6 +293,7 @@ public enum WDLogLevel : int
     LL_LOW = Detail,
     e6_d = Detail,
     DETAIL = Detail,
+    WD_LL_DEBUG_1 = Detail,
     Diagnostic,
     Gen_Debug = Diagnostic,
     Debug = Diagnostic,
@@ -297,6 +303,7 @@ public enum WDLogLevel : int
     DEBUG_DETAIL = Diagnostic,
     Verbose = Diagnostic,
     LOG_DEBUG = Diagnostic,
+    WD_LL_DEBUG_2 = Diagnostic,
 }
 
 [Serializable]

@@ -11,12 +11,17 @@ public enum ClientStatus
     READY = Ready,
     IDLE = Ready,
     INITIALISED = Ready,
+    ECS_IDLE = Ready,
+    STATUS_INITIALIZATION = Ready,
     Cleaning = 2,
     POST_CLEANING = Cleaning,
     Worker = Cleaning,
     STARTED = Cleaning,
     STOPPED = Stopping,
-    Stopping = 3
+    ECS_OPERATION_IN_PROGRESS = Cleaning,
+    STATUS_COMPLETED = Cleaning,
+    Stopping = 3,
+    STATUS_CLEANING = Stopping
 }
 
 /// <summary>
