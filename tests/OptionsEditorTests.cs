@@ -283,7 +283,9 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         Assert.True(!result.Contains("exception"), result);
         Assert.Contains("saved=Options saved", result);
         Assert.Contains("service drives=True", result);
-        Assert.Contains("reopened=True|" + Stamp.Days + "|" + Stamp.Time + "|127.0.0." + Stamp.Days + "|/tmp/" + Stamp.Days, result);
+        Assert.Contains("reopened=True|" + Stamp.Days + "|" + Stamp.Time + "|127.0.0." + Stamp.Days + "|", result);
+        // Rows that earlier runs saved stay in the list beside this one.
+        Assert.Contains(";/tmp/" + Stamp.Days + ";", result);
     }
 
     /// <summary>Values that differ from run to run, chosen by the test and handed to the job.</summary>
@@ -337,7 +339,9 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         {
             Click(file);
         }
-        Later(() => Click(Find<Button>(f, "BTNSETTINGS_FILE")));
+        // The list reaches the option once the button's handler is past its dialog.
+        bool listed = false;
+        Later(() => { Click(Find<Button>(f, "BTNSETTINGS_FILE")); listed = true; });
         Form settings = WaitForForm("frmSettings", 20);
         Ui(() =>
         {
@@ -345,6 +349,10 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
             grid.Rows.Add("/tmp/" + Stamp.Days);
             ((Button)settings.Controls.Find("btnOK", true)[0]).PerformClick();
         });
+        while (!listed)
+        {
+            Thread.Sleep(100);
+        }
         Save(f);
         s_result += "saved=" + Status(f) + "\n";
 
@@ -355,7 +363,7 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         CloseDiscarding(f);
 
         f = Open();
-        string files = "";
+        string files = ";";
         Select(f, "Users", "[All Users]");
         Page(f, "tsbCustom");
         Later(() => Click(Find<Button>(f, "BTNSETTINGS_FILE")));
@@ -365,7 +373,7 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
             DataGridView grid = (DataGridView)settings.Controls.Find("dgvSettings", true)[0];
             foreach (DataGridViewRow row in grid.Rows)
             {
-                files += row.Cells[0].Value;
+                files += row.Cells[0].Value + ";";
             }
             settings.Close();
         });
