@@ -84,7 +84,7 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
             Assert.Equal(4, b.Do(() => grid.CurrentCell.RowIndex));
             b.Do(() => b.Field<ToolStripButton>(page, "btnSearchPrevious").PerformClick());
             Assert.Equal(1, b.Do(() => grid.CurrentCell.RowIndex));
-            Assert.Equal("No more Previous occurences of Error found.", b.Answer(() => b.Field<ToolStripButton>(page, "btnSearchPrevious").PerformClick(), null));
+            Assert.Equal("No more Previous occurences of Error found.", b.Answer(() => b.Field<ToolStripButton>(page, "btnSearchPrevious").PerformClick()));
             Assert.Equal(1, b.Do(() => grid.CurrentCell.RowIndex));
         }
     }
@@ -142,7 +142,7 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
             Assert.False(b.MenuOffersClear(b.OpenOlder(older)));
             ucLogTabPage today = b.Page(0);
             Assert.True(b.MenuOffersClear(today));
-            Assert.Equal("Delete all logs?", b.Answer(() => b.Field<ToolStripMenuItem>(today, "clearAllLogsToolStripMenuItem").PerformClick(), "Yes"));
+            b.Do(() => b.Field<ToolStripMenuItem>(today, "clearAllLogsToolStripMenuItem").PerformClick());
             Control listings = b.Field<Control>(b.Field<object>(b.Form, "ucLogList"), "tlpLogListings");
             b.Settle();
             Assert.Equal(new List<string> { "grpThisWeek" }, b.Do(() => Names(listings)));
@@ -165,7 +165,7 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
             ucLogTabPage page = b.OpenOlder(older);
             DataGridView grid = b.Grid(page);
             b.Do(() => { grid.Rows[2].Selected = true; grid.CurrentCell = grid.Rows[2].Cells["LogMsg"]; });
-            Assert.StartsWith("Error contacting server: ", b.Answer(() => b.Field<ToolStripButton>(page, "btnLookupError").PerformClick(), null));
+            Assert.StartsWith("Error contacting server: ", b.Answer(() => b.Field<ToolStripButton>(page, "btnLookupError").PerformClick()));
         }
     }
 
@@ -352,10 +352,9 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
         }
 
         /// <summary>
-        /// Runs a click that ends in a message box, and returns the box's text after pressing the
-        /// given button (or closing it).
+        /// Runs a click that ends in a message box, and returns the box's text after closing it.
         /// </summary>
-        public string Answer(Action click, string button)
+        public string Answer(Action click)
         {
             Form.BeginInvoke(click);
             Form box = WaitForForm("frmWDMsgBox", 30);
@@ -363,36 +362,10 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
             box.Invoke((MethodInvoker)delegate
             {
                 text = box.Controls.Find("lblMessage", true)[0].Text;
-                Button pressed = null;
-                foreach (Control c in AllControls(box))
-                {
-                    if (c is Button && c.Text.Replace("&", "") == button)
-                    {
-                        pressed = (Button)c;
-                    }
-                }
-                if (pressed != null)
-                {
-                    pressed.PerformClick();
-                }
-                else
-                {
-                    box.Close();
-                }
+                box.Close();
             });
             Do(() => Application.DoEvents());
             return text;
-        }
-
-        private static List<Control> AllControls(Control parent)
-        {
-            List<Control> all = new List<Control>();
-            foreach (Control c in parent.Controls)
-            {
-                all.Add(c);
-                all.AddRange(AllControls(c));
-            }
-            return all;
         }
 
         public void Dispose()

@@ -140,14 +140,10 @@ namespace EVVELOR
         }
 
         /// <summary>
-        /// Deletes every log after a confirmation, then shows the new history and today's log.
+        /// Deletes every log, then shows the new history and today's log.
         /// </summary>
         private void EventHandler_ClearAllLogs()
         {
-            if (!m_startArgs.allowClear || CMbx.MbxYN("Delete all logs?") != DialogResult.Yes)
-            {
-                return;
-            }
             if (LoadStartLogs(true) == WelbeTix.OK)
             {
                 ucLogTabs.CloseAllTabPages_();
