@@ -188,6 +188,27 @@ public partial class CRegM
     }
 
     /// <summary>
+    /// Fills the loaded profile's special folders that the cleaners use from the user's shell
+    /// folders, each with its Windows 7 default under %USERPROFILE% when it is not set there.
+    /// </summary>
+    public WelbeTix LoadUserSpecialFolders()
+    {
+        WelbeTix result = WelbeTix.WD_SUCCESS;
+        try
+        {
+            CSpecialFoldersUser f = userProfile.specialFolders;
+            ReadUserProperty("AppData", "%USERPROFILE%\\AppData\\Roaming", ref f.AppData);
+            ReadUserProperty("Local AppData", "%USERPROFILE%\\AppData\\Local", ref f.Local_AppData);
+            ReadUserProperty("{A520A1A4-1780-4FF6-BD18-167343C5AF16}", "%USERPROFILE%\\AppData\\LocalLow", ref f.Local_Low);
+            ReadUserProperty("Personal", "%USERPROFILE%\\Documents", ref f.Personal);
+            ReadUserProperty("NetHood", "%USERPROFILE%\\AppData\\Roaming\\Microsoft\\Windows\\Network Shortcuts", ref f.Nethood);
+        }
+        catch (Exception ex) { result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
+
+        return result;
+    }
+
+    /// <summary>
     /// Loads a hive file under HKEY_USERS\name.
     /// </summary>
     private unsafe WelbeTix LoadUserHive(string name, string file)

@@ -21,9 +21,8 @@ public class BrowserDataCleaner
 
     public void CleanBrowsers(CUserProfile profile)
     {
-        // The Windows 7 layout of a profile stands where the user's folders are not known.
-        string roaming = string.IsNullOrEmpty(profile.specialFolders.AppData) ? profile.profileImagePath + "\\AppData\\Roaming" : profile.specialFolders.AppData;
-        string local = string.IsNullOrEmpty(profile.specialFolders.Local_AppData) ? profile.profileImagePath + "\\AppData\\Local" : profile.specialFolders.Local_AppData;
+        string roaming = profile.specialFolders.AppData;
+        string local = profile.specialFolders.Local_AppData;
         List<BrowserProfile> firefox = new List<BrowserProfile>();
         string profiles = roaming + "\\Mozilla\\Firefox\\Profiles";
         foreach (string folder in Directory.Exists(profiles) ? Directory.GetDirectories(profiles) : new string[0])

@@ -3,8 +3,8 @@ using System.Security.Principal;
 using Microsoft.Win32;
 
 /// <summary>
-/// The per-user part of a cleaning run: each user's file, folder, mask and registry lists, temporary
-/// files and recycle bin, with the user's path macros expanded against the user's profile.
+/// The per-user part of a cleaning run: each user's file, folder, mask and registry lists, recycle bin,
+/// browser data and application plugins, with the user's path macros expanded against the user's profile.
 /// </summary>
 public class UserProfileCleaner
 {
@@ -36,7 +36,7 @@ public class UserProfileCleaner
         }
         using (worker)
         {
-            if (worker.regm.LoadUserProfile(sid) != WelbeTix.OK || worker.regm.ResolveAccountName() != WelbeTix.OK)
+            if (worker.regm.LoadUserProfile(sid) != WelbeTix.OK || worker.regm.ResolveAccountName() != WelbeTix.OK || worker.regm.LoadUserSpecialFolders() != WelbeTix.OK)
             {
                 return;
             }
