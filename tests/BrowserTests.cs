@@ -1,101 +1,74 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Principal;
-using Microsoft.Win32;
 using Xunit;
 
 /// <summary>
-/// Browser data cleaned by the service's per-user cleaning (UserProfileCleaner, as the service calls
-/// it) for a user made for the run, whose browser files each test builds in a new profile folder.
+/// Browser data cleaned by the service's cleaning of the user made for the run (CleaningTests'
+/// wdclean), started behind the licence check as CleaningTests starts it, with the browser files
+/// each test builds under the user's profile folder.
 /// </summary>
 [Collection("Service")]
-public class BrowserTests
+public class BrowserTests : IDisposable
 {
-    private static readonly SecurityIdentifier Sid;
-    private static readonly string Log;
-    private readonly string _home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wdbrowser" + Guid.NewGuid().ToString("N"))).FullName;
-    private readonly COptions_Client _options = new COptions_Client(false, Path.Combine(Path.GetTempPath(), "wdbrowser" + Guid.NewGuid().ToString("N")), null);
-
-    static BrowserTests()
-    {
-        Run("useradd", "-M -d /nonexistent wdbrowsertest");
-        string uid = Run("id", "-u wdbrowsertest").Trim();
-        SecurityIdentifier machine;
-        AccountLookup.GetMachineSid(out machine);
-        Sid = new SecurityIdentifier(machine + "-" + (int.Parse(uid) + 1000));
-        OdbcInstaller.StartInstall();
-        string name = "BrowserTests" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        FileLogger.StartLogging(name, true);
-        Log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Windisk", "Logs", name);
-    }
+    private readonly string _home = "/home/" + CleaningTests.UserName;
+    private readonly string _sid = CleaningTests.UserSid();
+    private readonly CleaningTests.Service _service = new CleaningTests.Service();
 
     public BrowserTests()
     {
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\ProfileList\\" + Sid))
-        {
-            key.SetValue("ProfileImagePath", _home);
-        }
-        _options.SetLicenseInfo(new LicenseInfo(OperationCode.Phase00, string.Empty, null, 0, 0));
-        _options.accountName_Impersonating = "[All Users]";
-        ClientCore.AccountSidResolver = _options;
-        ClientCore.ClientStatusInfo = ClientCore.ClientStatusInfo ?? new CClientStatus();
+        if (Directory.Exists(_home + "/AppData"))
+            Directory.Delete(_home + "/AppData", true);
     }
 
-    private static string Run(string file, string args)
+    /// <summary>After the checks: the stopping service removes the ODBC data source they read through.</summary>
+    public void Dispose()
     {
-        using (Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
-        {
-            string output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return output;
-        }
+        _service.Dispose();
     }
 
-    /// <summary>Turns the browser's options on (true, a number of days, or the hosts of a list).</summary>
-    private void Options(string browser, params object[] nameValues)
+    /// <summary>
+    /// Turns on in the service each browser option named ("CHROME_COOKIES"), with its number of
+    /// days or its hosts after "=", cleans the user and returns what the clean log got meanwhile.
+    /// </summary>
+    private string Clean(params string[] options)
     {
-        _options.Set((UTokens)Enum.Parse(typeof(UTokens), "BROWSER_" + browser), true);
-        for (int i = 0; i < nameValues.Length; i += 2)
+        string before = CleaningTests.CleanLog();
+        _service.SetData("options", options);
+        _service.Do(SetOptions);
+        _service.SetData("type", CleaningType.User);
+        _service.SetData("sid", _sid);
+        _service.Do(CleaningTests.Clean);
+        return CleaningTests.CleanLog().Substring(before.Length);
+    }
+
+    private static void SetOptions()
+    {
+        COptions_Client options = ClientCore.AccountSidResolver;
+        options.accountName_Impersonating = "[All Users]";
+        foreach (string option in (string[])AppDomain.CurrentDomain.GetData("options"))
         {
-            UTokens token = (UTokens)Enum.Parse(typeof(UTokens), "BROWSER_" + browser + "_" + nameValues[i]);
-            if (nameValues[i + 1] is int)
+            string[] nameValue = option.Split('=');
+            options.Set((UTokens)Enum.Parse(typeof(UTokens), "BROWSER_" + nameValue[0].Split('_')[0]), true);
+            UTokens token = (UTokens)Enum.Parse(typeof(UTokens), "BROWSER_" + nameValue[0]);
+            int days;
+            if (nameValue.Length > 1 && int.TryParse(nameValue[1], out days))
             {
-                _options.Set(token, (int)nameValues[i + 1]);
+                options.Set(token, days);
                 continue;
             }
-            _options.Set(token, true);
-            if (nameValues[i + 1] is string[])
+            options.Set(token, true);
+            if (nameValue.Length > 1)
             {
                 CSettings settings = new CSettings();
                 settings.type = WDDataGridType.ELIST;
-                settings.strings.AddRange((string[])nameValues[i + 1]);
-                _options.Set(token, settings);
+                settings.strings.AddRange(nameValue[1].Split(','));
+                options.Set(token, settings);
             }
         }
-    }
-
-    /// <summary>Cleans the user as the service does and returns what the clean log got meanwhile.</summary>
-    private string Clean()
-    {
-        string log = Directory.GetFiles(Log, "*.log").Single(f => !f.EndsWith("History.log"));
-        long start = new FileInfo(log).Length;
-        // UserProfileCleaner's steps, but without what Mono cannot ask the machine: the user's groups
-        // for the file access check (WinNT:// directory entries) and the SID's account name.
-        CStop stop = new CStop("test");
-        CCleanWorker worker;
-        Assert.Equal(WelbeTix.OK, CCleanWorker.Create(out worker, ref stop, ref stop, null));
-        Assert.Equal(WelbeTix.OK, worker.regm.LoadUserProfile(Sid));
-        worker.options.accountName_Impersonating = "wdbrowsertest";
-        new BrowserDataCleaner(worker, ref stop).CleanBrowsers(worker.regm.userProfile);
-        using (FileStream s = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            s.Seek(start, SeekOrigin.Begin);
-            return new StreamReader(s).ReadToEnd();
-        }
+        options.accountName_Impersonating = null;
     }
 
     private string Folder(string path)
@@ -153,15 +126,12 @@ public class BrowserTests
     public void HistoryIsClearedWholeOrByAgeKeepingKeptHosts()
     {
         string history = ChromeHistory();
-        Options("CHROME", "HISTORY", true, "HISTORY_PERIOD_DAYS_RECENT", true, "HISTORY_PERIOD_DAYS_RECENT_NUMBER", 7, "HISTORY_EXCLUDE_DOMAINS", new[] { "*.kept.example" });
-        Clean();
+        string opera = Path.Combine(Folder("AppData/Roaming/Opera/Opera"), "global_history.dat");
+        File.WriteAllText(opera, "old\nhttp://old.example/\n1000000000\n-1\n");
+        Clean("CHROME_HISTORY", "CHROME_HISTORY_PERIOD_DAYS_RECENT", "CHROME_HISTORY_PERIOD_DAYS_RECENT_NUMBER=7", "CHROME_HISTORY_EXCLUDE_DOMAINS=*.kept.example", "OPERA_HISTORY");
         Assert.Equal(new[] { "1", "3" }, Sql(history, "SELECT id FROM urls ORDER BY id"));
         Assert.Equal(new[] { "1", "3" }, Sql(history, "SELECT url FROM visits ORDER BY url"));
-
-        _options.Set(UTokens.BROWSER_CHROME_HISTORY_PERIOD_DAYS_RECENT, false);
-        _options.Set(UTokens.BROWSER_CHROME_HISTORY_EXCLUDE_DOMAINS, false);
-        Clean();
-        Assert.False(File.Exists(history));
+        Assert.False(File.Exists(opera));
     }
 
     private string FirefoxProfile()
@@ -215,10 +185,8 @@ public class BrowserTests
             "</array></plist>");
         string opera = Path.Combine(Folder("AppData/Roaming/Opera/Opera"), "cookies4.dat");
         File.WriteAllBytes(opera, OperaCookies());
-        Options("FIREFOX", "COOKIES", true, "COOKIES_EXCLUDE_DOMAINS", new[] { "*.kept.example" });
-        Options("OPERA", "COOKIES", true, "COOKIES_EXCLUDE_DOMAINS", new[] { "*.kept.example" });
-        Options("SAFARI", "COOKIES", true, "COOKIES_EXCLUDE_DOMAINS", new[] { "*.kept.example" });
-        Clean();
+        Clean("FIREFOX_COOKIES", "FIREFOX_COOKIES_EXCLUDE_DOMAINS=*.kept.example", "OPERA_COOKIES", "OPERA_COOKIES_EXCLUDE_DOMAINS=*.kept.example",
+            "SAFARI_COOKIES", "SAFARI_COOKIES_EXCLUDE_DOMAINS=*.kept.example");
         Assert.Equal(new[] { "b", "c" }, Sql(Path.Combine(profile, "cookies.sqlite"), "SELECT name FROM moz_cookies ORDER BY name"));
         string dat = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(opera));
         Assert.DoesNotContain("gonecookie", dat);
@@ -237,8 +205,7 @@ public class BrowserTests
             "{\"type\": \"url\", \"name\": \"g\", \"url\": \"http://gone.example/\"}," +
             "{\"type\": \"folder\", \"name\": \"emptied\", \"children\": [{\"type\": \"url\", \"name\": \"g2\", \"url\": \"http://gone.example/2\"}]}," +
             "{\"type\": \"folder\", \"name\": \"full\", \"children\": [{\"type\": \"url\", \"name\": \"k2\", \"url\": \"http://kept.example/2\"}]}]}}}");
-        Options("CHROME", "BOOKMARKS", true, "BOOKMARKS_EMPTY_FOLDERS", true, "BOOKMARKS_EXCLUDE_DOMAINS", new[] { "*.kept.example" });
-        Clean();
+        Clean("CHROME_BOOKMARKS", "CHROME_BOOKMARKS_EMPTY_FOLDERS", "CHROME_BOOKMARKS_EXCLUDE_DOMAINS=*.kept.example");
         string text = File.ReadAllText(bookmarks);
         Assert.Contains("www.kept.example", text);
         Assert.Contains("\"full\"", text);
@@ -258,11 +225,8 @@ public class BrowserTests
         File.WriteAllText(Path.Combine(Folder("AppData/Local/Mozilla/Firefox/Profiles/t.default/Cache/0"), "entry"), "x");
         string chromeCache = Folder("AppData/Local/Google/Chrome/User Data/Default/Cache");
         File.WriteAllText(Path.Combine(chromeCache, "data_0"), "x");
-        Options("FIREFOX", "FORM_DATA", true, "CACHE", true, "HISTORY", true);
-        _options.Set(UTokens.BROWSER_FIREFOX_HISTORY_PERIOD_ALL, true);
         // Chromium's cache folder lacks its index file, so it is not taken for a cache.
-        Options("CHROME", "CACHE", true);
-        Clean();
+        Clean("FIREFOX_FORM_DATA", "FIREFOX_CACHE", "FIREFOX_HISTORY", "FIREFOX_HISTORY_PERIOD_ALL", "CHROME_CACHE");
         Assert.Equal(new[] { "places.sqlite" }, Directory.GetFiles(profile).Select(Path.GetFileName).ToArray());
         Assert.Empty(Directory.GetFileSystemEntries(cache));
         Assert.True(File.Exists(Path.Combine(chromeCache, "data_0")));
@@ -274,12 +238,10 @@ public class BrowserTests
         string profile = FirefoxProfile();
         File.WriteAllText(Path.Combine(profile, "formhistory.sqlite"), "x");
         string history = ChromeHistory();
-        Options("FIREFOX", "COOKIES", true, "COOKIES_EXCLUDE_DOMAINS", new[] { "kept.example" }, "FORM_DATA", true);
-        Options("CHROME", "HISTORY", true, "HISTORY_EXCLUDE_DOMAINS", new[] { "*.kept.example" });
         string log;
         using (new FileStream(history, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
         {
-            log = Clean();
+            log = Clean("FIREFOX_COOKIES", "FIREFOX_COOKIES_EXCLUDE_DOMAINS=kept.example", "FIREFOX_FORM_DATA", "CHROME_HISTORY", "CHROME_HISTORY_EXCLUDE_DOMAINS=*.kept.example");
         }
         Assert.Contains("File_Not_Found: " + Path.Combine(profile, "cookies.sqlite").Replace('/', '\\'), log.Replace('/', '\\'));
         Assert.Contains("File_Opened: " + history.Replace('/', '\\'), log.Replace('/', '\\'));

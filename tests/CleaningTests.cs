@@ -20,7 +20,7 @@ using Xunit;
 [Collection("Service")]
 public class CleaningTests
 {
-    private const string UserName = "wdclean";
+    internal const string UserName = "wdclean";
 
     /// <summary>A folder name of this run's own, so the day's clean log tells the runs apart.</summary>
     private static string Mark { get { return (string)AppDomain.CurrentDomain.GetData("mark") ?? "wdclean-test"; } }
@@ -28,7 +28,7 @@ public class CleaningTests
     private static string SysDir { get { return "/tmp/" + Mark; } }
 
     /// <summary>The service in its own application domain, from start to stop.</summary>
-    private sealed class Service : IDisposable
+    internal sealed class Service : IDisposable
     {
         private readonly AppDomain domain = AppDomain.CreateDomain("WClientSvc", null, AppDomain.CurrentDomain.SetupInformation);
 
@@ -110,7 +110,7 @@ public class CleaningTests
     }
 
     /// <summary>The user made for the run and its profile entry; its SID as the advapi32 stand-in gives it.</summary>
-    private static string UserSid()
+    internal static string UserSid()
     {
         string uid;
         if (Run("id", "-u " + UserName, out uid) != 0)
@@ -125,7 +125,7 @@ public class CleaningTests
         return machine + "-" + (1000 + int.Parse(uid));
     }
 
-    private static void Set(Enum token, params string[] entries)
+    internal static void Set(Enum token, params string[] entries)
     {
         CSettings settings = new CSettings();
         foreach (string entry in entries)
@@ -216,7 +216,7 @@ public class CleaningTests
             AppDomain.CurrentDomain.SetData("keys", string.Join(" ", key.GetSubKeyNames().OrderBy(n => n)) + "=" + key.OpenSubKey("set").GetValue(""));
     }
 
-    private static void Clean()
+    internal static void Clean()
     {
         if (AppDomain.CurrentDomain.GetData("type") == null)
         {
@@ -252,7 +252,7 @@ public class CleaningTests
         return command;
     }
 
-    private static string CleanLog()
+    internal static string CleanLog()
     {
         CCommand command = new CCommand(CCommand.CommandType.Command_GetCleanLog);
         command.issuer = WDApps.ControlPanel;

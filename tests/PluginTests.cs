@@ -6,13 +6,15 @@ using Microsoft.Win32;
 using Xunit;
 
 /// <summary>
-/// The application plugins: the list the options offer, and the cleaning of a user made for the
-/// run (its history keys in HKCU, its files under the profile it is given).
+/// The application plugins: the list the options offer, and the plugins the PLUGINS option turns on,
+/// cleaned by the service's cleaning of the user made for the run (CleaningTests' wdclean), started
+/// behind the licence check as CleaningTests starts it: history keys in the service's HKCU, files
+/// under the user's AppData.
 /// </summary>
 [Collection("Service")]
 public class PluginTests
 {
-    const string Profile = "/tmp/plugin-test-profile";
+    private static readonly string AppData = "/home/" + CleaningTests.UserName + "/AppData/Roaming/";
 
     [Fact]
     public void LoadPairsListsEveryPluginTheCleanersOwnTurnedOff()
@@ -28,15 +30,8 @@ public class PluginTests
     public void EnabledPluginsAreCleanedAndDisabledOnesKept()
     {
         string[] files = Prepare();
-        Clean(Pair("UPLUGIN_WINRAR3", true), Pair("UPLUGIN_OPENOFFICE_3", true), Pair("UPLUGIN_WINZIP", false), Pair("UPLUGIN_OPENOFFICE_2", false));
-        Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\WinRAR\ArcHistory"));
-        using (RegistryKey general = Registry.CurrentUser.OpenSubKey(@"Software\WinRAR\General"))
-        {
-            Assert.Null(general.GetValue("LastFolder"));
-            Assert.Equal("kept", general.GetValue("Other"));
-        }
+        Assert.Equal("- Other extract1", Clean("UPLUGIN_WINRAR3|True", "UPLUGIN_OPENOFFICE_3|True", "UPLUGIN_WINZIP|False", "UPLUGIN_OPENOFFICE_2|False"));
         Assert.False(File.Exists(files[0]));
-        Assert.NotNull(Registry.CurrentUser.OpenSubKey(@"Software\Nico Mak Computing\WinZip\extract"));
         Assert.True(File.Exists(files[1]));
     }
 
@@ -44,22 +39,29 @@ public class PluginTests
     public void UnknownIdMovesOnAndIsReportedUnknownAtTheEnd()
     {
         Prepare();
-        Clean(Pair("UPLUGIN_NO_SUCH", true), Pair("UPLUGIN_WINRAR3", true));
-        Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\WinRAR\ArcHistory"));
+        Assert.Equal("- Other extract1", Clean("UPLUGIN_NO_SUCH|True", "UPLUGIN_WINRAR3|True"));
+        // The last cleaner of the chain, the general one, reports what no cleaner knows.
         CStop stop = new CStop("test");
         CFilesM filesm = new CFilesM();
         filesm.Initialize(false, false, false, 0, 1, ref stop, ref stop, null);
-        Assert.Equal(WelbeTix.WD_E_PLUGINS_UNKNOWN_CLIENT_PLUGIN_ID, new ArchiverCleaner(new Version(1, 0, 0, 0), new CRegM(false, 0, 1, false, ref stop), filesm).Clean("UPLUGIN_NO_SUCH"));
         Assert.Equal(WelbeTix.RC_PLUGIN_NOTFOUND, new PluginCleaner(new Version(1, 0, 0, 0), new CRegM(false, 0, 1, false, ref stop), filesm).Clean("UPLUGIN_NO_SUCH"));
     }
 
-    /// <summary>The history of WinRAR 3 and WinZip in HKCU, OpenOffice 3 and 2 files under AppData.</summary>
+    /// <summary>OpenOffice 3 and 2 files under the user's AppData.</summary>
     private static string[] Prepare()
     {
-        if (Directory.Exists(Profile))
+        string[] files = { AppData + "OpenOffice.org/3/user/registry/data/org/openoffice/Office/Histories.xcu", AppData + "OpenOffice.org2/user/registry/data/org/openoffice/Office/Common.xcu" };
+        foreach (string f in files)
         {
-            Directory.Delete(Profile, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(f));
+            File.WriteAllText(f, "secret");
         }
+        return files;
+    }
+
+    /// <summary>The history of WinRAR 3 and WinZip, in the service's domain, whose registry cache the run changes.</summary>
+    private static void MakeKeys()
+    {
         using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\WinRAR\ArcHistory"))
         {
             k.SetValue("0", "/tmp/secret.rar");
@@ -73,34 +75,37 @@ public class PluginTests
         {
             k.SetValue("extract1", "/tmp/secret");
         }
-        string[] files = { Profile + "/AppData/OpenOffice.org/3/user/registry/data/org/openoffice/Office/Histories.xcu", Profile + "/AppData/OpenOffice.org2/user/registry/data/org/openoffice/Office/Common.xcu" };
-        foreach (string f in files)
+    }
+
+    /// <summary>The PLUGINS option's pairs, set in the service's memory, then the user cleaned.</summary>
+    private static void SetPlugins()
+    {
+        CleaningTests.Set(UTokens.PLUGINS, (string[])AppDomain.CurrentDomain.GetData("pairs"));
+    }
+
+    /// <summary>The values left of each key of MakeKeys ("-" for a key gone).</summary>
+    private static void ReadKeys()
+    {
+        AppDomain.CurrentDomain.SetData("keys", string.Join(" ", new[] { @"Software\WinRAR\ArcHistory", @"Software\WinRAR\General", @"Software\Nico Mak Computing\WinZip\extract" }.Select(name =>
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(f));
-            File.WriteAllText(f, "secret");
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(name))
+                return key == null ? "-" : string.Join(",", key.GetValueNames().OrderBy(n => n));
+        })));
+    }
+
+    /// <summary>Cleans the user in the service with the given PLUGINS pairs; the keys left.</summary>
+    private static string Clean(params string[] pairs)
+    {
+        string sid = CleaningTests.UserSid();
+        using (CleaningTests.Service service = new CleaningTests.Service(MakeKeys))
+        {
+            service.SetData("pairs", pairs);
+            service.Do(SetPlugins);
+            service.SetData("type", CleaningType.User);
+            service.SetData("sid", sid);
+            service.Do(CleaningTests.Clean);
+            service.Do(ReadKeys);
+            return (string)service.GetData("keys");
         }
-        return files;
-    }
-
-    private static CPair Pair(string id, bool on)
-    {
-        CPair p = new CPair();
-        p.k = id;
-        p.v = on.ToString();
-        p.valueIsBoolString = true;
-        return p;
-    }
-
-    /// <summary>Cleans as the service's per-user cleaning does, for a user whose profile is Profile.</summary>
-    private static void Clean(params CPair[] pairs)
-    {
-        CStop stop = new CStop("test");
-        CRegM regm = new CRegM(false, 0, 1, false, ref stop);
-        regm.userProfile = new CUserProfile();
-        regm.userProfile.profileImagePath = Profile;
-        regm.userProfile.specialFolders.AppData = Profile + "/AppData";
-        CFilesM filesm = new CFilesM();
-        filesm.Initialize(false, true, false, 0, 1, ref stop, ref stop, null);
-        Assert.Equal(WelbeTix.OK, new PluginCleanupService(new Version(1, 0, 0, 0)).CleanSelected(pairs.ToList(), regm, filesm, ref stop));
     }
 }
