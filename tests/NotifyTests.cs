@@ -130,10 +130,10 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         Report(main.IsDisposed ? "closed after cleaning" : "still open after cleaning");
     }
 
-    // ---- the driver's tools, all run in the notifier's domain
+    // ---- the driver's tools, all run in the notifier's domain (NotifyMenuTests and NotifyScriptTests use them too)
 
     /// <summary>Starts WNotify's Main in a new domain with the driver on its own thread there.</summary>
-    private static string Run(string[] args, CrossAppDomainDelegate driver)
+    internal static string Run(string[] args, CrossAppDomainDelegate driver)
     {
         // Not shadow-copied: WDBase.dll keeps its .config, the dllmap of the Win32 stand-ins.
         AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
@@ -185,26 +185,26 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         thread.Start();
     }
 
-    private static void Report(string line)
+    internal static void Report(string line)
     {
         lock (typeof(NotifyTests))
             AppDomain.CurrentDomain.SetData("report", (string)AppDomain.CurrentDomain.GetData("report") + line + "\n");
     }
 
     /// <summary>The service answered: the tip is no longer the one shown while it starts.</summary>
-    private static bool Up(Form main)
+    internal static bool Up(Form main)
     {
         string tip = Field<NotifyIcon>(main, "notifyIcon1").Text;
         return tip != null && tip.StartsWith("Windisk") && tip != "Windisk starting";
     }
 
-    private static T Field<T>(object o, string name)
+    internal static T Field<T>(object o, string name)
     {
         return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
     }
 
     /// <summary>The open form of that type, once the condition holds on its thread (60 s).</summary>
-    private static Form WaitFor(string typeName, Func<Form, bool> condition, int seconds = 60)
+    internal static Form WaitFor(string typeName, Func<Form, bool> condition, int seconds = 60)
     {
         for (int n = 0; n < seconds * 5; n++)
         {
@@ -232,7 +232,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         return forms;
     }
 
-    private static void Click(Control owner, object item)
+    internal static void Click(Control owner, object item)
     {
         owner.Invoke((MethodInvoker)delegate
         {
@@ -242,7 +242,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
     }
 
     /// <summary>A status push as the service sends one, from the last one the notifier got.</summary>
-    private static CCommandNotify Status(ClientStatus status, string message, CCommandNotify.CommandType type = CCommandNotify.CommandType.GetNotifyStatus)
+    internal static CCommandNotify Status(ClientStatus status, string message, CCommandNotify.CommandType type = CCommandNotify.CommandType.GetNotifyStatus)
     {
         CCommandNotify n = new CCommandNotify(type);
         n.optionsMiniSet = new COptionsMiniSet();
@@ -255,7 +255,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         return n;
     }
 
-    private static void Push(CCommandNotify n)
+    internal static void Push(CCommandNotify n)
     {
         CommandRemoting remoting = new CommandRemoting();
         ((IRemotingSession)remoting).a();

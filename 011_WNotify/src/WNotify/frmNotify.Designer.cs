@@ -584,7 +584,8 @@ namespace WNotify
             try
             {
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
-                p.StartInfo.FileName = System.Windows.Forms.Application.StartupPath + "\\WControlPanel.exe";
+                // Joined with the host's separator: under Mono "bin\WControlPanel.exe" would run with the folder above bin as its base.
+                p.StartInfo.FileName = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "WControlPanel.exe");
                 p.StartInfo.CreateNoWindow = true;
                 p.Start();
             }
@@ -673,8 +674,10 @@ namespace WNotify
         {
             try
             {
-                MouseEventArgs m = (MouseEventArgs)e;
-                MouseButtons j = m.Button;
+                // .NET raises the icon's Click with MouseEventArgs, Mono with plain EventArgs.
+                MouseEventArgs m = e as MouseEventArgs;
+                if (m != null)
+                { MouseButtons j = m.Button; }
             }
             catch (Exception x)
             { FileLogger.LogException(x); }
