@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using EVVELOR;
+using Microsoft.Win32;
 using Xunit;
 
 /// <summary>The service and the vendor services' stand-in, started as the README starts them.</summary>
@@ -9,6 +14,14 @@ public class VendorFixture : ServiceProcess, IDisposable
 {
     public static readonly string VersionFile = Path.Combine(Path.GetTempPath(), "wclient-versioncheck.xml");
     public readonly Process Vendor;
+    private readonly List<string> lines = new List<string>();
+
+    /// <summary>The service starts bound to a management server, as a client joined to one does.</summary>
+    static VendorFixture()
+    {
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Constants.RegistryPaths.Vp360KeyPath))
+            key.SetValue("wmsGuidStr", Guid.NewGuid().ToString());
+    }
 
     public VendorFixture()
     {
@@ -19,7 +32,15 @@ public class VendorFixture : ServiceProcess, IDisposable
         info.RedirectStandardInput = true;
         info.RedirectStandardOutput = true;
         Vendor = Process.Start(info);
-        Vendor.StandardOutput.ReadLine();
+        Vendor.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e) { lock (lines) lines.Add(e.Data); };
+        Vendor.BeginOutputReadLine();
+        PanelDriver.Until(() => Count("listening") > 0, 20);
+    }
+
+    /// <summary>How many lines of the stand-in's output hold text.</summary>
+    public int Count(string text)
+    {
+        lock (lines) return lines.FindAll(l => l != null && l.Contains(text)).Count;
     }
 
     /// <summary>The version the stand-in's version check answers.</summary>
@@ -35,110 +56,223 @@ public class VendorFixture : ServiceProcess, IDisposable
         Vendor.StandardInput.WriteLine();
         Vendor.WaitForExit(10000);
         base.Dispose();
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Constants.RegistryPaths.Vp360KeyPath))
+            key.SetValue("wmsGuidStr", "");
     }
 }
 
+/// <summary>
+/// The administrator's Help menu jobs of the control panel (run as PanelDriver runs it, as root)
+/// against the service and the vendor services' stand-in.
+/// </summary>
 [Collection("Service")]
 public class BackupActivationUpdateTests : IClassFixture<VendorFixture>
 {
-    private static CCommand Send(CCommand.CommandType type, out WelbeTix result)
+    private readonly VendorFixture vendor;
+
+    public BackupActivationUpdateTests(VendorFixture vendor)
+    {
+        this.vendor = vendor;
+    }
+
+    private static CCommand Send(CCommand.CommandType type)
     {
         CCommand command = new CCommand(type);
         command.issuer = WDApps.ControlPanel;
-        result = ServiceProcess.Send(ref command);
+        ServiceProcess.Send(ref command);
         return command;
     }
 
-    private static COptionDataItem_Live FirstOption(CBackupData data)
+    private static string FirstOptionValue()
     {
-        return data.clientOptions.system.Find(s => s.options.Count > 0).options[0];
+        return Send(CCommand.CommandType.QueryBackup).backupData.clientOptions.system.Find(s => s.options.Count > 0).options[0].value;
+    }
+
+    /// <summary>
+    /// In the panel's domain: notes the shown controls of the next form of that type, types text
+    /// into its text box and presses its button that gives result.
+    /// </summary>
+    private static void Answer(string type, DialogResult result, string textOrNull = null)
+    {
+        Form f = PanelDriver.Find(type, 30);
+        if (f == null) { PanelDriver.Note("no " + type); return; }
+        f.Invoke((MethodInvoker)delegate
+        {
+            string text = f.Text;
+            Button press = null;
+            foreach (Control c in f.Controls)
+            {
+                if (c.Visible) text += " | " + c.Text;
+                if (c is TextBox && textOrNull != null) c.Text = textOrNull;
+                if (c is Button && ((Button)c).DialogResult == result) press = (Button)c;
+            }
+            PanelDriver.Note(text);
+            press.PerformClick();
+        });
+        PanelDriver.Until(() => !f.Visible, 10);
+    }
+
+    /// <summary>Names the file in the panel's open or save dialog, Mono's own form, and accepts it.</summary>
+    private static void Choose(Form panel, string dialogField, string path)
+    {
+        BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+        FileDialog dialog = (FileDialog)typeof(ControlPanelForm).GetField(dialogField, flags).GetValue(panel);
+        Form form = (Form)typeof(FileDialog).GetField("form", flags).GetValue(dialog);
+        PanelDriver.Until(() => form.Visible, 30);
+        form.Invoke((MethodInvoker)delegate
+        {
+            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
+            ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog)).PerformClick();
+        });
     }
 
     [Fact]
-    public void RestoreOfABackupBringsTheSavedSettingBack()
+    public void BackupThenRestoreBringsTheSavedSettingBackAndAFileThatIsNotABackupIsRefused()
     {
-        WelbeTix result;
-        CBackupData saved = Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData;
-        Assert.Equal(WelbeTix.OK, result);
-        Assert.True(saved.doClientRegistration && saved.doClientOptions);
-        string savedValue = FirstOption(saved).value;
+        string seen = PanelDriver.Run(DriveBackup);
+        Assert.Contains("saved BackupInformation.xml JalmerixLicenseAuthorization.xml OptionsBackup.xml", seen);
+        Assert.Contains("changed True", seen);
+        Assert.Contains("Restore completed successfully", seen);
+        Assert.Contains("restored True", seen);
+        Assert.Contains("ZipException", seen);
+    }
 
-        CBackupData changed = Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData;
-        FirstOption(changed).value = savedValue + "1";
-        changed.doClientRegistration = false;
-        CCommand restore = new CCommand(CCommand.CommandType.Command_BackupRestore);
-        restore.issuer = WDApps.ControlPanel;
-        restore.backupData = changed;
-        Assert.Equal(WelbeTix.OK, ServiceProcess.Send(ref restore));
-        Assert.Equal(savedValue + "1", FirstOption(Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData).value);
+    private static void DriveBackup()
+    {
+        PanelDriver.Start(() =>
+        {
+            Form panel = PanelDriver.Panel();
+            string backup = Path.Combine(Path.GetTempPath(), "wclient-test.wdbak");
+            File.Delete(backup);
+            string saved = FirstOptionValue();
+            PanelDriver.Click(panel, "tsmiClientBackup");
+            Answer("frmSettings", DialogResult.OK);
+            Choose(panel, "saveFileDialog1", backup);
+            PanelDriver.Until(() => File.Exists(backup), 10);
+            Thread.Sleep(2000);
+            List<ZipArchiveReader.ExtractedFile> entries;
+            new ZipArchiveReader(backup).ReadEntries(out entries);
+            PanelDriver.Note("saved " + string.Join(" ", entries.ConvertAll(e => e.FileName)));
 
-        restore.backupData = saved;
-        Assert.Equal(WelbeTix.OK, ServiceProcess.Send(ref restore));
-        Assert.Equal(savedValue, FirstOption(Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData).value);
+            CCommand change = new CCommand(CCommand.CommandType.RestoreClient);
+            change.issuer = WDApps.ControlPanel;
+            change.backupData = Send(CCommand.CommandType.QueryBackup).backupData;
+            change.backupData.clientOptions.system.Find(s => s.options.Count > 0).options[0].value = saved + "1";
+            change.backupData.doClientRegistration = false;
+            ServiceProcess.Send(ref change);
+            PanelDriver.Note("changed " + (FirstOptionValue() == saved + "1"));
 
-        // A backup of another program is refused with its message.
-        saved.info.targetApp = WDApps.WMS;
-        restore.backupData = saved;
-        Assert.Equal(WelbeTix.Fail_Version_Incorrect, ServiceProcess.Send(ref restore));
+            PanelDriver.Click(panel, "tsmiClientRestore");
+            Choose(panel, "openFileDialog1", backup);
+            Answer("frmSettings", DialogResult.OK);
+            Answer("frmWDMsgBox", DialogResult.OK);
+            PanelDriver.Note("restored " + (FirstOptionValue() == saved));
+
+            string text = Path.Combine(Path.GetTempPath(), "wclient-text.wdbak");
+            File.WriteAllText(text, "not a backup");
+            PanelDriver.Click(panel, "tsmiClientRestore");
+            Choose(panel, "openFileDialog1", text);
+            PanelDriver.Dismiss("frmErrorDisplay", 30);
+        });
     }
 
     [Fact]
-    public void ActivationIsRefusedByTheLicenceServerAndTheClientStaysUnlicensed()
+    public void ActivationIsRefusedByTheLicenceServerAndAMalformedKeyBeforeItIsSent()
     {
-        CCommand command = new CCommand(CCommand.CommandType.Command_ConstructLicenseAuthPacket1_BeforeActivation);
-        command.issuer = WDApps.ControlPanel;
-        command.licenseRequest = new clr0();
-        command.licenseRequest.rt3 = clr0.rt0.ACTIVATE_0;
-        command.licenseRequest.kc3 = "AAAAAAAAA-AAAAAA-AAAAAAA-AAAAAA-A";
-        Assert.Equal(WelbeTix.Fail_License_CannotVerifyLicensePacket, ServiceProcess.Send(ref command));
+        int asked = vendor.Count("POST /license");
+        string seen = PanelDriver.Run(DriveActivation);
+        Assert.Contains("Failed to verify license packet", seen);
+        Assert.Contains("The KeyCode is in an invalid format: AAAA-BBBB", seen);
+        Assert.Contains("unlicensed True", seen);
+        Assert.Equal(asked + 1, vendor.Count("POST /license"));
+    }
 
-        // A malformed key is refused by the registration before anything is kept.
-        command = new CCommand(CCommand.CommandType.Command_ActivateOrDeactivateMsi__IssueLicenseAuth);
-        command.issuer = WDApps.ControlPanel;
-        command.keyCode = "AAAA-BBBB";
-        Assert.Equal(WelbeTix.ERROR_BAD_CMD, ServiceProcess.Send(ref command));
-
-        WelbeTix result;
-        command = Send(CCommand.CommandType.Command_TestConnection, out result);
-        Assert.Equal(OperationCode.Unlicensed, command.commandCPL.cx.StatusInfo.ClientIdentity.activationState);
+    private static void DriveActivation()
+    {
+        PanelDriver.Start(() =>
+        {
+            // The registration offered at the start, then the security token the KeyCode asks for.
+            Answer("frmGetText", DialogResult.OK, "AAAAAAAAA-AAAAAA-AAAAAAA-AAAAAA-A");
+            Answer("frmGetText", DialogResult.OK, "");
+            Answer("frmWDMsgBox", DialogResult.OK);
+            Form panel = PanelDriver.Find("ControlPanelForm", 30);
+            PanelDriver.Until(() => PanelDriver.Read(panel, "tsbClean", "Enabled") == "True", 60);
+            PanelDriver.Click(panel, "tsmiActivation");
+            Answer("frmGetText", DialogResult.OK, "AAAA-BBBB");
+            Answer("frmGetText", DialogResult.OK, "");
+            Answer("frmWDMsgBox", DialogResult.OK);
+            PanelDriver.Note("unlicensed " + (Send(CCommand.CommandType.Command_TestConnection).commandCPL.cx.StatusInfo.ClientIdentity.activationState == OperationCode.Unlicensed));
+        });
     }
 
     [Fact]
-    public void UpdateCheckComparesTheOfferedVersionAndDropsAnUnsignedInstaller()
+    public void UpdateCheckSaysUpToDateOrTakesTheNewerVersionAndDropsAnUnsignedInstaller()
     {
-        WelbeTix result;
-        VendorFixture.WriteVersion(1, 0, 23);
-        Send(CCommand.CommandType.Command_ClearSystemCaches, out result);
-        Assert.Equal(WelbeTix.WD_ERROR_UPDATER_NOT_NEEDED, result);
+        string seen = PanelDriver.Run(DriveUpdate);
+        // Told as information: a plain box, without the technical details of a failure.
+        string upToDate = Array.Find(seen.Split('\n'), l => l.Contains("This version is already up-to-date"));
+        Assert.DoesNotContain("Details", upToDate);
+        Assert.Contains("newer: installer dropped True, message False", seen);
+    }
 
-        string installer = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Jalmerix", "Client", "Client Installers", "JalmerixInstaller_PlatformSpecific.msi");
-        Directory.CreateDirectory(Path.GetDirectoryName(installer));
-        File.WriteAllText(installer, "not a signed installer");
-        VendorFixture.WriteVersion(1, 1, 0);
-        Send(CCommand.CommandType.Command_ClearSystemCaches, out result);
-        Assert.Equal(WelbeTix.WD_SUCCESS, result);
-        Assert.False(File.Exists(installer));
+    private static void DriveUpdate()
+    {
+        PanelDriver.Start(() =>
+        {
+            Form panel = PanelDriver.Panel();
+            VendorFixture.WriteVersion(1, 0, 23);
+            PanelDriver.Click(panel, "tsmiCheckForUpdates");
+            Answer("frmWDMsgBox", DialogResult.OK);
+
+            string installer = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Jalmerix", "Client", "Client Installers", "JalmerixInstaller_PlatformSpecific.msi");
+            Directory.CreateDirectory(Path.GetDirectoryName(installer));
+            File.WriteAllText(installer, "not a signed installer");
+            VendorFixture.WriteVersion(1, 1, 0);
+            PanelDriver.Click(panel, "tsmiCheckForUpdates");
+            bool dropped = PanelDriver.Until(() => !File.Exists(installer), 30);
+            PanelDriver.Note("newer: installer dropped " + dropped + ", message " + (PanelDriver.Find("frmWDMsgBox", 5) != null));
+        });
     }
 
     [Fact]
-    public void DisconnectClearsTheServerBindingAndRenewMakesANewKeyPair()
+    public void DisconnectClearsTheServerBindingAndRenewKeysMakesANewKeyPair()
     {
-        WelbeTix result;
-        CCommand bind = new CCommand(CCommand.CommandType.Command_SetWMSGuid);
-        bind.issuer = WDApps.WMS;
-        bind.issuerGuidStr = Guid.NewGuid().ToString();
-        ServiceProcess.Send(ref bind);
-        string key = Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData.clientRegistration.appRSAKey;
+        string seen = PanelDriver.Run(DriveDisconnect);
+        Assert.Contains("bound True", seen);
+        Assert.Contains("disconnected True, same key True", seen);
+        Assert.Contains("renewed True", seen);
+    }
 
-        Send(CCommand.CommandType.Command_Install, out result);
-        Assert.Equal(WelbeTix.OK, result);
-        Assert.Equal("", Send(CCommand.CommandType.Command_TestConnection, out result).commandCPL.cx.StatusInfo.wmsGuidStr);
-        Assert.Equal(key, Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData.clientRegistration.appRSAKey);
+    private static string Key()
+    {
+        return Send(CCommand.CommandType.QueryBackup).backupData.clientRegistration.appRSAKey;
+    }
 
-        CCommand renew = new CCommand(CCommand.CommandType.Command_Install);
-        renew.issuer = WDApps.ControlPanel;
-        renew.regenerateClientKeyPair = true;
-        Assert.Equal(WelbeTix.OK, ServiceProcess.Send(ref renew));
-        Assert.NotEqual(key, Send(CCommand.CommandType.Command_BackupPrepare, out result).backupData.clientRegistration.appRSAKey);
+    private static string Server()
+    {
+        return Send(CCommand.CommandType.Command_TestConnection).commandCPL.cx.StatusInfo.wmsGuidStr;
+    }
+
+    /// <summary>The menu item shows only while a server is connected; its handler runs as its click does.</summary>
+    private static void Disconnect(Form panel, DialogResult regenerateKeys)
+    {
+        panel.BeginInvoke((MethodInvoker)(() => typeof(ControlPanelForm).GetMethod("tsmiDisconnect_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, EventArgs.Empty })));
+        Answer("frmWDMsgBox", DialogResult.OK);
+        Answer("frmWDMsgBox", regenerateKeys);
+    }
+
+    private static void DriveDisconnect()
+    {
+        PanelDriver.Start(() =>
+        {
+            Form panel = PanelDriver.Panel();
+            PanelDriver.Note("bound " + (Server() != ""));
+            string key = Key();
+
+            Disconnect(panel, DialogResult.No);
+            PanelDriver.Note("disconnected " + PanelDriver.Until(() => Server() == "", 20) + ", same key " + (Key() == key));
+            Disconnect(panel, DialogResult.Yes);
+            PanelDriver.Note("renewed " + PanelDriver.Until(() => Key() != key, 20));
+        });
     }
 }

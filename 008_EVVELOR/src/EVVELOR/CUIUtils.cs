@@ -232,9 +232,10 @@ namespace EVVELOR
 					string failDescription = "";
 					GetCommandFailDescription_(command_wd_retval, command, out failDescription);
 
-                    string description = command_wd_retval.ToString();
                     // Result codes whose enum name contains "NOERROR" count as informational. They
-                    // get a plain message box with no technical detail.
+                    // get a plain message box with no technical detail. A code has several names
+                    // (aliases), and ToString gives any one of them, so all of them are looked at.
+                    string description = string.Join(",", Array.FindAll(Enum.GetNames(typeof(WelbeTix)), n => Enum.Parse(typeof(WelbeTix), n).Equals(command_wd_retval)));
                     if (description.Contains("NOERROR"))
                     {
                         CMbx.Mbx(failDescription);
