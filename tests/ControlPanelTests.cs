@@ -54,6 +54,11 @@ public static class PanelDriver
             }
         });
         driver.IsBackground = true;
+        // The library is loaded here, before the driver, as the program alone loads it: were the
+        // driver and Main to load it at once, Mono would shadow-copy it twice and read its .config
+        // (the dllmap of the native stand-ins) while the second copy replaces it, leaving the
+        // domain without the map (DllNotFoundException kernel32 in ConfigLoader.GetVersionEx).
+        GC.KeepAlive(typeof(ClientStatus).Assembly);
         driver.Start();
         try { WControlPanel.Main(new string[0]); }
         catch (Exception e) { Note("main: " + e); }
@@ -137,10 +142,7 @@ public static class PanelDriver
 [Collection("Service")]
 public class ControlPanelStatusTests
 {
-    // Since the notifier and the control panel were built together, the panel's application domain
-    // here fails to load the kernel32 stand-in as it sets up its environment (DllNotFoundException
-    // in ConfigLoader.GetVersionEx); the other panel tests start it fine. Skipped until that is found.
-    [Fact(Skip = "the panel's domain fails to load the kernel32 stand-in in this test")]
+    [Fact]
     public void OpensRegistersShowsPushedStatusRaisesOnSecondStartAndSeesTheServiceStop()
     {
         using (ServiceProcess service = new ServiceProcess())
