@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using EVVELOR;
@@ -243,9 +244,10 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
     }
 
     [Fact]
-    public void OpensOnTheServiceOptionsWithEveryPageBuilt()
+    public void OpensFromThePanelOnTheServiceOptionsWithEveryPageBuilt()
     {
-        string result = Run("OpenAndBrowse");
+        string result = PanelDriver.Run(FromPanel);
+        Assert.Contains("This product is unlicensed. Only limited Options will be displayed", result);
         Assert.True(!result.Contains("exception"), result);
         Assert.Contains("Local Preferences:Logs|Syslog|Entire drives|Invalid user profiles|", result);
         Assert.Contains("tsbWindows:Clean at logoff|Temporary files|", result);
@@ -258,9 +260,33 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         Assert.Contains("advanced shown=" + !Environment.Is64BitOperatingSystem, result);
     }
 
-    private static void OpenAndBrowse()
+    /// <summary>In the panel's domain: its Options button, then every page of the editor.</summary>
+    private static void FromPanel()
     {
-        Form f = Open();
+        PanelDriver.Start(() =>
+        {
+            Form panel = PanelDriver.Panel();
+            s_ui = panel;
+            // The window is worked once the button's handler has loaded it.
+            bool opened = false;
+            Later(() => { PanelDriver.Item(panel, "tsbOptions").PerformClick(); opened = true; });
+            // Unlicensed, an administrator is told that only some options show.
+            s_result += Answer(DialogResult.OK);
+            try
+            {
+                PanelDriver.Until(() => opened, 30);
+                Browse(WaitForForm("frmOptions", 30));
+            }
+            catch (Exception e)
+            {
+                s_result += "exception " + e;
+            }
+            PanelDriver.Note(s_result);
+        });
+    }
+
+    private static void Browse(Form f)
+    {
         Select(f, "System", "Local Preferences");
         // Unlicensed: the secure deletion options are hidden.
         s_result += "Local Preferences:" + Groups(f) + "\n";
@@ -272,6 +298,73 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         }
         ToolStrip pages = Find<ToolStrip>(f, "tsUserPages");
         Ui(() => s_result += "advanced shown=" + pages.Items["tsbAdvanced"].Available + "\n");
+        CloseDiscarding(f);
+    }
+
+    [Fact]
+    public void ThePluginsPageListsLoadPairsAndATickedOneIsSaved()
+    {
+        string result = Run("Plugins");
+        Assert.True(!result.Contains("exception"), result);
+        Assert.Contains("listed=92 UPLUGIN_ADOBE_READER_5 Adobe Reader 5.0", result);
+        Assert.Contains("saved=Options saved", result);
+        Assert.Contains("reopened=" + Regex.Match(result, "ticked=(\\w+)").Groups[1].Value, result);
+    }
+
+    /// <summary>The WinRAR 3 row of the Plugins page's list, set to the value given, or read.</summary>
+    private static string WinRar(Form f, bool? tick)
+    {
+        string v = null;
+        // The list reaches the option once the button's handler is past its dialog.
+        bool listed = false;
+        Later(() => { Click(Find<Button>(f, "BTNSETTINGS_PLUGINS")); listed = true; });
+        Form settings = WaitForForm("frmSettings", 20);
+        Ui(() =>
+        {
+            DataGridView grid = (DataGridView)settings.Controls.Find("dgvSettings", true)[0];
+            s_result += "listed=" + grid.Rows.Count + " " + grid.Rows[0].Cells["k"].Value + " " + grid.Rows[0].Cells["info"].Value + "\n";
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                if ((string)row.Cells["k"].Value == "UPLUGIN_WINRAR3")
+                {
+                    if (tick != null)
+                    {
+                        row.Cells["v"].Value = tick.Value;
+                    }
+                    v = row.Cells["v"].Value.ToString();
+                }
+            }
+            ((Button)settings.Controls.Find(tick == null ? "btnCancel" : "btnOK", true)[0]).PerformClick();
+        });
+        while (!listed)
+        {
+            Thread.Sleep(100);
+        }
+        return v;
+    }
+
+    private static void Plugins()
+    {
+        Form f = Open();
+        Select(f, "Users", "[All Users]");
+        Page(f, "tsbPlugins");
+        Control plugins = Find<Control>(f, "PLUGINS");
+        if (!((CheckBox)plugins).Checked)
+        {
+            Click(plugins);
+        }
+        // Turned the other way from what the option held.
+        string ticked = WinRar(f, WinRar(f, null) != "True");
+        s_result += "ticked=" + ticked + "\n";
+        Save(f);
+        s_result += "saved=" + Status(f) + "\n";
+        CloseDiscarding(f);
+
+        f = Open();
+        Select(f, "Users", "[All Users]");
+        Page(f, "tsbPlugins");
+        string reopened = WinRar(f, null);
+        s_result += "reopened=" + reopened + "\n";
         CloseDiscarding(f);
     }
 

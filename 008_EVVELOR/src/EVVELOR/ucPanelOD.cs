@@ -1921,10 +1921,24 @@ namespace EVVELOR
 					}
 				}
 
+				// The plugins offered are those PluginCleanupService knows, each ticked as the option
+				// holds it.
 				if (cpbs.odil.token == UTokens.PLUGINS.ToString())
 				{
-					// The application scan list is PluginCleanupService.LoadPairs (005), which is not
-					// in the build yet: until it is, the list is the one the options hold.
+					List<CPair> plugins;
+					new PluginCleanupService(new Version(1, 0, 0, 0)).LoadPairs(out plugins);
+					foreach (CPair cp in plugins)
+					{
+						foreach (CPair cpt in cpbs.odil.settings.pairs)
+						{
+							if (cp.k == cpt.k)
+							{
+								cp.v = cpt.v;
+								break;
+							}
+						}
+					}
+					_sa.settings.pairs = plugins;
 				}
 				else if (cpbs.odil.token == UTokens.NET_BrowserHives.ToString() && _accountName == Util.GetCurrentWindowsAccountName()) 
 				{
