@@ -314,6 +314,7 @@ public class ClientCore
         try
         {
             logentry_i("Initialize: Options");
+            CleaningController = new CleaningManager();
             AccountSidResolver = new COptions_Client(false, AppEnvironment.OptionsFolder, null);
             AccountSidResolver.SetLicenseInfo(ClientStatusInfo.ClientIdentity);
             AccountSidResolver.LoadLive();
@@ -414,8 +415,6 @@ public class ClientCore
         try
         {
             logentry_i("Initialize: StartCleaning");
-
-            CleaningController = new CleaningManager();
 
             CCleaningJob job = new CCleaningJob();
             job.cleaningType = CleaningType.ALL;
