@@ -268,6 +268,7 @@ public class CleaningTests
     [InlineData(CleaningType.AllUsers, true, false)]
     [InlineData(CleaningType.AllUsersAndSystem, true, true)]
     [InlineData(CleaningType.System, false, true)]
+    [InlineData(CleaningType.Startup, false, false)]
     public void OptionsListsAreCleanedForTheUserAndTheSystem(CleaningType type, bool user, bool system)
     {
         AppDomain.CurrentDomain.SetData("mark", "wdclean-" + type);

@@ -342,6 +342,7 @@ public class CleaningManager : WorkInstance
                                     // cancelled.
                                     if (!base.stop.Flag)
                                     {
+                                        this.DoCsfProcess();
                                         this.DoPostCleaningCleanupProcess();
                                     }
                                     break;
@@ -358,6 +359,7 @@ public class CleaningManager : WorkInstance
                                     EventLogger.CleanMemory();
                                     if (!base.stop.Flag)
                                     {
+                                        this.DoCsfProcess();
                                         this.DoPostCleaningCleanupProcess();
                                     }
                                     break;

@@ -52,12 +52,10 @@ public class SystemCleaner
     }
 
     /// <summary>
-    /// The system part that follows a profile pass, then the files that earlier runs found locked
-    /// and marked for later removal.
+    /// The files that earlier runs found locked and marked for later removal.
     /// </summary>
     public void CleanUpAfterCleaning()
     {
-        Execute();
         WD_HASH_SS lockedFiles;
         if (ClientCore.LockedFiles.GetHash(out lockedFiles) != WelbeTix.OK)
         {
