@@ -20,9 +20,9 @@ public class ManagementServer : IDisposable
     /// <summary>The service's TCP port, which tells its lines from those of other clients.</summary>
     public readonly int Port;
 
-    public ManagementServer() : this("") { }
+    public ManagementServer() : this("", true) { }
 
-    protected ManagementServer(string arguments)
+    protected ManagementServer(string arguments, bool startService)
     {
         Prepare(true);
         ProcessStartInfo info = new ProcessStartInfo("mono", "WmsStandIn.exe -guid " + GuidStr + " " + arguments);
@@ -35,6 +35,8 @@ public class ManagementServer : IDisposable
         standIn.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e) { lock (lines) lines.Add(e.Data); };
         standIn.BeginOutputReadLine();
         WaitFor("is running", 0);
+        if (!startService)
+            return;
         Service = new ServiceProcess();
         Port = Status().clientPortTCP;
     }
@@ -89,7 +91,8 @@ public class ManagementServer : IDisposable
     {
         int index = Count;
         standIn.StandardInput.WriteLine(line + " to " + Port);
-        return Answer(line.Split(' ')[0], index);
+        // The stand-in prints the type under the name the enum gives it, which may be an alias.
+        return Answer(Enum.Parse(typeof(CCommand.CommandType), line.Split(' ')[0]).ToString(), index);
     }
 
     public CClientStatus Status()
@@ -102,7 +105,8 @@ public class ManagementServer : IDisposable
 
     public void Dispose()
     {
-        Service.Dispose();
+        if (Service != null)
+            Service.Dispose();
         standIn.StandardInput.WriteLine("quit");
         standIn.WaitForExit(10000);
         Prepare(false);
@@ -111,7 +115,13 @@ public class ManagementServer : IDisposable
 
 public class OutdatedManagementServer : ManagementServer
 {
-    public OutdatedManagementServer() : base("-version 1.0.22") { }
+    public OutdatedManagementServer() : base("-version 1.0.22", true) { }
+}
+
+/// <summary>The stand-in alone: the service runs in an application domain of the test, as CleaningTests runs it.</summary>
+public class StandInOnly : ManagementServer
+{
+    public StandInOnly() : base("", false) { }
 }
 
 [Collection("Service")]
@@ -151,6 +161,7 @@ public class ManagementServerTests : IClassFixture<ManagementServer>
     [Fact]
     public void ServerCommandsAreCarriedOutAndAnotherServersRefused()
     {
+        Assert.Equal(WelbeTix.ERROR_NOT_LICENSED, server.Ask("Command_StartCleaning_Manual"));
         Assert.Equal(WelbeTix.OK, server.Ask("Command_GetCleanLog"));
         Assert.Equal(WelbeTix.ERROR_05005, server.Ask("Command_Install as " + Guid.NewGuid()));
 
@@ -189,5 +200,56 @@ public class OutdatedManagementServerTests : IClassFixture<OutdatedManagementSer
         Assert.Equal(WelbeTix.OK, server.Answer("Command_SetWMSGuid", 0));
         Assert.Equal(ConnectionStatus.WMS_Version_Incorrect, server.Status().connectionStatus);
         Assert.Null(server.WaitFor(") port " + server.Port + ":", 0, 1));
+    }
+}
+
+/// <summary>
+/// A cleaning run begins behind the licence check, as CleaningTests begins its runs: a queued job
+/// and CleaningManager.InitiateCleaning. The clean-up job removes only files earlier runs left locked.
+/// </summary>
+[Collection("Service")]
+public class ManagementServerCleaningTests : IClassFixture<StandInOnly>
+{
+    private readonly ManagementServer server;
+
+    public ManagementServerCleaningTests(StandInOnly server)
+    {
+        this.server = server;
+    }
+
+    private static void Start()
+    {
+        ClientCore.Initialize(true, null);
+        for (int n = 0; n < 600 && (ClientCore.CleaningMonitorInstance == null || ClientCore.ClientStatusInfo.clientStatus != ClientStatus.Ready); n++)
+            Thread.Sleep(100);
+        ClientCore.CleaningController.ClearQueue();
+    }
+
+    private static void Clean()
+    {
+        CCleaningJob job = new CCleaningJob();
+        job.cleaningType = CleaningType.POST_CLEANING_CLEANUP;
+        job.cleaningStartIssuer = WDApps.WMS;
+        ClientCore.CleaningController.EnqueueJob(job);
+        ClientCore.CleaningController.InitiateCleaning(job.cleaningStartIssuer);
+    }
+
+    [Fact]
+    public void ResultOfACleaningRunIsPushedToTheServer()
+    {
+        AppDomain domain = AppDomain.CreateDomain("WClientSvc", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            domain.DoCallBack(Start);
+            Assert.NotNull(server.WaitFor("connection Connected", 0));
+            int index = server.Count;
+            domain.DoCallBack(Clean);
+            Assert.NotNull(server.WaitFor(", cleaned " + DateTime.Now.ToString("yyyy-MM-dd"), index));
+        }
+        finally
+        {
+            domain.DoCallBack(CleaningTests.Stop);
+            AppDomain.Unload(domain);
+        }
     }
 }
