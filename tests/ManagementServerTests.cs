@@ -205,7 +205,9 @@ public class OutdatedManagementServerTests : IClassFixture<OutdatedManagementSer
 
 /// <summary>
 /// A cleaning run begins behind the licence check, as CleaningTests begins its runs: a queued job
-/// and CleaningManager.InitiateCleaning. The clean-up job removes only files earlier runs left locked.
+/// and CleaningManager.InitiateCleaning. The system's only list (set in the service's memory) is a
+/// folder of many files, so the run lasts longer than the status pushes its start sends; the
+/// result goes to the first push that follows it.
 /// </summary>
 [Collection("Service")]
 public class ManagementServerCleaningTests : IClassFixture<StandInOnly>
@@ -227,8 +229,19 @@ public class ManagementServerCleaningTests : IClassFixture<StandInOnly>
 
     private static void Clean()
     {
+        string dir = "/tmp/wdclean-wms";
+        Directory.CreateDirectory(dir);
+        for (int n = 0; n < 3000; n++)
+            File.WriteAllBytes(dir + "/" + n, new byte[4096]);
+        COptions_Client options = ClientCore.AccountSidResolver;
+        foreach (STokens token in new[] { STokens.SYSTEM_FILE, STokens.SYSTEM_FILECONTENTS, STokens.SYSTEM_PATH, STokens.SYSTEM_PATHMASK, STokens.SYSTEM_REGEDITS, STokens.SYSTEM_TEMP_FILES })
+            options.Set(token, false);
+        CSettings settings = new CSettings();
+        settings.strings.Add(dir);
+        options.Set(STokens.SYSTEM_PATHCONTENTS, true);
+        options.Set(STokens.SYSTEM_PATHCONTENTS, settings);
         CCleaningJob job = new CCleaningJob();
-        job.cleaningType = CleaningType.POST_CLEANING_CLEANUP;
+        job.cleaningType = CleaningType.System;
         job.cleaningStartIssuer = WDApps.WMS;
         ClientCore.CleaningController.EnqueueJob(job);
         ClientCore.CleaningController.InitiateCleaning(job.cleaningStartIssuer);
