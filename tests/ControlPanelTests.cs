@@ -44,8 +44,10 @@ public static class PanelDriver
         {
             try { drive(); }
             catch (Exception e) { Note("driver: " + e); }
-            // Mono ignores Close while the form is still disabled by a command just answered.
-            Form panel = Find("ControlPanelForm", 1);
+            // Closed shown or hidden; Mono ignores Close while the form is still disabled by a
+            // command just answered.
+            Form panel = null;
+            foreach (Form f in Application.OpenForms) if (f is ControlPanelForm) panel = f;
             while (panel != null && !panel.IsDisposed)
             {
                 try { panel.Invoke((MethodInvoker)panel.Close); }
@@ -205,8 +207,6 @@ public class ControlPanelCommandTests : IClassFixture<ServiceProcess>
         PanelDriver.Start(() =>
         {
             Form panel = PanelDriver.Panel();
-            // The service says Ready a few seconds before it has its cleaning controller.
-            Thread.Sleep(8000);
             foreach (string item in new string[] { "cleanThisUserToolStripMenuItem", "cleanThisUserAndSystemToolStripMenuItem", "cleanAllUsersToolStripMenuItem", "cleanAllUsersAndSystemToolStripMenuItem", "cleanSystemToolStripMenuItem" })
             {
                 PanelDriver.Click(panel, item);

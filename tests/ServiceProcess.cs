@@ -40,8 +40,8 @@ public class ServiceProcess : IDisposable
             Thread.Sleep(500);
             command = new CCommand(CCommand.CommandType.Command_TestDebugging);
         }
-        // The service answers from the moment its channels are up; its cleaning manager comes
-        // about two seconds later, after the management-server discovery.
+        // The service answers from the moment its channels are up; it starts the notifier about
+        // two seconds later, after the management-server discovery, and Stop ends that notifier.
         Thread.Sleep(4000);
     }
 
