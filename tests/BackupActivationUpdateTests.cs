@@ -256,7 +256,7 @@ public class BackupActivationUpdateTests : IClassFixture<VendorFixture>
     /// <summary>The menu item shows only while a server is connected; its handler runs as its click does.</summary>
     private static void Disconnect(Form panel, DialogResult regenerateKeys)
     {
-        panel.BeginInvoke((MethodInvoker)(() => typeof(ControlPanelForm).GetMethod("tsmiDisconnect_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, EventArgs.Empty })));
+        PanelDriver.Post(panel, () => typeof(ControlPanelForm).GetMethod("tsmiDisconnect_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, EventArgs.Empty }));
         Answer("frmWDMsgBox", DialogResult.OK);
         Answer("frmWDMsgBox", regenerateKeys);
     }

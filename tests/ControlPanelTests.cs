@@ -44,13 +44,12 @@ public static class PanelDriver
         {
             try { drive(); }
             catch (Exception e) { Note("driver: " + e); }
-            // Closed shown or hidden; Mono ignores Close while the form is still disabled by a
-            // command just answered.
+            // Closed shown or hidden, from the program's own message loop.
             Form panel = null;
             foreach (Form f in Application.OpenForms) if (f is ControlPanelForm) panel = f;
             while (panel != null && !panel.IsDisposed)
             {
-                try { panel.Invoke((MethodInvoker)panel.Close); }
+                try { panel.Invoke((MethodInvoker)delegate { if (InMainLoop()) panel.Close(); }); }
                 catch (ObjectDisposedException) { }
                 Thread.Sleep(500);
             }
@@ -64,6 +63,21 @@ public static class PanelDriver
         driver.Start();
         try { WControlPanel.Main(new string[0]); }
         catch (Exception e) { Note("main: " + e); }
+    }
+
+    /// <summary>
+    /// True on the panel's thread when called from the program's own message loop. Under Mono, a
+    /// panel closed from a nested loop (a message box's, or the DoEvents the form calls while it
+    /// takes a status) has its quit message taken by that loop, and Application.Run waits for good.
+    /// </summary>
+    private static bool InMainLoop()
+    {
+        int loops = 0;
+        foreach (StackFrame frame in new StackTrace().GetFrames())
+        {
+            if (frame.GetMethod().Name == "RunLoop" || frame.GetMethod().Name == "DoEvents") loops++;
+        }
+        return loops == 1;
     }
 
     public static void Note(string text)
@@ -121,7 +135,25 @@ public static class PanelDriver
 
     public static void Click(Form panel, string name)
     {
-        panel.BeginInvoke((MethodInvoker)Item(panel, name).PerformClick);
+        Post(panel, Item(panel, name).PerformClick);
+    }
+
+    private static IAsyncResult s_posted;
+
+    /// <summary>Runs a handler on the panel's thread, as a click does, once the last one has returned.</summary>
+    public static void Post(Form panel, MethodInvoker handler)
+    {
+        Settle();
+        s_posted = panel.BeginInvoke(handler);
+    }
+
+    /// <summary>
+    /// Waits for the last posted handler to return: what is sent to the panel while a handler's
+    /// message box is leaving its modal loop runs inside that loop.
+    /// </summary>
+    public static void Settle()
+    {
+        if (s_posted != null) s_posted.AsyncWaitHandle.WaitOne(30000);
     }
 
     public static bool Until(Func<bool> done, int seconds)
@@ -144,10 +176,7 @@ public static class PanelDriver
 [Collection("Service")]
 public class ControlPanelStatusTests
 {
-    // In about one full run of three the test host does not end after this test: the service has
-    // stopped, no window is on the screen, and the class hangs until tests/run's timeout. Skipped
-    // until that is found.
-    [Fact(Skip = "hangs in some full runs after the service stops")]
+    [Fact]
     public void OpensRegistersShowsPushedStatusRaisesOnSecondStartAndSeesTheServiceStop()
     {
         using (ServiceProcess service = new ServiceProcess())
@@ -245,9 +274,8 @@ public class ControlPanelCommandTests : IClassFixture<ServiceProcess>
             PanelDriver.Click(panel, "jalmerixShutdownToolStripMenuItem");
             PanelDriver.Dismiss("frmWDMsgBox", 30);
             PanelDriver.Note("admin items " + PanelDriver.Read(panel, "tsmiActivation", "Enabled") + " " + PanelDriver.Read(panel, "tsmiBackupRestore", "Enabled") + ", Admin button " + PanelDriver.Read(panel, "tsbAdmin", "Enabled"));
-            // The Admin button is only enabled for others; its handler closes the panel, once the
-            // message box has given the panel back.
-            Thread.Sleep(1000);
+            // The Admin button is only enabled for others; its handler closes the panel.
+            PanelDriver.Settle();
             panel.Invoke((MethodInvoker)(() => typeof(ControlPanelForm).GetMethod("tsbAdmin_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, EventArgs.Empty })));
             PanelDriver.Until(() => panel.IsDisposed, 10);
             PanelDriver.Note("Admin closed " + panel.IsDisposed + " " + ClientService.Instance.ShuttingDown);
