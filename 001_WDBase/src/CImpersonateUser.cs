@@ -32,7 +32,7 @@ public class CImpersonateUser {
       // Set before impersonating so that RevertImpersonation will attempt an Undo.
       _isImpersonating = true;
       // Call LogonUser to obtain a handle to an access token.
-      bool returnValue = LogonUser(domain, username, pWord, (logOnAsService ? 9 : 2), 0, ref _token);
+      bool returnValue = LogonUser(username, domain, pWord, (logOnAsService ? 9 : 2), 0, ref _token);
       if (returnValue == false) {
         String msg = "LogonUser call failed with error code : " + EventLogger.l();
         FileLogger.LogFormatted(WDLogLevel.Error, msg);
