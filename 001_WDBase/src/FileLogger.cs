@@ -165,7 +165,13 @@ public class FileLogger
 
         // Creating an event source needs administrative rights. Failure is ignored, and event log
         // writes may then fail silently.
-        bool bFound = EventLog.SourceExists(eventSource);
+        bool bFound = false;
+        try
+        {
+            bFound = EventLog.SourceExists(eventSource);
+        }
+        catch (System.Exception)
+        { }
         if (!bFound)
         {
             try
@@ -1226,13 +1232,16 @@ public class FileLogger
         A_1 = null;
         try
         {
-            if (logStream.Length > 0)
+            using (LockScope lck = LockScope.Acquire(lockObject))
             {
-                // The offset lets a caller fetch only what was added since its last read. An
-                // offset of 0 returns the whole file. A stream of length 0 leaves the result as
-                // null.
-                logStream.Seek(A_0, SeekOrigin.Begin);
-                A_1 = logReader.ReadToEnd();
+                if (logStream.Length > 0)
+                {
+                    // The offset lets a caller fetch only what was added since its last read. An
+                    // offset of 0 returns the whole file. A stream of length 0 leaves the result as
+                    // null.
+                    logStream.Seek(A_0, SeekOrigin.Begin);
+                    A_1 = logReader.ReadToEnd();
+                }
             }
         }
         catch (Exception e)
