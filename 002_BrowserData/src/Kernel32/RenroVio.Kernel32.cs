@@ -81,6 +81,8 @@ namespace BrowserData.Kernel32
                 {
                     try
                     {
+                        if (bytes.Length > (uint)GetFileSize(rHnd, IntPtr.Zero))
+                            throw new ArgumentException("bytes is larger than the file", "bytes");
                         Marshal.Copy(bytes, 0, entryPoint, bytes.Length);
                         result = true;
                     }
