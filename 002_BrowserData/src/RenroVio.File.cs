@@ -129,13 +129,14 @@ namespace BrowserData
         /// <returns>Big-Endian値</returns>
         public uint ReadUInt24()
         {
-            // The three bytes go into positions 1 to 3, with position 0 left zero. For big-endian
+            // The three bytes go into positions 1 to 3, with position 0 left zero, unless the data
+            // is read in native little-endian order, where they go into positions 0 to 2. For big-endian
             // data on a little-endian host, 01 02 03 becomes 00 01 02 03. That is reversed to 03
             // 02 01 00, which reads as 0x010203.
             var buffer = new byte[4]; 
             // Read without reversal, because reversing the three bytes alone would put the zero
             // byte at the wrong end.
-            ReadBytes(3,false).CopyTo(buffer,1);
+            ReadBytes(3,false).CopyTo(buffer, (IsBigEndian || !BitConverter.IsLittleEndian) ? 1 : 0);
             
             ReverseIfNeeded(buffer);
             return BitConverter.ToUInt32(buffer, 0);
