@@ -201,13 +201,15 @@ public class BrowserTests : IDisposable
     {
         string bookmarks = Path.Combine(Folder("AppData/Local/Google/Chrome/User Data/Default"), "Bookmarks");
         File.WriteAllText(bookmarks, "{\"checksum\": \"0\", \"roots\": {\"bookmark_bar\": {\"type\": \"folder\", \"name\": \"bar\", \"children\": [" +
+            "{\"type\": \"url\", \"name\": \"g\", \"url\": \"http://gone.example/\", \"id\": 5}," +
             "{\"type\": \"url\", \"name\": \"k\", \"url\": \"http://www.kept.example/\"}," +
-            "{\"type\": \"url\", \"name\": \"g\", \"url\": \"http://gone.example/\"}," +
             "{\"type\": \"folder\", \"name\": \"emptied\", \"children\": [{\"type\": \"url\", \"name\": \"g2\", \"url\": \"http://gone.example/2\"}]}," +
-            "{\"type\": \"folder\", \"name\": \"full\", \"children\": [{\"type\": \"url\", \"name\": \"k2\", \"url\": \"http://kept.example/2\"}]}]}}}");
+            "{\"type\": \"folder\", \"name\": \"full\", \"children\": [{\"type\": \"url\", \"name\": \"k2\", \"url\": \"http://kept.example/2\", \"date_added\": 13312345678901234}]}]}}}");
         Clean("CHROME_BOOKMARKS", "CHROME_BOOKMARKS_EMPTY_FOLDERS", "CHROME_BOOKMARKS_EXCLUDE_DOMAINS=*.kept.example");
         string text = File.ReadAllText(bookmarks);
         Assert.Contains("www.kept.example", text);
+        // Numbers closing a node, one of them beyond Int32, leave the nodes after them whole.
+        Assert.Contains("13312345678901234", text);
         Assert.Contains("\"full\"", text);
         Assert.Contains("kept.example/2", text);
         Assert.DoesNotContain("gone.example", text);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
+using System.Globalization;
 
 namespace BrowserData
 {
@@ -81,7 +82,7 @@ namespace BrowserData
         {
             var list = new List<object>();
             var o = ParseValue();
-            while (o != null)
+            while (o != null || (Position < Length && Source[Position - 1] != RightBracket && Source[Position - 1] != RightBrace))
             {
                 list.Add(o);
                 o = ParseValue();
@@ -91,8 +92,8 @@ namespace BrowserData
         }
 
         /// <summary>
-        /// Reads a bare value up to a comma, closing bracket or closing brace, and consumes that
-        /// character too. Whitespace inside is dropped and case is ignored, so "TRUE" and "tr ue"
+        /// Reads a bare value up to a comma, closing bracket or closing brace. A comma is consumed;
+        /// a closing mark is left for the caller. Whitespace inside is dropped and case is ignored, so "TRUE" and "tr ue"
         /// both read as true.
         /// </summary>
         private object Keyword()
@@ -106,8 +107,12 @@ namespace BrowserData
                 switch (c)
                 {
                     case Separator:
+                        quit = true;
+                        break;
                     case RightBracket:
                     case RightBrace:
+                        Position--;
+                        Column--;
                         quit = true;
                         break;
                     case Space:
@@ -138,8 +143,22 @@ namespace BrowserData
             {
                 // Group 1 is the fraction and group 2 the exponent; either one gives a double,
                 // otherwise an int. "12" gives 12, "1.5" gives 1.5 and "1e3" gives 1000.0. An
-                // integer outside Int32 range makes Int32.Parse throw OverflowException.
-                return (match.Groups[1].Success || match.Groups[2].Success) ? Double.Parse(s) : Int32.Parse(s);
+                // integer outside Int32 range gives a long, or a double beyond Int64 range.
+                if (match.Groups[1].Success || match.Groups[2].Success)
+                {
+                    return Double.Parse(s, CultureInfo.InvariantCulture);
+                }
+                int n;
+                if (Int32.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out n))
+                {
+                    return n;
+                }
+                long l;
+                if (Int64.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out l))
+                {
+                    return l;
+                }
+                return Double.Parse(s, CultureInfo.InvariantCulture);
             }
 
             throw new IOException(FormatError("JSON_Value_Invalid", s));
@@ -270,7 +289,7 @@ namespace BrowserData
             }
             else
             {
-                builder.Append(obj);
+                builder.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
             }
 
             return builder.ToString();
