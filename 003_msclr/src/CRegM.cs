@@ -190,9 +190,13 @@ public partial class CRegM : IDisposable
                 {
                     hValueName = table[i].ToString();
 
-                    // The key is reopened once per value. If a read fails, pData can still hold
-                    // the previous value's data.
-                    ReadStringValue(hKey, subKey, hValueName, ref pData);
+                    // The key is reopened once per value. A value that cannot be read as a string
+                    // is left out of the table and the result becomes WD_REGISTRY_ERROR.
+                    if (ReadStringValue(hKey, subKey, hValueName, ref pData) != WelbeTix.WD_SUCCESS)
+                    {
+                        result = WelbeTix.WD_REGISTRY_ERROR;
+                        continue;
+                    }
                     hashTable[hValueName] = pData;
                 }
             }
