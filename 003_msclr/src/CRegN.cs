@@ -114,10 +114,11 @@ public partial class CRegN
                     if (ret == ERROR_INVALID_HANDLE)
                         CloseHandle();
 
-                    // Any other failed write is only logged. The loop goes on, so the result can
-                    // still be WD_SUCCESS.
+                    // Any other failed write is logged and the result becomes WD_REGISTRY_ERROR.
+                    // The loop goes on.
                     if (ret != ERROR_SUCCESS)
                     {
+                        result = WelbeTix.WD_REGISTRY_ERROR;
                         object[] o2 = {
                         new string (valuename),
                         ret
