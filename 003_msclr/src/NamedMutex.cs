@@ -28,11 +28,11 @@ public partial class NamedMutex
 
         try
         {
-            // The wait only happens after LockMutex succeeds, and its result is not returned here.
+            // The wait only happens after LockMutex succeeds, and its result is returned here.
             result = LockMutex(lockName);
 
             if (result == WelbeTix.WD_SUCCESS)
-                CreateWinMutex(lockName);
+                result = CreateWinMutex(lockName);
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
