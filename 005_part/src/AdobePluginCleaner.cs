@@ -477,9 +477,9 @@ public class AdobePluginCleaner:PluginBase
 		{
 			FileLogger.LogFormatted(WDLogLevel.LL_LOW, "Cleaning Image Ready CS");
 
-			// Unlike every other registry path in this class, this one carries an "HKCU\" prefix
-			// even though DeleteCurrentUserKey is used throughout.
-			this.DeleteCurrentUserKey(@"HKCU\Software\Adobe\ImageReady 8.0\Preferences\URLHistory");
+			// Like every other registry path in this class, this one is relative to the
+			// current-user root that DeleteCurrentUserKey uses throughout.
+			this.DeleteCurrentUserKey(@"Software\Adobe\ImageReady 8.0\Preferences\URLHistory");
 			this.SetCurrentUserValue(@"Software\Adobe\ImageReady 8.0\Preferences", "SaveDir");
 			this.DeleteCurrentUserKey(@"Software\Adobe\ImageReady 8.0\Preferences\RecentFiles");
 		}
