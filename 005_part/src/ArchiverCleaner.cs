@@ -142,8 +142,8 @@ public class ArchiverCleaner : PluginBase
     }
     public override WelbeTix Clean(String plugin)
     {
-        // The result starts as failure and no case sets success, so only the INVALID case changes
-        // it. The helper's own status is discarded.
+        // The result starts as failure; a supported plugin takes the helper's own status and the
+        // INVALID case sets its own status.
         WelbeTix result = WelbeTix.aV_i;
 		try
 		{
@@ -155,40 +155,40 @@ public class ArchiverCleaner : PluginBase
 		        switch (pluginType)
 		        {
 		            case UPluginsCmprsn.UPLUGIN_MASTER_SPLITTER2_1:
-		            	CleanMasterSplitter();
+		            	result = CleanMasterSplitter();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_WINRAR2_6:
-		            	CleanWinRar26();
+		            	result = CleanWinRar26();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_WINRAR2_7:
-		            	CleanWinRar27();
+		            	result = CleanWinRar27();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_WINRAR3:
-		            	CleanWinRar3();
+		            	result = CleanWinRar3();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_WINZIP:
-		            	CleanWinZip();
+		            	result = CleanWinZip();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_ZIPMAGIC_2K:
-		            	CleanZipMagic();
+		            	result = CleanZipMagic();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_WINACE_2:
-		            	CleanWinAce();
+		            	result = CleanWinAce();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_7ZIP:
-		            	Clean7Zip();
+		            	result = Clean7Zip();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_POWERARCHIVER:
-		            	CleanPowerArchiver();
+		            	result = CleanPowerArchiver();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_PICOZIP:
-		            	CleanPicoZip();
+		            	result = CleanPicoZip();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_TUGZIP:
-		            	CleanTugZip();
+		            	result = CleanTugZip();
 		                break;
 		            case UPluginsCmprsn.UPLUGIN_IZARC:
-		            	CleanIzArc();
+		            	result = CleanIzArc();
 		                break;
 		            case UPluginsCmprsn.UNSUPPORTED:
 		            	// Unsupported plugins are logged and skipped, and the result stays at its
