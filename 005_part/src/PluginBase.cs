@@ -659,8 +659,8 @@ public abstract class PluginBase
                             foreach(String file in files)
                             {
                                 // The match against exceptions is exact and case-sensitive on
-                                // whatever form the search returns, such as a full path.
-                                if(!exceptions.Contains(file))
+                                // both the form the search returns and its bare file name.
+                                if(!exceptions.Contains(file) && !exceptions.Contains(System.IO.Path.GetFileName(file)))
                                 {
                                     this.DeleteFile(file);
                                 }
