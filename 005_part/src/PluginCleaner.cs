@@ -210,6 +210,7 @@ public class PluginCleaner : PluginBase {
                 // Parsing happens again here, not through Validate, so Clean is not required to
                 // follow a Validate call.
                 UPluginsWeb lPlugin = Plugin(path);
+                lRes = WelbeTix.RC_OK;
                 switch (lPlugin)
                 {
                     case UPluginsWeb.UPLUGIN_ABSOLUTE_FTP:
