@@ -142,7 +142,7 @@ public class AppEnvironment
             }
             // Runs after the GUID step, so for a named instance the stored GUID is overwritten
             // with the instance name.
-            if (!string.IsNullOrEmpty(instanceName))
+            if (!string.IsNullOrEmpty(instanceName) && AppEnvironment.CurrentApp != WDApps.Setup)
             {
                 AppEnvironment.SettingsStore.SetGuid(instanceName);
             }
