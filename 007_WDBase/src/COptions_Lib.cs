@@ -557,10 +557,9 @@ public class COptions_Lib
                     else
                     {
                         odil_find_match.value = odil_source.value;
-                        if (odil_find_match.settings != null)
+                        // When no settings were saved, the default settings are kept.
+                        if (odil_find_match.settings != null && odil_source.settings != null)
                         {
-                            // Assumes saved settings are present whenever the default has
-                            // settings; a null odil_source.settings throws and stops this level.
                             if (odil_find_match.settings.type != odil_source.settings.type)
                             {
                                 throw new BrasaRo(string.Format("Invalid settings in {0}: settings type({1})", odil_source.token, odil_source.settings.type));
