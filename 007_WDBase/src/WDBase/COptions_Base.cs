@@ -446,7 +446,7 @@ namespace WDBase {
                 SetOptions_Local(ref argData);
                 if (!_readOnly) {
                     // Save the local variables
-                    SaveOptions();
+                    result = SaveOptions();
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
@@ -970,16 +970,19 @@ namespace WDBase {
             try {
                 using (LockScope lc = LockScope.Acquire(_oLock)) {
                     if (_optionsMode == OptionsMode.Server) {
-                        _oLib.saveOptions(_serverl, _folderServer);
+                        result = _oLib.saveOptions(_serverl, _folderServer);
                     } else {
-                        _oLib.saveOptions(_sysl, _folderSystem);
+                        result = _oLib.saveOptions(_sysl, _folderSystem);
                         // The users live data is written with the extra flag set. The writes go
-                        // system first, then users, then bulk or scheduled. If one write throws,
-                        // the rest are skipped and the failure is only logged.
-                        _oLib.saveOptions(_usersl, _folderUsers, true);
+                        // system first, then users, then bulk or scheduled. A write that fails
+                        // makes the result Failure and the others still run; only the scheduled
+                        // write throws, which skips nothing after it.
+                        if (_oLib.saveOptions(_usersl, _folderUsers, true) != WelbeTix.Success) {
+                            result = WelbeTix.Failure;
+                        }
 
-                        if (_optionsMode == OptionsMode.Bulk) {
-                            _oLib.saveOptions(_bol, _folderBulk);
+                        if (_optionsMode == OptionsMode.Bulk && _oLib.saveOptions(_bol, _folderBulk) != WelbeTix.Success) {
+                            result = WelbeTix.Failure;
                         }
 
                         if (_optionsMode == OptionsMode.System) {
