@@ -503,7 +503,7 @@ namespace EVVELOR
                         {
                             this.tlpListToday.AddLogItem(log);
                         }
-                        else if (!sunday.Equals(new DateTime()) && System.DateTime.Now.Month.Equals(logDate.Month))
+                        else if (!sunday.Equals(new DateTime()) && sourceDate.Year == logDate.Year && sourceDate.Month == logDate.Month)
                         {
                             if (!endOfLastWeek.Equals(new DateTime()) && logDate >= endOfLastWeek)
                             {
@@ -534,7 +534,7 @@ namespace EVVELOR
                         {
                             this.tlpListThreeMonths.AddLogItem(log);
                         }
-                        else if (!startOfOlder.Equals(new DateTime()) && logDate <= startOfOlder)
+                        else if (!startOfOlder.Equals(new DateTime()) && logDate < startOfOlder.AddDays(1))
                         {
                             this.tlpListOlder.AddLogItem(log);
                         }
