@@ -193,7 +193,10 @@ namespace EVVELOR
                             // The page's clear request is forwarded to whatever handlers
                             // Event_ClearAllLogs had at this moment. Later subscribers are not
                             // included.
-                            ucPage.Event_ClearAllLogs += new MethodInvoker(Event_ClearAllLogs);
+                            if (Event_ClearAllLogs != null)
+                            {
+                                ucPage.Event_ClearAllLogs += new MethodInvoker(Event_ClearAllLogs);
+                            }
                         }
 
                         // The page must be in tcMain before SetCloseTabState, which counts the
