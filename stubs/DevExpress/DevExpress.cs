@@ -332,6 +332,15 @@ namespace DevExpress.XtraGrid.Views.Grid
             return visibleIndex;
         }
 
+        /// <summary>
+        /// The rows are the bound list in its own order (no filter or sort), so a row handle is
+        /// the row's index in the list.
+        /// </summary>
+        public int GetDataSourceRowIndex(int rowHandle)
+        {
+            return rowHandle;
+        }
+
         public void SelectRow(int rowHandle)
         {
             Dgv.ClearSelection();

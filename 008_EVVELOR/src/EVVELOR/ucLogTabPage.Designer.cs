@@ -688,9 +688,10 @@ namespace EVVELOR
                 int[] selrows = dgvLogView.GetSelectedRows();
                 
                 //1. First find the data from currently selected row
-                rowBeginHandle = selrows[0];
+                int selIndex = dgvLogView.GetDataSourceRowIndex(selrows[0]);
+                rowBeginHandle = selIndex;
 
-                for (int i = selrows[0]; i > 0; i--)
+                for (int i = selIndex; i > 0; i--)
                 {
                     if (isValidLogLevel(m_listBrws[i].LogLevel))
                         rowBeginHandle = i;
@@ -698,8 +699,8 @@ namespace EVVELOR
                         break;
                 }
 
-                rowEndHandle = selrows[0];
-                for (int i = selrows[0]; i < m_listBrws.Count; i++)
+                rowEndHandle = selIndex;
+                for (int i = selIndex; i < m_listBrws.Count; i++)
                 {
                     if (isValidLogLevel(m_listBrws[i].LogLevel))
                         rowEndHandle = i;
@@ -1086,7 +1087,7 @@ namespace EVVELOR
                 if (selrows.Length > 0)
                 {
                     StringBuilder sb = new StringBuilder();
-                    int rowBeginHandle = selrows[0];
+                    int rowBeginHandle = dgvLogView.GetDataSourceRowIndex(selrows[0]);
                     if (isCopyMsgOnly)
                     {
                         sb.Append(m_listBrws[rowBeginHandle].LogMsg);
