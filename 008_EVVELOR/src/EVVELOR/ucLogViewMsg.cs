@@ -78,7 +78,7 @@ namespace EVVELOR
 
         public String GetMessage()
         {
-            return lblMessage.Text;
+            return ExpandedLogMsg ?? lblMessage.Text;
         }
 
         private void HandleExpandCollapse()
