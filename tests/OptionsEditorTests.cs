@@ -484,6 +484,7 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         Assert.Contains("saved=not 300.1.1.1", result);
         Assert.Contains("Are you sure you want to discard changes?", result);
         Assert.Contains("after cancel open=True", result);
+        Assert.Contains("radio asked=True", result);
     }
 
     private static void RefuseAndAsk()
@@ -518,7 +519,24 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         f = Open();
         Select(f, "System", "Local Preferences");
         Ui(() => s_result += "saved=" + (Find<TextBox>(f, "SYSLOG_IP_OR_DOMAIN").Text == "300.1.1.1" ? "" : "not 300.1.1.1") + "\n");
-        CloseDiscarding(f);
+        // A change of a radio choice alone asks too (the page is saved first, so that the radio's
+        // change is the only one pending).
+        Select(f, "System", "Scheduling");
+        Control schedule = Find<Control>(f, "SCHEDULING_ALLUSERS");
+        if (!((CheckBox)schedule).Checked)
+        {
+            Click(schedule);
+        }
+        Save(f);
+        RadioButton weekly = Find<RadioButton>(f, "SCHEDULING_ALLUSERS_WEEKLY");
+        Click(weekly.Checked ? Find<RadioButton>(f, "SCHEDULING_ALLUSERS_MONTHLY") : weekly);
+        Later(f.Close);
+        bool asked = WaitForForm("frmWDMsgBox", 5) != null;
+        s_result += "radio asked=" + asked + "\n";
+        if (asked)
+        {
+            Answer(DialogResult.OK);
+        }
     }
 
     [Fact]

@@ -27,6 +27,7 @@ namespace EVVELOR
 		// Constants
 		private static bool IGNORE_COLORS = false;
 		private static int FORM_WIDTH = 450; // Form Width
+		private int _formWidth = FORM_WIDTH;
 		private static readonly Size PBOX_SIZE = new Size(40, 40);// Picture Box Size
 		private static readonly Size TBAR_SIZE = new Size(0, 90); // Trackbar Size
 		private static int RADIOBUTTON_PADDING = 30;
@@ -354,9 +355,8 @@ namespace EVVELOR
 				_controlsBulk = new SortedList<string, Control>();
 				if (_startArgs.optionsMode == OptionsMode.BULK)
 				{
-					// FORM_WIDTH is static, so every bulk-mode instance widens it again for all
-					// later panels.
-					FORM_WIDTH += UIConstants.cBULK_EXTRA_FORM_WIDTH;
+					// The extra bulk width applies to this instance only.
+					_formWidth += UIConstants.cBULK_EXTRA_FORM_WIDTH;
 				}
 			}
 			catch (Exception ex)
@@ -599,10 +599,10 @@ namespace EVVELOR
 				AdvanceVPos();
 				AdvanceVPos();
 				
-				_progressBarWidth = FORM_WIDTH - 32;
+				_progressBarWidth = _formWidth - 32;
 				GroupBox gb = new GroupBox();
 				gb.AutoSize = false;
-				gb.Width = FORM_WIDTH;
+				gb.Width = _formWidth;
 				gb.Margin = new Padding(8);
 				gb.Padding = new Padding(0);
 				gb.Text = odi.name;
@@ -1124,7 +1124,6 @@ namespace EVVELOR
 				rb.Name = pc.odi.token;
 				rb.Text = "";
 				rb.AutoSize = true;
-				rb.CheckedChanged += new EventHandler(rb_BaseClickEvent);
 				if (IGNORE_COLORS)
 				{
 					rb.BackColor = Color.LemonChiffon;
@@ -1135,6 +1134,7 @@ namespace EVVELOR
 					throw new BrasaRo("Failed to parse: Radio value");
 				}
 				rb.Checked = tmpBool;
+				rb.CheckedChanged += new EventHandler(rb_BaseClickEvent);
 
 				_coords.vPos = AdvanceVPos();
 				rb.Left = 0;
@@ -1257,7 +1257,7 @@ namespace EVVELOR
 				dTime = dTime.AddYears(2000);
 				// MinDate must be set before Value, and MaxDate far above year 2001, or assigning
 				// Value throws out of range.
-				dt.MinDate = new DateTime(0);
+				dt.MinDate = DateTimePicker.MinimumDateTime;
 				dt.MaxDate = new DateTime(9998, 1, 1);
 				dt.Value = dTime;
 				dt.ValueChanged += new EventHandler(dt_ValueChanged);
@@ -1669,6 +1669,10 @@ namespace EVVELOR
 		{
 			try
 			{
+				if (!m_fDontSetDataChanged)
+				{
+					dataChanged = true;
+				}
 				RadioButton rb = (RadioButton)sender;
 				CPtrs_ControlActive cpa = (CPtrs_ControlActive)rb.Tag;
 				// Enables children only while this radio is checked; CheckedChanged fires for both
