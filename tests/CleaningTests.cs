@@ -349,6 +349,24 @@ public class CleaningTests
         }
     }
 
+    /// <summary>An issuer that the service starts no cleaning for must leave the status at Ready.</summary>
+    [Fact]
+    public void OrderFromAnIssuerThatStartsNoCleaningLeavesTheServiceReadyForTheNext()
+    {
+        AppDomain.CurrentDomain.SetData("mark", "wdclean-issuer");
+        MakeTree(SysDir);
+        using (Service service = new Service(SetOptions))
+        {
+            service.SetData("type", CleaningType.System);
+            service.SetData("issuer", WDApps.ShellClean);
+            service.Do(Clean);
+            AssertCleaned(SysDir, false);
+            service.SetData("issuer", WDApps.Client);
+            service.Do(Clean);
+            AssertCleaned(SysDir, true);
+        }
+    }
+
     /// <summary>Both schedules set for this minute (or two minutes on), with a shutdown after; one tick; then the queued job runs.</summary>
     private static void TickThenRun()
     {

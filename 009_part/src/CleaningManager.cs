@@ -85,9 +85,12 @@ public class CleaningManager : WorkInstance
                         }
                     default:
                         {
-                            // An issuer not listed here ends up in the catch below, after the
-                            // status has already been set to POST_CLEANING and before any thread
-                            // starts.
+                            // An issuer not listed here ends up in the catch below before any
+                            // thread starts, so the status is put back to READY first.
+                            using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
+                            {
+                                ClientCore.ClientStatusInfo.clientStatus = ClientStatus.READY;
+                            }
                             throw new NotImplementedException("Unknown cleaningStartIssuer: " + cleaningStartIssuer.ToString());
                         }
                 }
@@ -404,7 +407,11 @@ public class CleaningManager : WorkInstance
             ClientCore.ClientService.QueueUpdate(new CWhoToUpdate(true, true, true));
             base.Cleanup();
             _currentJob = null;
-            ((IDisposable)mo_CleanWorker).Dispose();
+            if (mo_CleanWorker != null)
+            {
+                ((IDisposable)mo_CleanWorker).Dispose();
+                mo_CleanWorker = null;
+            }
             // This must run before HandleShutdownSetting clears ShutdownInfo. That way the next
             // cleaning starts only when no shutdown is pending.
             this.FinishedCleaning();
