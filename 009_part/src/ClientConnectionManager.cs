@@ -97,6 +97,9 @@ public class ClientConnectionManager : IDisposable
 
             if (disposing)
             {
+                StopSeekPing();
+                StopTcpServer();
+
                 if (transientForcedCheckTcpClient != null)
                     transientForcedCheckTcpClient = null;
 
@@ -606,8 +609,6 @@ public class ClientConnectionManager : IDisposable
         {
             CCommandNotify commandNotify = new CCommandNotify(CCommandNotify.CommandType.ExecuteShutdown);
 
-            FillCommandNotify(ref commandNotify);
-
             WelbeTix result;
 
             using (LockScope.Acquire(ClientCore.StatusLock))
@@ -880,7 +881,7 @@ public class ClientConnectionManager : IDisposable
                     lastGuidStr = xz.wmsGuidStr;
                 }
 
-                // Connected and Disabled skip discovery. A failed discovery that is not an
+                // Connected skips discovery. A failed discovery that is not an
                 // incompatibility leaves the state as it was, so the next call tries again.
                 switch (Status)
                 {
@@ -957,16 +958,20 @@ public class ClientConnectionManager : IDisposable
             using (LockScope.Acquire(localLockObject))
                 serverIPStr = lastSeenIP.ToString();
 
-            // The backup is handed over once and cleared before the send, so if the send fails,
-            // that backup is not resent.
+            // The backup is cleared only after a successful send, so if the send fails,
+            // that backup is resent.
+            object sentBackup = null;
             if (ClientCore.BackupData != null)
             {
                 cx.backupData = ClientCore.BackupData;
-                ClientCore.BackupData = null;
+                sentBackup = ClientCore.BackupData;
             }
 
             ((IUpdateTransmitter)tcpSendUpdateToServer).a(serverIPStr, startTcpServerPort);
             result = tcpSendUpdateToServer.a(ref cx);
+
+            if (result == WelbeTix.WORKING_OK && sentBackup != null && Object.ReferenceEquals(ClientCore.BackupData, sentBackup))
+                ClientCore.BackupData = null;
 
            if (result != WelbeTix.WORKING_OK)
            {
