@@ -88,7 +88,7 @@ public class SessionManager
 
     /// <summary>
     /// With no session, a supplied GUID is restored only if it equals the persisted "Last Session".
-    /// A different GUID leaves the result at success without creating a session, and a failed read
+    /// A different GUID starts a new session instead, and a failed read
     /// returns RESULT_SESSION_RESTORE_FAILED. With a session, the same GUID extends it. A different
     /// GUID is blocked while the timer runs, and after expiry it takes over.
     /// </summary>
@@ -112,6 +112,8 @@ public class SessionManager
                     {
                         if (command.sessionGuidStr == lastSession)
                             this.RestoreSession(ref command);
+                        else
+                            this.CreateSession(ref command);
                     }
                     else
                         result = WelbeTix.RESULT_SESSION_RESTORE_FAILED;
