@@ -157,8 +157,8 @@ public class PluginCleaner2 : PluginBase
     ////-------------------------------------
     public override WelbeTix Clean(string aClientPluginID)
     {
-        // Stays as a failure on every recognised path, including UNSUPPORTED and when not fully
-        // initialised. Only INVALID gives the distinct unknown-ID code, and that is the code the
+        // Stays a failure when not fully initialised; a known plugin, cleaned or unsupported,
+        // succeeds. Only INVALID gives the distinct unknown-ID code, and that is the code the
         // caller's fallback chain tests for.
         WelbeTix lResult = WelbeTix.WD_E_PLUGK_CALL_FAILED;
 
@@ -169,6 +169,7 @@ public class PluginCleaner2 : PluginBase
             if (isFullyInitialised)
             {
                 UPluginsOther lPluginName = GetPluginName(aClientPluginID);
+                lResult = WelbeTix.WD_S_PLUGK_CALL_SUCCESS;
 
                 // The per-application results are discarded, since each cleaner logs its own
                 // exceptions.
