@@ -177,7 +177,7 @@ public class LogBrowserTests : IClassFixture<ServiceProcess>
     private static void InControlPanel(CrossAppDomainDelegate scenario)
     {
         AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
-        setup.ConfigurationFile = Path.Combine(ServiceProcess.BinFolder(), "..", "010_EVVELOR", "WControlPanel.exe.config");
+        setup.ConfigurationFile = Path.Combine(ServiceProcess.BinFolder(), "..", "WControlPanel", "WControlPanel.exe.config");
         AppDomain domain = AppDomain.CreateDomain("WControlPanel", null, setup);
         try
         {
