@@ -106,11 +106,11 @@ public class CCleanCore
         try
         {
 
-            // Despite the name, this is a session id; it gives each session its own log identity.
-            int hosting_process_id = EventLogger.d();
+            // The session id gives each session its own log identity.
+            int hosting_session_id = EventLogger.d();
 
             string logging_process_id = WDApps.CleanStart.ToString() +
-                hosting_process_id.ToString();
+                hosting_session_id.ToString();
             if (FileLogger.DebugMode)
             {
                 FileLogger.StartLogging(logging_process_id, true);

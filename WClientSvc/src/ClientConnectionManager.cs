@@ -168,10 +168,10 @@ public class ClientConnectionManager : IDisposable
     }
 
     /// <summary>
-    /// Despite its name, this method reconciles the TCP listener with the admin-control option. A
-    /// valid stored key overrides the option and forces the listener off.
+    /// Reconciles the TCP listener with the admin-control option. A valid stored key overrides the
+    /// option and forces the listener off.
     /// </summary>
-    public WelbeTix Logger()
+    public WelbeTix ReconcileTcpServer()
     {
         WelbeTix result = WelbeTix.WORKING_OK;
 

@@ -973,7 +973,7 @@ public class ClientCore
                     SysLogWriter.a(false, default(WDLogLevel), "");
                 }
 
-                if (ClientService.Logger() != WelbeTix.ERROR_SUCCESS)
+                if (ClientService.ReconcileTcpServer() != WelbeTix.ERROR_SUCCESS)
                     throw new BrasaRo("Failed to start Client TCP Server. Check network connection is valid and if necessary reboot or reinstall");
 
                 // A server-managed install, or one with the timer switched off, sets the interval
@@ -1510,7 +1510,7 @@ public class ClientCore
             ClientKeyRing.a();
             AppEnvironment.PublicKeyStore.ClearRegistryValues();
             ClientService.ResetTcpServer();
-            if (ClientService.Logger() != WelbeTix.ERROR_SUCCESS)
+            if (ClientService.ReconcileTcpServer() != WelbeTix.ERROR_SUCCESS)
                 throw new BrasaRo("Failed to start TCP Server. Check network connection is valid");
         }
 

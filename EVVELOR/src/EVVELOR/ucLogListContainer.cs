@@ -412,7 +412,7 @@ namespace EVVELOR
                 {
                     List<CLogSum> logEntries = logRequest.logHistory;
                     DateTime sourceDate = new DateTime(logRequest.logDateTime.Year, logRequest.logDateTime.Month, logRequest.logDateTime.Day);
-                    DateTime sunday = new DateTime();
+                    DateTime startOfWeek = new DateTime();
                     DateTime endOfLastWeek = new DateTime();
                     DateTime endOfTwoWeeksAgo = new DateTime();
                     DateTime endOfThreeWeeksAgo = new DateTime();
@@ -442,19 +442,19 @@ namespace EVVELOR
                         daysToSubtract = 0;
                     }
 
-                    // Despite the name, this is the start of the current week under the culture's
-                    // FirstDayOfWeek, with time of day dropped, so it is not always a Sunday.
-                    sunday = sourceDate.AddDays(-daysToSubtract);
+                    // The start of the current week under the culture's FirstDayOfWeek, with time
+                    // of day dropped.
+                    startOfWeek = sourceDate.AddDays(-daysToSubtract);
 
                     // The weekly boundaries are computed only when the current week starts inside
                     // the current month. Otherwise they stay at default(DateTime), and every later
                     // check treats that default as "not set".
-                    if (sunday.Month == sourceDate.Month)
+                    if (startOfWeek.Month == sourceDate.Month)
                     {
                         // Each call steps back seven days. The chain stops at the first boundary
                         // whose whole week lies before the current month, and all later boundaries
                         // stay at the default.
-                        endOfLastWeek = this.getStartDateOfPreviousWeek(sunday, sourceDate.Month);
+                        endOfLastWeek = this.getStartDateOfPreviousWeek(startOfWeek, sourceDate.Month);
                         if (!endOfLastWeek.Equals(new DateTime()))
                         {
                             endOfTwoWeeksAgo = this.getStartDateOfPreviousWeek(endOfLastWeek, sourceDate.Month);
@@ -499,11 +499,11 @@ namespace EVVELOR
                         // The checks run in order, so each log goes only into the first bucket
                         // that matches. A log that matches none, such as one dated after the
                         // monthly buckets but outside the weekly ones, is left out entirely.
-                        if (!sunday.Equals(new DateTime()) && logDate >= sunday)
+                        if (!startOfWeek.Equals(new DateTime()) && logDate >= startOfWeek)
                         {
                             this.tlpListToday.AddLogItem(log);
                         }
-                        else if (!sunday.Equals(new DateTime()) && sourceDate.Year == logDate.Year && sourceDate.Month == logDate.Month)
+                        else if (!startOfWeek.Equals(new DateTime()) && sourceDate.Year == logDate.Year && sourceDate.Month == logDate.Month)
                         {
                             if (!endOfLastWeek.Equals(new DateTime()) && logDate >= endOfLastWeek)
                             {
