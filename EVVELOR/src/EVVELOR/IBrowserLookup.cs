@@ -7,6 +7,6 @@ namespace RenroVio
     /// </summary>
     public interface IBrowserLookup
     {
-        IEnumerable<ObbeRa> LookUpAll_();
+        IEnumerable<InstalledBrowser> LookUpAll();
     }
 }

@@ -1947,8 +1947,8 @@ namespace EVVELOR
 				else if (cpbs.odil.token == UTokens.NET_BrowserHives.ToString() && _accountName == Util.GetCurrentWindowsAccountName()) 
 				{
 					_sa.settings.pairs.Clear();
-					AVBrowsers b1 = new AVBrowsers();
-					foreach (ObbeRa wdb in ((IBrowserLookup)b1).LookUpAll_())
+					InstalledBrowsers b1 = new InstalledBrowsers();
+					foreach (InstalledBrowser wdb in ((IBrowserLookup)b1).LookUpAll())
 					{
 						CPair cp = new CPair();
 						cp.valueIsBoolString = true;

@@ -7,11 +7,11 @@ namespace RenroVio
     /// The installed browsers as Windows registers them for the Start menu
     /// (HKLM\SOFTWARE\Clients\StartMenuInternet): one key per browser, its name as default value.
     /// </summary>
-    public class AVBrowsers : IBrowserLookup
+    public class InstalledBrowsers : IBrowserLookup
     {
-        IEnumerable<ObbeRa> IBrowserLookup.LookUpAll_()
+        IEnumerable<InstalledBrowser> IBrowserLookup.LookUpAll()
         {
-            List<ObbeRa> browsers = new List<ObbeRa>();
+            List<InstalledBrowser> browsers = new List<InstalledBrowser>();
             using (RegistryKey clients = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet"))
             {
                 if (clients != null)
@@ -20,7 +20,7 @@ namespace RenroVio
                     {
                         using (RegistryKey browser = clients.OpenSubKey(name))
                         {
-                            ObbeRa b = new ObbeRa();
+                            InstalledBrowser b = new InstalledBrowser();
                             b.longName = (browser.GetValue(null) as string) ?? name;
                             browsers.Add(b);
                         }

@@ -3,7 +3,7 @@ namespace RenroVio
     /// <summary>
     /// An installed web browser, by the name it registers.
     /// </summary>
-    public class ObbeRa
+    public class InstalledBrowser
     {
         public string longName;
     }
