@@ -52,7 +52,7 @@ public partial class CRegM
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     /// <summary>
@@ -78,7 +78,7 @@ public partial class CRegM
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public partial class CRegM
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     /// <summary>
@@ -124,7 +124,7 @@ public partial class CRegM
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     /// <summary>

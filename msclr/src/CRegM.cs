@@ -122,7 +122,7 @@ public partial class CRegM : IDisposable
         if (result == WelbeTix.WD_SUCCESS)
             result = DeleteKeyTree(hKey, subKey);
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     /******************************************************************************
@@ -149,7 +149,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -158,7 +158,7 @@ public partial class CRegM : IDisposable
     {
         WelbeTix result = ReadRegistryKeyValue(hKey, subKey, valueName, ref pData, false);
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public WelbeTix LoadValuesFromKey(
@@ -203,7 +203,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public WelbeTix SaveValuesToKey(
@@ -227,14 +227,14 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public WelbeTix ResolveAccountName()
     {
         WelbeTix result = WelbeTix.WD_REGISTRY_ERROR;
         result = AccountResolver.TranslateSidToAccountName(userProfile.SID, out userProfile.accountName, WDLogLevel.INFO);
-        return ((WelbeTix)result);
+        return result;
 
     }
 
@@ -274,7 +274,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     // Windisk Loads NTUSER into a taregt
@@ -294,7 +294,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public WelbeTix CreateTempHiveCopy()
@@ -344,7 +344,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -368,7 +368,7 @@ public partial class CRegM : IDisposable
 
         MapEnvironmentValue(ref _userTmpPath);
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -392,7 +392,7 @@ public partial class CRegM : IDisposable
         if (MapEnvironmentValue(ref UserDir) != WelbeTix.WD_SUCCESS)
             throw new BrasaRo("Failed to expand system folder path: " + ValueName + " : " + UserDir);
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     private WelbeTix MapEnvironmentValue(ref string target)
@@ -416,7 +416,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -426,7 +426,7 @@ public partial class CRegM : IDisposable
 
         result = IsHiveLoaded(userProfile.SID.ToString());
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -437,7 +437,7 @@ public partial class CRegM : IDisposable
         // A hive counts as loaded when a subkey with its name exists under HKEY_USERS.
         result = KeyExists(Registry.Users, SID);
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     private WelbeTix KeyExists(RegistryKey loadKey, string SID)
@@ -457,7 +457,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception lex) { e = lex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -478,7 +478,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public WelbeTix DeleteTempHive()
@@ -501,7 +501,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     private unsafe WelbeTix CleanupProfile()
@@ -519,7 +519,7 @@ public partial class CRegM : IDisposable
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 

@@ -46,7 +46,7 @@ public partial class CRegN
         {
             CloseRegKey(key);
         }
-        return ((WelbeTix)result);
+        return result;
     }
 
     /// <summary>

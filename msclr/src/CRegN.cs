@@ -152,7 +152,7 @@ public partial class CRegN
                 Module1.WDFree(buff);
         }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public unsafe WelbeTix DeleteKey(NativeKeyHandle* hKey, char* pszValueName, bool REG32BitPath)
@@ -171,7 +171,7 @@ public partial class CRegN
 
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -192,7 +192,7 @@ public partial class CRegN
                 result = WelbeTix.WD_REGISTRY_ERROR;
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -211,7 +211,7 @@ public partial class CRegN
             result = WriteRegistryKeyValue(hKey, subKey, valuename, 1u, (byte*)content, size, REG32BitPath);
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -228,7 +228,7 @@ public partial class CRegN
             result = WriteRegistryKeyValue(hKey, subKey, valuename, 2u, (byte*)content, size, REG32BitPath);
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -243,7 +243,7 @@ public partial class CRegN
             result = WriteRegistryKeyValue(hKey, subKey, valuename, 3u, content, size, REG32BitPath);
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
-        return ((WelbeTix)result);
+        return result;
     }
 
     private unsafe WelbeTix QueryRegistryKeyValue(NativeKeyHandle* hKey, char* valuename, uint* lpType, byte* data, uint* size)
@@ -284,7 +284,7 @@ public partial class CRegN
             }
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
-        return ((WelbeTix)result);
+        return result;
     }
 
 
@@ -334,7 +334,7 @@ public partial class CRegN
         }
         catch (Exception e) { ex = e; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(ex); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     private unsafe int RegOpenKeyEx(NativeKeyHandle* hKey, char* subKey, uint options, uint samDesired, NativeKeyHandle** phkResult, bool REG32BitPath)

@@ -36,7 +36,7 @@ public partial class NamedMutex
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     public static unsafe WelbeTix ReleaseMutex(string lockName)
@@ -61,7 +61,7 @@ public partial class NamedMutex
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     private static unsafe WelbeTix CreateWinMutex(string lockName)
@@ -99,7 +99,7 @@ public partial class NamedMutex
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_FAILURE; FileLogger.LogException(e); }
 
-        return ((WelbeTix)result);
+        return result;
     }
 
     private static unsafe void* GetMutexHandle(string lockName)

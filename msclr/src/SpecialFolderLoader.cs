@@ -28,7 +28,7 @@ public partial class SpecialFolderLoader
         if (result != WelbeTix.WD_SUCCESS)
             throw new BrasaRo("Failed to read system TMP folder");
 
-        return ((WelbeTix)result);
+        return result;
     }
 
 }  // SpecialFolderLoader
