@@ -183,7 +183,7 @@ namespace BrowserData
 			}
 			catch (Exception ex)
 			{
-				FileHelper.Log((object)ex);
+				FileHelper.Log(ex);
 			}
 			finally
 			{
@@ -384,7 +384,7 @@ namespace BrowserData
 			}
 			catch (Exception ex)
 			{
-				FileHelper.Log((object)ex);
+				FileHelper.Log(ex);
 			}
 			finally
 			{
@@ -589,7 +589,7 @@ namespace BrowserData
 			}
 			catch (Exception ex)
 			{
-				FileHelper.Log((object)ex);
+				FileHelper.Log(ex);
 			}
 			finally
 			{
@@ -674,7 +674,7 @@ namespace BrowserData
 			}
 			catch (Exception ex)
 			{
-				FileHelper.Log((object)ex);
+				FileHelper.Log(ex);
 			}
 			finally
 			{
@@ -734,7 +734,7 @@ namespace BrowserData
 			}
 			catch (Exception ex)
 			{
-				FileHelper.Log((object)ex);
+				FileHelper.Log(ex);
 			}
 			finally
 			{

@@ -89,7 +89,7 @@ public class AppEnvironment
             AppEnvironment.RegistryBasePath = "Software\\Jalmerix";
             // The enum name becomes a registry key segment, so renaming a WDApps member moves that
             // program's settings.
-            AppEnvironment.AppRegistryPath = AppEnvironment.RegistryBasePath + "\\" + ((object) AppEnvironment.CurrentApp).ToString();
+            AppEnvironment.AppRegistryPath = AppEnvironment.RegistryBasePath + "\\" + AppEnvironment.CurrentApp.ToString();
             // An instance name gives each instance its own registry subtree, and later its own
             // client folder.
             if (!string.IsNullOrEmpty(instanceName))
@@ -195,7 +195,7 @@ public class AppEnvironment
                     }
                     break;
                 default:
-                    throw new BrasaRo("Unknown application, unable to init Env: " + ((object) AppEnvironment.CurrentApp).ToString());
+                    throw new BrasaRo("Unknown application, unable to init Env: " + AppEnvironment.CurrentApp.ToString());
             }
             AppEnvironment.MachineId = EventLogger.i();
             System.Security.Principal.WindowsIdentity.GetCurrent();
@@ -234,7 +234,7 @@ public class AppEnvironment
                 case WDApps.WMC:
                     // The name includes the Windows account, so each user gets a separate lock.
                     // WMC is created with isSingleInstance false, so it may run more than once.
-                    string mutexName = "Jalmerix_" + ((object) AppEnvironment.CurrentApp).ToString() + "__MAIN__KC_" + System.Security.Principal.WindowsIdentity.GetCurrent().Name.ToString();
+                    string mutexName = "Jalmerix_" + AppEnvironment.CurrentApp.ToString() + "__MAIN__KC_" + System.Security.Principal.WindowsIdentity.GetCurrent().Name.ToString();
                     bool isSingleInstance = AppEnvironment.CurrentApp != WDApps.WMC;
                     AppEnvironment.SingleInstanceMutex = new NamedMutexHolder(mutexName, isSingleInstance);
                     break;
@@ -261,13 +261,13 @@ public class AppEnvironment
                 case WDApps.Setup:
                     break;
                 default:
-                    throw new BrasaRo("Unhandled app ENUM in CEnv: " + ((object) appType).ToString());
+                    throw new BrasaRo("Unhandled app ENUM in CEnv: " + appType.ToString());
             }
         }
         catch (System.Exception ex)
         {
             FileLogger.LogException(ex);
-            string message = "Jalmerix - " + ((object) AppEnvironment.CurrentApp).ToString() + ": Failed to initialize application environment: " + ex.ToString();
+            string message = "Jalmerix - " + AppEnvironment.CurrentApp.ToString() + ": Failed to initialize application environment: " + ex.ToString();
             EventLogger.a(message, EventLogEntryType.Error);
             FileLogger.LogFormatted(WDLogLevel.Error, message, new object[0]);
             throw new BrasaRo(message, ex);
