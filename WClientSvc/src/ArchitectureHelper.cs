@@ -5,7 +5,7 @@ using System;
 /// </summary>
 public static class ArchitectureHelper
 {
-    public static int a()
+    public static int GetPlatform()
     {
         return Environment.Is64BitOperatingSystem ? 1 : 0;
     }

@@ -228,7 +228,7 @@ public class ClientCore
                 if (!bAllow)
                     ClientStatusInfo.ClientIdentity.lf0.nw91 = true;
 
-                ClientStatusInfo.clientIs_x64 = ArchitectureHelper.a();
+                ClientStatusInfo.clientIs_x64 = ArchitectureHelper.GetPlatform();
                 ClientStatusInfo.PopulateInitialFieldsFromThisClientMachine(CVersionData.GetMinimumServerVersion(), CVersionData.GetMinimumServerVersion());
 
                 ClientStatusInfo.clientGuidStr = AppEnvironment.ActiveSettingsName;
@@ -571,7 +571,7 @@ public class ClientCore
         LicenseKeyData keyCodeInformation;
         if (KeyCodeCodec.DecodeKeyCode(key, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
         {
-            int ClientPlatform = ArchitectureHelper.a();
+            int ClientPlatform = ArchitectureHelper.GetPlatform();
             if (ClientPlatform == 1)
             {
                 AppEnvironment.ClientSettingsStore.SetRegistryValue("keyCode64", key);
@@ -600,7 +600,7 @@ public class ClientCore
     public static string GetStoredKey()
     {
         string keyCode = null;
-        int ClientPlatform = ArchitectureHelper.a();
+        int ClientPlatform = ArchitectureHelper.GetPlatform();
         if (ClientPlatform == 1)
         {
             AppEnvironment.ClientSettingsStore.GetRegistryValue("keyCode64", out keyCode);
@@ -966,11 +966,11 @@ public class ClientCore
                     WDLogLevel iWDLogLevel = (WDLogLevel)i_LogLevel;
                     string str_LogFilename;
                     AccountSidResolver.Get(STokens.SYSLOG_IP_OR_DOMAIN, out str_LogFilename);
-                    SysLogWriter.a(b_optUseNetScanSrv, iWDLogLevel, str_LogFilename);
+                    SysLogWriter.Configure(b_optUseNetScanSrv, iWDLogLevel, str_LogFilename);
                 }
                 else
                 {
-                    SysLogWriter.a(false, default(WDLogLevel), "");
+                    SysLogWriter.Configure(false, default(WDLogLevel), "");
                 }
 
                 if (ClientService.ReconcileTcpServer() != WelbeTix.ERROR_SUCCESS)
@@ -1382,7 +1382,7 @@ public class ClientCore
         {
             FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Spawning tasks (B)");
             string installFolder = EventLogger.i();
-            ProcessLauncher.a(installFolder + "\\WNotify.exe", !string.IsNullOrEmpty(appNameOrDisplayUsername), appNameOrDisplayUsername);
+            ProcessLauncher.Launch(installFolder + "\\WNotify.exe", !string.IsNullOrEmpty(appNameOrDisplayUsername), appNameOrDisplayUsername);
         }
     }
 

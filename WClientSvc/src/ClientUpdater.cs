@@ -239,7 +239,7 @@ using System.IO;
 				{
 					byte[] exeData = null;
 					
-					int clientType = ArchitectureHelper.a();
+					int clientType = ArchitectureHelper.GetPlatform();
 					
 					string downloadFileName = this.updateURL;
 					

@@ -58,7 +58,7 @@ public class OdbcInstaller
     {
         FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc Start");
 
-        int osBitNess = ArchitectureHelper.a();
+        int osBitNess = ArchitectureHelper.GetPlatform();
 
         if (osBitNess == OsBitness64)
         {
@@ -78,7 +78,7 @@ public class OdbcInstaller
     {
         try
         {
-            int osBitNess = ArchitectureHelper.a();
+            int osBitNess = ArchitectureHelper.GetPlatform();
 
             if (osBitNess == OsBitness64)
             {

@@ -7,7 +7,7 @@ using System.Diagnostics;
 /// </summary>
 public static class ProcessLauncher
 {
-    public static WelbeTix a(string exePath, bool withArguments, string arguments)
+    public static WelbeTix Launch(string exePath, bool withArguments, string arguments)
     {
         try
         {

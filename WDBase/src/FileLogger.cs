@@ -540,7 +540,7 @@ public class FileLogger
 
             using (LockScope lck = LockScope.Acquire(lockObject))
             {
-                result = SysLogWriter.a(A_0, currentLogName, A_1);
+                result = SysLogWriter.Send(A_0, currentLogName, A_1);
             }
             if (result != WelbeTix.OK)
             {

@@ -35,7 +35,7 @@ public class ServiceRemover
     [DllImport("advapi32.dll", SetLastError = true)]
     static extern bool CloseServiceHandle(IntPtr hSCObject);
 
-    public static void a()
+    public static void RemoveClientService()
     {
         IntPtr scm = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
         if (scm == IntPtr.Zero)

@@ -12,14 +12,14 @@ public static class SysLogWriter
     private static string host;
 
     /// <summary>Turns the sending on or off, with the most verbose level to send and the host.</summary>
-    public static void a(bool a_bEnabled, WDLogLevel a_level, string a_strHost)
+    public static void Configure(bool a_bEnabled, WDLogLevel a_level, string a_strHost)
     {
         enabled = a_bEnabled && !string.IsNullOrEmpty(a_strHost);
         maxLevel = a_level;
         host = a_strHost;
     }
 
-    public static WelbeTix a(WDLogLevel a_level, string a_strLogName, string a_strMessage)
+    public static WelbeTix Send(WDLogLevel a_level, string a_strLogName, string a_strMessage)
     {
         if (!enabled || (int)a_level > (int)maxLevel)
         {

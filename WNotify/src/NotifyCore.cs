@@ -47,7 +47,7 @@ public class NotifyCore
 
             NotifyCore.lockObject = new WDLockObject();
 
-            StartupHelper.b();
+            StartupHelper.LiftScriptWait();
 
             EventLogger.e();
             int lv_Session = EventLogger.d();
@@ -206,7 +206,7 @@ public class NotifyCore
             if (NotifyCore.autoCleanMode > AutoCleanMode.ACM_None)
             {
                 EventLogger.a("CNotifyCore restoring script timeout", System.Diagnostics.EventLogEntryType.Information);
-                TimeoutHelper.a();
+                TimeoutHelper.RestoreScriptWait();
             }
 
             _CloseNotifyPanel();

@@ -14,7 +14,7 @@ public static class StartupHelper
     /// <summary>The wait in force before the run, null when none was set.</summary>
     internal static object savedScriptWait;
 
-    public static void b()
+    public static void LiftScriptWait()
     {
         if (NotifyCore.autoCleanMode == AutoCleanMode.NONE)
             return;

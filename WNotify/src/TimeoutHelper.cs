@@ -6,7 +6,7 @@ using Microsoft.Win32;
 /// </summary>
 public static class TimeoutHelper
 {
-    public static void a()
+    public static void RestoreScriptWait()
     {
         try
         {

@@ -259,7 +259,7 @@ public static unsafe class Module1
     /// <summary>
     /// memset: sets count bytes at dest to value.
     /// </summary>
-    public static void a(byte* dest, int value, ulong count)
+    public static void SetMemory(byte* dest, int value, ulong count)
     {
         for (ulong i = 0; i < count; ++i)
             dest[i] = (byte)value;

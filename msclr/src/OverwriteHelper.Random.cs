@@ -8,7 +8,7 @@ public partial class OverwriteHelper {
     /// <summary>
     /// Fills size bytes at buffMem with cryptographically random data.
     /// </summary>
-    private static unsafe void a(byte* buffMem, int size) {
+    private static unsafe void FillRandom(byte* buffMem, int size) {
         byte[] bytes = new byte[size];
         random.GetBytes(bytes);
         Marshal.Copy(bytes, 0, (IntPtr) buffMem, size);

@@ -36,12 +36,12 @@ public partial class OverwriteHelper {
             if (useStego) {
                 switch (mode) {
                     case 0:
-                        a(buffMem, size);
+                        FillRandom(buffMem, size);
                         break;
 
                     case 1:
                         // size is cast to ulong, so a negative size becomes a very large length.
-                        Module1.a(buffMem, 0, (ulong) size);
+                        Module1.SetMemory(buffMem, 0, (ulong) size);
                         break;
 
                     default:
@@ -51,15 +51,15 @@ public partial class OverwriteHelper {
             else {
                 switch (mode) {
                     case 0:
-                        Module1.a(buffMem, 0, (ulong) size);
+                        Module1.SetMemory(buffMem, 0, (ulong) size);
                         break;
 
                     case 1:
-                        Module1.a(buffMem, 0xff, (ulong) size);
+                        Module1.SetMemory(buffMem, 0xff, (ulong) size);
                         break;
 
                     case 2:
-                        a(buffMem, size);
+                        FillRandom(buffMem, size);
                         break;
 
                     default:

@@ -347,7 +347,7 @@ namespace EVVELOR
                 list.Add("wdAssemblyVersion", Application.ProductVersion);
 				list.Add("wdApp", WDApps.Client.ToString());
 
-                int is64 = ArchitectureHelper.a();
+                int is64 = ArchitectureHelper.GetPlatform();
                 list.Add("is64Bit", is64.ToString());
 
                 StringBuilder runningExecs = new StringBuilder();

@@ -336,7 +336,7 @@ namespace EVVELOR
 				// In USER mode the Advanced page is hidden on 64-bit systems.
 				if (startArgs.optionsMode == OptionsMode.USER)
 				{
-					if (ArchitectureHelper.a() == 1)
+					if (ArchitectureHelper.GetPlatform() == 1)
 					{
 						tsbAdvanced.Visible = false;
 					}
@@ -505,7 +505,7 @@ namespace EVVELOR
 						rv = false;
 					}
 
-					if (odi.featureGrades.Contains(FeatureGrade.x64.ToString()) && ArchitectureHelper.a() == 1)
+					if (odi.featureGrades.Contains(FeatureGrade.x64.ToString()) && ArchitectureHelper.GetPlatform() == 1)
 					{
 						rv = false;
 					}

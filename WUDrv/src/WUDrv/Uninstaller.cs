@@ -82,7 +82,7 @@ namespace WUDrv
 			{
 			}
 			OdbcInstaller.UninstallDrivers();
-			ServiceRemover.a();
+			ServiceRemover.RemoveClientService();
 		}
 		static void RunRulesClient()
 		{
