@@ -20,7 +20,7 @@ public partial class CFilesM {
     /// random-then-zero pair), each flushed to disk. Contents-only runs always overwrite and keep
     /// the file; a removal overwrites only when secure delete is on, then deletes the file.
     /// </summary>
-    private unsafe WelbeTix a(string path, bool filesOnly, StringBuilder sb) {
+    private unsafe WelbeTix WipeFile(string path, bool filesOnly, StringBuilder sb) {
         WelbeTix retVal = WelbeTix.rcr_OK;
         Exception exception = null;
         try {
@@ -67,15 +67,15 @@ public partial class CFilesM {
         return retVal;
     }
 
-    private WelbeTix a(string path, StringBuilder sb) {
-        return this.a(path, false, sb);
+    private WelbeTix WipeFile(string path, StringBuilder sb) {
+        return this.WipeFile(path, false, sb);
     }
 
     /// <summary>
     /// Before a file leaves its folder, the user it is removed for must hold the rights to it, as
     /// for the folder removals; without a SID every file passes.
     /// </summary>
-    private WelbeTix b(ref string path, StringBuilder sb) {
+    private WelbeTix CheckFileAccess(ref string path, StringBuilder sb) {
         WelbeTix retVal = this.CheckFolderAccess(path);
         if (retVal != WelbeTix.rcr_OK) {
             sb.AppendFormat("<Access denied: {0}>", retVal);

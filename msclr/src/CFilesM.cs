@@ -115,22 +115,22 @@ public partial class CFilesM {
             }
             else if (EventLogger.m(path) == WelbeTix.rcr_OK) {
                 if (filesOnly) {
-                    retVal = this.a(path, filesOnly, sb);
+                    retVal = this.WipeFile(path, filesOnly, sb);
                 }
                 else if (!force) {
-                    // Outside force mode the order is b, then moving the file into the disposal
-                    // folder, then a. path is passed by reference, so later steps work on the
-                    // moved copy.
-                    retVal = this.b(ref path, sb);
+                    // Outside force mode the order is CheckFileAccess, then moving the file into
+                    // the disposal folder, then WipeFile. path is passed by reference, so later
+                    // steps work on the moved copy.
+                    retVal = this.CheckFileAccess(ref path, sb);
                     if (retVal == WelbeTix.rcr_OK) {
                         retVal = this.RelocateFile(ref path, sb);
                         if (retVal == WelbeTix.rcr_OK) {
-                            retVal = this.a(path, sb);
+                            retVal = this.WipeFile(path, sb);
                         }
                     }
                 }
                 else {
-                    retVal = this.a(path, sb);
+                    retVal = this.WipeFile(path, sb);
                 }
             }
             // One summary log line per file, built from the messages appended along the way.

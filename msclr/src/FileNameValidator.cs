@@ -64,7 +64,7 @@ public partial class FileNameValidator {
             components = tempFn.Split(pathSplitChars);
             foreach (string str3 in components) {
                 componentFn = str3;
-                retVal = b(componentFn);
+                retVal = ValidateComponent(componentFn);
                 if (retVal != WelbeTix.rcr_OK) {
                     resultMessage = "<Invalid characters in fileName>";
                     return retVal;
