@@ -39,7 +39,7 @@ public class COptions_Client : COptions_Base
     }
 
     /// <summary>The configurations known for each account.</summary>
-    public void a(out CAccountsAndConfigs accountsAndConfigs)
+    public void GetAccountsAndConfigs(out CAccountsAndConfigs accountsAndConfigs)
     {
         accountsAndConfigs = new CAccountsAndConfigs();
         using (LockScope lc = LockScope.Acquire(_oLock))
@@ -79,7 +79,7 @@ public class COptions_Client : COptions_Base
     }
 
     /// <summary>Restores the options of a backup and saves them.</summary>
-    public WelbeTix a(CBackupData backupData)
+    public WelbeTix ImportBackup(CBackupData backupData)
     {
         COptionsBucket_DataOnly bucket;
         GetOptions_DataOnly(out bucket);

@@ -746,7 +746,7 @@ public class ClientConnectionManager : IDisposable
                 }
             }
 
-            ClientCore.AccountSidResolver.a(out accountsAndConfigs);
+            ClientCore.AccountSidResolver.GetAccountsAndConfigs(out accountsAndConfigs);
 
             commandCPL.accountsAndConfigs = accountsAndConfigs;
 

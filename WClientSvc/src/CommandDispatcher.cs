@@ -1722,7 +1722,7 @@ public class CommandDispatcher
 
             if (result == WelbeTix.Success && command.backupData.doClientOptions)
             {
-                result = ClientCore.AccountSidResolver.a(command.backupData);
+                result = ClientCore.AccountSidResolver.ImportBackup(command.backupData);
             }
 
         }
