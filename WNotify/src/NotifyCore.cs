@@ -25,7 +25,7 @@ public class NotifyCore
     public static ShutdownSetting shutdownMode;
     private static int flickerCounter;
 
-    public static void b(string[] A_0)
+    public static void Run(string[] A_0)
     {
         try
         {
@@ -332,7 +332,7 @@ public class NotifyCore
 
     }
 
-    public static WelbeTix b(ref CCommand A_0)
+    public static WelbeTix SendCommand(ref CCommand A_0)
     {
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
@@ -602,7 +602,7 @@ public class NotifyCore
                 _Command_ExecuteShutdown(ref A_0);
                 break;
             case CCommandNotify.CommandType.WD_CMD_SHOW_PROGRESS:
-                b();
+                ShowCompletedProgress();
                 break;
             case CCommandNotify.CommandType.WD_CMD_MUTEX_ACQUIRE:
                 lv_RetVal = _Command_MutexAcquire(ref A_0);
@@ -773,7 +773,7 @@ public class NotifyCore
         return lv_RetVal;
     }
 
-    public static void b()
+    public static void ShowCompletedProgress()
     {
         if (NotifyCore.scriptMode == NotifyScriptOperationMode.NOSM_NONE)
         {
@@ -809,7 +809,7 @@ public class NotifyCore
         }
     }
 
-    public static void a()
+    public static void ShowCleaningInProgress()
     {
         if (NotifyCore.progressForm != null)
         {

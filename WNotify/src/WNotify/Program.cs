@@ -13,11 +13,11 @@ namespace WNotify
         static void Main(string[] args)
         {
             EventLogger.a("WNotify Main start", System.Diagnostics.EventLogEntryType.Information);
-            // Both calls must precede NotifyCore.b(args) creating any form, since
+            // Both calls must precede NotifyCore.Run(args) creating any form, since
             // SetCompatibleTextRenderingDefault throws once a window exists.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            NotifyCore.b(args);
+            NotifyCore.Run(args);
             EventLogger.a("WNotify Main end", System.Diagnostics.EventLogEntryType.Information);
         }
     }

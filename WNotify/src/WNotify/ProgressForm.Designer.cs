@@ -220,7 +220,7 @@ namespace WNotify
             try
             {
                 CCommand c = new CCommand(CCommand.CommandType.ECMD_CLIENT_CANCEL_CURRENT_OPERATION);
-                NotifyCore.b(ref c);
+                NotifyCore.SendCommand(ref c);
             }
             catch (Exception x)
             { FileLogger.LogException(x); }

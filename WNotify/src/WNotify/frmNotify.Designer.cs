@@ -324,7 +324,7 @@ namespace WNotify
 
             c.shutdownInfo.shutdownSetting = setting;
             FileLogger.LogFormatted(WDLogLevel.WD_LL_DEBUG_1, "Assigning to command, shutdownSetting: " + c.shutdownInfo.shutdownSetting.ToString(), new object[0]);
-            WelbeTix r = NotifyCore.b(ref c);
+            WelbeTix r = NotifyCore.SendCommand(ref c);
 
             if (r != WelbeTix.WD_SUCCESS)
             {
@@ -356,7 +356,7 @@ namespace WNotify
                 {
                     CCommand c = new CCommand(CCommand.CommandType.ECMD_UI_REFRESH_INITIATE);
                     c.hideAutomaticMbxFailureDescription = true;
-                    stRes = NotifyCore.b(ref c);
+                    stRes = NotifyCore.SendCommand(ref c);
 
                     if (stRes == WelbeTix.WD_SUCCESS)
                     {
@@ -372,7 +372,7 @@ namespace WNotify
                 {
                     //Really important to get the Service to cache our thread's security info ASAP before we do anything nasty.
                     CCommand c2 = new CCommand(CCommand.CommandType.ECMD_CLIENT_SECURITY_UPDATE);
-                    stRes = NotifyCore.b(ref c2);
+                    stRes = NotifyCore.SendCommand(ref c2);
 
                     if (stRes != WelbeTix.WD_SUCCESS)
                     { throw new BrasaRo("Command to service failed to cache thread security. Cleaning may be restricted in this logon"); }
@@ -527,7 +527,7 @@ namespace WNotify
             CCommand com = new CCommand(CCommand.CommandType.ECMD_NOTIFY_FORM_CLOSING);
             com.notifyFormCloseInfo = c;
 
-            WelbeTix wr = NotifyCore.b(ref com);
+            WelbeTix wr = NotifyCore.SendCommand(ref com);
             if (wr == WelbeTix.WD_SUCCESS)
             {
                 if (com.commandNotify != null && com.commandNotify.commandType == CCommandNotify.CommandType.ECNT_BLOCK_SHUTDOWN)
@@ -621,7 +621,7 @@ namespace WNotify
                 if (m_texttobrowse != null)
                 {
                     if (m_texttobrowse == "PROGRESS")
-                    { NotifyCore.b(); }
+                    { NotifyCore.ShowCompletedProgress(); }
                     else
                     {
                         EVVELOR.CUIUtils.LaunchURLInDefaultBrowser(m_texttobrowse);
@@ -686,7 +686,7 @@ namespace WNotify
         private void miShowProgress_Click(object sender, EventArgs e)
         {
             try
-            { NotifyCore.b(); }
+            { NotifyCore.ShowCompletedProgress(); }
             catch (Exception x)
             { FileLogger.LogException(x); }
         }
