@@ -59,33 +59,33 @@ public partial class PowerMessageHandler
             ulong endSessionFlags = (ulong) (long) message.LParam;
             if (endSessionFlags == 0ul)
             {
-                if (this.bm != null)
+                if (this.SessionEnding != null)
                 {
-                    this.bm(ShutdownSetting.Shutdown);
+                    this.SessionEnding(ShutdownSetting.Shutdown);
                 }
             }
             else if ((endSessionFlags & this.logoffFlag) == this.logoffFlag)
             {
                 FileLogger.LogFormatted(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.LogOff.ToString(), new object[0]);
-                if (this.bm != null)
+                if (this.SessionEnding != null)
                 {
-                    this.bm(ShutdownSetting.LogOff);
+                    this.SessionEnding(ShutdownSetting.LogOff);
                 }
             }
             else if ((endSessionFlags & this.closeAppFlag) == this.closeAppFlag)
             {
                 FileLogger.LogFormatted(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.CloseApp.ToString(), new object[0]);
-                if (this.bm != null)
+                if (this.SessionEnding != null)
                 {
-                    this.bm(ShutdownSetting.CloseApp);
+                    this.SessionEnding(ShutdownSetting.CloseApp);
                 }
             }
             else if ((endSessionFlags & this.criticalFlag) == this.criticalFlag)
             {
                 FileLogger.LogFormatted(WDLogLevel.Debug, "COSEventsFromWM Shutdown detected: " + ShutdownSetting.Critical.ToString(), new object[0]);
-                if (this.bm != null)
+                if (this.SessionEnding != null)
                 {
-                    this.bm(ShutdownSetting.Critical);
+                    this.SessionEnding(ShutdownSetting.Critical);
                 }
             }
         }

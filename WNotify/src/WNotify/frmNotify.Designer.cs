@@ -206,7 +206,7 @@ namespace WNotify
 
             //Need this constructed before we get the shutdown request
             m_clientSink = new PowerMessageHandler();
-            m_clientSink.bm += new ShutdownSettingHandler(this.setPendingShutdown);
+            m_clientSink.SessionEnding += new ShutdownSettingHandler(this.setPendingShutdown);
             m_clientSink.AddSuspendHandler(new System.Windows.Forms.MethodInvoker(this.showWaitingInformation));
             m_clientSink.AddResumeHandler(new System.Windows.Forms.MethodInvoker(this.showPatienceStatus));
 
