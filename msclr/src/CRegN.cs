@@ -355,7 +355,7 @@ public partial class CRegN
         return ((int)response);
     }
 
-    private unsafe int RegCreateKeyEx(NativeKeyHandle* hKey, char* lpSubKey, uint dwOptions, char* lpClass, uint options, uint samDesired, e* lpSecurityAttributes, NativeKeyHandle** phkResult, uint* lpdwDisposition, bool REG32BitPath)
+    private unsafe int RegCreateKeyEx(NativeKeyHandle* hKey, char* lpSubKey, uint dwOptions, char* lpClass, uint options, uint samDesired, SECURITY_ATTRIBUTES* lpSecurityAttributes, NativeKeyHandle** phkResult, uint* lpdwDisposition, bool REG32BitPath)
     {
         int response;
 

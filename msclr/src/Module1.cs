@@ -75,7 +75,7 @@ public static unsafe class Module1
         catch (Exception e) { return Error(e); }
     }
 
-    public static int RegCreateKeyEx(NativeKeyHandle* hKey, char* lpSubKey, uint Reserved, char* lpClass, uint dwOptions, uint samDesired, e* lpSecurityAttributes, NativeKeyHandle** phkResult, uint* lpdwDisposition)
+    public static int RegCreateKeyEx(NativeKeyHandle* hKey, char* lpSubKey, uint Reserved, char* lpClass, uint dwOptions, uint samDesired, SECURITY_ATTRIBUTES* lpSecurityAttributes, NativeKeyHandle** phkResult, uint* lpdwDisposition)
     {
         RegistryKey key = Key(hKey, samDesired);
         if (key == null)

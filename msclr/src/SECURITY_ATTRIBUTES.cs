@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// SECURITY_ATTRIBUTES, under the name the code gives it.
+/// The Win32 SECURITY_ATTRIBUTES structure.
 /// </summary>
-public struct e
+public struct SECURITY_ATTRIBUTES
 {
     public uint nLength;
     public IntPtr lpSecurityDescriptor;
