@@ -155,7 +155,7 @@ public class AppEnvironment
             {
                 throw new BrasaRo("Failed to get AppData DIR");
             }
-            string rootFolder = EventLogger.d(appDataFolder, "Jalmerix");
+            string rootFolder = EventLogger.CombinePath(appDataFolder, "Jalmerix");
             switch (AppEnvironment.CurrentApp)
             {
                 case WDApps.Client:
@@ -164,7 +164,7 @@ public class AppEnvironment
                 case WDApps.CleanStart: case WDApps.ShellClean:
                 case WDApps.Setup:
                     AppEnvironment.ClientRootFolder = rootFolder;
-                    AppEnvironment.ClientRootFolder = EventLogger.d(AppEnvironment.ClientRootFolder, "Client");
+                    AppEnvironment.ClientRootFolder = EventLogger.CombinePath(AppEnvironment.ClientRootFolder, "Client");
                     // Only Client publishes the base client folder, recorded before the instance
                     // segment is appended.
                     if (appType == WDApps.Client)
@@ -174,7 +174,7 @@ public class AppEnvironment
                     }
                     if (!string.IsNullOrEmpty(instanceName))
                     {
-                        AppEnvironment.ClientRootFolder = EventLogger.d(AppEnvironment.ClientRootFolder, instanceName);
+                        AppEnvironment.ClientRootFolder = EventLogger.CombinePath(AppEnvironment.ClientRootFolder, instanceName);
                     }
                     AppEnvironment.AppFolder = AppEnvironment.ClientRootFolder;
                     break;
@@ -183,7 +183,7 @@ public class AppEnvironment
                 // stays the unsuffixed root.
                 case WDApps.WMC:
                     AppEnvironment.ServerRootFolder = rootFolder;
-                    AppEnvironment.AppFolder = EventLogger.d(AppEnvironment.ServerRootFolder, "Server");
+                    AppEnvironment.AppFolder = EventLogger.CombinePath(AppEnvironment.ServerRootFolder, "Server");
                     if (appType == WDApps.WMC)
                     {
                         AppEnvironment.SettingsStore.SetRegistryValue("JalmerixFolder_Logs_WMC", FileLogger.LogDirectory);
@@ -204,27 +204,27 @@ public class AppEnvironment
             System.IO.Directory.CreateDirectory(AppEnvironment.AppFolder);
             if (AppEnvironment.CurrentApp == WDApps.Client || AppEnvironment.CurrentApp == WDApps.WMS)
             {
-                AppEnvironment.OptionsFolder = EventLogger.d(AppEnvironment.AppFolder, "Options");
+                AppEnvironment.OptionsFolder = EventLogger.CombinePath(AppEnvironment.AppFolder, "Options");
                 System.IO.Directory.CreateDirectory(AppEnvironment.OptionsFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.WMC)
             {
-                AppEnvironment.WmcBulkOptionsFolder = EventLogger.d(AppEnvironment.AppFolder, "WMC Bulk Options");
+                AppEnvironment.WmcBulkOptionsFolder = EventLogger.CombinePath(AppEnvironment.AppFolder, "WMC Bulk Options");
                 System.IO.Directory.CreateDirectory(AppEnvironment.WmcBulkOptionsFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.WMS)
             {
-                AppEnvironment.ServerInstallersFolder = EventLogger.d(AppEnvironment.AppFolder, "Server Installers");
+                AppEnvironment.ServerInstallersFolder = EventLogger.CombinePath(AppEnvironment.AppFolder, "Server Installers");
                 System.IO.Directory.CreateDirectory(AppEnvironment.ServerInstallersFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.Client)
             {
-                AppEnvironment.ClientInstallersFolder = EventLogger.d(AppEnvironment.AppFolder, "Client Installers");
+                AppEnvironment.ClientInstallersFolder = EventLogger.CombinePath(AppEnvironment.AppFolder, "Client Installers");
                 System.IO.Directory.CreateDirectory(AppEnvironment.ClientInstallersFolder);
             }
             if (AppEnvironment.CurrentApp == WDApps.WMC || AppEnvironment.CurrentApp == WDApps.WMS)
             {
-                AppEnvironment.ClientBackupsFolder = EventLogger.d(AppEnvironment.AppFolder, "Client Backups");
+                AppEnvironment.ClientBackupsFolder = EventLogger.CombinePath(AppEnvironment.AppFolder, "Client Backups");
                 System.IO.Directory.CreateDirectory(AppEnvironment.ClientBackupsFolder);
             }
             switch (AppEnvironment.CurrentApp)

@@ -893,7 +893,7 @@ public class HashStore
         {
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                if (EventLogger.s(m_strPath) == WelbeTix.eRESULT_SUCCESS)
+                if (EventLogger.FileExists(m_strPath) == WelbeTix.eRESULT_SUCCESS)
                 {
                     // A failed read passes back the helper's result. The stored hash is whatever
                     // the helper assigned through its out argument.
@@ -1047,10 +1047,10 @@ public class RecycleBinCleaner
         try
         {
             // Start SHBrowsing
-            string strRecyclerBase = EventLogger.d(rootdirectory, hiddenSubDirectory);
+            string strRecyclerBase = EventLogger.CombinePath(rootdirectory, hiddenSubDirectory);
 
             // Make sure the current drive has the recycle bin folder
-            if (EventLogger.q(strRecyclerBase) == WelbeTix.eRESULT_SUCCESS)
+            if (EventLogger.DirectoryExists(strRecyclerBase) == WelbeTix.eRESULT_SUCCESS)
             {
                 // button?
                 if (rButton.Flag == true)

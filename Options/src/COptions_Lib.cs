@@ -382,7 +382,7 @@ public class COptions_Lib
                     }
                 }
 
-                s = EventLogger.d(psPath, userid);
+                s = EventLogger.CombinePath(psPath, userid);
                 odil_container = kvp.Value;
                 if (odil_container != null)
                 {
@@ -425,7 +425,7 @@ public class COptions_Lib
                 {
                     throw new BrasaRo(odil_section.section + " : Mismatched XML section in internal data: " + section);
                 }
-                s = EventLogger.d(psPath, section + ".xml");
+                s = EventLogger.CombinePath(psPath, section + ".xml");
                 saveOptionsLiveData(odil_section, s);
             }
         }
@@ -636,7 +636,7 @@ public class COptions_Lib
             List<string> lspath_optionxml_files;
             // Every file in the folder is read, whatever its extension, so one stray non-XML file
             // fails the whole load.
-            EventLogger.a(out lspath_optionxml_files, path, "*", false);
+            EventLogger.GetMatchingFiles(out lspath_optionxml_files, path, "*", false);
 
             a_aodil = new WD_A_OPTIONDATA_LIVE();
             COptionData_Live odil;

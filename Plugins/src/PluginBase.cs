@@ -122,7 +122,7 @@ public abstract class PluginBase
                     String allUsers = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
                     if(!String.IsNullOrEmpty(allUsers))
                     {
-                        path = EventLogger.d(allUsers, subPath);
+                        path = EventLogger.CombinePath(allUsers, subPath);
                         if(!String.IsNullOrEmpty(path))
                         {
                             paths.Add(path);
@@ -132,7 +132,7 @@ public abstract class PluginBase
                 case PluginPaths.APP_DATA:
                     // These cases read the folders from the registry context's user profile, so
                     // they depend on the parameterised constructor.
-                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.AppData, subPath);
+                    path = EventLogger.CombinePath(this.registryContext.userProfile.specialFolders.AppData, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
@@ -142,7 +142,7 @@ public abstract class PluginBase
                     String commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                     if(!String.IsNullOrEmpty(commonAppData))
                     {
-                        path = EventLogger.d(commonAppData, subPath);
+                        path = EventLogger.CombinePath(commonAppData, subPath);
                         if(!String.IsNullOrEmpty(path))
                         {
                             paths.Add(path);
@@ -150,35 +150,35 @@ public abstract class PluginBase
                     }
                     break;
                 case PluginPaths.DOCUMENTS:
-                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Personal, subPath);
+                    path = EventLogger.CombinePath(this.registryContext.userProfile.specialFolders.Personal, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.LOCAL_APP_DATA:
-                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Local_AppData, subPath);
+                    path = EventLogger.CombinePath(this.registryContext.userProfile.specialFolders.Local_AppData, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.LOCAL_LOW:
-                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Local_Low, subPath);
+                    path = EventLogger.CombinePath(this.registryContext.userProfile.specialFolders.Local_Low, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.NETHOOD:
-                    path = EventLogger.d(this.registryContext.userProfile.specialFolders.Nethood, subPath);
+                    path = EventLogger.CombinePath(this.registryContext.userProfile.specialFolders.Nethood, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
                     }
                     break;
                 case PluginPaths.PROFILE:
-                    path = EventLogger.d(this.registryContext.userProfile.profileImagePath, subPath);
+                    path = EventLogger.CombinePath(this.registryContext.userProfile.profileImagePath, subPath);
                     if(!String.IsNullOrEmpty(path))
                     {
                         paths.Add(path);
@@ -190,13 +190,13 @@ public abstract class PluginBase
                     path = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
                     if(!String.IsNullOrEmpty(path))
                     {
-                        path = EventLogger.d(path, subPath);
+                        path = EventLogger.CombinePath(path, subPath);
                         paths.Add(path);
                     }
                     path = Environment.GetEnvironmentVariable("ProgramFiles");
                     if(!String.IsNullOrEmpty(path))
                     {
-                        path = EventLogger.d(path, subPath);
+                        path = EventLogger.CombinePath(path, subPath);
                         paths.Add(path);
                     }
                     break;
@@ -206,9 +206,9 @@ public abstract class PluginBase
                     // characters throws and is caught below.
                     String systemDrive = Environment.GetFolderPath(Environment.SpecialFolder.System).Substring(0,3);
                     // The drive root is used only when the path helper reports it as valid.
-                    if(WelbeTix.TYPE_VALID == EventLogger.q(systemDrive))
+                    if(WelbeTix.TYPE_VALID == EventLogger.DirectoryExists(systemDrive))
                     {
-                        path = EventLogger.d(systemDrive, subPath);
+                        path = EventLogger.CombinePath(systemDrive, subPath);
                         if(!String.IsNullOrEmpty(path))
                         {
                             paths.Add(path);
@@ -221,7 +221,7 @@ public abstract class PluginBase
                     path = Environment.GetEnvironmentVariable("SystemRoot");
                     if(!String.IsNullOrEmpty(path))
                     {
-                        path = EventLogger.d(path, subPath);
+                        path = EventLogger.CombinePath(path, subPath);
                         paths.Add(path);
                     }
                     else
@@ -229,7 +229,7 @@ public abstract class PluginBase
                         path = Environment.GetEnvironmentVariable("WinDir");
                         if(!String.IsNullOrEmpty(path))
                         {
-                            path = EventLogger.d(path, subPath);
+                            path = EventLogger.CombinePath(path, subPath);
                             paths.Add(path);
                         }
                     }
@@ -242,7 +242,7 @@ public abstract class PluginBase
                         // A copy of the system folder is kept before the sub path is appended, so
                         // the SysWOW64 sibling can be derived from the bare folder.
                         wowPath = (String) path.Clone();
-                        path = EventLogger.d(path, subPath);
+                        path = EventLogger.CombinePath(path, subPath);
                         paths.Add(path);
                         // The last path segment is swapped for SysWOW64, for example
                         // "C:\Windows\system32" becomes "C:\Windows\SysWOW64". Replace substitutes
@@ -250,9 +250,9 @@ public abstract class PluginBase
                         wowPath = wowPath.Replace(wowPath.Substring(wowPath.LastIndexOf("\\") + 1), "SysWOW64");
                         // The SysWOW64 folder is added only when the path helper reports it as
                         // valid, so 32-bit systems get just the system folder.
-                        if(!String.IsNullOrEmpty(wowPath) && WelbeTix.TYPE_VALID == EventLogger.q(wowPath))
+                        if(!String.IsNullOrEmpty(wowPath) && WelbeTix.TYPE_VALID == EventLogger.DirectoryExists(wowPath))
                         {
-                            wowPath = EventLogger.d(wowPath, subPath);
+                            wowPath = EventLogger.CombinePath(wowPath, subPath);
                             paths.Add(wowPath);
                         }
                     }
@@ -294,8 +294,8 @@ public abstract class PluginBase
         	{
         	    foreach(String subKey in subKeys)
         	    {
-        	        String subKeyPath = EventLogger.d(keyPath, subKey);
-        	        String fullPath = EventLogger.d(subKeyPath, subPath);
+        	        String subKeyPath = EventLogger.CombinePath(keyPath, subKey);
+        	        String fullPath = EventLogger.CombinePath(subKeyPath, subPath);
         	        paths.Add(fullPath);
         	    }
         	}
@@ -654,7 +654,7 @@ public abstract class PluginBase
                         List<String> files = new List<String>();
                         // The file list is used only when the search reports success and returns
                         // at least one entry.
-                        if(WelbeTix.wd_OK == EventLogger.a(out files, s, fileName, recursive) && null != files && files.Count > 0)
+                        if(WelbeTix.wd_OK == EventLogger.GetMatchingFiles(out files, s, fileName, recursive) && null != files && files.Count > 0)
                         {
                             foreach(String file in files)
                             {

@@ -110,7 +110,7 @@ public class ClientCore
             StatusLock = new WDLockObject();
             InitLock = new WDLockObject();
             DeinitLock = new WDLockObject();
-            string LockedFilesPath = EventLogger.d(AppEnvironment.AppFolder, "LockedFiles.dat");
+            string LockedFilesPath = EventLogger.CombinePath(AppEnvironment.AppFolder, "LockedFiles.dat");
             LockedFiles = new HashStore(LockedFilesPath);
 
             CheckAdminRights();
@@ -173,17 +173,17 @@ public class ClientCore
         try
         {
             String shareData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-            String wdath = EventLogger.d(shareData, "Windisk");
-            bool exists = (EventLogger.q(wdath) == WelbeTix.ERROR_SUCCESS);
+            String wdath = EventLogger.CombinePath(shareData, "Windisk");
+            bool exists = (EventLogger.DirectoryExists(wdath) == WelbeTix.ERROR_SUCCESS);
             if (!exists)
                 System.IO.Directory.CreateDirectory(wdath);
 
-            EventLogger.p(wdath);
+            EventLogger.CreateDirectory(wdath);
 
             // This path is built from "Windisk" alone, not from the common application data folder
             // used above.
-            String logspth = EventLogger.d("Windisk", "Logs");
-            exists = (EventLogger.q(logspth) == WelbeTix.ERROR_SUCCESS);
+            String logspth = EventLogger.CombinePath("Windisk", "Logs");
+            exists = (EventLogger.DirectoryExists(logspth) == WelbeTix.ERROR_SUCCESS);
             if (!exists)
                 System.IO.Directory.CreateDirectory(logspth);
         }
@@ -271,7 +271,7 @@ public class ClientCore
                 if (ClientStatusInfo.ClientIdentity.activationState != OperationCode.Registered)
                 {
                     // Read Previously Saved Auth File if any
-                    String AuthFileSignalName = EventLogger.d(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
+                    String AuthFileSignalName = EventLogger.CombinePath(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
 
                     if (!string.IsNullOrEmpty(StartupContext))
                           AppEnvironment.IsNamedInstance = true;
@@ -642,7 +642,7 @@ public class ClientCore
 
                         if (r == WelbeTix.ERROR_SUCCESS)
                         {
-                            string xmlFileName = EventLogger.d(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
+                            string xmlFileName = EventLogger.CombinePath(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
 
                             if (authorization.LR7R7494J78G75H.rt3 == clr0.rt0.Deactivate)
                             {

@@ -29,7 +29,7 @@ using System.IO;
 		//constructor
 		public ClientUpdater()
 		{
-			updateExe = EventLogger.d(AppEnvironment.ClientInstallersFolder,"JalmerixInstaller_PlatformSpecific.msi");
+			updateExe = EventLogger.CombinePath(AppEnvironment.ClientInstallersFolder,"JalmerixInstaller_PlatformSpecific.msi");
 		}
 		
 		public void SaveInstaller(byte[] updaterData)
@@ -153,7 +153,7 @@ using System.IO;
 									// Determine whether the file already exists, and is valid
 									//----------------------------------------
 									bool download = true;
-									if (WelbeTix.WD_SUCCESS == EventLogger.s(this.updateExe))
+									if (WelbeTix.WD_SUCCESS == EventLogger.FileExists(this.updateExe))
 									{
 										if (WelbeTix.WD_SUCCESS == SignatureValidator.ValidateSignedFile(this.updateExe))
 										{
@@ -300,7 +300,7 @@ using System.IO;
 		{
 			 using (LockScope installerScope = LockScope.Acquire(this.clientDownloadManagerLock))
             {
-                if (WelbeTix.WD_SUCCESS  == EventLogger.s(this.updateExe))
+                if (WelbeTix.WD_SUCCESS  == EventLogger.FileExists(this.updateExe))
                 {
                     FileLogger.LogFormatted(WDLogLevel.DEBUG_DETAIL, "Deleting installer file: " + this.updateExe);
                     try { System.IO.File.Delete(this.updateExe); }

@@ -25,7 +25,7 @@ public class CommandDispatcher
                 case CCommand.CommandType.Command_LicenseValidateProfile1:
                 case CCommand.CommandType.Command_GetCleanLog:
                 case CCommand.CommandType.Command_ClearSystemCaches:
-                    if (EventLogger.b(AppEnvironment.AppFolder) != WelbeTix.Success) result = WelbeTix.ERROR_06928;
+                    if (EventLogger.HasEnoughFreeSpace(AppEnvironment.AppFolder) != WelbeTix.Success) result = WelbeTix.ERROR_06928;
                     else result = this.ExecuteAuthorized(ref command);
                     break;
                 default:
@@ -1185,15 +1185,15 @@ public class CommandDispatcher
 
                     break;
                 case CGetListing.RequestType._1_List_Drives:
-                    EventLogger.a(out command.getListing.drives, false);
+                    EventLogger.GetDrives(out command.getListing.drives, false);
                     break;
 
                 case CGetListing.RequestType._2_List_Child_Directories:
-                    result = EventLogger.a(ref command.getListing.directories, command.getListing.pathRequested);
+                    result = EventLogger.AddSubfolders(ref command.getListing.directories, command.getListing.pathRequested);
                     break;
 
                 case CGetListing.RequestType._3_List_Child_Directories_And_Files:
-                    result = EventLogger.a(ref command.getListing.directories, ref command.getListing.files, command.getListing.pathRequested);
+                    result = EventLogger.AddSubfoldersAndFiles(ref command.getListing.directories, ref command.getListing.files, command.getListing.pathRequested);
                     break;
 
                 case CGetListing.RequestType._4_List_Global_Reg_Keys:

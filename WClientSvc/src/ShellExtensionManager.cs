@@ -24,17 +24,17 @@ using System.IO;
 			{
 				string rootDir = EventLogger.GetWShieldFolderInCurrentUserAppData();
 				
-				storeFolder = EventLogger.d(rootDir.ToString(),this.jalmerixShellExtensionStoreFolder);
+				storeFolder = EventLogger.CombinePath(rootDir.ToString(),this.jalmerixShellExtensionStoreFolder);
 				// dllStorePath is set only when the store folder exists. Start and Stop do nothing
 				// while it is null.
 				if (Directory.Exists(storeFolder))
 				{
-					this.shellExtensionDllForShellReg = EventLogger.d(rootDir.ToString(),WShellExtDllStoreFolder);
+					this.shellExtensionDllForShellReg = EventLogger.CombinePath(rootDir.ToString(),WShellExtDllStoreFolder);
 					
 					if (!Directory.Exists(this.shellExtensionDllForShellReg))
 						Directory.CreateDirectory(this.shellExtensionDllForShellReg);
 
-					dllStorePath = EventLogger.d(storeFolder,this.jalmerixShellExtensionDll);
+					dllStorePath = EventLogger.CombinePath(storeFolder,this.jalmerixShellExtensionDll);
 				}
 				else
 				{

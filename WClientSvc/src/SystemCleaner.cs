@@ -67,7 +67,7 @@ public class SystemCleaner
             {
                 break;
             }
-            if (_worker.filesm.RemoveFile(path, false, true) == WelbeTix.OK || EventLogger.s(path) != WelbeTix.OK)
+            if (_worker.filesm.RemoveFile(path, false, true) == WelbeTix.OK || EventLogger.FileExists(path) != WelbeTix.OK)
             {
                 ClientCore.LockedFiles.RemoveValue(path);
             }

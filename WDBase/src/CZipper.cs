@@ -25,7 +25,7 @@ public class CZipper {
   public void Finish_() {
     _s.Finish();
     _s.Close();
-    EventLogger.a(_ms, _fileName);
+    EventLogger.WriteStreamToFile(_ms, _fileName);
     _ms.Dispose();
   }
 

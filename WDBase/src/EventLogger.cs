@@ -17,7 +17,7 @@ using Microsoft.Win32;
 public static class EventLogger
 {
     /// <summary>Joins two path parts.</summary>
-    public static string d(string a_strPath, string a_strPart)
+    public static string CombinePath(string a_strPath, string a_strPart)
     {
         return Path.Combine(a_strPath, a_strPart);
     }
@@ -29,7 +29,7 @@ public static class EventLogger
     }
 
     /// <summary>OK when the folder exists.</summary>
-    public static WelbeTix q(string a_strPath)
+    public static WelbeTix DirectoryExists(string a_strPath)
     {
         return Directory.Exists(a_strPath) ? WelbeTix.OK : WelbeTix.Fail;
     }
@@ -75,7 +75,7 @@ public static class EventLogger
     }
 
     /// <summary>Lists the files of a folder that match a pattern; a missing folder lists none.</summary>
-    public static WelbeTix a(out List<string> a_vFiles, string a_strDir, string a_strPattern, bool a_bRecurse)
+    public static WelbeTix GetMatchingFiles(out List<string> a_vFiles, string a_strDir, string a_strPattern, bool a_bRecurse)
     {
         a_vFiles = new List<string>();
         if (!Directory.Exists(a_strDir))
@@ -101,7 +101,7 @@ public static class EventLogger
     }
 
     /// <summary>Deletes a file.</summary>
-    public static void t(string a_strFile)
+    public static void DeleteFile(string a_strFile)
     {
         File.Delete(a_strFile);
     }
@@ -135,7 +135,7 @@ public static class EventLogger
     }
 
     /// <summary>Writes a stream to a file.</summary>
-    public static void a(MemoryStream a_ms, string a_strFile)
+    public static void WriteStreamToFile(MemoryStream a_ms, string a_strFile)
     {
         File.WriteAllBytes(a_strFile, a_ms.ToArray());
     }
@@ -215,7 +215,7 @@ public static class EventLogger
     public static WelbeTix ExistDirectory(string a_strPath)
     {
         Directory.CreateDirectory(a_strPath);
-        return q(a_strPath);
+        return DirectoryExists(a_strPath);
     }
 
     /// <summary>The roots of the fixed drives of this machine.</summary>
@@ -270,27 +270,27 @@ public static class EventLogger
     }
 
     /// <summary>OK when the file exists.</summary>
-    public static WelbeTix s(string a_strPath)
+    public static WelbeTix FileExists(string a_strPath)
     {
         return File.Exists(a_strPath) ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>Makes a file removable: read-only, hidden and system attributes are cleared.</summary>
-    public static WelbeTix m(string a_strPath)
+    public static WelbeTix MakeFileRemovable(string a_strPath)
     {
         File.SetAttributes(a_strPath, File.GetAttributes(a_strPath) & ~(FileAttributes.ReadOnly | FileAttributes.Hidden | FileAttributes.System));
         return WelbeTix.OK;
     }
 
     /// <summary>Creates a folder.</summary>
-    public static WelbeTix p(string a_strPath)
+    public static WelbeTix CreateDirectory(string a_strPath)
     {
         Directory.CreateDirectory(a_strPath);
-        return q(a_strPath);
+        return DirectoryExists(a_strPath);
     }
 
     /// <summary>Adds the subfolders of a folder to the list.</summary>
-    public static WelbeTix a(ref List<CDirectory> a_vDirs, string a_strPath)
+    public static WelbeTix AddSubfolders(ref List<CDirectory> a_vDirs, string a_strPath)
     {
         foreach (string dir in Directory.GetDirectories(a_strPath))
         {
@@ -319,7 +319,7 @@ public static class EventLogger
     }
 
     /// <summary>Adds the subfolders and the files of a folder to the lists.</summary>
-    public static WelbeTix a(ref List<CDirectory> a_vDirs, ref List<CFile> a_vFiles, string a_strPath)
+    public static WelbeTix AddSubfoldersAndFiles(ref List<CDirectory> a_vDirs, ref List<CFile> a_vFiles, string a_strPath)
     {
         foreach (string file in Directory.GetFiles(a_strPath))
         {
@@ -331,11 +331,11 @@ public static class EventLogger
             cf.lastModified = fi.LastWriteTime;
             a_vFiles.Add(cf);
         }
-        return a(ref a_vDirs, a_strPath);
+        return AddSubfolders(ref a_vDirs, a_strPath);
     }
 
     /// <summary>The drives of this machine: the fixed ones only, or all that are ready.</summary>
-    public static void a(out List<CDrive> a_vDrives, bool a_bFixedOnly)
+    public static void GetDrives(out List<CDrive> a_vDrives, bool a_bFixedOnly)
     {
         a_vDrives = new List<CDrive>();
         foreach (DriveInfo di in DriveInfo.GetDrives())
@@ -353,7 +353,7 @@ public static class EventLogger
     }
 
     /// <summary>OK when the drive of the folder has room to work in (100 MB or more free).</summary>
-    public static WelbeTix b(string a_strPath)
+    public static WelbeTix HasEnoughFreeSpace(string a_strPath)
     {
         return new DriveInfo(Path.GetPathRoot(Path.GetFullPath(a_strPath))).AvailableFreeSpace >= 100L * 1024 * 1024 ? WelbeTix.OK : WelbeTix.Fail;
     }
@@ -372,7 +372,7 @@ public static class EventLogger
         {
             CDirectory cd = new CDirectory();
             cd.name = name;
-            cd.fullPath = d(a_command.getListing.pathRequested, name);
+            cd.fullPath = CombinePath(a_command.getListing.pathRequested, name);
             using (RegistryKey sub = a_key.OpenSubKey(name))
             {
                 cd.hasChildren = sub != null && sub.SubKeyCount > 0;
@@ -405,7 +405,7 @@ public static class EventLogger
     }
 
     /// <summary>Deletes what a folder holds, and the folder itself when asked; stops when the flag is raised.</summary>
-    public static WelbeTix a(string a_strPath, bool a_bDeleteSelf, ref CStop a_stop)
+    public static WelbeTix DeleteFolderContents(string a_strPath, bool a_bDeleteSelf, ref CStop a_stop)
     {
         foreach (string entry in Directory.GetFileSystemEntries(a_strPath))
         {
@@ -430,7 +430,7 @@ public static class EventLogger
     }
 
     /// <summary>Splits a full path into its root, folder and file.</summary>
-    public static WelbeTix a(string a_strPath, out PathInfo a_info)
+    public static WelbeTix SplitPath(string a_strPath, out PathInfo a_info)
     {
         a_info = new PathInfo();
         a_info.fullPath = a_strPath;
@@ -519,13 +519,13 @@ public static class EventLogger
     /// <summary>Puts a folder in place of the macro at the start of a path.</summary>
     public static string TranslatePathWithPossibleSubstitutions(string a_strFolder, string a_strPath)
     {
-        return d(a_strFolder, a_strPath.TrimStart('\\', '/'));
+        return CombinePath(a_strFolder, a_strPath.TrimStart('\\', '/'));
     }
 
     /// <summary>The per-user folder of this product under the user's application data.</summary>
     public static string GetWShieldFolderInCurrentUserAppData()
     {
-        return d(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Constants.ProductNames.ProductName);
+        return CombinePath(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Constants.ProductNames.ProductName);
     }
 
     /// <summary>Reads a "HH:mm" time.</summary>

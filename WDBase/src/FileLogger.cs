@@ -260,26 +260,26 @@ public class FileLogger
                 strLogsLocation = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             }
 
-            LogDirectory = EventLogger.d(strLogsLocation, EventLogger.d("Windisk", "Logs"));
+            LogDirectory = EventLogger.CombinePath(strLogsLocation, EventLogger.CombinePath("Windisk", "Logs"));
 
-            if (EventLogger.q(LogDirectory) != WelbeTix.OK)
+            if (EventLogger.DirectoryExists(LogDirectory) != WelbeTix.OK)
             {
                 Directory.CreateDirectory(LogDirectory);
             }
 
-            LogPath = EventLogger.d(LogDirectory, a_strLogName);
+            LogPath = EventLogger.CombinePath(LogDirectory, a_strLogName);
 
             if ((String.IsNullOrEmpty(a_strSubDir) == false))
             {
-                LogPath = EventLogger.d(LogPath, a_strSubDir);
+                LogPath = EventLogger.CombinePath(LogPath, a_strSubDir);
             }
 
             // The "WD_" prefix, then '_', then the file time form the names that ParseFileTime
             // expects to read back.
             logFilePrefix = "WD_" + a_strLogName;
 
-            historyFile = EventLogger.d(LogPath, logFilePrefix + "_" + LogFormats.HistoryFileName);
-            if (EventLogger.q(LogPath) != WelbeTix.OK)
+            historyFile = EventLogger.CombinePath(LogPath, logFilePrefix + "_" + LogFormats.HistoryFileName);
+            if (EventLogger.DirectoryExists(LogPath) != WelbeTix.OK)
             {
                 Directory.CreateDirectory(LogPath);
             }
@@ -853,8 +853,8 @@ public class FileLogger
             // If we find log file for same day then don't create a new file
             if (_getTodayLogFileName(ref logName, ref sumName) != WelbeTix.OK)
             {
-                logName = EventLogger.d(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".log");
-                sumName = EventLogger.d(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".sum");
+                logName = EventLogger.CombinePath(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".log");
+                sumName = EventLogger.CombinePath(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".sum");
                 _updateHistoryXml();
             }
 
@@ -905,7 +905,7 @@ public class FileLogger
 
             List<String> vFiles;
 
-            EventLogger.a(out vFiles, LogPath, "*.log", false);
+            EventLogger.GetMatchingFiles(out vFiles, LogPath, "*.log", false);
 
             A_0 = "";
             A_1 = "";
@@ -1330,7 +1330,7 @@ public class FileLogger
             // Get ecery summary and copy all files which are created prior to today to summaries list
 
             List<String> vLogFileNames;
-            EventLogger.a(out vLogFileNames, LogPath, "*.sum", false);
+            EventLogger.GetMatchingFiles(out vLogFileNames, LogPath, "*.sum", false);
 
             // Get Summaries created previously
             if (vLogFileNames.Count > 0)
@@ -1412,7 +1412,7 @@ public class FileLogger
                     if (fTime.Date < dt.Date)
                     {
                         OldFilesIndex.Add(item);
-                        EventLogger.t(item.logFilename);
+                        EventLogger.DeleteFile(item.logFilename);
                     }
                 }
 

@@ -33,12 +33,12 @@ public class GroupPolicyScripts
         }
     }
 
-    private readonly string _folder = EventLogger.d(Environment.SystemDirectory, "GroupPolicy");
+    private readonly string _folder = EventLogger.CombinePath(Environment.SystemDirectory, "GroupPolicy");
 
     private string IniFile(string type)
     {
         string scope = (type == "Logoff" || type == "Logon") ? "User" : "Machine";
-        return EventLogger.d(EventLogger.d(EventLogger.d(_folder, scope), "Scripts"), "scripts.ini");
+        return EventLogger.CombinePath(EventLogger.CombinePath(EventLogger.CombinePath(_folder, scope), "Scripts"), "scripts.ini");
     }
 
     /// <summary>The entries of one section as (command line, parameters), in order.</summary>
@@ -127,7 +127,7 @@ public class GroupPolicyScripts
     /// <summary>Raises the user (high word) and machine (low word) versions in gpt.ini.</summary>
     public void BumpGptVersion(bool user, bool machine)
     {
-        string file = EventLogger.d(_folder, "gpt.ini");
+        string file = EventLogger.CombinePath(_folder, "gpt.ini");
         int version;
         int.TryParse(IniFileHelper.ReadIniValue(file, "General", "Version", 32), out version);
         version += (user ? 0x10000 : 0) + (machine ? 1 : 0);

@@ -11,8 +11,8 @@ public class ScriptRegistration
     static ScriptRegistration()
     {
         string text = EventLogger.i();
-        logoffScriptPath = EventLogger.d(text, "l.bat");
-        shutdownScriptPath = EventLogger.d(text, "s.bat");
+        logoffScriptPath = EventLogger.CombinePath(text, "l.bat");
+        shutdownScriptPath = EventLogger.CombinePath(text, "s.bat");
     }
     
     public static void RegisterScripts()

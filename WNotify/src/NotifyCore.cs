@@ -297,7 +297,7 @@ public class NotifyCore
             {
                 FileLogger.LogFormatted(WDLogLevel.GUI, "Empty wallpaper file string");
             }
-            else if (EventLogger.s(lv_Wallp) != WelbeTix.WD_S_OP)
+            else if (EventLogger.FileExists(lv_Wallp) != WelbeTix.WD_S_OP)
             {
                 FileLogger.LogFormatted(WDLogLevel.GUI, "Wallpaper file does not exist: " + lv_Wallp);
             }

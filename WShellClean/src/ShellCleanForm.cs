@@ -257,12 +257,12 @@ namespace WShellClean
                         // result, so its row is marked locked.
                         WelbeTix result = WelbeTix.R_ERR_ACCESS_DENIED;
 
-                        if (EventLogger.s(procfile) == WelbeTix.R_OK)
+                        if (EventLogger.FileExists(procfile) == WelbeTix.R_OK)
                         {
                             FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "Cleaning file {0}", procfile);
                             result = filesManager.RemoveFile(procfile);
                         }
-                        else if(EventLogger.q(procfile) == WelbeTix.R_OK)
+                        else if(EventLogger.DirectoryExists(procfile) == WelbeTix.R_OK)
                         {
                             FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "Cleaning folder {0}", procfile);                            
                             result = filesManager.RemoveFolder(procfile, true);
@@ -331,7 +331,7 @@ namespace WShellClean
             try
             {
                 btnClean.Enabled = false;
-                if (EventLogger.s(requestFilePath) != WelbeTix.R_OK)
+                if (EventLogger.FileExists(requestFilePath) != WelbeTix.R_OK)
                 {
                     throw new BrasaRo("Failed to access files requested for cleaning.");
                 }
@@ -362,11 +362,11 @@ namespace WShellClean
                     {
                         FFStates ffstate = FFStates.Unknown;
 
-                        if (EventLogger.s(file) == WelbeTix.R_OK)
+                        if (EventLogger.FileExists(file) == WelbeTix.R_OK)
                         {
                             ffstate = FFStates.File;
                         }
-                        else if (EventLogger.q(file) == WelbeTix.R_OK)
+                        else if (EventLogger.DirectoryExists(file) == WelbeTix.R_OK)
                         {
                             ffstate = FFStates.Folder;
                         }
@@ -536,8 +536,8 @@ namespace WShellClean
                         fprocd = r.Tag.ToString();
                         // Rows whose path no longer passes the s or q check are treated as
                         // processed and dropped.
-                        if ((EventLogger.s(fprocd) != WelbeTix.R_OK) &&
-                            (EventLogger.q(fprocd) != WelbeTix.R_OK))
+                        if ((EventLogger.FileExists(fprocd) != WelbeTix.R_OK) &&
+                            (EventLogger.DirectoryExists(fprocd) != WelbeTix.R_OK))
                         {
                             rm.Add(r.Index);
                         }

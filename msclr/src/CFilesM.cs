@@ -103,17 +103,17 @@ public partial class CFilesM {
             if (FileNameValidator.ValidateFileName(path, ref validationMessage) != WelbeTix.rcr_OK) {
                 sb.AppendFormat(validationMessage, new object[0]);
             }
-            else if (EventLogger.q(path) == WelbeTix.rcr_OK) {
+            else if (EventLogger.DirectoryExists(path) == WelbeTix.rcr_OK) {
                 sb.AppendFormat("<Incorrect attempt to remove directory>", new object[0]);
             }
-            else if (EventLogger.s(path) != WelbeTix.rcr_OK) {
+            else if (EventLogger.FileExists(path) != WelbeTix.rcr_OK) {
                 sb.AppendFormat("<File does not exist>", new object[0]);
             }
             else if (this.CheckSkipList(path) != WelbeTix.rcr_OK) {
                 sb.AppendFormat("<Skipped known system file>", new object[0]);
                 retVal = WelbeTix.rcr_Skipped;
             }
-            else if (EventLogger.m(path) == WelbeTix.rcr_OK) {
+            else if (EventLogger.MakeFileRemovable(path) == WelbeTix.rcr_OK) {
                 if (filesOnly) {
                     retVal = this.a(path, filesOnly, sb);
                 }
@@ -169,7 +169,7 @@ public partial class CFilesM {
                 throw new BrasaRo("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
             }
             resultFiles = new List<string>();
-            EventLogger.a(out resultFiles, path, pattern, recursive);
+            EventLogger.GetMatchingFiles(out resultFiles, path, pattern, recursive);
             numOfFiles = (uint) resultFiles.Count;
             FileLogger.LogFormatted(WDLogLevel.ll_Highlight, "Files found: {0}", new object[] { numOfFiles });
             if (numOfFiles == 0) {
@@ -226,7 +226,7 @@ public partial class CFilesM {
         retVal = WelbeTix.rcr_OK;
         try {
             // A missing folder counts as success.
-            if (EventLogger.q(path) != WelbeTix.rcr_OK) {
+            if (EventLogger.DirectoryExists(path) != WelbeTix.rcr_OK) {
                 FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Folder does not exist: {0}", path), new object[0]);
                 return retVal;
             }
@@ -247,7 +247,7 @@ public partial class CFilesM {
             if (flag) {
                 FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Removing path {0} ...", path), new object[0]);
                 subDirs = new List<CDirectory>();
-                EventLogger.a(ref subDirs, path);
+                EventLogger.AddSubfolders(ref subDirs, path);
                 if (subDirs.Count > 0) {
                     using (List<CDirectory>.Enumerator enumerator = subDirs.GetEnumerator()) {
                         while (enumerator.MoveNext()) {
@@ -296,7 +296,7 @@ public partial class CFilesM {
         Exception exception = null;
         try {
             string str;
-            if (EventLogger.q(path) != WelbeTix.rcr_OK) {
+            if (EventLogger.DirectoryExists(path) != WelbeTix.rcr_OK) {
                 FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Folder does not exist: {0}", path), new object[0]);
                 return retVal;
             }
@@ -310,7 +310,7 @@ public partial class CFilesM {
             if ((path.Length <= 3) && !this._ALLOW_ENTIRE_DRIVES) {
                 throw new BrasaRo("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
             }
-            retVal = EventLogger.a(path, deleteSelf, ref this._stop);
+            retVal = EventLogger.DeleteFolderContents(path, deleteSelf, ref this._stop);
             if (retVal == WelbeTix.rcr_OK) {
                 str = "<DELETED>";
             }
@@ -335,7 +335,7 @@ public partial class CFilesM {
         Exception exception = null;
         try {
             string s = null;
-            if (EventLogger.a(newDiskRoot, out info) != WelbeTix.rcr_OK) {
+            if (EventLogger.SplitPath(newDiskRoot, out info) != WelbeTix.rcr_OK) {
                 throw new BrasaRo("Unable to obtain information for specified path. Path may be corrupt");
             }
             if (!info.isRooted) {
@@ -344,15 +344,15 @@ public partial class CFilesM {
                 throw new BrasaRo("Path not rooted, cannot delete: '{0}' Should begin eg. C:\\ " + newDiskRoot);
             }
             OverwriteHelper.CreateWorkFolders(info.pathRoot);
-            rootPath = EventLogger.d(info.pathRoot, "Windisk Data 2");
+            rootPath = EventLogger.CombinePath(info.pathRoot, "Windisk Data 2");
             // Random names of length 100 are drawn until one is not already in the disposal
             // folder.
             int safeNonTempFileNameSize = 100;
             EventLogger.a(safeNonTempFileNameSize, false, ref s);
-            nonTempPath = EventLogger.d(rootPath, s);
-            while (EventLogger.s(nonTempPath) == WelbeTix.rcr_OK) {
+            nonTempPath = EventLogger.CombinePath(rootPath, s);
+            while (EventLogger.FileExists(nonTempPath) == WelbeTix.rcr_OK) {
                 EventLogger.a(safeNonTempFileNameSize, false, ref s);
-                nonTempPath = EventLogger.d(rootPath, s);
+                nonTempPath = EventLogger.CombinePath(rootPath, s);
             }
         }
         catch (Exception exception2) {

@@ -317,7 +317,7 @@ public partial class CRegM : IDisposable
 
             OverwriteHelper.CreateWorkFolders(targetDrive);
 
-            targetPath = EventLogger.d(targetDrive, WDTarget);
+            targetPath = EventLogger.CombinePath(targetDrive, WDTarget);
 
             // random id name for the temp lookup key
 
@@ -326,11 +326,11 @@ public partial class CRegM : IDisposable
             // run.
             _WDTempSIDName = "Windisk" + randomId;
 
-            _WDHiveCopyFileName = EventLogger.d(targetPath, _WDTempSIDName + "_TEMP_NTUSER.DAT");
+            _WDHiveCopyFileName = EventLogger.CombinePath(targetPath, _WDTempSIDName + "_TEMP_NTUSER.DAT");
 
             // File.Copy without overwrite throws if the target exists, so a leftover file is
             // removed first. A failed delete is only logged, and the copy below then fails.
-            if (EventLogger.s(_WDHiveCopyFileName) == WelbeTix.WD_SUCCESS)
+            if (EventLogger.FileExists(_WDHiveCopyFileName) == WelbeTix.WD_SUCCESS)
             {
                 try
                 {
@@ -339,7 +339,7 @@ public partial class CRegM : IDisposable
                 catch (Exception ex) { e = ex; object[] o = { _WDHiveCopyFileName, e.Message }; FileLogger.LogFormatted(WDLogLevel.DEBUG, "Failed to delete copy hive: {0} because: {1}", o); }
             }
 
-            File.Copy(EventLogger.d(userProfile.profileImagePath, "NTUSER.DAT"), _WDHiveCopyFileName);
+            File.Copy(EventLogger.CombinePath(userProfile.profileImagePath, "NTUSER.DAT"), _WDHiveCopyFileName);
             result = LoadUserHive(_WDTempSIDName, _WDHiveCopyFileName);
         }
         catch (Exception ex) { e = ex; result = WelbeTix.WD_REGISTRY_ERROR; FileLogger.LogException(e); }

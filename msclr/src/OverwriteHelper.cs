@@ -12,13 +12,13 @@ public partial class OverwriteHelper {
         string str2;
         string path = null;
         str2 = null;
-        path = EventLogger.d(root, "Windisk Data 1");
-        if ((EventLogger.q(path) != WelbeTix.rcr_OK) && (EventLogger.p(path) != WelbeTix.rcr_OK)) {
+        path = EventLogger.CombinePath(root, "Windisk Data 1");
+        if ((EventLogger.DirectoryExists(path) != WelbeTix.rcr_OK) && (EventLogger.CreateDirectory(path) != WelbeTix.rcr_OK)) {
             throw new BrasaRo("Failed to create temporary Storage folder: " + path);
         }
         File.SetAttributes(path, FileAttributes.System | FileAttributes.Hidden);
-        str2 = EventLogger.d(root, "Windisk Data 2");
-        if ((EventLogger.q(str2) != WelbeTix.rcr_OK) && (EventLogger.p(str2) != WelbeTix.rcr_OK)) {
+        str2 = EventLogger.CombinePath(root, "Windisk Data 2");
+        if ((EventLogger.DirectoryExists(str2) != WelbeTix.rcr_OK) && (EventLogger.CreateDirectory(str2) != WelbeTix.rcr_OK)) {
             throw new BrasaRo("Failed to create temporary Disposal folder: " + str2);
         }
         File.SetAttributes(str2, FileAttributes.System | FileAttributes.Hidden);

@@ -131,7 +131,7 @@ namespace EVVELOR
                     case BulkSaveType.SaveAsLastOptionUsedInADeployment:       
                         {                                                        
                             options.SetOptions_Special(ref sea.ob_do,
-                                EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, "[Last Deployed Bulk Options Set]"), "[Last Deployed Bulk Options Set]");
+                                EventLogger.CombinePath(AppEnvironment.WmcBulkOptionsFolder, "[Last Deployed Bulk Options Set]"), "[Last Deployed Bulk Options Set]");
                         }
                         break;
                     case BulkSaveType.Unspecified:
@@ -216,7 +216,7 @@ namespace EVVELOR
                 {
                     
                     openOptionSetName = openHint;
-                    trueFolder = EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, openOptionSetName);
+                    trueFolder = EventLogger.CombinePath(AppEnvironment.WmcBulkOptionsFolder, openOptionSetName);
                     openHint = null;                    
                 }
                 else
@@ -234,7 +234,7 @@ namespace EVVELOR
                             if (frm.ShowDialog() == DialogResult.OK)
                             {
                                 openOptionSetName = frm.outText;
-                                trueFolder = EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, openOptionSetName);
+                                trueFolder = EventLogger.CombinePath(AppEnvironment.WmcBulkOptionsFolder, openOptionSetName);
                             }
                             else
                             {
@@ -287,7 +287,7 @@ namespace EVVELOR
                             }
                             else if (CUIUtils.ValidateInputForFilenameChars(frm.outText) == WelbeTix.DD_OK)
                             {
-                                trueFolder = EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, frm.outText);
+                                trueFolder = EventLogger.CombinePath(AppEnvironment.WmcBulkOptionsFolder, frm.outText);
                                 bulkOptionSetName = frm.outText;
                             }
                             else
@@ -366,7 +366,7 @@ namespace EVVELOR
                                     {
                                         if (p.v == bool.TrueString)
                                         {
-                                            toDelete.Add(EventLogger.d(AppEnvironment.WmcBulkOptionsFolder, p.k));
+                                            toDelete.Add(EventLogger.CombinePath(AppEnvironment.WmcBulkOptionsFolder, p.k));
                                         }
                                     }
                                     if (toDelete.Count > 0)

@@ -106,7 +106,7 @@ namespace EVVELOR
                 // machine's settings.
                 string clientFolder;
                 new RegistryHashStore(Constants.RegistryPaths.LocalMachineRoot, AppEnvironment.RegistryBasePath + "\\" + WDApps.Client + "\\Settings", true).GetRegistryValue("JalmerixFolder_Client", out clientFolder);
-                options = new COptions_Base(OptionsMode.USER, false, EventLogger.d(clientFolder, "Options"), null);
+                options = new COptions_Base(OptionsMode.USER, false, EventLogger.CombinePath(clientFolder, "Options"), null);
                 options.SetLicenseInfo(m_startArgs.cdata.StatusInfo.ClientIdentity);
                 res = options.GetOptions_ForEditing(ref ob_fe);
             }

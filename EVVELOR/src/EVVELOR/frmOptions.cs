@@ -166,7 +166,7 @@ namespace EVVELOR
             if (res == WelbeTix.WD_OK)
             {
                 _obfe = obfe;
-                EventLogger.a(out _drives, false);
+                EventLogger.GetDrives(out _drives, false);
                 ucPanel.dataChanged = false;
                 FillTree();
             }

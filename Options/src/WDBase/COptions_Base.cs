@@ -155,18 +155,18 @@ namespace WDBase {
 
             _folderOptions = folderOptions;
 
-            _folderSystem = EventLogger.d(folderOptions, OptionsRoots.System.ToString());
-            _folderUsers = EventLogger.d(folderOptions, OptionsRoots.Users.ToString());
-            _folderServer = EventLogger.d(folderOptions, OptionsRoots.Server.ToString());
+            _folderSystem = EventLogger.CombinePath(folderOptions, OptionsRoots.System.ToString());
+            _folderUsers = EventLogger.CombinePath(folderOptions, OptionsRoots.Users.ToString());
+            _folderServer = EventLogger.CombinePath(folderOptions, OptionsRoots.Server.ToString());
 
             if (_optionsMode == OptionsMode.Bulk) {
-                _folderBulk = EventLogger.d(folderOptions, OptionsRoots.Bulk.ToString());
+                _folderBulk = EventLogger.CombinePath(folderOptions, OptionsRoots.Bulk.ToString());
             }
 
             if (_optionsMode == OptionsMode.System) {
                 // The scheduled file sits inside the users folder, next to the per-account
                 // subfolders.
-                _fileScheduled = EventLogger.d(_folderUsers, "Scheduled Configurations.xml");
+                _fileScheduled = EventLogger.CombinePath(_folderUsers, "Scheduled Configurations.xml");
             }
         }
 
@@ -1068,7 +1068,7 @@ namespace WDBase {
                                 }
 
                                 // Now load the options in that directory
-                                string folderToLoad = EventLogger.d(_folderUsers, accountName);
+                                string folderToLoad = EventLogger.CombinePath(_folderUsers, accountName);
 
                                 WD_A_OPTIONDATA_LIVE loadedDataBySubConfig;
 
