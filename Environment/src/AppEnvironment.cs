@@ -268,7 +268,7 @@ public class AppEnvironment
         {
             FileLogger.LogException(ex);
             string message = "Jalmerix - " + ((object) AppEnvironment.CurrentApp).ToString() + ": Failed to initialize application environment: " + ex.ToString();
-            EventLogger.a(message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry(message, EventLogEntryType.Error);
             FileLogger.LogFormatted(WDLogLevel.Error, message, new object[0]);
             throw new BrasaRo(message, ex);
         }

@@ -484,19 +484,19 @@ public class SystemPower
     {
         if (interactive == true)
         {
-            EventLogger.a("Service issing Reboot (interactive)", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("Service issing Reboot (interactive)", System.Diagnostics.EventLogEntryType.Information);
             _ExitWindowsLocal(2 /*reboot*/, 0 /*reason*/);
             return;
         }
 
-        EventLogger.a("Service issing Reboot (non-interactive)", System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry("Service issing Reboot (non-interactive)", System.Diagnostics.EventLogEntryType.Information);
         _InitiateSystemExitEx(true);
     }
     public static void Shutdown(bool interactive)
     {
         if (interactive == true)
         {
-            EventLogger.a("Service issing Shutdown (interactive)", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("Service issing Shutdown (interactive)", System.Diagnostics.EventLogEntryType.Information);
             _ExitWindowsLocal(1 /*shutdown*/, 0 /*reason*/);
             return;
         }
@@ -518,7 +518,7 @@ public class SystemPower
 
         if (Result == false)
         {
-            string strE = EventLogger.l();
+            string strE = EventLogger.GetLastWin32ErrorMessage();
             FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_ERROR, "InitiateSystemShutdownEx Failed: {0} ", strE);
         }
 
@@ -534,12 +534,12 @@ public class SystemPower
             _SetBothLogInfo("Exiting Windows: " + dwFlags.ToString());
 
             // ExitWindowsEx returns 0 on failure, with the reason left in the last Win32 error for
-            // EventLogger.l.
+            // EventLogger.GetLastWin32ErrorMessage.
             int Result = ExitWindowsEx(dwFlags, ReasonCode);
             if (Result == 0)
             {
                 // failed
-                string strE = EventLogger.l();
+                string strE = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_ERROR, "ExitWindowsEx Failed {0} ", strE);
             }
         }
@@ -553,7 +553,7 @@ public class SystemPower
 
     static void _SetBothLogInfo(string strMess)
     {
-        EventLogger.a(strMess, System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry(strMess, System.Diagnostics.EventLogEntryType.Information);
         FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, strMess);
 
 
@@ -579,7 +579,7 @@ public class SystemPower
             bool Result = ShutdownBlockReasonCreate(hWnd, szReasonStr);
             if (Result == false)
             {
-                string strOSError = EventLogger.l();
+                string strOSError = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonCreate: {0}", strOSError));
             }
         }
@@ -598,7 +598,7 @@ public class SystemPower
             bool Result = ShutdownBlockReasonDestroy(hWnd);
             if (Result == false)
             {
-                string strOSError = EventLogger.l();
+                string strOSError = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonDestroy: {0}", strOSError));
             }
         }
@@ -632,7 +632,7 @@ public class SystemPower
                 uint dwRetValue = (uint)SetProcessShutdownParameters(dwLevelH, 0x00000001);
                 if (dwRetValue == 0)
                 {
-                    string strText = EventLogger.l();
+                    string strText = EventLogger.GetLastWin32ErrorMessage();
                     throw new BrasaRo("Failed to set parameters for special process. Because: " + strText);
                 }
 

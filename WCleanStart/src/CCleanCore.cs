@@ -79,7 +79,7 @@ public class CCleanCore
         }
         catch (Exception exc)
         {
-            EventLogger.a("CCleanCore error: " + exc.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("CCleanCore error: " + exc.Message, EventLogEntryType.Error);
         }
     }
 
@@ -94,7 +94,7 @@ public class CCleanCore
         }
         catch (Exception exc)
         {
-            EventLogger.a("CCleanCore DeInit error: " + exc.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("CCleanCore DeInit error: " + exc.Message, EventLogEntryType.Error);
         }
     }
     #endregion
@@ -123,7 +123,7 @@ public class CCleanCore
         }
         catch (Exception exc)
         {
-            EventLogger.a("CCleanCore Init error: " + exc.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("CCleanCore Init error: " + exc.Message, EventLogEntryType.Error);
         }
     }
     #endregion

@@ -88,7 +88,7 @@ public class ClientCore
     {
         string errorMessage = "Windisk: " + signalthis + " - ClientCore, Initialize exception:\r\n" +
             e.Message + " - " + e.ToString() + " - " + e.StackTrace;
-        EventLogger.a(errorMessage, EventLogEntryType.Error);
+        EventLogger.WriteEventLogEntry(errorMessage, EventLogEntryType.Error);
         if (!consoleMode) Console.Write(errorMessage);
     }
 
@@ -504,7 +504,7 @@ public class ClientCore
         }
         catch (Exception e)
         {
-            EventLogger.a("CClientCore: Unexpected internal exception. Deinitialize: " + e.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("CClientCore: Unexpected internal exception. Deinitialize: " + e.Message, EventLogEntryType.Error);
         }
     }
     #endregion
@@ -1215,7 +1215,7 @@ public class ClientCore
     // receives notification of display unlock
     public static void OnDisplayUnlock(object sender, SensLogonEventArgs e)
     {
-        EventLogger.a("Display unlock event", EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry("Display unlock event", EventLogEntryType.Information);
     }
 
     //RECEIVES ASYNCHRONOUS NOTIFICATIONS OF IP ADDRESS CHANGE

@@ -249,7 +249,7 @@ namespace EVVELOR
                 res = WelbeTix.WD_ERROR_FAILURE;
                 // Failures go to the event log rather than FileLogger, because this method is
                 // FileLogger's SecondaryListener.
-                EventLogger.a("frmCP: LogOutputCallback_Invoker failed: " + ex.Message, EventLogEntryType.Error);
+                EventLogger.WriteEventLogEntry("frmCP: LogOutputCallback_Invoker failed: " + ex.Message, EventLogEntryType.Error);
             }
             return res;
         }
@@ -278,7 +278,7 @@ namespace EVVELOR
             catch (Exception ex)
             {
                 res = WelbeTix.WD_ERROR_FAILURE;
-                EventLogger.a("frmCP: LogOutputCallback_Invoked failed: " + ex.Message, EventLogEntryType.Error);
+                EventLogger.WriteEventLogEntry("frmCP: LogOutputCallback_Invoked failed: " + ex.Message, EventLogEntryType.Error);
             }
             return res;
         }

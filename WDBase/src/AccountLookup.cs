@@ -104,7 +104,7 @@ public static class AccountLookup
             bool found = LookupAccountName(system, name, sidbuffer, ref sidSize, sb, ref domainSize, out use);
             if (!found)
             {
-                string error = EventLogger.l();
+                string error = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.Error, string.Format("Failed to get SID for {0} {1} because {2}", system, name, error), new object[0]);
                 r = WelbeTix.Fail;
             }

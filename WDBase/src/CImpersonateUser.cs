@@ -34,7 +34,7 @@ public class CImpersonateUser {
       // Call LogonUser to obtain a handle to an access token.
       bool returnValue = LogonUser(username, domain, pWord, (logOnAsService ? 9 : 2), 0, ref _token);
       if (returnValue == false) {
-        String msg = "LogonUser call failed with error code : " + EventLogger.l();
+        String msg = "LogonUser call failed with error code : " + EventLogger.GetLastWin32ErrorMessage();
         FileLogger.LogFormatted(WDLogLevel.Error, msg);
         ret = WelbeTix.Fail;
       }

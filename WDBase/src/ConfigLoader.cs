@@ -283,7 +283,7 @@ public class ConfigLoader
             // prefix.
             if (string.IsNullOrEmpty(versionInfo.Description))
             {
-                EventLogger.a("Failed to establish exact OS version name: " + versionInfo.VersionText, EventLogEntryType.Error);
+                EventLogger.WriteEventLogEntry("Failed to establish exact OS version name: " + versionInfo.VersionText, EventLogEntryType.Error);
                 return;
             }
             // For example, "Windows XP Home Edition Ver: 5.1..." with the rest of the version

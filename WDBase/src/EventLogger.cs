@@ -41,19 +41,19 @@ public static class EventLogger
     }
 
     /// <summary>The text of the last Win32 error.</summary>
-    public static string l()
+    public static string GetLastWin32ErrorMessage()
     {
         return new Win32Exception(Marshal.GetLastWin32Error()).Message;
     }
 
     /// <summary>Writes a message to the Windows application event log.</summary>
-    public static void a(string a_strMessage, EventLogEntryType a_type)
+    public static void WriteEventLogEntry(string a_strMessage, EventLogEntryType a_type)
     {
         EventLog.WriteEntry("Windisk", a_strMessage, a_type);
     }
 
     /// <summary>An exception with its inner exceptions, as log text.</summary>
-    public static string a(Exception a_e)
+    public static string GetExceptionLogText(Exception a_e)
     {
         StringBuilder sb = new StringBuilder();
         for (Exception e = a_e; e != null; e = e.InnerException)
@@ -64,7 +64,7 @@ public static class EventLogger
     }
 
     /// <summary>A stack trace as log text, from the given frame on.</summary>
-    public static string a(StackTrace a_st, int a_iFirstFrame)
+    public static string GetStackTraceLogText(StackTrace a_st, int a_iFirstFrame)
     {
         StringBuilder sb = new StringBuilder();
         for (int n = a_iFirstFrame; n < a_st.FrameCount; n++)

@@ -454,12 +454,12 @@ public class FileLogger
             {
                 _logToEventLog("Logging Error: e == null, StackTrace follows ", EventLogEntryType.Error);
                 StackTrace st = new System.Diagnostics.StackTrace(true);
-                string sStack = EventLogger.a(st, 0);
+                string sStack = EventLogger.GetStackTraceLogText(st, 0);
                 _logToEventLog(sStack.ToString(), EventLogEntryType.Error);
             }
             else
             {
-                String strLog = EventLogger.a(A_0);
+                String strLog = EventLogger.GetExceptionLogText(A_0);
                 WDLogLevel level = WDLogLevel.ExSpecial;
                 // The type is compared exactly, so subclasses of these known types are logged as
                 // ExSpecial.
@@ -746,7 +746,7 @@ public class FileLogger
                 A_0 = A_0.Substring(0, 32000);
             }
 
-            EventLogger.a(A_0, A_1);
+            EventLogger.WriteEventLogEntry(A_0, A_1);
         }
         catch (Exception e)
         {
@@ -1544,7 +1544,7 @@ public class FileLogger
 
     private static void _logException(Exception e)
     {
-        String strException = EventLogger.a(e);
+        String strException = EventLogger.GetExceptionLogText(e);
 
         _logToEventLog(strException, EventLogEntryType.Error);
 

@@ -70,7 +70,7 @@ public class FirewallConfigurator
         }
         catch (Exception ex)
         {
-            EventLogger.a("ConfigureWindowsFirewall failed: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("ConfigureWindowsFirewall failed: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -102,7 +102,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("ConfigureWindowsFirewall failed (Enable_Firwewall_ICMP: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("ConfigureWindowsFirewall failed (Enable_Firwewall_ICMP: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -156,13 +156,13 @@ public class FirewallConfigurator
                     }
                 }
 
-                EventLogger.a("Setting firewall rule: " + p.StartInfo.Arguments, EventLogEntryType.Information);
+                EventLogger.WriteEventLogEntry("Setting firewall rule: " + p.StartInfo.Arguments, EventLogEntryType.Information);
                 p.Start();
             }
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("ConfigureWindowsFirewall failed (Enable_Firwewall_Procs: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("ConfigureWindowsFirewall failed (Enable_Firwewall_Procs: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -179,7 +179,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to set valueClient for ClientRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to set valueClient for ClientRules: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -197,7 +197,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to set valueServer for ServerRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to set valueServer for ServerRules: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -221,7 +221,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to read clientValue for ClientRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to read clientValue for ClientRules: " + ex.Message, EventLogEntryType.Error);
         }
         return serverSet;
     }
@@ -246,7 +246,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to read serverValue for ServerRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to read serverValue for ServerRules: " + ex.Message, EventLogEntryType.Error);
         }
         return serverSet;
     }

@@ -149,7 +149,7 @@ public static class IniFileHelper
         }
         catch (Exception ex)
         {
-            EventLogger.a(ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry(ex.Message, EventLogEntryType.Error);
             return false;
         }
     }

@@ -64,7 +64,7 @@ public class ScriptRegistration
         catch (Exception exception)
         {
             // Any failure is logged as information only, and callers see no error.
-            EventLogger.a("Scripts were not removable. This is normal on Home/Basic OS versions without the Group Policy feature: " + exception.Message, EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("Scripts were not removable. This is normal on Home/Basic OS versions without the Group Policy feature: " + exception.Message, EventLogEntryType.Information);
         }
     }
 }

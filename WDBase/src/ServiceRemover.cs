@@ -40,26 +40,26 @@ public class ServiceRemover
         IntPtr scm = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
         if (scm == IntPtr.Zero)
         {
-            throw new BrasaRo("Cannot open the service manager: " + EventLogger.l());
+            throw new BrasaRo("Cannot open the service manager: " + EventLogger.GetLastWin32ErrorMessage());
         }
         try
         {
             IntPtr service = OpenService(scm, ServiceName, SERVICE_ALL_ACCESS);
             if (service == IntPtr.Zero)
             {
-                EventLogger.a("WUDrv: service " + ServiceName + " not found: " + EventLogger.l(), EventLogEntryType.Warning);
+                EventLogger.WriteEventLogEntry("WUDrv: service " + ServiceName + " not found: " + EventLogger.GetLastWin32ErrorMessage(), EventLogEntryType.Warning);
                 return;
             }
             try
             {
                 SERVICE_STATUS status = new SERVICE_STATUS();
                 bool stopped = ControlService(service, SERVICE_CONTROL_STOP, ref status);
-                EventLogger.a("WUDrv: service " + ServiceName + (stopped ? " stopped" : " not stopped: " + EventLogger.l()), EventLogEntryType.Information);
+                EventLogger.WriteEventLogEntry("WUDrv: service " + ServiceName + (stopped ? " stopped" : " not stopped: " + EventLogger.GetLastWin32ErrorMessage()), EventLogEntryType.Information);
                 if (!DeleteService(service))
                 {
-                    throw new BrasaRo("Cannot delete service " + ServiceName + ": " + EventLogger.l());
+                    throw new BrasaRo("Cannot delete service " + ServiceName + ": " + EventLogger.GetLastWin32ErrorMessage());
                 }
-                EventLogger.a("WUDrv: service " + ServiceName + " deleted", EventLogEntryType.Information);
+                EventLogger.WriteEventLogEntry("WUDrv: service " + ServiceName + " deleted", EventLogEntryType.Information);
             }
             finally
             {

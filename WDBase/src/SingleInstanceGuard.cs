@@ -79,7 +79,7 @@ public class SingleInstanceGuard
         }
         catch (Exception ex)
         {
-            EventLogger.a("Failed to release mutex: " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to release mutex: " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
         }
         // Keeps the mutex object reachable up to this point so finalisation cannot drop the handle
         // early.

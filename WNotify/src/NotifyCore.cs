@@ -34,11 +34,11 @@ public class NotifyCore
             {
                 lv_SB.Append(lv_I + "|");
             }
-            EventLogger.a("CNotifyCore Run, args: " + lv_SB.ToString(), System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("CNotifyCore Run, args: " + lv_SB.ToString(), System.Diagnostics.EventLogEntryType.Information);
 
             if (_SUSIFCARGS_(A_0) != WelbeTix.WD_S_OP)
             {
-                EventLogger.a("Notify exiting, script mode fault, required script argument", System.Diagnostics.EventLogEntryType.Information);
+                EventLogger.WriteEventLogEntry("Notify exiting, script mode fault, required script argument", System.Diagnostics.EventLogEntryType.Information);
                 return;
             }
 
@@ -112,12 +112,12 @@ public class NotifyCore
                 if (lv_S.ToUpper().Equals("acs".ToUpper()))
                 {
                     NotifyCore.scriptMode = NotifyScriptOperationMode.NOSM_ACS;
-                    EventLogger.a("ACS detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("ACS detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
                 }
                 if (lv_S.ToUpper().Equals("acu".ToUpper()))
                 {
                     NotifyCore.scriptMode = NotifyScriptOperationMode.NOSM_ACU;
-                    EventLogger.a("ACU detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("ACU detected. Scripting", System.Diagnostics.EventLogEntryType.Information);
                 }
             }
 
@@ -126,7 +126,7 @@ public class NotifyCore
             switch (NotifyCore.scriptMode)
             {
                 case NotifyScriptOperationMode.NOSM_ACS:
-                    EventLogger.a("CNotifyCore: NSOM: System", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("CNotifyCore: NSOM: System", System.Diagnostics.EventLogEntryType.Information);
                     lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Windisk\\Client");
                     if (lv_StateKey != null)
                     {
@@ -139,7 +139,7 @@ public class NotifyCore
                     }
                     break;
                 case NotifyScriptOperationMode.NOSM_ACU:
-                    EventLogger.a("CNotifyCore: NSOM: User", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("CNotifyCore: NSOM: User", System.Diagnostics.EventLogEntryType.Information);
                     string lv_UPath = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
                     lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Windisk\\Client\\ACU\\" + lv_UPath);
                     if (lv_StateKey != null)
@@ -153,7 +153,7 @@ public class NotifyCore
                     }
                     if (NotifyCore.autoCleanMode == AutoCleanMode.ACM_None)
                     {
-                        EventLogger.a("CNotifyCore: NSOM: User nothing, so testing for ALL USERS", System.Diagnostics.EventLogEntryType.Information);
+                        EventLogger.WriteEventLogEntry("CNotifyCore: NSOM: User nothing, so testing for ALL USERS", System.Diagnostics.EventLogEntryType.Information);
                         lv_StateKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Windisk\\Client\\ACU\\[All Users]");
                         if (lv_StateKey != null)
                         {
@@ -167,7 +167,7 @@ public class NotifyCore
                     }
                     break;
                 default:
-                    EventLogger.a("CNotifyCore - Normal launch, no scripting", System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("CNotifyCore - Normal launch, no scripting", System.Diagnostics.EventLogEntryType.Information);
                     break;
             }
             if ((NotifyCore.scriptMode > 0) && (NotifyCore.autoCleanMode == AutoCleanMode.ACM_None))
@@ -178,7 +178,7 @@ public class NotifyCore
         catch (Exception lv_Ex)
         {
             lv_RetVal = WelbeTix.WD_E_OP;
-            EventLogger.a("_SUSIFCARGS_ exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("_SUSIFCARGS_ exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
         }
         return lv_RetVal;
     }
@@ -205,7 +205,7 @@ public class NotifyCore
 
             if (NotifyCore.autoCleanMode > AutoCleanMode.ACM_None)
             {
-                EventLogger.a("CNotifyCore restoring script timeout", System.Diagnostics.EventLogEntryType.Information);
+                EventLogger.WriteEventLogEntry("CNotifyCore restoring script timeout", System.Diagnostics.EventLogEntryType.Information);
                 TimeoutHelper.a();
             }
 
@@ -217,7 +217,7 @@ public class NotifyCore
         }
         catch (Exception lv_Ex)
         {
-            EventLogger.a("CNotifyCore _StartWinformsApp exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("CNotifyCore _StartWinformsApp exception: " + lv_Ex.Message, System.Diagnostics.EventLogEntryType.Error);
         }
         finally
         {
@@ -638,7 +638,7 @@ public class NotifyCore
 
     private static void _Command_ExecuteShutdown(ref CCommandNotify A_0)
     {
-        EventLogger.a("Notify _Command_ExecuteShutdown", System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry("Notify _Command_ExecuteShutdown", System.Diagnostics.EventLogEntryType.Information);
 
         if ((int)AppEnvironment.OsInfo.Family >= (int)OsVersionInfo.WDOSFamily.Vista)
         {
@@ -683,7 +683,7 @@ public class NotifyCore
             {
                 if (A_0.shutdownInfo != null)
                 {
-                    EventLogger.a("Notify: Received shutdownInfo: " + A_0.shutdownInfo.ToString(), System.Diagnostics.EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("Notify: Received shutdownInfo: " + A_0.shutdownInfo.ToString(), System.Diagnostics.EventLogEntryType.Information);
                     if (A_0.shutdownInfo.shutdownSetting == ShutdownSetting.DELAYED_THEN_YES)
                     {
                         NotifyCore.shutdownRequested = true;

@@ -29,7 +29,7 @@ public static class StartupHelper
         }
         catch (Exception ex)
         {
-            EventLogger.a("Script timeout not lifted: " + ex.Message, System.Diagnostics.EventLogEntryType.Warning);
+            EventLogger.WriteEventLogEntry("Script timeout not lifted: " + ex.Message, System.Diagnostics.EventLogEntryType.Warning);
         }
     }
 }

@@ -20,7 +20,7 @@ public static class TimeoutHelper
         }
         catch (Exception ex)
         {
-            EventLogger.a("Script timeout not restored: " + ex.Message, System.Diagnostics.EventLogEntryType.Warning);
+            EventLogger.WriteEventLogEntry("Script timeout not restored: " + ex.Message, System.Diagnostics.EventLogEntryType.Warning);
         }
     }
 }

@@ -12,13 +12,13 @@ namespace WNotify
         [STAThread]
         static void Main(string[] args)
         {
-            EventLogger.a("WNotify Main start", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("WNotify Main start", System.Diagnostics.EventLogEntryType.Information);
             // Both calls must precede NotifyCore.b(args) creating any form, since
             // SetCompatibleTextRenderingDefault throws once a window exists.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             NotifyCore.b(args);
-            EventLogger.a("WNotify Main end", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("WNotify Main end", System.Diagnostics.EventLogEntryType.Information);
         }
     }
 }

@@ -448,7 +448,7 @@ namespace WNotify
             {
                 if (NotifyCore.shutdownRequested) //We've already said we're closing and we're just closing all forms
                 {
-                    EventLogger.a("frmNotify_FormClosing (pre-ordered)", EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("frmNotify_FormClosing (pre-ordered)", EventLogEntryType.Information);
                     try { NotifyCore.progressForm.Close(); }
                     catch { }
 
@@ -471,7 +471,7 @@ namespace WNotify
                             if (!this.showOrLogoffOrShutdown(ss))
                             { break; }
                             
-                            EventLogger.a("FrmNotify setting e.cancel", EventLogEntryType.Information);
+                            EventLogger.WriteEventLogEntry("FrmNotify setting e.cancel", EventLogEntryType.Information);
                             e.Cancel = true;
                             break;
 
@@ -490,7 +490,7 @@ namespace WNotify
                         case ShutdownSetting.ESS_NONE:
                             break;
                         default:
-                            EventLogger.a("Notify App closing for an unexpected or undefined reason: " + ss.ToString(), EventLogEntryType.Error);
+                            EventLogger.WriteEventLogEntry("Notify App closing for an unexpected or undefined reason: " + ss.ToString(), EventLogEntryType.Error);
                             break;
                     }
 
@@ -505,7 +505,7 @@ namespace WNotify
                 else
                 {
                     String s = "frmNotify_FormClosing skipped because service not up";
-                    EventLogger.a(s, EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry(s, EventLogEntryType.Information);
                     NotifyCore.shutdownRequested = true; //if it's not running, Close and don't bother to check. Must be user trying to close open dialog.
                 }
             }
@@ -551,7 +551,7 @@ namespace WNotify
         private void frmNotify_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             String s = "frmNotify closed";
-            EventLogger.a(s, EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry(s, EventLogEntryType.Information);
         }
 
         public WelbeTix ShowBalloonTip(string balloonText, string textToOpenInBrowser)

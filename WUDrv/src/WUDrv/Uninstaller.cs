@@ -55,7 +55,7 @@ namespace WUDrv
 				}
 				else
 				{
-					EventLogger.a("WUDrv: Invalid environment", System.Diagnostics.EventLogEntryType.Error);
+					EventLogger.WriteEventLogEntry("WUDrv: Invalid environment", System.Diagnostics.EventLogEntryType.Error);
 				}
 			}
 			catch (System.Exception ex)
@@ -64,7 +64,7 @@ namespace WUDrv
 				// A failure while logging is swallowed so the error path cannot itself throw.
 				try
 				{
-					EventLogger.a(message, System.Diagnostics.EventLogEntryType.Error);
+					EventLogger.WriteEventLogEntry(message, System.Diagnostics.EventLogEntryType.Error);
 				}
 				catch
 				{
