@@ -201,7 +201,7 @@ public class ControlPanelStatusTests
             PanelDriver.Note("status " + PanelDriver.Read(panel, "tslStatus", "Text").ToLower());
             CCommand port = new CCommand(CCommand.CommandType.Command_GetControlPanelPort);
             port.issuer = WDApps.ControlPanel;
-            port.sessionID = EventLogger.d();
+            port.sessionID = EventLogger.GetCurrentSessionId();
             ServiceProcess.Send(ref port);
             PanelDriver.Note("registered " + (port.activeControlPanelIPCPort == WDRemoting.t.PortName));
 

@@ -48,11 +48,11 @@ public class HostTests
         Assert.StartsWith("S-1-5-21-", machine.Value);
 
         SecurityIdentifier user;
-        Assert.Equal(WelbeTix.OK, EventLogger.a(Environment.UserName, out user));
+        Assert.Equal(WelbeTix.OK, EventLogger.TranslateAccountNameToSid(Environment.UserName, out user));
         Assert.StartsWith(machine.Value + "-", user.Value);
 
         string account;
-        Assert.Equal(WelbeTix.OK, EventLogger.a(user, out account));
+        Assert.Equal(WelbeTix.OK, EventLogger.TranslateSidToAccountName(user, out account));
         Assert.Equal(Environment.MachineName + "\\" + Environment.UserName, account, StringComparer.OrdinalIgnoreCase);
     }
 }

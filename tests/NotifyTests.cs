@@ -81,7 +81,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
 
         main.Invoke((MethodInvoker)delegate { Clipboard.SetText("secret"); Report("clipboard: " + Clipboard.GetText()); });
         CCommandNotify clean = Status(ClientStatus.Ready, null);
-        clean.cx.StatusInfo.clipBoardCleanDueForAccountName = EventLogger.c();
+        clean.cx.StatusInfo.clipBoardCleanDueForAccountName = EventLogger.GetCurrentAccountName();
         Push(clean);
         Thread.Sleep(1000);
         main.Invoke((MethodInvoker)delegate { Report("clipboard: " + Clipboard.GetText()); });

@@ -107,7 +107,7 @@ public class CCleanCore
         {
 
             // The session id gives each session its own log identity.
-            int hosting_session_id = EventLogger.d();
+            int hosting_session_id = EventLogger.GetCurrentSessionId();
 
             string logging_process_id = WDApps.CleanStart.ToString() +
                 hosting_session_id.ToString();
@@ -223,7 +223,7 @@ public class CCleanCore
             CCleanCoreOrder cleanStartOrder = new CCleanCoreOrder();
             cmd.cleanStartOrder = cleanStartOrder;
             cmd.cleanStartOrder.cleaningType = cleaningType;
-            cleanStartOrder.sessionID = EventLogger.d();
+            cleanStartOrder.sessionID = EventLogger.GetCurrentSessionId();
             // The power action is not sent to the service here; it is done locally below, only
             // after the service accepts the command.
             cmd.cleanStartOrder.shutdownSetting = ShutdownSetting.No_ReopenWindisk;
@@ -283,7 +283,7 @@ public class CCleanCore
             CShutdownInfo shInfo = new CShutdownInfo();
 
             shInfo.issuer = AppEnvironment.CurrentApp;
-            shInfo.sessionID = EventLogger.d();
+            shInfo.sessionID = EventLogger.GetCurrentSessionId();
            
             switch (cleanStart_ShutdownType)
             {

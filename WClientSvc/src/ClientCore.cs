@@ -1155,7 +1155,7 @@ public class ClientCore
 
         AccountSidResolver.ExportBackup(ref bData);
 
-        bData.domainNameUnderscoreMachineName = EventLogger.a() + "_" + System.Environment.MachineName;
+        bData.domainNameUnderscoreMachineName = EventLogger.GetDomainOrMachineName() + "_" + System.Environment.MachineName;
     }
 
     public static void PrepareBackupData()
@@ -1573,7 +1573,7 @@ public class ClientCore
     public static string ExpandPathMacros(CUserProfile pSIDAndSubPaths, string pPathToFilter)
     {
         String accountName = pSIDAndSubPaths.accountName;
-        EventLogger.a(ref accountName);
+        EventLogger.StripDomainFromAccountName(ref accountName);
         pPathToFilter = pPathToFilter.Replace("<" + PathMacros.ACCOUNTNAME + ">", accountName);
         pPathToFilter = pPathToFilter.Replace("<" + PathMacros.COMPUTERNAME + ">", System.Environment.MachineName);
         // The profile macros are replaced only when they are present in the path.

@@ -27,7 +27,7 @@ namespace EVVELOR
         public void Initialize(string[] args)
         {
             StartupArgs = args;
-            FileLogger.StartLogging(WDApps.ControlPanel.ToString() + EventLogger.d().ToString(), FileLogger.DebugMode);
+            FileLogger.StartLogging(WDApps.ControlPanel.ToString() + EventLogger.GetCurrentSessionId().ToString(), FileLogger.DebugMode);
             AppEnvironment.Initialize(WDApps.ControlPanel, false, true);
         }
 
@@ -48,7 +48,7 @@ namespace EVVELOR
             {
                 CCommand command = new CCommand(CCommand.CommandType.Command_GetControlPanelPort);
                 command.issuer = WDApps.ControlPanel;
-                command.sessionID = EventLogger.d();
+                command.sessionID = EventLogger.GetCurrentSessionId();
                 command.hideAutomaticMbxFailureDescription = true;
                 if (Send(ref command, 1, false, null) == WelbeTix.OK)
                 {
@@ -105,7 +105,7 @@ namespace EVVELOR
         private WelbeTix Send(ref CCommand command, int retries, bool showForm, Form parent)
         {
             command.issuer = WDApps.ControlPanel;
-            command.sessionID = EventLogger.d();
+            command.sessionID = EventLogger.GetCurrentSessionId();
             command.portName_UserAppIPC = WDRemoting.t.PortName;
             if (command.commandCPL == null)
             {

@@ -63,10 +63,10 @@ using System.Text;
                 if (AccountResolver.CheckLocalSid(userSid) == WelbeTix.OK)
                 {
                     string accountName = null;
-                    result = EventLogger.a(userSid, out accountName);
+                    result = EventLogger.TranslateSidToAccountName(userSid, out accountName);
                     if (result == WelbeTix.OK)
                     {
-                        EventLogger.a(ref accountName);
+                        EventLogger.StripDomainFromAccountName(ref accountName);
                         result = AccountResolver.GetLocalUserGroups(accountName, out groups);
                     }
                 }
@@ -170,7 +170,7 @@ using System.Text;
                 byte[] array = new byte[userSid.BinaryLength];
                 userSid.GetBinaryForm(array, 0);
                 string str = null;
-                EventLogger.a(array, out str);
+                EventLogger.FormatSidBytesForLdapFilter(array, out str);
                 string filter = $"(objectSid={str})";
                 welbeTix = AccountResolver.GetTokenGroups(filter, out groups, logLevel);
                 return welbeTix;
@@ -308,9 +308,9 @@ using System.Text;
             sid = null;
             try
             {
-                if (EventLogger.c(accountName) != WelbeTix.OK)
+                if (EventLogger.IsDomainAccount(accountName) != WelbeTix.OK)
                 {
-                    welbeTix = EventLogger.a(accountName, out sid);
+                    welbeTix = EventLogger.TranslateAccountNameToSid(accountName, out sid);
                 }
                 else
                 {
@@ -345,7 +345,7 @@ using System.Text;
                 {
                     string domain = null;
                     string text2 = null;
-                    EventLogger.a(accountName, out domain, out text2);
+                    EventLogger.SplitAccountName(accountName, out domain, out text2);
                     string queryString = $"SELECT * FROM Win32_UserAccount WHERE Domain='{AccountResolver.EscapeWql(domain)}' AND Name='{AccountResolver.EscapeWql(text2)}'";
                     ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(queryString);
                     SortedList<string, SecurityIdentifier> sortedList = new SortedList<string, SecurityIdentifier>();
@@ -394,7 +394,7 @@ using System.Text;
                 {
                     // LookupAccountSid gives the DOMAIN\name that NTAccount translation gives,
                     // which Mono does not implement.
-                    welbeTix = EventLogger.a(sid, out accountName);
+                    welbeTix = EventLogger.TranslateSidToAccountName(sid, out accountName);
                 }
                 catch (System.Exception translateEx)
                 {
@@ -443,7 +443,7 @@ using System.Text;
                     foreach (ManagementObject item in managementObjectSearcher.Get())
                     {
                         string text2 = item["Name"].ToString();
-                        accountName = EventLogger.a() + "\\" + text2;
+                        accountName = EventLogger.GetDomainOrMachineName() + "\\" + text2;
                     }
                     if (accountName == null)
                     {
@@ -522,7 +522,7 @@ using System.Text;
             try
             {
                 accounts = new List<string>();
-                string text = EventLogger.a();
+                string text = EventLogger.GetDomainOrMachineName();
                 string queryString = $"SELECT * FROM Win32_UserAccount WHERE Domain='{AccountResolver.EscapeWql(text)}'";
                 ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(queryString);
                 foreach (ManagementObject item in managementObjectSearcher.Get())

@@ -23,7 +23,7 @@ public static class EventLogger
     }
 
     /// <summary>The terminal services session of this process.</summary>
-    public static int d()
+    public static int GetCurrentSessionId()
     {
         return Process.GetCurrentProcess().SessionId;
     }
@@ -107,7 +107,7 @@ public static class EventLogger
     }
 
     /// <summary>The domain of this machine, or the machine name when it has none.</summary>
-    public static string a()
+    public static string GetDomainOrMachineName()
     {
         string domain;
         if (NetworkChecker.GetDomainName(out domain) != WelbeTix.OK || string.IsNullOrEmpty(domain))
@@ -141,7 +141,7 @@ public static class EventLogger
     }
 
     /// <summary>A local SID as DOMAIN\name.</summary>
-    public static WelbeTix a(SecurityIdentifier a_sid, out string a_strAccount)
+    public static WelbeTix TranslateSidToAccountName(SecurityIdentifier a_sid, out string a_strAccount)
     {
         string name, domain;
         WelbeTix r = AccountLookup.Get(a_sid, out name, out domain);
@@ -150,13 +150,13 @@ public static class EventLogger
     }
 
     /// <summary>Strips the DOMAIN\ prefix from an account name.</summary>
-    public static void a(ref string a_strAccount)
+    public static void StripDomainFromAccountName(ref string a_strAccount)
     {
         a_strAccount = a_strAccount.Substring(a_strAccount.IndexOf('\\') + 1);
     }
 
     /// <summary>SID bytes as the escaped hex an LDAP filter takes.</summary>
-    public static void a(byte[] a_bytes, out string a_strHex)
+    public static void FormatSidBytesForLdapFilter(byte[] a_bytes, out string a_strHex)
     {
         StringBuilder sb = new StringBuilder();
         foreach (byte b in a_bytes)
@@ -167,15 +167,15 @@ public static class EventLogger
     }
 
     /// <summary>OK when the account belongs to a domain other than this machine.</summary>
-    public static WelbeTix c(string a_strAccount)
+    public static WelbeTix IsDomainAccount(string a_strAccount)
     {
         string domain, name;
-        a(a_strAccount, out domain, out name);
+        SplitAccountName(a_strAccount, out domain, out name);
         return !string.IsNullOrEmpty(domain) && !string.Equals(domain, Environment.MachineName, StringComparison.OrdinalIgnoreCase) ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>A local account name as its SID.</summary>
-    public static WelbeTix a(string a_strAccount, out SecurityIdentifier a_sid)
+    public static WelbeTix TranslateAccountNameToSid(string a_strAccount, out SecurityIdentifier a_sid)
     {
         string domain;
         AccountLookup.SID_NAME_USE use;
@@ -183,7 +183,7 @@ public static class EventLogger
     }
 
     /// <summary>Splits DOMAIN\name; with no domain given, the domain is this machine.</summary>
-    public static void a(string a_strAccount, out string a_strDomain, out string a_strName)
+    public static void SplitAccountName(string a_strAccount, out string a_strDomain, out string a_strName)
     {
         int n = a_strAccount.IndexOf('\\');
         a_strDomain = n < 0 ? Environment.MachineName : a_strAccount.Substring(0, n);
@@ -232,7 +232,7 @@ public static class EventLogger
     }
 
     /// <summary>The account this program runs under, as DOMAIN\name.</summary>
-    public static string c()
+    public static string GetCurrentAccountName()
     {
         return WindowsIdentity.GetCurrent().Name;
     }

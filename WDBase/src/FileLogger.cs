@@ -1002,7 +1002,7 @@ public class FileLogger
             String strLog = "";
 
             // Log Header
-            string strBackupMsg = String.Format("Log Name:{0} Domain:{1} MachineName:{2} Account:{3}", currentLogName, EventLogger.a(), Environment.MachineName, Environment.UserName);
+            string strBackupMsg = String.Format("Log Name:{0} Domain:{1} MachineName:{2} Account:{3}", currentLogName, EventLogger.GetDomainOrMachineName(), Environment.MachineName, Environment.UserName);
 
             strLog = String.Format(LogFormats.LogFormat, (int)WDLogLevel.Info, DateTime.Now.ToFileTime(), Thread.CurrentThread.ManagedThreadId, strBackupMsg);
 

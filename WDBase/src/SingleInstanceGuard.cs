@@ -14,7 +14,7 @@ public class SingleInstanceGuard
 
     public void Initialize(string appName, bool global)
     {
-        EventLogger.d();
+        EventLogger.GetCurrentSessionId();
         string prefix = "";
         if (global)
             prefix = "Global\\";

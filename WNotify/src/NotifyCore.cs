@@ -50,7 +50,7 @@ public class NotifyCore
             StartupHelper.b();
 
             EventLogger.e();
-            int lv_Session = EventLogger.d();
+            int lv_Session = EventLogger.GetCurrentSessionId();
 
             // process name for logging in this process:
             string lv_ProcessName = WDApps.Notify.ToString() + lv_Session.ToString();
@@ -357,7 +357,7 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            A_0.sessionID = EventLogger.d();
+            A_0.sessionID = EventLogger.GetCurrentSessionId();
 
             EVVELOR.CVisualCommandMgr lv_Comm = new EVVELOR.CVisualCommandMgr(10, false, null);
 
@@ -450,7 +450,7 @@ public class NotifyCore
 
                                         _UpdateClientStatusFlicker(ref A_0);
 
-                                        if (A_0.cx.StatusInfo.clipBoardCleanDueForAccountName == EventLogger.c())
+                                        if (A_0.cx.StatusInfo.clipBoardCleanDueForAccountName == EventLogger.GetCurrentAccountName())
                                         {
                                             if (NotifyCore.mainForm != null)
                                             {

@@ -636,7 +636,7 @@ namespace WShellClean
                 FileLogger.TakeCapturedText(out command.externalProgramLog, out command.externalProgramLogSum);
 
                 FileLogger.StopLogging();
-                int sid = EventLogger.d();
+                int sid = EventLogger.GetCurrentSessionId();
                 string logname = WDApps.WDClean.ToString() + sid.ToString();
 
                 if (FileLogger.DebugMode == true)
@@ -799,7 +799,7 @@ namespace WShellClean
             WelbeTix result = WelbeTix.R_OK;
             try
             {
-                command.sessionID = EventLogger.d();
+                command.sessionID = EventLogger.GetCurrentSessionId();
                 CVisualCommandMgr commandMgr = new CVisualCommandMgr(10, true, this);
                 CClientExport export = new CClientExport();
                 export.tcpDataOrNull = null;

@@ -315,7 +315,7 @@ namespace WNotify
             c.shutdownInfo = new CShutdownInfo();
             c.shutdownInfo.issuer = WDApps.Notify;
 
-            int sessionID = EventLogger.d();
+            int sessionID = EventLogger.GetCurrentSessionId();
             c.shutdownInfo.sessionID = sessionID;
 
             ShutdownSetting setting;
@@ -522,7 +522,7 @@ namespace WNotify
             CNotifyFormCloseInfo c = new CNotifyFormCloseInfo();
             c.shutdownSetting = eShutdown;
 
-            int sessionID = EventLogger.d();
+            int sessionID = EventLogger.GetCurrentSessionId();
             c.sessionID = sessionID;
             CCommand com = new CCommand(CCommand.CommandType.ECMD_NOTIFY_FORM_CLOSING);
             com.notifyFormCloseInfo = c;
