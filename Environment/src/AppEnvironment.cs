@@ -197,7 +197,7 @@ public class AppEnvironment
                 default:
                     throw new BrasaRo("Unknown application, unable to init Env: " + ((object) AppEnvironment.CurrentApp).ToString());
             }
-            AppEnvironment.MachineId = EventLogger.i();
+            AppEnvironment.MachineId = EventLogger.GetInstallFolder();
             System.Security.Principal.WindowsIdentity.GetCurrent();
             // CreateDirectory also creates missing parents and does nothing if the folder already
             // exists.

@@ -100,7 +100,7 @@ public class ClientCore
             PendingCleaningType = CleaningType.NONE;
             consoleMode = inConsoleMode;
             StartupContext = appName;
-            EventLogger.e();
+            EventLogger.SetCurrentDirectoryToInstallFolder();
 
             CCreateLoggingDirectories();
 
@@ -1381,7 +1381,7 @@ public class ClientCore
         if (consoleMode)
         {
             FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Spawning tasks (B)");
-            string installFolder = EventLogger.i();
+            string installFolder = EventLogger.GetInstallFolder();
             ProcessLauncher.a(installFolder + "\\WNotify.exe", !string.IsNullOrEmpty(appNameOrDisplayUsername), appNameOrDisplayUsername);
         }
     }

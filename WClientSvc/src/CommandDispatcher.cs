@@ -1220,14 +1220,14 @@ public class CommandDispatcher
                     break;
 
                 case CGetListing.RequestType._6_List_Specific_Child_RegKeys:
-                    if (EventLogger.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
-                    EventLogger.b(command, rKey);
+                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    EventLogger.ListRegistrySubkeys(command, rKey);
                     break;
 
                 case CGetListing.RequestType._7_List_Specific_Reg_Keys_And_Specific_Reg_Values:
-                    if (EventLogger.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
-                    EventLogger.b(command, rKey);
-                    EventLogger.a(command, rKey);
+                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    EventLogger.ListRegistrySubkeys(command, rKey);
+                    EventLogger.ListRegistryValues(command, rKey);
                     break;
 
                 default:

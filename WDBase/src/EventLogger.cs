@@ -35,7 +35,7 @@ public static class EventLogger
     }
 
     /// <summary>The folder this program was installed in.</summary>
-    public static string i()
+    public static string GetInstallFolder()
     {
         return AppDomain.CurrentDomain.BaseDirectory;
     }
@@ -238,7 +238,7 @@ public static class EventLogger
     }
 
     /// <summary>OK when the Windows service of that name is running.</summary>
-    public static WelbeTix a(string a_strServiceName)
+    public static WelbeTix IsServiceRunning(string a_strServiceName)
     {
         try
         {
@@ -359,14 +359,14 @@ public static class EventLogger
     }
 
     /// <summary>Opens a registry key given as "HKEY_...\path".</summary>
-    public static WelbeTix a(string a_strKeyPath, out RegistryKey a_key)
+    public static WelbeTix OpenRegistryKey(string a_strKeyPath, out RegistryKey a_key)
     {
         a_key = IniFileHelper.OpenRegistryKey(a_strKeyPath, false);
         return a_key != null ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>Lists the subkeys of a key into a listing command.</summary>
-    public static void b(CCommand a_command, RegistryKey a_key)
+    public static void ListRegistrySubkeys(CCommand a_command, RegistryKey a_key)
     {
         foreach (string name in a_key.GetSubKeyNames())
         {
@@ -382,7 +382,7 @@ public static class EventLogger
     }
 
     /// <summary>Lists the values of a key into a listing command.</summary>
-    public static void a(CCommand a_command, RegistryKey a_key)
+    public static void ListRegistryValues(CCommand a_command, RegistryKey a_key)
     {
         foreach (string name in a_key.GetValueNames())
         {
@@ -480,9 +480,9 @@ public static class EventLogger
     }
 
     /// <summary>Makes the install folder the current folder, so relative paths resolve there.</summary>
-    public static void e()
+    public static void SetCurrentDirectoryToInstallFolder()
     {
-        Environment.CurrentDirectory = i();
+        Environment.CurrentDirectory = GetInstallFolder();
     }
 
     /// <summary>A date as OLE automation days, the unit of licence dates.</summary>

@@ -114,13 +114,13 @@ public class FirewallConfigurator
 
             if (FirewallConfigurator.isServer)
             {
-                programs.Add(EventLogger.CombinePath(EventLogger.i(), "wmssvc.exe"), "Jalmerix Management Service");
-                programs.Add(EventLogger.CombinePath(EventLogger.i(), "wmc.exe"), "Jalmerix Management Console");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wmssvc.exe"), "Jalmerix Management Service");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wmc.exe"), "Jalmerix Management Console");
             }
             else
             {
-                programs.Add(EventLogger.CombinePath(EventLogger.i(), "wclientsvc.exe"), "Jalmerix Client Service");
-                programs.Add(EventLogger.CombinePath(EventLogger.i(), "wcontrolpanel.exe"), "Jalmerix Control Panel");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wclientsvc.exe"), "Jalmerix Client Service");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wcontrolpanel.exe"), "Jalmerix Control Panel");
             }
 
             foreach (KeyValuePair<string, string> kv in programs)

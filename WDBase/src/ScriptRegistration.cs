@@ -10,7 +10,7 @@ public class ScriptRegistration
     /// </summary>
     static ScriptRegistration()
     {
-        string text = EventLogger.i();
+        string text = EventLogger.GetInstallFolder();
         logoffScriptPath = EventLogger.CombinePath(text, "l.bat");
         shutdownScriptPath = EventLogger.CombinePath(text, "s.bat");
     }

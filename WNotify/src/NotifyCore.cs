@@ -49,7 +49,7 @@ public class NotifyCore
 
             StartupHelper.b();
 
-            EventLogger.e();
+            EventLogger.SetCurrentDirectoryToInstallFolder();
             int lv_Session = EventLogger.GetCurrentSessionId();
 
             // process name for logging in this process:

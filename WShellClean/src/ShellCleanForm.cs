@@ -62,7 +62,7 @@ namespace WShellClean
             requestFilePath = (string)requestFile.Clone();
             deleteRequestFile = true;
 
-            EventLogger.e();
+            EventLogger.SetCurrentDirectoryToInstallFolder();
             FileLogger.BeginCapture("" + WDApps.WDClean + "_" + WindowsIdentity.GetCurrent().Name);
             FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "---------- START OF SHELL CLEAN LOG ----------");
             AppEnvironment.Initialize(WDApps.WDClean, false, true);

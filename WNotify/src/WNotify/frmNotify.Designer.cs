@@ -236,7 +236,7 @@ namespace WNotify
                 if (NotifyCore.scriptMode == NotifyScriptOperationMode.ECMD_CLNSCR_SERVICE_BASED)
                 {
     
-                    WelbeTix res = EventLogger.a("WindiskClient");
+                    WelbeTix res = EventLogger.IsServiceRunning("WindiskClient");
                     if (res != WelbeTix.WD_SUCCESS)
                     { shouldQuit = true; }
                 }
@@ -343,7 +343,7 @@ namespace WNotify
                 Int32 sleepTime = 100;
                 while (stRes != WelbeTix.WD_SUCCESS && !NotifyCore.shutdownRequested)
                 {
-                    stRes = EventLogger.a("WindiskClient");
+                    stRes = EventLogger.IsServiceRunning("WindiskClient");
                     this.updateMenuItems();
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(sleepTime);
@@ -456,7 +456,7 @@ namespace WNotify
                 }
 
                 //Check with the service to find out if we're allowed to close down
-                WelbeTix res = EventLogger.a("WindiskClient");
+                WelbeTix res = EventLogger.IsServiceRunning("WindiskClient");
                 this.m_bServiceUp = res == WelbeTix.WD_SUCCESS;
                 if (m_bServiceUp)
                 {
