@@ -248,7 +248,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         n.optionsMiniSet = new COptionsMiniSet();
         n.cx = new CClientExport();
         if (NotifyCore.pendingNotify != null)
-            EventLogger.a(NotifyCore.pendingNotify, out n);
+            EventLogger.DeepCopy(NotifyCore.pendingNotify, out n);
         n.commandType = type;
         n.cx.StatusInfo.clientStatus = status;
         n.cx.StatusInfo.statusMsg = message;

@@ -730,7 +730,7 @@ public class HashStore
             {
                 // Callers get a deep copy, so changing the returned hash does not affect the
                 // store.
-                EventLogger.a(this.m_rStringData, out rRet);
+                EventLogger.DeepCopy(this.m_rStringData, out rRet);
             }
         }
         catch (Exception e)
@@ -798,7 +798,7 @@ public class HashStore
             {
                 if (this.m_rStringData.ContainsKey(key))
                 {
-                    EventLogger.a(m_rStringData[key], out value);
+                    EventLogger.DeepCopy(m_rStringData[key], out value);
                 }
                 else
                     ret = WelbeTix.eERROR_UNEXPECTED;
@@ -1194,7 +1194,7 @@ public class RegistryHashStore
 
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                EventLogger.a(m_rStringData, out rRet);
+                EventLogger.DeepCopy(m_rStringData, out rRet);
             }
         }
         catch (Exception e)
@@ -1269,7 +1269,7 @@ public class RegistryHashStore
 
             using (LockScope LT = LockScope.Acquire(this.m_rLockObject))
             {
-                EventLogger.a(setDataSS, out m_rStringData);
+                EventLogger.DeepCopy(setDataSS, out m_rStringData);
             }
 
             // Save writes the whole new hash. Keys that were only in the registry and never loaded
@@ -1301,7 +1301,7 @@ public class RegistryHashStore
                     rStr.Add(kvp.Key, kvp.Value.ToString());
                 }
 
-                EventLogger.a(rStr, out m_rStringData);
+                EventLogger.DeepCopy(rStr, out m_rStringData);
             }
 
             this.Save();

@@ -269,7 +269,7 @@ public class COptions_Lib
             {
                 if (odi.settings != null)
                 {
-                    EventLogger.a(odi.settings, out odil.settings);
+                    EventLogger.DeepCopy(odi.settings, out odil.settings);
                 }
                 // The licence_type item has its settings pairs generated from the running assembly
                 // version instead of from the XML; this assumes odil.settings was filled by the
@@ -613,7 +613,7 @@ public class COptions_Lib
             }
             else
             {
-                EventLogger.a(source, out target);
+                EventLogger.DeepCopy(source, out target);
             }
         }
         catch (Exception ex) { wdr = WelbeTix.WD_FAILURE; FileLogger.LogException(ex); throw ex; }

@@ -55,7 +55,7 @@ public class CleaningManager : WorkInstance
                 {
                     // The status is cloned under the status lock so it can be tested after that
                     // lock is released.
-                    EventLogger.a(ClientCore.ClientStatusInfo, out cleaningStatus);
+                    EventLogger.DeepCopy(ClientCore.ClientStatusInfo, out cleaningStatus);
                 }
                 if (cleaningStatus.clientStatus != ClientStatus.READY)
                 {
@@ -435,7 +435,7 @@ public class CleaningManager : WorkInstance
             CShutdownInfo shutdownSetting;
             using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
             {
-                EventLogger.a(ClientCore.ShutdownInfo, out shutdownSetting);
+                EventLogger.DeepCopy(ClientCore.ShutdownInfo, out shutdownSetting);
                 // The setting is cleared before it is acted on, so an exception below still
                 // discards it.
                 ClientCore.ShutdownInfo = null;
@@ -539,7 +539,7 @@ public class CleaningManager : WorkInstance
             CShutdownInfo shutdownSetting;
             using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
             {
-                EventLogger.a(ClientCore.ShutdownInfo, out shutdownSetting);
+                EventLogger.DeepCopy(ClientCore.ShutdownInfo, out shutdownSetting);
             }
             if (shutdownSetting == null)
                 ClientCore.Commands.LaunchInstallerIfReady();

@@ -184,7 +184,7 @@ public class ClientConnectionManager : IDisposable
             // This snapshot is taken but never read below.
             CClientStatus localCpl = null;
             using (LockScope.Acquire(ClientCore.StatusLock))
-                EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out localCpl);
+                EventLogger.DeepCopy<CClientStatus>(ClientCore.ClientStatusInfo, out localCpl);
 
             if (ClientCore.ValidateStoredKey() == WelbeTix.WORKING_OK)
             {
@@ -250,7 +250,7 @@ public class ClientConnectionManager : IDisposable
             string myGuidStr;
 
             using (LockScope.Acquire(ClientCore.StatusLock))
-                EventLogger.a<string>(ClientCore.ClientStatusInfo.wmsGuidStr, out myGuidStr);
+                EventLogger.DeepCopy<string>(ClientCore.ClientStatusInfo.wmsGuidStr, out myGuidStr);
 
             DiscoveryFinder finder = new DiscoveryFinder();
             List<DiscoveryResponse> responses;
@@ -615,7 +615,7 @@ public class ClientConnectionManager : IDisposable
             {
                 FileLogger.LogFormatted(WDLogLevel.Detail, "Assigning shutdown setting to Notify: {0} sending to sessionID: {1}", shutdownInfo.shutdownSetting, shutdownInfo.sessionID);
 
-                EventLogger.a<CShutdownInfo>(shutdownInfo, out commandNotify.shutdownInfo);
+                EventLogger.DeepCopy<CShutdownInfo>(shutdownInfo, out commandNotify.shutdownInfo);
             }
 
             result = WelbeTix.WORKING_OK;
@@ -799,7 +799,7 @@ public class ClientConnectionManager : IDisposable
             // current values.
             ClientCore.UpdateConnectionStatus();
             using (LockScope.Acquire(ClientCore.StatusLock))
-                EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out clientExport.StatusInfo);
+                EventLogger.DeepCopy<CClientStatus>(ClientCore.ClientStatusInfo, out clientExport.StatusInfo);
 
             if (ClientCore.LastCleanedResults != null)
             {
@@ -850,7 +850,7 @@ public class ClientConnectionManager : IDisposable
             {
                 CClientStatus xz;
                 using (LockScope.Acquire(ClientCore.StatusLock))
-                    EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out xz);
+                    EventLogger.DeepCopy<CClientStatus>(ClientCore.ClientStatusInfo, out xz);
 
                 DiscoveryRequest.RequestType reqT;
 

@@ -671,7 +671,7 @@ public class ClientCore
                                 if (KeyCodeCodec.DecodeKeyCode(authorization.LR7R7494J78G75H.kc3, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
                                 {
                                     DateTime buildDate = GetAssemblyVersionDate();
-                                    DateTime expiryDate = EventLogger.a((double)authorization.LED880P38SGS00090001);
+                                    DateTime expiryDate = EventLogger.FromOleAutomationDays((double)authorization.LED880P38SGS00090001);
                                     // A licence whose expiry date is earlier than the build date
                                     // in the assembly informational version is refused as
                                     // ERROR_LICENSE_INVALID_STATE.
@@ -836,7 +836,7 @@ public class ClientCore
         LicenseInfo InstalledLicenseSetting = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out InstalledLicenseSetting);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out InstalledLicenseSetting);
         }
         AccountSidResolver.SetLicenseInfo(InstalledLicenseSetting);
         ApplySchedulerOptions();
@@ -930,7 +930,7 @@ public class ClientCore
                     int storedLimit;
                     if (int.TryParse(storedValue, out storedLimit))
                     {
-                        double now = EventLogger.a(DateTime.UtcNow);
+                        double now = EventLogger.ToOleAutomationDays(DateTime.UtcNow);
                         if (now > storedLimit)
                             r = WelbeTix.ERROR_BAD_CMD;
 
@@ -1323,7 +1323,7 @@ public class ClientCore
         LicenseInfo licenseDetails = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         string message = null;
@@ -1339,7 +1339,7 @@ public class ClientCore
             {
                 // The date is compared in the same whole-number units as led2. Expiry is reported
                 // only for keys for which GetResultFromSwitchPrefix succeeds.
-                int today = (int)EventLogger.h();
+                int today = (int)EventLogger.GetTodayAsOleAutomationDays();
                 if (licenseDetails.led2 < today)
                 {
                     if (KeyCodeCodec.GetResultFromSwitchPrefix(licenseDetails.kc3) == WelbeTix.ERROR_SUCCESS)
@@ -1353,7 +1353,7 @@ public class ClientCore
 
         if (!string.IsNullOrEmpty(message))
         {
-            string activationLink = EventLogger.i(licenseDetails.kc3);
+            string activationLink = EventLogger.GetActivationPageUrl(licenseDetails.kc3);
             ClientService.ShowBalloonTip(message, activationLink);
         }
         return r;
@@ -1523,7 +1523,7 @@ public class ClientCore
         LicenseInfo licenseDetails = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         // An Unlicensed client always writes 0, whatever value the caller passes.
@@ -1539,7 +1539,7 @@ public class ClientCore
         LicenseInfo licenseDetails = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         if (licenseDetails.activationState == OperationCode.Unlicensed)

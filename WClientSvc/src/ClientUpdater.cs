@@ -315,7 +315,7 @@ using System.IO;
 			// A copy of the status is taken under the lock, so the checks below read a consistent
 			// snapshot without holding StatusLock.
 			using (LockScope statusScope = LockScope.Acquire(ClientCore.StatusLock))
-				EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out clientStatus);
+				EventLogger.DeepCopy<CClientStatus>(ClientCore.ClientStatusInfo, out clientStatus);
 			
 			bool isOkToExecute = false;
 			

@@ -1295,7 +1295,7 @@ public class CommandDispatcher
         shutdownInfo.issuer = command.issuer;
         shutdownInfo.sessionID = command.notifyFormCloseInfo.sessionID;
 
-        using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<CShutdownInfo>(shutdownInfo, out ClientCore.ShutdownInfo);
+        using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.DeepCopy<CShutdownInfo>(shutdownInfo, out ClientCore.ShutdownInfo);
 
         bool oneshot_AutoClean = false;
         ClientCore.AccountSidResolver.DefautToken<bool>(UTokens.AUTO_CLEAN_LOGOFF, out oneshot_AutoClean, accountForStoredInfo);
@@ -1631,7 +1631,7 @@ public class CommandDispatcher
             if (command.issuer == WDApps.ShellClean)
             {
                 CClientStatus out_ = null;
-                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out out_);
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.DeepCopy<CClientStatus>(ClientCore.ClientStatusInfo, out out_);
 
 
                 if (ClientCore.ClientStatusInfo.ClientIdentity.activationState == default(OperationCode))
@@ -1825,7 +1825,7 @@ public class CommandDispatcher
         try
         {
             LicenseInfo k3 = null;
-            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<LicenseInfo>(ClientCore.ClientStatusInfo.ClientIdentity, out k3);
+            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.DeepCopy<LicenseInfo>(ClientCore.ClientStatusInfo.ClientIdentity, out k3);
 
             licenseRequest.ekc2 = k3.kc3 == null ? string.Empty : k3.kc3;
 

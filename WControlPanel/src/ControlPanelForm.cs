@@ -180,7 +180,7 @@ namespace EVVELOR
                 CClientExport currentClientData;
                 using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
-                    EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
+                    EventLogger.DeepCopy<CClientExport>(ServiceContext.State.cx, out currentClientData);
                 }
                 // A missing ClientIdentity throws into the catch below, which only logs. The form
                 // then stays open without any license decision.
@@ -396,7 +396,7 @@ namespace EVVELOR
                 {
                     // Shared state is read once under the lock, and every control below is set
                     // from this snapshot, so the lock is not held while the UI updates.
-                    EventLogger.a<CCommandCPL>(ServiceContext.State, out commandCPL);
+                    EventLogger.DeepCopy<CCommandCPL>(ServiceContext.State, out commandCPL);
                 }
 
                 SetPermissionsAndStatus(commandCPL.cx.StatusInfo);
@@ -783,7 +783,7 @@ namespace EVVELOR
                 CClientExport currentClientData;
                 using (LockScope iga = LockScope.Acquire(ServiceContext.SyncRoot))
                 {
-                    EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
+                    EventLogger.DeepCopy<CClientExport>(ServiceContext.State.cx, out currentClientData);
                 }
 
                 bool optionsDenied = false;
@@ -1355,7 +1355,7 @@ namespace EVVELOR
                 {
                     using (LockScope iga2 = LockScope.Acquire(ServiceContext.SyncRoot))
                     {
-                        EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
+                        EventLogger.DeepCopy<CClientExport>(ServiceContext.State.cx, out currentClientData);
                     }
                     about = new frmAbout(currentClientData);
                 }
@@ -1408,7 +1408,7 @@ namespace EVVELOR
                 {
                     using (LockScope iga2 = LockScope.Acquire(ServiceContext.SyncRoot))
                     {
-                        EventLogger.a<CClientExport>(ServiceContext.State.cx, out currentClientData);
+                        EventLogger.DeepCopy<CClientExport>(ServiceContext.State.cx, out currentClientData);
                     }
                 }
                 CActivation activation = new CActivation(this, currentClientData);

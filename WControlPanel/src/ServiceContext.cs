@@ -19,7 +19,7 @@ namespace EVVELOR
         public static CCommandCPL Unavailable(CCommandCPL last)
         {
             CCommandCPL state;
-            EventLogger.a<CCommandCPL>(last, out state);
+            EventLogger.DeepCopy<CCommandCPL>(last, out state);
             if (state == null)
             {
                 state = new CCommandCPL(CCommandCPL.CommandType.GetControlPanelStatus);

@@ -11,8 +11,7 @@ using System.Text;
 using Microsoft.Win32;
 
 /// <summary>
-/// Path, event-log, account and copy utilities shared by every part. The one-letter members keep
-/// the names their callers use; each is told apart by its signature.
+/// Path, event-log, account and copy utilities shared by every part.
 /// </summary>
 public static class EventLogger
 {
@@ -87,7 +86,7 @@ public static class EventLogger
     }
 
     /// <summary>The pairs of a sorted int list, in key order.</summary>
-    public static WelbeTix a(WD_HASH_II a_hash, out List<CPairII> a_vPairs)
+    public static WelbeTix GetPairsInKeyOrder(WD_HASH_II a_hash, out List<CPairII> a_vPairs)
     {
         a_vPairs = new List<CPairII>();
         foreach (KeyValuePair<int, int> kvp in a_hash)
@@ -118,7 +117,7 @@ public static class EventLogger
     }
 
     /// <summary>A deep copy through binary serialisation.</summary>
-    public static void a<T>(T a_source, out T a_copy)
+    public static void DeepCopy<T>(T a_source, out T a_copy)
     {
         if (a_source == null)
         {
@@ -445,7 +444,7 @@ public static class EventLogger
     private static readonly Random random = new Random();
 
     /// <summary>A random name of the given length: letters and digits, or letters only.</summary>
-    public static void a(int a_iLength, bool a_bLettersOnly, ref string a_strName)
+    public static void GenerateRandomName(int a_iLength, bool a_bLettersOnly, ref string a_strName)
     {
         string chars = a_bLettersOnly ? "abcdefghijklmnopqrstuvwxyz" : "abcdefghijklmnopqrstuvwxyz0123456789";
         StringBuilder sb = new StringBuilder();
@@ -486,25 +485,25 @@ public static class EventLogger
     }
 
     /// <summary>A date as OLE automation days, the unit of licence dates.</summary>
-    public static double a(DateTime a_date)
+    public static double ToOleAutomationDays(DateTime a_date)
     {
         return a_date.ToOADate();
     }
 
     /// <summary>OLE automation days as a date.</summary>
-    public static DateTime a(double a_days)
+    public static DateTime FromOleAutomationDays(double a_days)
     {
         return DateTime.FromOADate(a_days);
     }
 
     /// <summary>Today as OLE automation days.</summary>
-    public static double h()
+    public static double GetTodayAsOleAutomationDays()
     {
         return DateTime.Today.ToOADate();
     }
 
     /// <summary>The page where a licence with this key code is activated.</summary>
-    public static string i(string a_strKeyCode)
+    public static string GetActivationPageUrl(string a_strKeyCode)
     {
         return Constants.ServiceStrings.BuyNowUrl + "?keycode=" + Uri.EscapeDataString(a_strKeyCode ?? string.Empty);
     }

@@ -1118,7 +1118,7 @@ public class FileLogger
                             }
 
                             A_1.logDate = newFileTime;
-                            retVal = EventLogger.a(tuple, out A_1.logErrorSum);
+                            retVal = EventLogger.GetPairsInKeyOrder(tuple, out A_1.logErrorSum);
                         }
                     }
                     else
@@ -1299,7 +1299,7 @@ public class FileLogger
 
             if (retVal == WelbeTix.OK)
             {
-                retVal = EventLogger.a(tuple, out A_1.logErrorSum);
+                retVal = EventLogger.GetPairsInKeyOrder(tuple, out A_1.logErrorSum);
             }
         }
         catch (Exception e)
@@ -1836,7 +1836,7 @@ public class FileLogger
     {
         CLastCleanedResults result;
         // A copy is returned, so that callers do not change the shared counts outside the lock.
-        EventLogger.a<CLastCleanedResults>(cleanedResults, out result);
+        EventLogger.DeepCopy<CLastCleanedResults>(cleanedResults, out result);
         return result;
     }
 

@@ -348,10 +348,10 @@ public partial class CFilesM {
             // Random names of length 100 are drawn until one is not already in the disposal
             // folder.
             int safeNonTempFileNameSize = 100;
-            EventLogger.a(safeNonTempFileNameSize, false, ref s);
+            EventLogger.GenerateRandomName(safeNonTempFileNameSize, false, ref s);
             nonTempPath = EventLogger.CombinePath(rootPath, s);
             while (EventLogger.FileExists(nonTempPath) == WelbeTix.rcr_OK) {
-                EventLogger.a(safeNonTempFileNameSize, false, ref s);
+                EventLogger.GenerateRandomName(safeNonTempFileNameSize, false, ref s);
                 nonTempPath = EventLogger.CombinePath(rootPath, s);
             }
         }

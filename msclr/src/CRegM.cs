@@ -321,7 +321,7 @@ public partial class CRegM : IDisposable
 
             // random id name for the temp lookup key
 
-            EventLogger.a(10, false, ref randomId);
+            EventLogger.GenerateRandomName(10, false, ref randomId);
             // A random name keeps the copy from clashing with a loaded hive or with an earlier
             // run.
             _WDTempSIDName = "Windisk" + randomId;

@@ -46,7 +46,7 @@ namespace EVVELOR
 				_finished = false;
 
 				// The command is cloned so the worker operates on its own copy.
-				EventLogger.a<CCommandWMS>(commandWMS, out m_commandWMS);
+				EventLogger.DeepCopy<CCommandWMS>(commandWMS, out m_commandWMS);
 
 
 				//

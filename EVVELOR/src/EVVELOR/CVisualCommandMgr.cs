@@ -62,8 +62,8 @@ namespace EVVELOR
 
 				// The command and export are cloned, so the worker sees copies and later changes
 				// by the caller have no effect on the command in flight.
-				EventLogger.a<CCommand>(command, out m_command);
-                EventLogger.a<CClientExport>(cx, out m_cx);
+				EventLogger.DeepCopy<CCommand>(command, out m_command);
+                EventLogger.DeepCopy<CClientExport>(cx, out m_cx);
 
                 // With TCP data the target reads as machine.domain [ip]. Without it, the text
                 // depends only on the command type.

@@ -1896,7 +1896,7 @@ namespace EVVELOR
 				_sa.validationType = cpbs.odil.settings.validationType;
 				// The dialog edits a clone; the live settings are replaced only when the dialog
 				// returns OK.
-				EventLogger.a<CSettings>(cpbs.odil.settings, out _sa.settings);
+				EventLogger.DeepCopy<CSettings>(cpbs.odil.settings, out _sa.settings);
 
 				//Update drives because they can change on the fly
 				string driveInfo = null;

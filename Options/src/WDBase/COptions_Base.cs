@@ -362,13 +362,13 @@ namespace WDBase {
 
                     // Easiest method to create an editing bucket from an enity bucket
                     if (_optionsMode == OptionsMode.Server) {
-                        EventLogger.a<WD_A_OPTIONDATA>(_server, out argData.server);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA>(_server, out argData.server);
                     } else {
-                        EventLogger.a<WD_A_OPTIONDATA>(_sys, out argData.sys);
-                        EventLogger.a<WD_A_A_OPTIONDATA>(_users, out argData.users);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA>(_sys, out argData.sys);
+                        EventLogger.DeepCopy<WD_A_A_OPTIONDATA>(_users, out argData.users);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            EventLogger.a<WD_A_OPTIONDATA>(_bo, out argData.bo);
+                            EventLogger.DeepCopy<WD_A_OPTIONDATA>(_bo, out argData.bo);
 
                             EventLogger.GetDriveLettersStatic(out argData.drivesStatic);
                         }
@@ -376,17 +376,17 @@ namespace WDBase {
 
                     // Copy with attached definitons
                     if (_optionsMode == OptionsMode.Server) {
-                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
                     } else {
-                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
-                        EventLogger.a<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
+                        EventLogger.DeepCopy<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
+                            EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
-                            EventLogger.a<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
+                            EventLogger.DeepCopy<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
                         }
                     }
 
@@ -412,21 +412,21 @@ namespace WDBase {
 
                 using (LockScope lc = LockScope.Acquire(_oLock)) {
                     if (_optionsMode == OptionsMode.Server) {
-                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
                     } else {
-                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
-                        EventLogger.a<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_sysl, out argData.sysl);
+                        EventLogger.DeepCopy<WD_A_A_OPTIONDATA_LIVE>(_usersl, out argData.usersl);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
+                            EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_bol, out argData.bol);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
-                            EventLogger.a<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
+                            EventLogger.DeepCopy<WD_HASH_SS>(_scheduledConfigs, out argData.scheduledConfigs);
                         }
 
                         if (_optionsMode == OptionsMode.Server) {
-                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
+                            EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(_serverl, out argData.serverl);
                         }
                     }
                 }
@@ -490,21 +490,21 @@ namespace WDBase {
             try {
                 using (LockScope lc = LockScope.Acquire(_oLock)) {
                     if (_optionsMode == OptionsMode.Server) {
-                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
                     } else {
-                        EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.sysl, out _sysl);
-                        EventLogger.a<WD_A_A_OPTIONDATA_LIVE>(argData.usersl, out _usersl);
+                        EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(argData.sysl, out _sysl);
+                        EventLogger.DeepCopy<WD_A_A_OPTIONDATA_LIVE>(argData.usersl, out _usersl);
 
                         if (_optionsMode == OptionsMode.Bulk) {
-                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.bol, out _bol);
+                            EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(argData.bol, out _bol);
                         }
 
                         if (_optionsMode == OptionsMode.System) {
-                            EventLogger.a<WD_HASH_SS>(argData.scheduledConfigs, out _scheduledConfigs);
+                            EventLogger.DeepCopy<WD_HASH_SS>(argData.scheduledConfigs, out _scheduledConfigs);
                         }
 
                         if (_optionsMode == OptionsMode.Server) {
-                            EventLogger.a<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
+                            EventLogger.DeepCopy<WD_A_OPTIONDATA_LIVE>(argData.serverl, out _serverl);
                         }
                     }
                 }
@@ -817,7 +817,7 @@ namespace WDBase {
 
                     // The caller gets a copy, so editing the returned settings changes nothing
                     // until Set is called.
-                    EventLogger.a<CSettings>(oDL.settings, out argValueOut);
+                    EventLogger.DeepCopy<CSettings>(oDL.settings, out argValueOut);
                 }
             } catch (Exception f) {
                 throw new BrasaRo("Failed to get settings for token: " + argToken.ToString(), f);
@@ -835,7 +835,7 @@ namespace WDBase {
 
                     // The settings are stored as a copy, so later changes to the caller's object
                     // do not reach the stored options.
-                    EventLogger.a<CSettings>(argValueIn, out oDL.settings);
+                    EventLogger.DeepCopy<CSettings>(argValueIn, out oDL.settings);
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
@@ -1056,7 +1056,7 @@ namespace WDBase {
 
                             // Make a single default reference for all the default override checking
                             COptionData_Live defaultDataCheck = new COptionData_Live();
-                            EventLogger.a<COptionData_Live>(_usersl["[All Users]"]["Default"], out defaultDataCheck);
+                            EventLogger.DeepCopy<COptionData_Live>(_usersl["[All Users]"]["Default"], out defaultDataCheck);
 
                             foreach (string loopAccount in _scheduledConfigs.Keys) {
                                 string accountName = loopAccount;
@@ -1112,7 +1112,7 @@ namespace WDBase {
                                         if (!_usersl[loopAccount].ContainsKey(looprow.Key)) {
                                             // Create derived from default
                                             COptionData_Live mergeIntoMe = new COptionData_Live();
-                                            EventLogger.a<COptionData_Live>(defaultDataCheck, out mergeIntoMe);
+                                            EventLogger.DeepCopy<COptionData_Live>(defaultDataCheck, out mergeIntoMe);
 
                                             // Set the requisite info
                                             mergeIntoMe.section = loadedDataBySubConfig_byOptionDict.section;
