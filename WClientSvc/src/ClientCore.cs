@@ -671,7 +671,7 @@ public class ClientCore
                                 if (KeyCodeCodec.DecodeKeyCode(authorization.LR7R7494J78G75H.kc3, out keyCodeInformation) == WelbeTix.ERROR_SUCCESS)
                                 {
                                     DateTime buildDate = GetAssemblyVersionDate();
-                                    DateTime expiryDate = EventLogger.FromOleAutomationDays((double)authorization.LED880P38SGS00090001);
+                                    DateTime expiryDate = EventLogger.a((double)authorization.LED880P38SGS00090001);
                                     // A licence whose expiry date is earlier than the build date
                                     // in the assembly informational version is refused as
                                     // ERROR_LICENSE_INVALID_STATE.
@@ -930,7 +930,7 @@ public class ClientCore
                     int storedLimit;
                     if (int.TryParse(storedValue, out storedLimit))
                     {
-                        double now = EventLogger.ToOleAutomationDays(DateTime.UtcNow);
+                        double now = EventLogger.a(DateTime.UtcNow);
                         if (now > storedLimit)
                             r = WelbeTix.ERROR_BAD_CMD;
 
@@ -1339,7 +1339,7 @@ public class ClientCore
             {
                 // The date is compared in the same whole-number units as led2. Expiry is reported
                 // only for keys for which GetResultFromSwitchPrefix succeeds.
-                int today = (int)EventLogger.GetTodayAsOleAutomationDays();
+                int today = (int)EventLogger.h();
                 if (licenseDetails.led2 < today)
                 {
                     if (KeyCodeCodec.GetResultFromSwitchPrefix(licenseDetails.kc3) == WelbeTix.ERROR_SUCCESS)
@@ -1353,7 +1353,7 @@ public class ClientCore
 
         if (!string.IsNullOrEmpty(message))
         {
-            string activationLink = EventLogger.GetActivationPageUrl(licenseDetails.kc3);
+            string activationLink = EventLogger.i(licenseDetails.kc3);
             ClientService.ShowBalloonTip(message, activationLink);
         }
         return r;

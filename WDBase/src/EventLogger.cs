@@ -11,7 +11,8 @@ using System.Text;
 using Microsoft.Win32;
 
 /// <summary>
-/// Path, event-log, account and copy utilities shared by every part.
+/// Path, event-log, account and copy utilities shared by every part. The one-letter members are
+/// the date and activation-page helpers of the licence code, which keep the names it calls.
 /// </summary>
 public static class EventLogger
 {
@@ -485,25 +486,25 @@ public static class EventLogger
     }
 
     /// <summary>A date as OLE automation days, the unit of licence dates.</summary>
-    public static double ToOleAutomationDays(DateTime a_date)
+    public static double a(DateTime a_date)
     {
         return a_date.ToOADate();
     }
 
     /// <summary>OLE automation days as a date.</summary>
-    public static DateTime FromOleAutomationDays(double a_days)
+    public static DateTime a(double a_days)
     {
         return DateTime.FromOADate(a_days);
     }
 
     /// <summary>Today as OLE automation days.</summary>
-    public static double GetTodayAsOleAutomationDays()
+    public static double h()
     {
         return DateTime.Today.ToOADate();
     }
 
     /// <summary>The page where a licence with this key code is activated.</summary>
-    public static string GetActivationPageUrl(string a_strKeyCode)
+    public static string i(string a_strKeyCode)
     {
         return Constants.ServiceStrings.BuyNowUrl + "?keycode=" + Uri.EscapeDataString(a_strKeyCode ?? string.Empty);
     }
