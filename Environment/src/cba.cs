@@ -484,19 +484,19 @@ public class SystemPower
     {
         if (interactive == true)
         {
-            EventLogger.a("Service issing Reboot (interactive)", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("Service issing Reboot (interactive)", System.Diagnostics.EventLogEntryType.Information);
             _ExitWindowsLocal(2 /*reboot*/, 0 /*reason*/);
             return;
         }
 
-        EventLogger.a("Service issing Reboot (non-interactive)", System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry("Service issing Reboot (non-interactive)", System.Diagnostics.EventLogEntryType.Information);
         _InitiateSystemExitEx(true);
     }
     public static void Shutdown(bool interactive)
     {
         if (interactive == true)
         {
-            EventLogger.a("Service issing Shutdown (interactive)", System.Diagnostics.EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("Service issing Shutdown (interactive)", System.Diagnostics.EventLogEntryType.Information);
             _ExitWindowsLocal(1 /*shutdown*/, 0 /*reason*/);
             return;
         }
@@ -518,7 +518,7 @@ public class SystemPower
 
         if (Result == false)
         {
-            string strE = EventLogger.l();
+            string strE = EventLogger.GetLastWin32ErrorMessage();
             FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_ERROR, "InitiateSystemShutdownEx Failed: {0} ", strE);
         }
 
@@ -534,12 +534,12 @@ public class SystemPower
             _SetBothLogInfo("Exiting Windows: " + dwFlags.ToString());
 
             // ExitWindowsEx returns 0 on failure, with the reason left in the last Win32 error for
-            // EventLogger.l.
+            // EventLogger.GetLastWin32ErrorMessage.
             int Result = ExitWindowsEx(dwFlags, ReasonCode);
             if (Result == 0)
             {
                 // failed
-                string strE = EventLogger.l();
+                string strE = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_ERROR, "ExitWindowsEx Failed {0} ", strE);
             }
         }
@@ -553,7 +553,7 @@ public class SystemPower
 
     static void _SetBothLogInfo(string strMess)
     {
-        EventLogger.a(strMess, System.Diagnostics.EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry(strMess, System.Diagnostics.EventLogEntryType.Information);
         FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, strMess);
 
 
@@ -579,7 +579,7 @@ public class SystemPower
             bool Result = ShutdownBlockReasonCreate(hWnd, szReasonStr);
             if (Result == false)
             {
-                string strOSError = EventLogger.l();
+                string strOSError = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonCreate: {0}", strOSError));
             }
         }
@@ -598,7 +598,7 @@ public class SystemPower
             bool Result = ShutdownBlockReasonDestroy(hWnd);
             if (Result == false)
             {
-                string strOSError = EventLogger.l();
+                string strOSError = EventLogger.GetLastWin32ErrorMessage();
                 FileLogger.LogFormatted(WDLogLevel.e_WD_LEVEL_EVENT, string.Format("Failed calling ShutdownBlockReasonDestroy: {0}", strOSError));
             }
         }
@@ -632,7 +632,7 @@ public class SystemPower
                 uint dwRetValue = (uint)SetProcessShutdownParameters(dwLevelH, 0x00000001);
                 if (dwRetValue == 0)
                 {
-                    string strText = EventLogger.l();
+                    string strText = EventLogger.GetLastWin32ErrorMessage();
                     throw new BrasaRo("Failed to set parameters for special process. Because: " + strText);
                 }
 
@@ -730,7 +730,7 @@ public class HashStore
             {
                 // Callers get a deep copy, so changing the returned hash does not affect the
                 // store.
-                EventLogger.a(this.m_rStringData, out rRet);
+                EventLogger.DeepCopy(this.m_rStringData, out rRet);
             }
         }
         catch (Exception e)
@@ -798,7 +798,7 @@ public class HashStore
             {
                 if (this.m_rStringData.ContainsKey(key))
                 {
-                    EventLogger.a(m_rStringData[key], out value);
+                    EventLogger.DeepCopy(m_rStringData[key], out value);
                 }
                 else
                     ret = WelbeTix.eERROR_UNEXPECTED;
@@ -893,7 +893,7 @@ public class HashStore
         {
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                if (EventLogger.s(m_strPath) == WelbeTix.eRESULT_SUCCESS)
+                if (EventLogger.FileExists(m_strPath) == WelbeTix.eRESULT_SUCCESS)
                 {
                     // A failed read passes back the helper's result. The stored hash is whatever
                     // the helper assigned through its out argument.
@@ -1047,10 +1047,10 @@ public class RecycleBinCleaner
         try
         {
             // Start SHBrowsing
-            string strRecyclerBase = EventLogger.d(rootdirectory, hiddenSubDirectory);
+            string strRecyclerBase = EventLogger.CombinePath(rootdirectory, hiddenSubDirectory);
 
             // Make sure the current drive has the recycle bin folder
-            if (EventLogger.q(strRecyclerBase) == WelbeTix.eRESULT_SUCCESS)
+            if (EventLogger.DirectoryExists(strRecyclerBase) == WelbeTix.eRESULT_SUCCESS)
             {
                 // button?
                 if (rButton.Flag == true)
@@ -1194,7 +1194,7 @@ public class RegistryHashStore
 
             using (LockScope LT = LockScope.Acquire(m_rLockObject))
             {
-                EventLogger.a(m_rStringData, out rRet);
+                EventLogger.DeepCopy(m_rStringData, out rRet);
             }
         }
         catch (Exception e)
@@ -1269,7 +1269,7 @@ public class RegistryHashStore
 
             using (LockScope LT = LockScope.Acquire(this.m_rLockObject))
             {
-                EventLogger.a(setDataSS, out m_rStringData);
+                EventLogger.DeepCopy(setDataSS, out m_rStringData);
             }
 
             // Save writes the whole new hash. Keys that were only in the registry and never loaded
@@ -1301,7 +1301,7 @@ public class RegistryHashStore
                     rStr.Add(kvp.Key, kvp.Value.ToString());
                 }
 
-                EventLogger.a(rStr, out m_rStringData);
+                EventLogger.DeepCopy(rStr, out m_rStringData);
             }
 
             this.Save();

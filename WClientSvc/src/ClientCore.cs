@@ -88,7 +88,7 @@ public class ClientCore
     {
         string errorMessage = "Windisk: " + signalthis + " - ClientCore, Initialize exception:\r\n" +
             e.Message + " - " + e.ToString() + " - " + e.StackTrace;
-        EventLogger.a(errorMessage, EventLogEntryType.Error);
+        EventLogger.WriteEventLogEntry(errorMessage, EventLogEntryType.Error);
         if (!consoleMode) Console.Write(errorMessage);
     }
 
@@ -100,7 +100,7 @@ public class ClientCore
             PendingCleaningType = CleaningType.NONE;
             consoleMode = inConsoleMode;
             StartupContext = appName;
-            EventLogger.e();
+            EventLogger.SetCurrentDirectoryToInstallFolder();
 
             CCreateLoggingDirectories();
 
@@ -110,7 +110,7 @@ public class ClientCore
             StatusLock = new WDLockObject();
             InitLock = new WDLockObject();
             DeinitLock = new WDLockObject();
-            string LockedFilesPath = EventLogger.d(AppEnvironment.AppFolder, "LockedFiles.dat");
+            string LockedFilesPath = EventLogger.CombinePath(AppEnvironment.AppFolder, "LockedFiles.dat");
             LockedFiles = new HashStore(LockedFilesPath);
 
             CheckAdminRights();
@@ -173,17 +173,17 @@ public class ClientCore
         try
         {
             String shareData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
-            String wdath = EventLogger.d(shareData, "Windisk");
-            bool exists = (EventLogger.q(wdath) == WelbeTix.ERROR_SUCCESS);
+            String wdath = EventLogger.CombinePath(shareData, "Windisk");
+            bool exists = (EventLogger.DirectoryExists(wdath) == WelbeTix.ERROR_SUCCESS);
             if (!exists)
                 System.IO.Directory.CreateDirectory(wdath);
 
-            EventLogger.p(wdath);
+            EventLogger.CreateDirectory(wdath);
 
             // This path is built from "Windisk" alone, not from the common application data folder
             // used above.
-            String logspth = EventLogger.d("Windisk", "Logs");
-            exists = (EventLogger.q(logspth) == WelbeTix.ERROR_SUCCESS);
+            String logspth = EventLogger.CombinePath("Windisk", "Logs");
+            exists = (EventLogger.DirectoryExists(logspth) == WelbeTix.ERROR_SUCCESS);
             if (!exists)
                 System.IO.Directory.CreateDirectory(logspth);
         }
@@ -271,7 +271,7 @@ public class ClientCore
                 if (ClientStatusInfo.ClientIdentity.activationState != OperationCode.Registered)
                 {
                     // Read Previously Saved Auth File if any
-                    String AuthFileSignalName = EventLogger.d(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
+                    String AuthFileSignalName = EventLogger.CombinePath(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
 
                     if (!string.IsNullOrEmpty(StartupContext))
                           AppEnvironment.IsNamedInstance = true;
@@ -504,7 +504,7 @@ public class ClientCore
         }
         catch (Exception e)
         {
-            EventLogger.a("CClientCore: Unexpected internal exception. Deinitialize: " + e.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("CClientCore: Unexpected internal exception. Deinitialize: " + e.Message, EventLogEntryType.Error);
         }
     }
     #endregion
@@ -642,7 +642,7 @@ public class ClientCore
 
                         if (r == WelbeTix.ERROR_SUCCESS)
                         {
-                            string xmlFileName = EventLogger.d(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
+                            string xmlFileName = EventLogger.CombinePath(AppEnvironment.AppFolder, "WindiskLicenseAuthorization.xml");
 
                             if (authorization.LR7R7494J78G75H.rt3 == clr0.rt0.Deactivate)
                             {
@@ -836,7 +836,7 @@ public class ClientCore
         LicenseInfo InstalledLicenseSetting = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out InstalledLicenseSetting);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out InstalledLicenseSetting);
         }
         AccountSidResolver.SetLicenseInfo(InstalledLicenseSetting);
         ApplySchedulerOptions();
@@ -1155,7 +1155,7 @@ public class ClientCore
 
         AccountSidResolver.ExportBackup(ref bData);
 
-        bData.domainNameUnderscoreMachineName = EventLogger.a() + "_" + System.Environment.MachineName;
+        bData.domainNameUnderscoreMachineName = EventLogger.GetDomainOrMachineName() + "_" + System.Environment.MachineName;
     }
 
     public static void PrepareBackupData()
@@ -1215,7 +1215,7 @@ public class ClientCore
     // receives notification of display unlock
     public static void OnDisplayUnlock(object sender, SensLogonEventArgs e)
     {
-        EventLogger.a("Display unlock event", EventLogEntryType.Information);
+        EventLogger.WriteEventLogEntry("Display unlock event", EventLogEntryType.Information);
     }
 
     //RECEIVES ASYNCHRONOUS NOTIFICATIONS OF IP ADDRESS CHANGE
@@ -1323,7 +1323,7 @@ public class ClientCore
         LicenseInfo licenseDetails = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         string message = null;
@@ -1381,7 +1381,7 @@ public class ClientCore
         if (consoleMode)
         {
             FileLogger.LogFormatted(WDLogLevel.LOG_INFORM, "Spawning tasks (B)");
-            string installFolder = EventLogger.i();
+            string installFolder = EventLogger.GetInstallFolder();
             ProcessLauncher.Launch(installFolder + "\\WNotify.exe", !string.IsNullOrEmpty(appNameOrDisplayUsername), appNameOrDisplayUsername);
         }
     }
@@ -1523,7 +1523,7 @@ public class ClientCore
         LicenseInfo licenseDetails = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         // An Unlicensed client always writes 0, whatever value the caller passes.
@@ -1539,7 +1539,7 @@ public class ClientCore
         LicenseInfo licenseDetails = null;
         using (LockScope.Acquire(StatusLock))
         {
-            EventLogger.a<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
+            EventLogger.DeepCopy<LicenseInfo>(ClientStatusInfo.ClientIdentity, out licenseDetails);
         }
 
         if (licenseDetails.activationState == OperationCode.Unlicensed)
@@ -1573,7 +1573,7 @@ public class ClientCore
     public static string ExpandPathMacros(CUserProfile pSIDAndSubPaths, string pPathToFilter)
     {
         String accountName = pSIDAndSubPaths.accountName;
-        EventLogger.a(ref accountName);
+        EventLogger.StripDomainFromAccountName(ref accountName);
         pPathToFilter = pPathToFilter.Replace("<" + PathMacros.ACCOUNTNAME + ">", accountName);
         pPathToFilter = pPathToFilter.Replace("<" + PathMacros.COMPUTERNAME + ">", System.Environment.MachineName);
         // The profile macros are replaced only when they are present in the path.

@@ -25,7 +25,7 @@ public class CommandDispatcher
                 case CCommand.CommandType.Command_LicenseValidateProfile1:
                 case CCommand.CommandType.Command_GetCleanLog:
                 case CCommand.CommandType.Command_ClearSystemCaches:
-                    if (EventLogger.b(AppEnvironment.AppFolder) != WelbeTix.Success) result = WelbeTix.ERROR_06928;
+                    if (EventLogger.HasEnoughFreeSpace(AppEnvironment.AppFolder) != WelbeTix.Success) result = WelbeTix.ERROR_06928;
                     else result = this.ExecuteAuthorized(ref command);
                     break;
                 default:
@@ -1185,15 +1185,15 @@ public class CommandDispatcher
 
                     break;
                 case CGetListing.RequestType._1_List_Drives:
-                    EventLogger.a(out command.getListing.drives, false);
+                    EventLogger.GetDrives(out command.getListing.drives, false);
                     break;
 
                 case CGetListing.RequestType._2_List_Child_Directories:
-                    result = EventLogger.a(ref command.getListing.directories, command.getListing.pathRequested);
+                    result = EventLogger.AddSubfolders(ref command.getListing.directories, command.getListing.pathRequested);
                     break;
 
                 case CGetListing.RequestType._3_List_Child_Directories_And_Files:
-                    result = EventLogger.a(ref command.getListing.directories, ref command.getListing.files, command.getListing.pathRequested);
+                    result = EventLogger.AddSubfoldersAndFiles(ref command.getListing.directories, ref command.getListing.files, command.getListing.pathRequested);
                     break;
 
                 case CGetListing.RequestType._4_List_Global_Reg_Keys:
@@ -1220,14 +1220,14 @@ public class CommandDispatcher
                     break;
 
                 case CGetListing.RequestType._6_List_Specific_Child_RegKeys:
-                    if (EventLogger.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
-                    EventLogger.b(command, rKey);
+                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    EventLogger.ListRegistrySubkeys(command, rKey);
                     break;
 
                 case CGetListing.RequestType._7_List_Specific_Reg_Keys_And_Specific_Reg_Values:
-                    if (EventLogger.a(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
-                    EventLogger.b(command, rKey);
-                    EventLogger.a(command, rKey);
+                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    EventLogger.ListRegistrySubkeys(command, rKey);
+                    EventLogger.ListRegistryValues(command, rKey);
                     break;
 
                 default:
@@ -1295,7 +1295,7 @@ public class CommandDispatcher
         shutdownInfo.issuer = command.issuer;
         shutdownInfo.sessionID = command.notifyFormCloseInfo.sessionID;
 
-        using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<CShutdownInfo>(shutdownInfo, out ClientCore.ShutdownInfo);
+        using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.DeepCopy<CShutdownInfo>(shutdownInfo, out ClientCore.ShutdownInfo);
 
         bool oneshot_AutoClean = false;
         ClientCore.AccountSidResolver.DefautToken<bool>(UTokens.AUTO_CLEAN_LOGOFF, out oneshot_AutoClean, accountForStoredInfo);
@@ -1631,7 +1631,7 @@ public class CommandDispatcher
             if (command.issuer == WDApps.ShellClean)
             {
                 CClientStatus out_ = null;
-                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<CClientStatus>(ClientCore.ClientStatusInfo, out out_);
+                using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.DeepCopy<CClientStatus>(ClientCore.ClientStatusInfo, out out_);
 
 
                 if (ClientCore.ClientStatusInfo.ClientIdentity.activationState == default(OperationCode))
@@ -1825,7 +1825,7 @@ public class CommandDispatcher
         try
         {
             LicenseInfo k3 = null;
-            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.a<LicenseInfo>(ClientCore.ClientStatusInfo.ClientIdentity, out k3);
+            using (LockScope lockScope = LockScope.Acquire(ClientCore.StatusLock)) EventLogger.DeepCopy<LicenseInfo>(ClientCore.ClientStatusInfo.ClientIdentity, out k3);
 
             licenseRequest.ekc2 = k3.kc3 == null ? string.Empty : k3.kc3;
 

@@ -11,49 +11,49 @@ using System.Text;
 using Microsoft.Win32;
 
 /// <summary>
-/// Path, event-log, account and copy utilities shared by every part. The one-letter members keep
-/// the names their callers use; each is told apart by its signature.
+/// Path, event-log, account and copy utilities shared by every part. The one-letter members are
+/// the date and activation-page helpers of the licence code, which keep the names it calls.
 /// </summary>
 public static class EventLogger
 {
     /// <summary>Joins two path parts.</summary>
-    public static string d(string a_strPath, string a_strPart)
+    public static string CombinePath(string a_strPath, string a_strPart)
     {
         return Path.Combine(a_strPath, a_strPart);
     }
 
     /// <summary>The terminal services session of this process.</summary>
-    public static int d()
+    public static int GetCurrentSessionId()
     {
         return Process.GetCurrentProcess().SessionId;
     }
 
     /// <summary>OK when the folder exists.</summary>
-    public static WelbeTix q(string a_strPath)
+    public static WelbeTix DirectoryExists(string a_strPath)
     {
         return Directory.Exists(a_strPath) ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>The folder this program was installed in.</summary>
-    public static string i()
+    public static string GetInstallFolder()
     {
         return AppDomain.CurrentDomain.BaseDirectory;
     }
 
     /// <summary>The text of the last Win32 error.</summary>
-    public static string l()
+    public static string GetLastWin32ErrorMessage()
     {
         return new Win32Exception(Marshal.GetLastWin32Error()).Message;
     }
 
     /// <summary>Writes a message to the Windows application event log.</summary>
-    public static void a(string a_strMessage, EventLogEntryType a_type)
+    public static void WriteEventLogEntry(string a_strMessage, EventLogEntryType a_type)
     {
         EventLog.WriteEntry("Windisk", a_strMessage, a_type);
     }
 
     /// <summary>An exception with its inner exceptions, as log text.</summary>
-    public static string a(Exception a_e)
+    public static string GetExceptionLogText(Exception a_e)
     {
         StringBuilder sb = new StringBuilder();
         for (Exception e = a_e; e != null; e = e.InnerException)
@@ -64,7 +64,7 @@ public static class EventLogger
     }
 
     /// <summary>A stack trace as log text, from the given frame on.</summary>
-    public static string a(StackTrace a_st, int a_iFirstFrame)
+    public static string GetStackTraceLogText(StackTrace a_st, int a_iFirstFrame)
     {
         StringBuilder sb = new StringBuilder();
         for (int n = a_iFirstFrame; n < a_st.FrameCount; n++)
@@ -75,7 +75,7 @@ public static class EventLogger
     }
 
     /// <summary>Lists the files of a folder that match a pattern; a missing folder lists none.</summary>
-    public static WelbeTix a(out List<string> a_vFiles, string a_strDir, string a_strPattern, bool a_bRecurse)
+    public static WelbeTix GetMatchingFiles(out List<string> a_vFiles, string a_strDir, string a_strPattern, bool a_bRecurse)
     {
         a_vFiles = new List<string>();
         if (!Directory.Exists(a_strDir))
@@ -87,7 +87,7 @@ public static class EventLogger
     }
 
     /// <summary>The pairs of a sorted int list, in key order.</summary>
-    public static WelbeTix a(WD_HASH_II a_hash, out List<CPairII> a_vPairs)
+    public static WelbeTix GetPairsInKeyOrder(WD_HASH_II a_hash, out List<CPairII> a_vPairs)
     {
         a_vPairs = new List<CPairII>();
         foreach (KeyValuePair<int, int> kvp in a_hash)
@@ -101,13 +101,13 @@ public static class EventLogger
     }
 
     /// <summary>Deletes a file.</summary>
-    public static void t(string a_strFile)
+    public static void DeleteFile(string a_strFile)
     {
         File.Delete(a_strFile);
     }
 
     /// <summary>The domain of this machine, or the machine name when it has none.</summary>
-    public static string a()
+    public static string GetDomainOrMachineName()
     {
         string domain;
         if (NetworkChecker.GetDomainName(out domain) != WelbeTix.OK || string.IsNullOrEmpty(domain))
@@ -118,7 +118,7 @@ public static class EventLogger
     }
 
     /// <summary>A deep copy through binary serialisation.</summary>
-    public static void a<T>(T a_source, out T a_copy)
+    public static void DeepCopy<T>(T a_source, out T a_copy)
     {
         if (a_source == null)
         {
@@ -135,13 +135,13 @@ public static class EventLogger
     }
 
     /// <summary>Writes a stream to a file.</summary>
-    public static void a(MemoryStream a_ms, string a_strFile)
+    public static void WriteStreamToFile(MemoryStream a_ms, string a_strFile)
     {
         File.WriteAllBytes(a_strFile, a_ms.ToArray());
     }
 
     /// <summary>A local SID as DOMAIN\name.</summary>
-    public static WelbeTix a(SecurityIdentifier a_sid, out string a_strAccount)
+    public static WelbeTix TranslateSidToAccountName(SecurityIdentifier a_sid, out string a_strAccount)
     {
         string name, domain;
         WelbeTix r = AccountLookup.Get(a_sid, out name, out domain);
@@ -150,13 +150,13 @@ public static class EventLogger
     }
 
     /// <summary>Strips the DOMAIN\ prefix from an account name.</summary>
-    public static void a(ref string a_strAccount)
+    public static void StripDomainFromAccountName(ref string a_strAccount)
     {
         a_strAccount = a_strAccount.Substring(a_strAccount.IndexOf('\\') + 1);
     }
 
     /// <summary>SID bytes as the escaped hex an LDAP filter takes.</summary>
-    public static void a(byte[] a_bytes, out string a_strHex)
+    public static void FormatSidBytesForLdapFilter(byte[] a_bytes, out string a_strHex)
     {
         StringBuilder sb = new StringBuilder();
         foreach (byte b in a_bytes)
@@ -167,15 +167,15 @@ public static class EventLogger
     }
 
     /// <summary>OK when the account belongs to a domain other than this machine.</summary>
-    public static WelbeTix c(string a_strAccount)
+    public static WelbeTix IsDomainAccount(string a_strAccount)
     {
         string domain, name;
-        a(a_strAccount, out domain, out name);
+        SplitAccountName(a_strAccount, out domain, out name);
         return !string.IsNullOrEmpty(domain) && !string.Equals(domain, Environment.MachineName, StringComparison.OrdinalIgnoreCase) ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>A local account name as its SID.</summary>
-    public static WelbeTix a(string a_strAccount, out SecurityIdentifier a_sid)
+    public static WelbeTix TranslateAccountNameToSid(string a_strAccount, out SecurityIdentifier a_sid)
     {
         string domain;
         AccountLookup.SID_NAME_USE use;
@@ -183,7 +183,7 @@ public static class EventLogger
     }
 
     /// <summary>Splits DOMAIN\name; with no domain given, the domain is this machine.</summary>
-    public static void a(string a_strAccount, out string a_strDomain, out string a_strName)
+    public static void SplitAccountName(string a_strAccount, out string a_strDomain, out string a_strName)
     {
         int n = a_strAccount.IndexOf('\\');
         a_strDomain = n < 0 ? Environment.MachineName : a_strAccount.Substring(0, n);
@@ -215,7 +215,7 @@ public static class EventLogger
     public static WelbeTix ExistDirectory(string a_strPath)
     {
         Directory.CreateDirectory(a_strPath);
-        return q(a_strPath);
+        return DirectoryExists(a_strPath);
     }
 
     /// <summary>The roots of the fixed drives of this machine.</summary>
@@ -232,13 +232,13 @@ public static class EventLogger
     }
 
     /// <summary>The account this program runs under, as DOMAIN\name.</summary>
-    public static string c()
+    public static string GetCurrentAccountName()
     {
         return WindowsIdentity.GetCurrent().Name;
     }
 
     /// <summary>OK when the Windows service of that name is running.</summary>
-    public static WelbeTix a(string a_strServiceName)
+    public static WelbeTix IsServiceRunning(string a_strServiceName)
     {
         try
         {
@@ -270,27 +270,27 @@ public static class EventLogger
     }
 
     /// <summary>OK when the file exists.</summary>
-    public static WelbeTix s(string a_strPath)
+    public static WelbeTix FileExists(string a_strPath)
     {
         return File.Exists(a_strPath) ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>Makes a file removable: read-only, hidden and system attributes are cleared.</summary>
-    public static WelbeTix m(string a_strPath)
+    public static WelbeTix MakeFileRemovable(string a_strPath)
     {
         File.SetAttributes(a_strPath, File.GetAttributes(a_strPath) & ~(FileAttributes.ReadOnly | FileAttributes.Hidden | FileAttributes.System));
         return WelbeTix.OK;
     }
 
     /// <summary>Creates a folder.</summary>
-    public static WelbeTix p(string a_strPath)
+    public static WelbeTix CreateDirectory(string a_strPath)
     {
         Directory.CreateDirectory(a_strPath);
-        return q(a_strPath);
+        return DirectoryExists(a_strPath);
     }
 
     /// <summary>Adds the subfolders of a folder to the list.</summary>
-    public static WelbeTix a(ref List<CDirectory> a_vDirs, string a_strPath)
+    public static WelbeTix AddSubfolders(ref List<CDirectory> a_vDirs, string a_strPath)
     {
         foreach (string dir in Directory.GetDirectories(a_strPath))
         {
@@ -319,7 +319,7 @@ public static class EventLogger
     }
 
     /// <summary>Adds the subfolders and the files of a folder to the lists.</summary>
-    public static WelbeTix a(ref List<CDirectory> a_vDirs, ref List<CFile> a_vFiles, string a_strPath)
+    public static WelbeTix AddSubfoldersAndFiles(ref List<CDirectory> a_vDirs, ref List<CFile> a_vFiles, string a_strPath)
     {
         foreach (string file in Directory.GetFiles(a_strPath))
         {
@@ -331,11 +331,11 @@ public static class EventLogger
             cf.lastModified = fi.LastWriteTime;
             a_vFiles.Add(cf);
         }
-        return a(ref a_vDirs, a_strPath);
+        return AddSubfolders(ref a_vDirs, a_strPath);
     }
 
     /// <summary>The drives of this machine: the fixed ones only, or all that are ready.</summary>
-    public static void a(out List<CDrive> a_vDrives, bool a_bFixedOnly)
+    public static void GetDrives(out List<CDrive> a_vDrives, bool a_bFixedOnly)
     {
         a_vDrives = new List<CDrive>();
         foreach (DriveInfo di in DriveInfo.GetDrives())
@@ -353,26 +353,26 @@ public static class EventLogger
     }
 
     /// <summary>OK when the drive of the folder has room to work in (100 MB or more free).</summary>
-    public static WelbeTix b(string a_strPath)
+    public static WelbeTix HasEnoughFreeSpace(string a_strPath)
     {
         return new DriveInfo(Path.GetPathRoot(Path.GetFullPath(a_strPath))).AvailableFreeSpace >= 100L * 1024 * 1024 ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>Opens a registry key given as "HKEY_...\path".</summary>
-    public static WelbeTix a(string a_strKeyPath, out RegistryKey a_key)
+    public static WelbeTix OpenRegistryKey(string a_strKeyPath, out RegistryKey a_key)
     {
         a_key = IniFileHelper.OpenRegistryKey(a_strKeyPath, false);
         return a_key != null ? WelbeTix.OK : WelbeTix.Fail;
     }
 
     /// <summary>Lists the subkeys of a key into a listing command.</summary>
-    public static void b(CCommand a_command, RegistryKey a_key)
+    public static void ListRegistrySubkeys(CCommand a_command, RegistryKey a_key)
     {
         foreach (string name in a_key.GetSubKeyNames())
         {
             CDirectory cd = new CDirectory();
             cd.name = name;
-            cd.fullPath = d(a_command.getListing.pathRequested, name);
+            cd.fullPath = CombinePath(a_command.getListing.pathRequested, name);
             using (RegistryKey sub = a_key.OpenSubKey(name))
             {
                 cd.hasChildren = sub != null && sub.SubKeyCount > 0;
@@ -382,7 +382,7 @@ public static class EventLogger
     }
 
     /// <summary>Lists the values of a key into a listing command.</summary>
-    public static void a(CCommand a_command, RegistryKey a_key)
+    public static void ListRegistryValues(CCommand a_command, RegistryKey a_key)
     {
         foreach (string name in a_key.GetValueNames())
         {
@@ -405,7 +405,7 @@ public static class EventLogger
     }
 
     /// <summary>Deletes what a folder holds, and the folder itself when asked; stops when the flag is raised.</summary>
-    public static WelbeTix a(string a_strPath, bool a_bDeleteSelf, ref CStop a_stop)
+    public static WelbeTix DeleteFolderContents(string a_strPath, bool a_bDeleteSelf, ref CStop a_stop)
     {
         foreach (string entry in Directory.GetFileSystemEntries(a_strPath))
         {
@@ -430,7 +430,7 @@ public static class EventLogger
     }
 
     /// <summary>Splits a full path into its root, folder and file.</summary>
-    public static WelbeTix a(string a_strPath, out PathInfo a_info)
+    public static WelbeTix SplitPath(string a_strPath, out PathInfo a_info)
     {
         a_info = new PathInfo();
         a_info.fullPath = a_strPath;
@@ -445,7 +445,7 @@ public static class EventLogger
     private static readonly Random random = new Random();
 
     /// <summary>A random name of the given length: letters and digits, or letters only.</summary>
-    public static void a(int a_iLength, bool a_bLettersOnly, ref string a_strName)
+    public static void GenerateRandomName(int a_iLength, bool a_bLettersOnly, ref string a_strName)
     {
         string chars = a_bLettersOnly ? "abcdefghijklmnopqrstuvwxyz" : "abcdefghijklmnopqrstuvwxyz0123456789";
         StringBuilder sb = new StringBuilder();
@@ -480,9 +480,9 @@ public static class EventLogger
     }
 
     /// <summary>Makes the install folder the current folder, so relative paths resolve there.</summary>
-    public static void e()
+    public static void SetCurrentDirectoryToInstallFolder()
     {
-        Environment.CurrentDirectory = i();
+        Environment.CurrentDirectory = GetInstallFolder();
     }
 
     /// <summary>A date as OLE automation days, the unit of licence dates.</summary>
@@ -519,13 +519,13 @@ public static class EventLogger
     /// <summary>Puts a folder in place of the macro at the start of a path.</summary>
     public static string TranslatePathWithPossibleSubstitutions(string a_strFolder, string a_strPath)
     {
-        return d(a_strFolder, a_strPath.TrimStart('\\', '/'));
+        return CombinePath(a_strFolder, a_strPath.TrimStart('\\', '/'));
     }
 
     /// <summary>The per-user folder of this product under the user's application data.</summary>
     public static string GetWShieldFolderInCurrentUserAppData()
     {
-        return d(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Constants.ProductNames.ProductName);
+        return CombinePath(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Constants.ProductNames.ProductName);
     }
 
     /// <summary>Reads a "HH:mm" time.</summary>

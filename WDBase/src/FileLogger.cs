@@ -260,26 +260,26 @@ public class FileLogger
                 strLogsLocation = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             }
 
-            LogDirectory = EventLogger.d(strLogsLocation, EventLogger.d("Windisk", "Logs"));
+            LogDirectory = EventLogger.CombinePath(strLogsLocation, EventLogger.CombinePath("Windisk", "Logs"));
 
-            if (EventLogger.q(LogDirectory) != WelbeTix.OK)
+            if (EventLogger.DirectoryExists(LogDirectory) != WelbeTix.OK)
             {
                 Directory.CreateDirectory(LogDirectory);
             }
 
-            LogPath = EventLogger.d(LogDirectory, a_strLogName);
+            LogPath = EventLogger.CombinePath(LogDirectory, a_strLogName);
 
             if ((String.IsNullOrEmpty(a_strSubDir) == false))
             {
-                LogPath = EventLogger.d(LogPath, a_strSubDir);
+                LogPath = EventLogger.CombinePath(LogPath, a_strSubDir);
             }
 
             // The "WD_" prefix, then '_', then the file time form the names that ParseFileTime
             // expects to read back.
             logFilePrefix = "WD_" + a_strLogName;
 
-            historyFile = EventLogger.d(LogPath, logFilePrefix + "_" + LogFormats.HistoryFileName);
-            if (EventLogger.q(LogPath) != WelbeTix.OK)
+            historyFile = EventLogger.CombinePath(LogPath, logFilePrefix + "_" + LogFormats.HistoryFileName);
+            if (EventLogger.DirectoryExists(LogPath) != WelbeTix.OK)
             {
                 Directory.CreateDirectory(LogPath);
             }
@@ -454,12 +454,12 @@ public class FileLogger
             {
                 _logToEventLog("Logging Error: e == null, StackTrace follows ", EventLogEntryType.Error);
                 StackTrace st = new System.Diagnostics.StackTrace(true);
-                string sStack = EventLogger.a(st, 0);
+                string sStack = EventLogger.GetStackTraceLogText(st, 0);
                 _logToEventLog(sStack.ToString(), EventLogEntryType.Error);
             }
             else
             {
-                String strLog = EventLogger.a(A_0);
+                String strLog = EventLogger.GetExceptionLogText(A_0);
                 WDLogLevel level = WDLogLevel.ExSpecial;
                 // The type is compared exactly, so subclasses of these known types are logged as
                 // ExSpecial.
@@ -746,7 +746,7 @@ public class FileLogger
                 A_0 = A_0.Substring(0, 32000);
             }
 
-            EventLogger.a(A_0, A_1);
+            EventLogger.WriteEventLogEntry(A_0, A_1);
         }
         catch (Exception e)
         {
@@ -853,8 +853,8 @@ public class FileLogger
             // If we find log file for same day then don't create a new file
             if (_getTodayLogFileName(ref logName, ref sumName) != WelbeTix.OK)
             {
-                logName = EventLogger.d(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".log");
-                sumName = EventLogger.d(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".sum");
+                logName = EventLogger.CombinePath(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".log");
+                sumName = EventLogger.CombinePath(LogPath, logFilePrefix + "_" + logFileDate.ToFileTime().ToString() + ".sum");
                 _updateHistoryXml();
             }
 
@@ -905,7 +905,7 @@ public class FileLogger
 
             List<String> vFiles;
 
-            EventLogger.a(out vFiles, LogPath, "*.log", false);
+            EventLogger.GetMatchingFiles(out vFiles, LogPath, "*.log", false);
 
             A_0 = "";
             A_1 = "";
@@ -1002,7 +1002,7 @@ public class FileLogger
             String strLog = "";
 
             // Log Header
-            string strBackupMsg = String.Format("Log Name:{0} Domain:{1} MachineName:{2} Account:{3}", currentLogName, EventLogger.a(), Environment.MachineName, Environment.UserName);
+            string strBackupMsg = String.Format("Log Name:{0} Domain:{1} MachineName:{2} Account:{3}", currentLogName, EventLogger.GetDomainOrMachineName(), Environment.MachineName, Environment.UserName);
 
             strLog = String.Format(LogFormats.LogFormat, (int)WDLogLevel.Info, DateTime.Now.ToFileTime(), Thread.CurrentThread.ManagedThreadId, strBackupMsg);
 
@@ -1118,7 +1118,7 @@ public class FileLogger
                             }
 
                             A_1.logDate = newFileTime;
-                            retVal = EventLogger.a(tuple, out A_1.logErrorSum);
+                            retVal = EventLogger.GetPairsInKeyOrder(tuple, out A_1.logErrorSum);
                         }
                     }
                     else
@@ -1299,7 +1299,7 @@ public class FileLogger
 
             if (retVal == WelbeTix.OK)
             {
-                retVal = EventLogger.a(tuple, out A_1.logErrorSum);
+                retVal = EventLogger.GetPairsInKeyOrder(tuple, out A_1.logErrorSum);
             }
         }
         catch (Exception e)
@@ -1330,7 +1330,7 @@ public class FileLogger
             // Get ecery summary and copy all files which are created prior to today to summaries list
 
             List<String> vLogFileNames;
-            EventLogger.a(out vLogFileNames, LogPath, "*.sum", false);
+            EventLogger.GetMatchingFiles(out vLogFileNames, LogPath, "*.sum", false);
 
             // Get Summaries created previously
             if (vLogFileNames.Count > 0)
@@ -1412,7 +1412,7 @@ public class FileLogger
                     if (fTime.Date < dt.Date)
                     {
                         OldFilesIndex.Add(item);
-                        EventLogger.t(item.logFilename);
+                        EventLogger.DeleteFile(item.logFilename);
                     }
                 }
 
@@ -1544,7 +1544,7 @@ public class FileLogger
 
     private static void _logException(Exception e)
     {
-        String strException = EventLogger.a(e);
+        String strException = EventLogger.GetExceptionLogText(e);
 
         _logToEventLog(strException, EventLogEntryType.Error);
 
@@ -1836,7 +1836,7 @@ public class FileLogger
     {
         CLastCleanedResults result;
         // A copy is returned, so that callers do not change the shared counts outside the lock.
-        EventLogger.a<CLastCleanedResults>(cleanedResults, out result);
+        EventLogger.DeepCopy<CLastCleanedResults>(cleanedResults, out result);
         return result;
     }
 

@@ -70,7 +70,7 @@ public class FirewallConfigurator
         }
         catch (Exception ex)
         {
-            EventLogger.a("ConfigureWindowsFirewall failed: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("ConfigureWindowsFirewall failed: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -102,7 +102,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("ConfigureWindowsFirewall failed (Enable_Firwewall_ICMP: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("ConfigureWindowsFirewall failed (Enable_Firwewall_ICMP: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -114,13 +114,13 @@ public class FirewallConfigurator
 
             if (FirewallConfigurator.isServer)
             {
-                programs.Add(EventLogger.d(EventLogger.i(), "wmssvc.exe"), "Jalmerix Management Service");
-                programs.Add(EventLogger.d(EventLogger.i(), "wmc.exe"), "Jalmerix Management Console");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wmssvc.exe"), "Jalmerix Management Service");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wmc.exe"), "Jalmerix Management Console");
             }
             else
             {
-                programs.Add(EventLogger.d(EventLogger.i(), "wclientsvc.exe"), "Jalmerix Client Service");
-                programs.Add(EventLogger.d(EventLogger.i(), "wcontrolpanel.exe"), "Jalmerix Control Panel");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wclientsvc.exe"), "Jalmerix Client Service");
+                programs.Add(EventLogger.CombinePath(EventLogger.GetInstallFolder(), "wcontrolpanel.exe"), "Jalmerix Control Panel");
             }
 
             foreach (KeyValuePair<string, string> kv in programs)
@@ -156,13 +156,13 @@ public class FirewallConfigurator
                     }
                 }
 
-                EventLogger.a("Setting firewall rule: " + p.StartInfo.Arguments, EventLogEntryType.Information);
+                EventLogger.WriteEventLogEntry("Setting firewall rule: " + p.StartInfo.Arguments, EventLogEntryType.Information);
                 p.Start();
             }
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("ConfigureWindowsFirewall failed (Enable_Firwewall_Procs: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("ConfigureWindowsFirewall failed (Enable_Firwewall_Procs: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -179,7 +179,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to set valueClient for ClientRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to set valueClient for ClientRules: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -197,7 +197,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to set valueServer for ServerRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to set valueServer for ServerRules: " + ex.Message, EventLogEntryType.Error);
         }
     }
     
@@ -221,7 +221,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to read clientValue for ClientRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to read clientValue for ClientRules: " + ex.Message, EventLogEntryType.Error);
         }
         return serverSet;
     }
@@ -246,7 +246,7 @@ public class FirewallConfigurator
         }
         catch (System.Exception ex)
         {
-            EventLogger.a("Failed to read serverValue for ServerRules: " + ex.Message, EventLogEntryType.Error);
+            EventLogger.WriteEventLogEntry("Failed to read serverValue for ServerRules: " + ex.Message, EventLogEntryType.Error);
         }
         return serverSet;
     }

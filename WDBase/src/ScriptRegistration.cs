@@ -10,9 +10,9 @@ public class ScriptRegistration
     /// </summary>
     static ScriptRegistration()
     {
-        string text = EventLogger.i();
-        logoffScriptPath = EventLogger.d(text, "l.bat");
-        shutdownScriptPath = EventLogger.d(text, "s.bat");
+        string text = EventLogger.GetInstallFolder();
+        logoffScriptPath = EventLogger.CombinePath(text, "l.bat");
+        shutdownScriptPath = EventLogger.CombinePath(text, "s.bat");
     }
     
     public static void RegisterScripts()
@@ -64,7 +64,7 @@ public class ScriptRegistration
         catch (Exception exception)
         {
             // Any failure is logged as information only, and callers see no error.
-            EventLogger.a("Scripts were not removable. This is normal on Home/Basic OS versions without the Group Policy feature: " + exception.Message, EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry("Scripts were not removable. This is normal on Home/Basic OS versions without the Group Policy feature: " + exception.Message, EventLogEntryType.Information);
         }
     }
 }

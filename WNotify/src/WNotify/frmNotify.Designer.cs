@@ -236,7 +236,7 @@ namespace WNotify
                 if (NotifyCore.scriptMode == NotifyScriptOperationMode.ECMD_CLNSCR_SERVICE_BASED)
                 {
     
-                    WelbeTix res = EventLogger.a("WindiskClient");
+                    WelbeTix res = EventLogger.IsServiceRunning("WindiskClient");
                     if (res != WelbeTix.WD_SUCCESS)
                     { shouldQuit = true; }
                 }
@@ -315,7 +315,7 @@ namespace WNotify
             c.shutdownInfo = new CShutdownInfo();
             c.shutdownInfo.issuer = WDApps.Notify;
 
-            int sessionID = EventLogger.d();
+            int sessionID = EventLogger.GetCurrentSessionId();
             c.shutdownInfo.sessionID = sessionID;
 
             ShutdownSetting setting;
@@ -343,7 +343,7 @@ namespace WNotify
                 Int32 sleepTime = 100;
                 while (stRes != WelbeTix.WD_SUCCESS && !NotifyCore.shutdownRequested)
                 {
-                    stRes = EventLogger.a("WindiskClient");
+                    stRes = EventLogger.IsServiceRunning("WindiskClient");
                     this.updateMenuItems();
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(sleepTime);
@@ -448,7 +448,7 @@ namespace WNotify
             {
                 if (NotifyCore.shutdownRequested) //We've already said we're closing and we're just closing all forms
                 {
-                    EventLogger.a("frmNotify_FormClosing (pre-ordered)", EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry("frmNotify_FormClosing (pre-ordered)", EventLogEntryType.Information);
                     try { NotifyCore.progressForm.Close(); }
                     catch { }
 
@@ -456,7 +456,7 @@ namespace WNotify
                 }
 
                 //Check with the service to find out if we're allowed to close down
-                WelbeTix res = EventLogger.a("WindiskClient");
+                WelbeTix res = EventLogger.IsServiceRunning("WindiskClient");
                 this.m_bServiceUp = res == WelbeTix.WD_SUCCESS;
                 if (m_bServiceUp)
                 {
@@ -471,7 +471,7 @@ namespace WNotify
                             if (!this.showOrLogoffOrShutdown(ss))
                             { break; }
                             
-                            EventLogger.a("FrmNotify setting e.cancel", EventLogEntryType.Information);
+                            EventLogger.WriteEventLogEntry("FrmNotify setting e.cancel", EventLogEntryType.Information);
                             e.Cancel = true;
                             break;
 
@@ -490,7 +490,7 @@ namespace WNotify
                         case ShutdownSetting.ESS_NONE:
                             break;
                         default:
-                            EventLogger.a("Notify App closing for an unexpected or undefined reason: " + ss.ToString(), EventLogEntryType.Error);
+                            EventLogger.WriteEventLogEntry("Notify App closing for an unexpected or undefined reason: " + ss.ToString(), EventLogEntryType.Error);
                             break;
                     }
 
@@ -505,7 +505,7 @@ namespace WNotify
                 else
                 {
                     String s = "frmNotify_FormClosing skipped because service not up";
-                    EventLogger.a(s, EventLogEntryType.Information);
+                    EventLogger.WriteEventLogEntry(s, EventLogEntryType.Information);
                     NotifyCore.shutdownRequested = true; //if it's not running, Close and don't bother to check. Must be user trying to close open dialog.
                 }
             }
@@ -522,7 +522,7 @@ namespace WNotify
             CNotifyFormCloseInfo c = new CNotifyFormCloseInfo();
             c.shutdownSetting = eShutdown;
 
-            int sessionID = EventLogger.d();
+            int sessionID = EventLogger.GetCurrentSessionId();
             c.sessionID = sessionID;
             CCommand com = new CCommand(CCommand.CommandType.ECMD_NOTIFY_FORM_CLOSING);
             com.notifyFormCloseInfo = c;
@@ -551,7 +551,7 @@ namespace WNotify
         private void frmNotify_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
         {
             String s = "frmNotify closed";
-            EventLogger.a(s, EventLogEntryType.Information);
+            EventLogger.WriteEventLogEntry(s, EventLogEntryType.Information);
         }
 
         public WelbeTix ShowBalloonTip(string balloonText, string textToOpenInBrowser)
