@@ -169,7 +169,7 @@ public static class PanelDriver
         state.cx.StatusInfo.clientStatus = status;
         state.cx.StatusInfo.connectionStatus = connection;
         new WDRemoting.CommandRemoting().a();
-        new WDRemoting.CommandRemoting().a(WDRemoting.t.PortName, state);
+        new WDRemoting.CommandRemoting().a(WDRemoting.UserAppEndpoint.PortName, state);
     }
 }
 
@@ -203,7 +203,7 @@ public class ControlPanelStatusTests
             port.issuer = WDApps.ControlPanel;
             port.sessionID = EventLogger.d();
             ServiceProcess.Send(ref port);
-            PanelDriver.Note("registered " + (port.activeControlPanelIPCPort == WDRemoting.t.PortName));
+            PanelDriver.Note("registered " + (port.activeControlPanelIPCPort == WDRemoting.UserAppEndpoint.PortName));
 
             // Read at once: the form takes a push in order, before the service's next one.
             PanelDriver.Push(ClientStatus.Cleaning, ConnectionStatus.Local);

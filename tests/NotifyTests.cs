@@ -259,7 +259,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
     {
         CommandRemoting remoting = new CommandRemoting();
         ((IRemotingSession)remoting).a();
-        remoting.a(t.PortName, n);
+        remoting.a(UserAppEndpoint.PortName, n);
         Thread.Sleep(300);
     }
 
@@ -288,7 +288,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         {
             CommandRemoting remoting = new CommandRemoting();
             ((IRemotingSession)remoting).a();
-            remoting.a(t.PortName, Status(ClientStatus.Ready, null, CCommandNotify.CommandType.ExecuteShutdown));
+            remoting.a(UserAppEndpoint.PortName, Status(ClientStatus.Ready, null, CCommandNotify.CommandType.ExecuteShutdown));
         }
         catch (Exception)
         {

@@ -7,8 +7,8 @@ namespace EVVELOR
 {
     /// <summary>
     /// The control panel's side of the service: every command goes out as the control panel of this
-    /// session, with the IPC port (WDRemoting.t) that the service stores and pushes its status to,
-    /// and asks for that status in its answer. Each status, answered or pushed, becomes
+    /// session, with the IPC port (WDRemoting.UserAppEndpoint) that the service stores and pushes
+    /// its status to, and asks for that status in its answer. Each status, answered or pushed, becomes
     /// ServiceContext.State and goes to the form; a service that does not answer makes the state
     /// unavailable. The port is registered again on every check, so a service that restarts finds
     /// the panel again.
@@ -72,14 +72,14 @@ namespace EVVELOR
         {
             this.form = form;
             CCommandCPL.dPassMe handler = new CCommandCPL.dPassMe(Import);
-            WDRemoting.t.b(handler);
+            WDRemoting.UserAppEndpoint.AddHandler(handler);
             checkTimer = new System.Threading.Timer(delegate { UpdateConnection(false); }, null, Constants.TimingSettings.LongDelayMs, Constants.TimingSettings.LongDelayMs);
             Application.Run(form);
             checkTimer.Dispose();
             CCommand command = new CCommand(CCommand.CommandType.Command_DeRegisterThis);
             command.hideAutomaticMbxFailureDescription = true;
             Send(ref command, 1, false, null);
-            WDRemoting.t.a(handler);
+            WDRemoting.UserAppEndpoint.RemoveHandler(handler);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace EVVELOR
         {
             command.issuer = WDApps.ControlPanel;
             command.sessionID = EventLogger.d();
-            command.portName_UserAppIPC = WDRemoting.t.PortName;
+            command.portName_UserAppIPC = WDRemoting.UserAppEndpoint.PortName;
             if (command.commandCPL == null)
             {
                 command.commandCPL = new CCommandCPL(CCommandCPL.CommandType.GetControlPanelStatus);

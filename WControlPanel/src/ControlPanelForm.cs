@@ -54,7 +54,7 @@ namespace EVVELOR
                 tsmiTestConnection.Enabled = false;
 
                 //Callbacks
-                WDRemoting.t.b(new ResultCallback(RestoreWindowThreadSafe));
+                WDRemoting.UserAppEndpoint.AddHandler(new ResultCallback(RestoreWindowThreadSafe));
 
                 this.Text = "Jalmerix Control Panel";
                 // Sets the initial administrator-only restrictions. UpdateControlPanelState

@@ -189,7 +189,7 @@ public class NotifyCore
         {
             SystemPower.ConfigureSpecialProcess();
 
-            WDRemoting.t.b(new CCommandNotify.dPassMe(NotifyCore._PassMeNotificationFromParent));
+            WDRemoting.UserAppEndpoint.AddHandler(new CCommandNotify.dPassMe(NotifyCore._PassMeNotificationFromParent));
 
             NotifyCore.progressForm = new ProgressForm();
             IntPtr lv_Dummy = NotifyCore.progressForm.Handle;
@@ -201,7 +201,7 @@ public class NotifyCore
 
             Application.Run(NotifyCore.mainForm);
 
-            WDRemoting.t.a(new CCommandNotify.dPassMe(NotifyCore._PassMeNotificationFromParent));
+            WDRemoting.UserAppEndpoint.RemoveHandler(new CCommandNotify.dPassMe(NotifyCore._PassMeNotificationFromParent));
 
             if (NotifyCore.autoCleanMode > AutoCleanMode.ACM_None)
             {
@@ -337,9 +337,9 @@ public class NotifyCore
         WelbeTix lv_RetVal = WelbeTix.WD_S_OP;
         try
         {
-            if (WDRemoting.t.PortName != null)
+            if (WDRemoting.UserAppEndpoint.PortName != null)
             {
-                A_0.portName_UserAppIPC = WDRemoting.t.PortName;
+                A_0.portName_UserAppIPC = WDRemoting.UserAppEndpoint.PortName;
             }
 
             lv_RetVal = _Command(ref A_0);

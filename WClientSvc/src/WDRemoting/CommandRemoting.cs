@@ -7,8 +7,9 @@ namespace WDRemoting
 {
     /// <summary>
     /// The service's side of the push to the user programs: calls IRServerObject_User at
-    /// ipc://portName/IRServerObject_User, where t in the program listens. A program that has gone
-    /// away is reported as ExceptionCode_Remoting, which the caller counts against the port.
+    /// ipc://portName/IRServerObject_User, where UserAppEndpoint in the program listens. A program
+    /// that has gone away is reported as ExceptionCode_Remoting, which the caller counts against the
+    /// port.
     /// </summary>
     public class CommandRemoting : IRemotingSession
     {
@@ -78,7 +79,7 @@ namespace WDRemoting
             if (String.IsNullOrEmpty(portName))
                 throw new BrasaRo("Blank user program port name");
 
-            return (IRServerObject_User)Activator.GetObject(typeof(IRServerObject_User), RemotingChannels.IpcUrl(portName, t.ObjectUri));
+            return (IRServerObject_User)Activator.GetObject(typeof(IRServerObject_User), RemotingChannels.IpcUrl(portName, UserAppEndpoint.ObjectUri));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace WDRemoting
     /// and the service pushes to ipc://PortName/IRServerObject_User. Removing the last handler
     /// closes the channel.
     /// </summary>
-    public class t : MarshalByRefObject, IRServerObject_User
+    public class UserAppEndpoint : MarshalByRefObject, IRServerObject_User
     {
         internal const string ObjectUri = nameof(IRServerObject_User);
 
@@ -23,7 +23,7 @@ namespace WDRemoting
         private static ResultCallback showHandlers;
         private static IpcServerChannel channel;
         private static string portName;
-        private static t published;
+        private static UserAppEndpoint published;
         private static WDLockObject lockObject = new WDLockObject();
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace WDRemoting
             get { return portName; }
         }
 
-        public static WelbeTix b(CCommandCPL.dPassMe handler)
+        public static WelbeTix AddHandler(CCommandCPL.dPassMe handler)
         {
             using (LockScope.Acquire(lockObject))
             {
@@ -44,7 +44,7 @@ namespace WDRemoting
             }
         }
 
-        public static WelbeTix b(CCommandNotify.dPassMe handler)
+        public static WelbeTix AddHandler(CCommandNotify.dPassMe handler)
         {
             using (LockScope.Acquire(lockObject))
             {
@@ -58,7 +58,7 @@ namespace WDRemoting
         /// Registers what Show does: a second control panel asks the running one, found through
         /// Command_GetControlPanelPort, to come to the front.
         /// </summary>
-        public static WelbeTix b(ResultCallback handler)
+        public static WelbeTix AddHandler(ResultCallback handler)
         {
             using (LockScope.Acquire(lockObject))
             {
@@ -68,7 +68,7 @@ namespace WDRemoting
             }
         }
 
-        public static WelbeTix a(CCommandCPL.dPassMe handler)
+        public static WelbeTix RemoveHandler(CCommandCPL.dPassMe handler)
         {
             using (LockScope.Acquire(lockObject))
             {
@@ -78,7 +78,7 @@ namespace WDRemoting
             }
         }
 
-        public static WelbeTix a(CCommandNotify.dPassMe handler)
+        public static WelbeTix RemoveHandler(CCommandNotify.dPassMe handler)
         {
             using (LockScope.Acquire(lockObject))
             {
@@ -102,7 +102,7 @@ namespace WDRemoting
 
                 if (published == null)
                 {
-                    published = new t();
+                    published = new UserAppEndpoint();
                     RemotingServices.Marshal(published, ObjectUri, typeof(IRServerObject_User));
                 }
 
