@@ -332,7 +332,7 @@ public class ClientCore
             logentry_i("Initialize: Communications and servers");
             ServerLink = new SessionManager();
             SessionManager = new CommandDispatcher();
-            WDRemoting.m.b(new CCommand.dPassMeRef(SessionManager.ProcessCommand));
+            WDRemoting.ClientEndpoint.SetCommandHandler(new CCommand.dPassMeRef(SessionManager.ProcessCommand));
             
             ClientService = new ClientConnectionManager();
             Commands = new ClientUpdater();

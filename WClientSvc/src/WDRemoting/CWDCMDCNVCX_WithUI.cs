@@ -125,12 +125,12 @@ namespace WDRemoting
                     port = Constants.ServiceStrings.RemotingSettings.ControlChannelNames.ControlPort;
 
                 RemotingChannels.RegisterTcpClient();
-                url = RemotingChannels.TcpUrl(cx.tcpDataOrNull.clientIP, port, m.ObjectUri);
+                url = RemotingChannels.TcpUrl(cx.tcpDataOrNull.clientIP, port, ClientEndpoint.ObjectUri);
             }
             else
             {
                 RemotingChannels.RegisterIpcClient();
-                url = RemotingChannels.IpcUrl(LocalRemoting.PortName, m.ObjectUri);
+                url = RemotingChannels.IpcUrl(LocalRemoting.PortName, ClientEndpoint.ObjectUri);
             }
 
             IRServerObject_Client service = (IRServerObject_Client)Activator.GetObject(typeof(IRServerObject_Client), url);

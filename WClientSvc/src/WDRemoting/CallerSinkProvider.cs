@@ -4,8 +4,8 @@ using System.Runtime.Remoting.Channels;
 namespace WDRemoting
 {
     /// <summary>
-    /// Puts a CallerSink in front of the formatter of a server channel that exposes m, so m can
-    /// tell which channel a command came in on.
+    /// Puts a CallerSink in front of the formatter of a server channel that exposes ClientEndpoint,
+    /// so ClientEndpoint can tell which channel a command came in on.
     /// </summary>
     internal class CallerSinkProvider : IServerChannelSinkProvider
     {

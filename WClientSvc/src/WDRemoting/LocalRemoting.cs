@@ -6,7 +6,8 @@ namespace WDRemoting
 {
     /// <summary>
     /// The service's IPC server channel, through which the user programs on this machine send
-    /// commands to m: ipc://Jalmerix_RSRV_CT/IRServerObject_Client. There is one per process.
+    /// commands to ClientEndpoint: ipc://Jalmerix_RSRV_CT/IRServerObject_Client. There is one per
+    /// process.
     /// </summary>
     public class LocalRemoting
     {
@@ -33,7 +34,7 @@ namespace WDRemoting
                         channel = null;
                     }
 
-                    m.Publish();
+                    ClientEndpoint.Publish();
 
                     IpcServerChannel ipc = RemotingChannels.CreateIpcServer(PortName, PortName, new CallerSinkProvider(true, RemotingChannels.Formatter()));
 
@@ -41,7 +42,7 @@ namespace WDRemoting
                     channel = ipc;
                 }
 
-                FileLogger.LogFormatted(WDLogLevel.Detail, "Local remoting listening on {0}", RemotingChannels.IpcUrl(PortName, m.ObjectUri));
+                FileLogger.LogFormatted(WDLogLevel.Detail, "Local remoting listening on {0}", RemotingChannels.IpcUrl(PortName, ClientEndpoint.ObjectUri));
             }
             catch (Exception ex)
             {

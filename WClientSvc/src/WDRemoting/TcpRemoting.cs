@@ -8,10 +8,10 @@ using System.Runtime.Remoting.Channels.Tcp;
 namespace WDRemoting
 {
     /// <summary>
-    /// The service's TCP server channel, through which the management server sends commands to m:
-    /// tcp://127.0.0.1:12900/IRServerObject_Client. It binds to loopback unless the DiscoveryAddress
-    /// setting takes discovery off this machine. When the control port is taken, the system picks
-    /// a free one; b tells which, and the discovery requests carry it to the server.
+    /// The service's TCP server channel, through which the management server sends commands to
+    /// ClientEndpoint: tcp://127.0.0.1:12900/IRServerObject_Client. It binds to loopback unless the
+    /// DiscoveryAddress setting takes discovery off this machine. When the control port is taken,
+    /// the system picks a free one; b tells which, and the discovery requests carry it to the server.
     /// </summary>
     public class TcpRemoting : ITcpRemoting
     {
@@ -35,7 +35,7 @@ namespace WDRemoting
                     if (channel != null)
                         return result;
 
-                    m.Publish();
+                    ClientEndpoint.Publish();
 
                     IPAddress bindTo = RemotingChannels.ListenAddress(RemotingChannels.DiscoveryAddress(Constants.ServiceStrings.PrimaryMulticast.PrimaryMulticastAddress));
                     TcpServerChannel tcp;
@@ -54,7 +54,7 @@ namespace WDRemoting
                     channel = tcp;
                     boundPort = new Uri(tcp.GetChannelUri()).Port;
 
-                    FileLogger.LogFormatted(WDLogLevel.Detail, "TCP remoting listening on {0}", RemotingChannels.TcpUrl(bindTo, boundPort, m.ObjectUri));
+                    FileLogger.LogFormatted(WDLogLevel.Detail, "TCP remoting listening on {0}", RemotingChannels.TcpUrl(bindTo, boundPort, ClientEndpoint.ObjectUri));
                 }
             }
             catch (Exception ex)

@@ -7,21 +7,21 @@ namespace WDRemoting
     /// <summary>
     /// The service's command endpoint (IRServerObject_Client). One instance is published under
     /// ObjectUri and reached over the local IPC channel (LocalRemoting) and the TCP channel for the
-    /// management server (TcpRemoting). Each command is handed to the handler registered with b,
-    /// and goes back to the caller, answered, through the ref parameter.
+    /// management server (TcpRemoting). Each command is handed to the handler registered with
+    /// SetCommandHandler, and goes back to the caller, answered, through the ref parameter.
     /// </summary>
-    public class m : MarshalByRefObject, IRServerObject_Client
+    public class ClientEndpoint : MarshalByRefObject, IRServerObject_Client
     {
         internal const string ObjectUri = nameof(IRServerObject_Client);
 
         private static CCommand.dPassMeRef commandHandler;
-        private static m published;
+        private static ClientEndpoint published;
         private static WDLockObject publishLock = new WDLockObject();
 
         /// <summary>
         /// Registers the handler that answers every command; a later call replaces it.
         /// </summary>
-        public static void b(CCommand.dPassMeRef handler)
+        public static void SetCommandHandler(CCommand.dPassMeRef handler)
         {
             commandHandler = handler;
         }
@@ -35,7 +35,7 @@ namespace WDRemoting
             {
                 if (published == null)
                 {
-                    published = new m();
+                    published = new ClientEndpoint();
                     RemotingServices.Marshal(published, ObjectUri, typeof(IRServerObject_Client));
                 }
             }
