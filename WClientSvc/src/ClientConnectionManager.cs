@@ -158,13 +158,13 @@ public class ClientConnectionManager : IDisposable
 
     public void StartTcpServer()
     {
-        tcpPingClient.a();
-        // The port is read after a() has started the listener, so the shadowed value is the one
+        tcpPingClient.Start();
+        // The port is read after Start() has started the listener, so the shadowed value is the one
         // actually bound.
         TcpServerRunning = true;
 
         // update local option shadow
-        ClientCore.ClientStatusInfo.clientPortTCP = ((ITcpRemoting)tcpPingClient).b;
+        ClientCore.ClientStatusInfo.clientPortTCP = ((ITcpRemoting)tcpPingClient).BoundPort;
     }
 
     /// <summary>
@@ -223,7 +223,7 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            ((ITcpRemoting)tcpPingClient).e();
+            ((ITcpRemoting)tcpPingClient).Stop();
 
             TcpServerRunning = false;
         }
@@ -1198,7 +1198,7 @@ public class ClientConnectionManager : IDisposable
     #region miscellaneous
     public void ResetTcpServer()
     {
-        ((ITcpRemoting)tcpPingClient).d();
+        ((ITcpRemoting)tcpPingClient).Restart();
     }
 
     public void ShowBalloonTip(string balloonTipText, string balloonTipClickURL)

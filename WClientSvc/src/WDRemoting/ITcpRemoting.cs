@@ -10,16 +10,16 @@ namespace WDRemoting
         /// <summary>
         /// The port the server is bound to, 0 while it is stopped.
         /// </summary>
-        int b { get; }
+        int BoundPort { get; }
 
         /// <summary>
         /// Stops the server and starts it again.
         /// </summary>
-        WelbeTix d();
+        WelbeTix Restart();
 
         /// <summary>
         /// Stops the server.
         /// </summary>
-        WelbeTix e();
+        WelbeTix Stop();
     }
 }

@@ -11,7 +11,8 @@ namespace WDRemoting
     /// The service's TCP server channel, through which the management server sends commands to
     /// ClientEndpoint: tcp://127.0.0.1:12900/IRServerObject_Client. It binds to loopback unless the
     /// DiscoveryAddress setting takes discovery off this machine. When the control port is taken,
-    /// the system picks a free one; b tells which, and the discovery requests carry it to the server.
+    /// the system picks a free one; BoundPort tells which, and the discovery requests carry it to the
+    /// server.
     /// </summary>
     public class TcpRemoting : ITcpRemoting
     {
@@ -24,7 +25,7 @@ namespace WDRemoting
         /// <summary>
         /// Starts the server; it is a no-op while the server runs.
         /// </summary>
-        public WelbeTix a()
+        public WelbeTix Start()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
@@ -79,19 +80,19 @@ namespace WDRemoting
             return new TcpServerChannel(properties, new CallerSinkProvider(false, RemotingChannels.Formatter()));
         }
 
-        public int b
+        public int BoundPort
         {
             get { return boundPort; }
         }
 
-        public WelbeTix d()
+        public WelbeTix Restart()
         {
-            e();
+            Stop();
 
-            return a();
+            return Start();
         }
 
-        public WelbeTix e()
+        public WelbeTix Stop()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
