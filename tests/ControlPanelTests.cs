@@ -168,8 +168,8 @@ public static class PanelDriver
         CCommandCPL state = ServiceContext.Unavailable(ServiceContext.State);
         state.cx.StatusInfo.clientStatus = status;
         state.cx.StatusInfo.connectionStatus = connection;
-        new WDRemoting.CommandRemoting().a();
-        new WDRemoting.CommandRemoting().a(WDRemoting.UserAppEndpoint.PortName, state);
+        new WDRemoting.CommandRemoting().PrepareChannel();
+        new WDRemoting.CommandRemoting().Push(WDRemoting.UserAppEndpoint.PortName, state);
     }
 }
 

@@ -258,8 +258,8 @@ public class NotifyTests : IClassFixture<ServiceProcess>
     internal static void Push(CCommandNotify n)
     {
         CommandRemoting remoting = new CommandRemoting();
-        ((IRemotingSession)remoting).a();
-        remoting.a(UserAppEndpoint.PortName, n);
+        ((IRemotingSession)remoting).PrepareChannel();
+        remoting.Push(UserAppEndpoint.PortName, n);
         Thread.Sleep(300);
     }
 
@@ -287,8 +287,8 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         try
         {
             CommandRemoting remoting = new CommandRemoting();
-            ((IRemotingSession)remoting).a();
-            remoting.a(UserAppEndpoint.PortName, Status(ClientStatus.Ready, null, CCommandNotify.CommandType.ExecuteShutdown));
+            ((IRemotingSession)remoting).PrepareChannel();
+            remoting.Push(UserAppEndpoint.PortName, Status(ClientStatus.Ready, null, CCommandNotify.CommandType.ExecuteShutdown));
         }
         catch (Exception)
         {

@@ -505,14 +505,14 @@ public class ClientConnectionManager : IDisposable
 
                 CommandRemoting comCP = new CommandRemoting();
 
-                ((IRemotingSession)comCP).a();
+                ((IRemotingSession)comCP).PrepareChannel();
 
                 if (commandCPL.accountsAndConfigs == null)
                     throw new BrasaRo("Update control panel all found null accountsAndConfigs");
 
                 string status = commandCPL.cx.StatusInfo.clientStatus.ToString();
 
-                result = comCP.a(portName, commandCPL);
+                result = comCP.Push(portName, commandCPL);
 
                 // While cleaning is paused, send results are not counted, so sessions that fail
                 // during the pause keep their ports.
@@ -687,9 +687,9 @@ public class ClientConnectionManager : IDisposable
                 {
                     CommandRemoting comN = new CommandRemoting();
 
-                    ((IRemotingSession)comN).a();
+                    ((IRemotingSession)comN).PrepareChannel();
 
-                    result = comN.a(portName, commandNotify);
+                    result = comN.Push(portName, commandNotify);
 
                     if (ClientCore.IsCleaningPaused)
                     {

@@ -52,7 +52,7 @@ namespace EVVELOR
                 command.hideAutomaticMbxFailureDescription = true;
                 if (Send(ref command, 1, false, null) == WelbeTix.OK)
                 {
-                    new WDRemoting.CommandRemoting().a();
+                    new WDRemoting.CommandRemoting().PrepareChannel();
                     string url = "ipc://" + command.activeControlPanelIPCPort + "/" + typeof(IRServerObject_User).Name;
                     res = ((IRServerObject_User)Activator.GetObject(typeof(IRServerObject_User), url)).Show();
                 }

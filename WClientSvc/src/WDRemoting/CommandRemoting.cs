@@ -13,7 +13,7 @@ namespace WDRemoting
     /// </summary>
     public class CommandRemoting : IRemotingSession
     {
-        public WelbeTix a()
+        public WelbeTix PrepareChannel()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
@@ -30,7 +30,7 @@ namespace WDRemoting
             return result;
         }
 
-        public WelbeTix a(string portName, CCommandCPL commandCPL)
+        public WelbeTix Push(string portName, CCommandCPL commandCPL)
         {
             WelbeTix result = WelbeTix.NONE_CAN_CONTINUE;
 
@@ -52,7 +52,7 @@ namespace WDRemoting
             return result;
         }
 
-        public WelbeTix a(string portName, CCommandNotify commandNotify)
+        public WelbeTix Push(string portName, CCommandNotify commandNotify)
         {
             WelbeTix result = WelbeTix.NONE_CAN_CONTINUE;
 

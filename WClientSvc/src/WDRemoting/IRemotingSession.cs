@@ -11,10 +11,10 @@ namespace WDRemoting
         /// <summary>
         /// Prepares the client channel; call it before a push.
         /// </summary>
-        WelbeTix a();
+        WelbeTix PrepareChannel();
 
-        WelbeTix a(string portName, CCommandCPL commandCPL);
+        WelbeTix Push(string portName, CCommandCPL commandCPL);
 
-        WelbeTix a(string portName, CCommandNotify commandNotify);
+        WelbeTix Push(string portName, CCommandNotify commandNotify);
     }
 }
