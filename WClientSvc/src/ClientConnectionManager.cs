@@ -967,8 +967,8 @@ public class ClientConnectionManager : IDisposable
                 sentBackup = ClientCore.BackupData;
             }
 
-            ((IUpdateTransmitter)tcpSendUpdateToServer).a(serverIPStr, startTcpServerPort);
-            result = tcpSendUpdateToServer.a(ref cx);
+            ((IUpdateTransmitter)tcpSendUpdateToServer).SetServer(serverIPStr, startTcpServerPort);
+            result = tcpSendUpdateToServer.SendUpdate(ref cx);
 
             if (result == WelbeTix.WORKING_OK && sentBackup != null && Object.ReferenceEquals(ClientCore.BackupData, sentBackup))
                 ClientCore.BackupData = null;

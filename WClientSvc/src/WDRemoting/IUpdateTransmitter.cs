@@ -10,11 +10,11 @@ namespace WDRemoting
         /// <summary>
         /// Sets the server's address and TCP port for the sends that follow.
         /// </summary>
-        void a(string ip, int port);
+        void SetServer(string ip, int port);
 
         /// <summary>
         /// Sends the export; the server's answer comes back through the ref parameter.
         /// </summary>
-        WelbeTix a(ref CClientExport cx);
+        WelbeTix SendUpdate(ref CClientExport cx);
     }
 }

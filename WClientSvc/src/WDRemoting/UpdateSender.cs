@@ -18,13 +18,13 @@ namespace WDRemoting
         private IPAddress serverIP;
         private int serverPort;
 
-        public void a(string ip, int port)
+        public void SetServer(string ip, int port)
         {
             serverIP = IPAddress.Parse(ip);
             serverPort = port;
         }
 
-        public WelbeTix a(ref CClientExport cx)
+        public WelbeTix SendUpdate(ref CClientExport cx)
         {
             WelbeTix result = WelbeTix.NONE_CAN_CONTINUE;
 
