@@ -62,7 +62,7 @@ public class ClientConnectionManager : IDisposable
 
             // The scan handler is registered before the scan starts, so an event that arrives
             // early is not lost.
-            ScanServer.f(new StringResultCallback(EventWmsMsgReceivedStatic));
+            ScanServer.AddScanHandler(new StringResultCallback(EventWmsMsgReceivedStatic));
 
             // ScanForServer returns WORKING_OK without starting anything when admin control is
             // off, so this warning only appears when a start was attempted and failed.
@@ -146,7 +146,7 @@ public class ClientConnectionManager : IDisposable
             return result;
         }
 
-        result = NetworkScanner.c();
+        result = NetworkScanner.Start();
 
         return result;
     }

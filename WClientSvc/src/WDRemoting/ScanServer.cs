@@ -39,7 +39,7 @@ namespace WDRemoting
         /// <summary>
         /// Adds a handler for the announcements; it receives the announcing server's GUID.
         /// </summary>
-        public static void f(StringResultCallback handler)
+        public static void AddScanHandler(StringResultCallback handler)
         {
             using (LockScope.Acquire(handlerLock))
             {
@@ -50,7 +50,7 @@ namespace WDRemoting
         /// <summary>
         /// Starts listening; it is a no-op while the listener runs.
         /// </summary>
-        public WelbeTix c()
+        public WelbeTix Start()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
