@@ -153,7 +153,7 @@ public class ClientConnectionManager : IDisposable
 
     public void ResetLocalRemoting()
     {
-        transientForcedCheckTcpClient.c();
+        transientForcedCheckTcpClient.Restart();
     }
 
     public void StartTcpServer()

@@ -19,7 +19,7 @@ namespace WDRemoting
         /// <summary>
         /// Starts the channel, or closes and starts it again when it runs already.
         /// </summary>
-        public WelbeTix c()
+        public WelbeTix Restart()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
