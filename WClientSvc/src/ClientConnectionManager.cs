@@ -266,7 +266,7 @@ public class ClientConnectionManager : IDisposable
                     {
                         attempt++;
 
-                        finder.a(reqT, cpl, myGuidStr, out responses);
+                        finder.FindServers(reqT, cpl, myGuidStr, out responses);
 
                         foreach (DiscoveryResponse response in responses)
                         {
@@ -306,7 +306,7 @@ public class ClientConnectionManager : IDisposable
                     break;
 
                 default:
-                    finder.a(reqT, cpl, myGuidStr, out responses);
+                    finder.FindServers(reqT, cpl, myGuidStr, out responses);
                     break;
             }
         }

@@ -16,7 +16,7 @@ namespace WDRemoting
     /// </summary>
     public class DiscoveryFinder
     {
-        public WelbeTix a(DiscoveryRequest.RequestType requestType, CClientStatus cs, string wmsGuidStr, out List<DiscoveryResponse> responses)
+        public WelbeTix FindServers(DiscoveryRequest.RequestType requestType, CClientStatus cs, string wmsGuidStr, out List<DiscoveryResponse> responses)
         {
             WelbeTix result = WelbeTix.SERVER_NOT_FOUND;
 
