@@ -62,7 +62,7 @@ public class ClientConnectionManager : IDisposable
 
             // The scan handler is registered before the scan starts, so an event that arrives
             // early is not lost.
-            ScanServer.f(new StringResultCallback(EventWmsMsgReceivedStatic));
+            ScanServer.AddScanHandler(new StringResultCallback(EventWmsMsgReceivedStatic));
 
             // ScanForServer returns WORKING_OK without starting anything when admin control is
             // off, so this warning only appears when a start was attempted and failed.
@@ -146,25 +146,25 @@ public class ClientConnectionManager : IDisposable
             return result;
         }
 
-        result = NetworkScanner.c();
+        result = NetworkScanner.Start();
 
         return result;
     }
 
     public void ResetLocalRemoting()
     {
-        transientForcedCheckTcpClient.c();
+        transientForcedCheckTcpClient.Restart();
     }
 
     public void StartTcpServer()
     {
-        tcpPingClient.a();
-        // The port is read after a() has started the listener, so the shadowed value is the one
+        tcpPingClient.Start();
+        // The port is read after Start() has started the listener, so the shadowed value is the one
         // actually bound.
         TcpServerRunning = true;
 
         // update local option shadow
-        ClientCore.ClientStatusInfo.clientPortTCP = ((ITcpRemoting)tcpPingClient).b;
+        ClientCore.ClientStatusInfo.clientPortTCP = ((ITcpRemoting)tcpPingClient).BoundPort;
     }
 
     /// <summary>
@@ -223,7 +223,7 @@ public class ClientConnectionManager : IDisposable
 
         try
         {
-            ((ITcpRemoting)tcpPingClient).e();
+            ((ITcpRemoting)tcpPingClient).Stop();
 
             TcpServerRunning = false;
         }
@@ -266,7 +266,7 @@ public class ClientConnectionManager : IDisposable
                     {
                         attempt++;
 
-                        finder.a(reqT, cpl, myGuidStr, out responses);
+                        finder.FindServers(reqT, cpl, myGuidStr, out responses);
 
                         foreach (DiscoveryResponse response in responses)
                         {
@@ -306,7 +306,7 @@ public class ClientConnectionManager : IDisposable
                     break;
 
                 default:
-                    finder.a(reqT, cpl, myGuidStr, out responses);
+                    finder.FindServers(reqT, cpl, myGuidStr, out responses);
                     break;
             }
         }
@@ -505,14 +505,14 @@ public class ClientConnectionManager : IDisposable
 
                 CommandRemoting comCP = new CommandRemoting();
 
-                ((IRemotingSession)comCP).a();
+                ((IRemotingSession)comCP).PrepareChannel();
 
                 if (commandCPL.accountsAndConfigs == null)
                     throw new BrasaRo("Update control panel all found null accountsAndConfigs");
 
                 string status = commandCPL.cx.StatusInfo.clientStatus.ToString();
 
-                result = comCP.a(portName, commandCPL);
+                result = comCP.Push(portName, commandCPL);
 
                 // While cleaning is paused, send results are not counted, so sessions that fail
                 // during the pause keep their ports.
@@ -687,9 +687,9 @@ public class ClientConnectionManager : IDisposable
                 {
                     CommandRemoting comN = new CommandRemoting();
 
-                    ((IRemotingSession)comN).a();
+                    ((IRemotingSession)comN).PrepareChannel();
 
-                    result = comN.a(portName, commandNotify);
+                    result = comN.Push(portName, commandNotify);
 
                     if (ClientCore.IsCleaningPaused)
                     {
@@ -967,8 +967,8 @@ public class ClientConnectionManager : IDisposable
                 sentBackup = ClientCore.BackupData;
             }
 
-            ((IUpdateTransmitter)tcpSendUpdateToServer).a(serverIPStr, startTcpServerPort);
-            result = tcpSendUpdateToServer.a(ref cx);
+            ((IUpdateTransmitter)tcpSendUpdateToServer).SetServer(serverIPStr, startTcpServerPort);
+            result = tcpSendUpdateToServer.SendUpdate(ref cx);
 
             if (result == WelbeTix.WORKING_OK && sentBackup != null && Object.ReferenceEquals(ClientCore.BackupData, sentBackup))
                 ClientCore.BackupData = null;
@@ -1198,7 +1198,7 @@ public class ClientConnectionManager : IDisposable
     #region miscellaneous
     public void ResetTcpServer()
     {
-        ((ITcpRemoting)tcpPingClient).d();
+        ((ITcpRemoting)tcpPingClient).Restart();
     }
 
     public void ShowBalloonTip(string balloonTipText, string balloonTipClickURL)

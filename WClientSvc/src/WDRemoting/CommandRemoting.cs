@@ -7,12 +7,13 @@ namespace WDRemoting
 {
     /// <summary>
     /// The service's side of the push to the user programs: calls IRServerObject_User at
-    /// ipc://portName/IRServerObject_User, where t in the program listens. A program that has gone
-    /// away is reported as ExceptionCode_Remoting, which the caller counts against the port.
+    /// ipc://portName/IRServerObject_User, where UserAppEndpoint in the program listens. A program
+    /// that has gone away is reported as ExceptionCode_Remoting, which the caller counts against the
+    /// port.
     /// </summary>
     public class CommandRemoting : IRemotingSession
     {
-        public WelbeTix a()
+        public WelbeTix PrepareChannel()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
@@ -29,7 +30,7 @@ namespace WDRemoting
             return result;
         }
 
-        public WelbeTix a(string portName, CCommandCPL commandCPL)
+        public WelbeTix Push(string portName, CCommandCPL commandCPL)
         {
             WelbeTix result = WelbeTix.NONE_CAN_CONTINUE;
 
@@ -51,7 +52,7 @@ namespace WDRemoting
             return result;
         }
 
-        public WelbeTix a(string portName, CCommandNotify commandNotify)
+        public WelbeTix Push(string portName, CCommandNotify commandNotify)
         {
             WelbeTix result = WelbeTix.NONE_CAN_CONTINUE;
 
@@ -78,7 +79,7 @@ namespace WDRemoting
             if (String.IsNullOrEmpty(portName))
                 throw new BrasaRo("Blank user program port name");
 
-            return (IRServerObject_User)Activator.GetObject(typeof(IRServerObject_User), RemotingChannels.IpcUrl(portName, t.ObjectUri));
+            return (IRServerObject_User)Activator.GetObject(typeof(IRServerObject_User), RemotingChannels.IpcUrl(portName, UserAppEndpoint.ObjectUri));
         }
     }
 }

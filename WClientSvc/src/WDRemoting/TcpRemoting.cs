@@ -8,10 +8,11 @@ using System.Runtime.Remoting.Channels.Tcp;
 namespace WDRemoting
 {
     /// <summary>
-    /// The service's TCP server channel, through which the management server sends commands to m:
-    /// tcp://127.0.0.1:12900/IRServerObject_Client. It binds to loopback unless the DiscoveryAddress
-    /// setting takes discovery off this machine. When the control port is taken, the system picks
-    /// a free one; b tells which, and the discovery requests carry it to the server.
+    /// The service's TCP server channel, through which the management server sends commands to
+    /// ClientEndpoint: tcp://127.0.0.1:12900/IRServerObject_Client. It binds to loopback unless the
+    /// DiscoveryAddress setting takes discovery off this machine. When the control port is taken,
+    /// the system picks a free one; BoundPort tells which, and the discovery requests carry it to the
+    /// server.
     /// </summary>
     public class TcpRemoting : ITcpRemoting
     {
@@ -24,7 +25,7 @@ namespace WDRemoting
         /// <summary>
         /// Starts the server; it is a no-op while the server runs.
         /// </summary>
-        public WelbeTix a()
+        public WelbeTix Start()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
@@ -35,7 +36,7 @@ namespace WDRemoting
                     if (channel != null)
                         return result;
 
-                    m.Publish();
+                    ClientEndpoint.Publish();
 
                     IPAddress bindTo = RemotingChannels.ListenAddress(RemotingChannels.DiscoveryAddress(Constants.ServiceStrings.PrimaryMulticast.PrimaryMulticastAddress));
                     TcpServerChannel tcp;
@@ -54,7 +55,7 @@ namespace WDRemoting
                     channel = tcp;
                     boundPort = new Uri(tcp.GetChannelUri()).Port;
 
-                    FileLogger.LogFormatted(WDLogLevel.Detail, "TCP remoting listening on {0}", RemotingChannels.TcpUrl(bindTo, boundPort, m.ObjectUri));
+                    FileLogger.LogFormatted(WDLogLevel.Detail, "TCP remoting listening on {0}", RemotingChannels.TcpUrl(bindTo, boundPort, ClientEndpoint.ObjectUri));
                 }
             }
             catch (Exception ex)
@@ -79,19 +80,19 @@ namespace WDRemoting
             return new TcpServerChannel(properties, new CallerSinkProvider(false, RemotingChannels.Formatter()));
         }
 
-        public int b
+        public int BoundPort
         {
             get { return boundPort; }
         }
 
-        public WelbeTix d()
+        public WelbeTix Restart()
         {
-            e();
+            Stop();
 
-            return a();
+            return Start();
         }
 
-        public WelbeTix e()
+        public WelbeTix Stop()
         {
             WelbeTix result = WelbeTix.WORKING_OK;
 
