@@ -25,7 +25,7 @@ public class EnvironmentTests
         Assert.Equal("/tmp", AppEnvironment.SpecialFolders.Temp);
         Assert.False(string.IsNullOrEmpty(AppEnvironment.ActiveSettingsName));
 
-        BrasaRo refused = Assert.Throws<BrasaRo>(() => AppEnvironment.Initialize(WDApps.WMS, false, true));
+        WDException refused = Assert.Throws<WDException>(() => AppEnvironment.Initialize(WDApps.WMS, false, true));
         Assert.Contains("Another instance is already running", refused.ToString());
     }
 

@@ -63,7 +63,7 @@ public class AppEnvironment
     /// <summary>
     /// Order matters: RegistryRoot and AppRegistryPath must be set before SettingsStore is built,
     /// and SettingsStore must exist before the folder and GUID steps write to it. Every failure is
-    /// logged, written to the event log and rethrown wrapped in BrasaRo.
+    /// logged, written to the event log and rethrown wrapped in WDException.
     /// </summary>
     public static WelbeTix InitializeEnvironment(WDApps appType, string instanceName, bool useUserRegistry, bool useLocalAppData)
     {
@@ -105,7 +105,7 @@ public class AppEnvironment
             WelbeTix filesResult = AppEnvironment.FileManager.Initialize(true, true, true, 0, 1, ref WorkInstance.EmergencyStop, ref WorkInstance.EmergencyStop, (SecurityIdentifier) null);
             if (filesResult != WelbeTix.Success)
             {
-                throw new BrasaRo("ENV failed filesm");
+                throw new WDException("ENV failed filesm");
             }
             // Only Client and WMS get ClientSettingsStore; the GUID step below relies on it for
             // exactly these two.
@@ -153,7 +153,7 @@ public class AppEnvironment
             string appDataFolder = useLocalAppData ? System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) : System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
             if (string.IsNullOrEmpty(appDataFolder))
             {
-                throw new BrasaRo("Failed to get AppData DIR");
+                throw new WDException("Failed to get AppData DIR");
             }
             string rootFolder = EventLogger.CombinePath(appDataFolder, "Jalmerix");
             switch (AppEnvironment.CurrentApp)
@@ -195,7 +195,7 @@ public class AppEnvironment
                     }
                     break;
                 default:
-                    throw new BrasaRo("Unknown application, unable to init Env: " + AppEnvironment.CurrentApp.ToString());
+                    throw new WDException("Unknown application, unable to init Env: " + AppEnvironment.CurrentApp.ToString());
             }
             AppEnvironment.MachineId = EventLogger.GetInstallFolder();
             System.Security.Principal.WindowsIdentity.GetCurrent();
@@ -261,7 +261,7 @@ public class AppEnvironment
                 case WDApps.Setup:
                     break;
                 default:
-                    throw new BrasaRo("Unhandled app ENUM in CEnv: " + appType.ToString());
+                    throw new WDException("Unhandled app ENUM in CEnv: " + appType.ToString());
             }
         }
         catch (System.Exception ex)
@@ -270,7 +270,7 @@ public class AppEnvironment
             string message = "Jalmerix - " + AppEnvironment.CurrentApp.ToString() + ": Failed to initialize application environment: " + ex.ToString();
             EventLogger.WriteEventLogEntry(message, EventLogEntryType.Error);
             FileLogger.LogFormatted(WDLogLevel.Error, message, new object[0]);
-            throw new BrasaRo(message, ex);
+            throw new WDException(message, ex);
         }
         return result;
     }

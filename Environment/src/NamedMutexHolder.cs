@@ -15,7 +15,7 @@ public class NamedMutexHolder
         mutex = new Mutex(true, name, out createdNew);
         if (isSingleInstance && !createdNew)
         {
-            throw new BrasaRo("Another instance is already running: " + name);
+            throw new WDException("Another instance is already running: " + name);
         }
     }
 }

@@ -101,7 +101,7 @@ public class ElevationChecker
             // This only accepts the exact Vista-or-later family value. The throw is caught below
             // and turned into eERROR_UNEXPECTED.
             if (AppEnvironment.OsInfo.Family != OsVersionInfo.WDOSFamily.Vista)
-                throw new BrasaRo("Vista only function");
+                throw new WDException("Vista only function");
 
             WelbeTix retTemp = SessionPrep._GetIsUserAdmin();
 
@@ -205,7 +205,7 @@ public class RunScheduler
             // Any value outside the declared members, for example a cast int, is rejected here and
             // interval_minutes is left unchanged.
             default:
-                throw new BrasaRo("Unknown interval: " + interval.ToString());
+                throw new WDException("Unknown interval: " + interval.ToString());
         }
     }
 
@@ -282,7 +282,7 @@ public class RunScheduler
                 bool bParseSuccess = Int64.TryParse(strOptionsTime, out lastTicks);
                 if (bParseSuccess == false)
                 {
-                    throw new BrasaRo(m_strRegPathRoot + " - _GetLastRanDate Failed to parse last-ran string from settings. Options data is corrupt: " + strOptionsTime);
+                    throw new WDException(m_strRegPathRoot + " - _GetLastRanDate Failed to parse last-ran string from settings. Options data is corrupt: " + strOptionsTime);
                 }
 
                 // A parsed value outside the DateTime tick range, such as a negative number,
@@ -457,7 +457,7 @@ public class SystemPower
            "UserRequestedUpdate",
            seconds) != WelbeTix.eRESULT_SUCCESS)
         {
-            throw new BrasaRo("Failed to set UserRequestedUpdate key");
+            throw new WDException("Failed to set UserRequestedUpdate key");
         }
 
     }// end SetUserRequestedUpdate
@@ -633,7 +633,7 @@ public class SystemPower
                 if (dwRetValue == 0)
                 {
                     string strText = EventLogger.GetLastWin32ErrorMessage();
-                    throw new BrasaRo("Failed to set parameters for special process. Because: " + strText);
+                    throw new WDException("Failed to set parameters for special process. Because: " + strText);
                 }
 
                 uint dwGetLevel, dwGetFlags;
@@ -642,7 +642,7 @@ public class SystemPower
                 GetProcessShutdownParameters(out dwGetLevel, out dwGetFlags);
 
                 if (dwGetLevel != dwLevelH)
-                    throw new BrasaRo("Received invalid parameters for special process: " + dwGetLevel.ToString());
+                    throw new WDException("Received invalid parameters for special process: " + dwGetLevel.ToString());
     }
 }//end class SystemPower
 
@@ -1233,7 +1233,7 @@ public class RegistryHashStore
                     if (int.TryParse(kvp.Value, out iVal) == false)
                     {
                         Retval = null;// unwind to not returned any of the suspect data
-                        throw new BrasaRo("CRegDB_Hash GetHash Failed to parse integer value for hash array.");
+                        throw new WDException("CRegDB_Hash GetHash Failed to parse integer value for hash array.");
 
                     }
                     else

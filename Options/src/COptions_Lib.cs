@@ -232,11 +232,11 @@ public class COptions_Lib
                 // so far still comes back through odils.
                 if (iDefaultCount == 0)
                 {
-                    throw new BrasaRo("No default radio value was set statically for an array including token: " + favoriteToken);
+                    throw new WDException("No default radio value was set statically for an array including token: " + favoriteToken);
                 }
                 if (iDefaultCount > 1)
                 {
-                    throw new BrasaRo("Excessive number of radio values set statically for an array including token: " + favoriteToken);
+                    throw new WDException("Excessive number of radio values set statically for an array including token: " + favoriteToken);
                 }
             }
         }
@@ -362,7 +362,7 @@ public class COptions_Lib
             // stops the save before any user is written.
             if ((EventLogger.ExistDirectory(psPath)) != WelbeTix.WD_SUCCESS)
             {
-                throw new BrasaRo("Failed to Create SaveXML_AAODL base save folder: " + psPath); ;
+                throw new WDException("Failed to Create SaveXML_AAODL base save folder: " + psPath); ;
             }
 
             WD_A_OPTIONDATA_LIVE odil_container = null;
@@ -378,7 +378,7 @@ public class COptions_Lib
                 {
                     if ((EventLogger.ReplaceInvalidFileNameCharacters(ref userid, true)) != WelbeTix.WD_SUCCESS)
                     {
-                        throw new BrasaRo("Failed to translate user account to file name, data will not be saved: " + userid);
+                        throw new WDException("Failed to translate user account to file name, data will not be saved: " + userid);
                     }
                 }
 
@@ -410,7 +410,7 @@ public class COptions_Lib
         {
             if ((EventLogger.ExistDirectory(psPath)) != WelbeTix.WD_SUCCESS)
             {
-                throw new BrasaRo("Failed to Create XML save folder: " + psPath); ;
+                throw new WDException("Failed to Create XML save folder: " + psPath); ;
             }
             string section;
             COptionData_Live odil_section;
@@ -423,7 +423,7 @@ public class COptions_Lib
                 // section field, so both must agree for a reload to land in the same slot.
                 if (odil_section.section != section)
                 {
-                    throw new BrasaRo(odil_section.section + " : Mismatched XML section in internal data: " + section);
+                    throw new WDException(odil_section.section + " : Mismatched XML section in internal data: " + section);
                 }
                 s = EventLogger.CombinePath(psPath, section + ".xml");
                 saveOptionsLiveData(odil_section, s);
@@ -503,13 +503,13 @@ public class COptions_Lib
         {
             if (odilsec_dest.section != odilsec_source.section)
             {
-                throw new BrasaRo(string.Format("Data section name mismatch {0} <> {1}", odilsec_dest.section, odilsec_source.section));
+                throw new WDException(string.Format("Data section name mismatch {0} <> {1}", odilsec_dest.section, odilsec_source.section));
             }
             // Saved data that is newer than the running definitions is refused, and the section
             // keeps its defaults; older or equal versions merge.
             if (odilsec_source.wd_data_version > odilsec_dest.wd_data_version)
             {
-                throw new BrasaRo(string.Format("Data version error, merge failed in {0} : Source data {1} newer than target Application {2} Please Update this application to its latest version.",
+                throw new WDException(string.Format("Data version error, merge failed in {0} : Source data {1} newer than target Application {2} Please Update this application to its latest version.",
                     odilsec_dest.section, odilsec_source.wd_data_version, odilsec_dest.wd_data_version));
             }
             update(odilsec_dest.options, odilsec_source.options);
@@ -539,11 +539,11 @@ public class COptions_Lib
                 {
                     if (odil_find_match.token != odil_source.token)
                     {
-                        throw new BrasaRo(string.Format("ODIL token mismatch {0} <> {1}", odil_find_match.token, odil_source.token));
+                        throw new WDException(string.Format("ODIL token mismatch {0} <> {1}", odil_find_match.token, odil_source.token));
                     }
                     if (odil_find_match.type != odil_source.type)
                     {
-                        throw new BrasaRo(string.Format("ODIL type mismatch {0} <> {1}", odil_find_match.type, odil_source.type));
+                        throw new WDException(string.Format("ODIL type mismatch {0} <> {1}", odil_find_match.type, odil_source.type));
                     }
                     odil_find_match.bulkChecked = odil_source.bulkChecked;
                     odil_find_match.bulkCheckedSettings = odil_source.bulkCheckedSettings;
@@ -562,7 +562,7 @@ public class COptions_Lib
                         {
                             if (odil_find_match.settings.type != odil_source.settings.type)
                             {
-                                throw new BrasaRo(string.Format("Invalid settings in {0}: settings type({1})", odil_source.token, odil_source.settings.type));
+                                throw new WDException(string.Format("Invalid settings in {0}: settings type({1})", odil_source.token, odil_source.settings.type));
                             }
                             update(odil_source.settings, ref odil_find_match.settings);
                         }
@@ -645,7 +645,7 @@ public class COptions_Lib
                 odil = new COptionData_Live();
                 if ((readOptionsLiveData(out odil, lspath_xml_file)) != WelbeTix.WD_SUCCESS)
                 {
-                    throw new BrasaRo("Failed to load live options data " + lspath_xml_file);
+                    throw new WDException("Failed to load live options data " + lspath_xml_file);
                 }
                 // The section name inside the file, not the file name, becomes the key; two files
                 // for the same section leave the later one in place.
@@ -696,7 +696,7 @@ public class COptions_Lib
         // item.
         if (string.IsNullOrEmpty(odil.type))
         {
-            throw new BrasaRo("Invalid type for odil : " + odil.token);
+            throw new WDException("Invalid type for odil : " + odil.token);
         }
         else
             if (odil.featureGrades != null && odil.type == "b")

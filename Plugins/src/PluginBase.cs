@@ -57,7 +57,7 @@ public abstract class PluginBase
     /// </summary>
     public PluginBase()
     {
-        throw new BrasaRo("Invalid constructor is used for Plugins.");
+        throw new WDException("Invalid constructor is used for Plugins.");
     }
     /**
      * Non-registry constructor for Plugins
@@ -85,7 +85,7 @@ public abstract class PluginBase
         // helper, so construction is refused instead.
         if(null == registry || null == files)
         {
-            throw new BrasaRo("Failed to initialise constructor for Plugins");
+            throw new WDException("Failed to initialise constructor for Plugins");
         }
         this.registryContext = registry;
         this.filesContext = files;

@@ -276,7 +276,7 @@ public class CCleanCore
                     cmd = new CCommand(CCommand.CommandType.CleanStart_CleanerAllUsersRegistry);
                     break;
                 default:
-                    throw (new BrasaRo("_IssueCommand_StartCleaning_XPHOME unknown " +
+                    throw (new WDException("_IssueCommand_StartCleaning_XPHOME unknown " +
                         "cleaningType: " + cleaningType.ToString()));
             }
 

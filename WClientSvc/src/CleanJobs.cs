@@ -305,7 +305,7 @@ using Microsoft.Win32;
 							// A path whose root key cannot be parsed throws, which stops all
 							// remaining edits for this token.
 							if (EventLogger.SeparateRootKeyAndPath(regString,out baseKey, out pathToKey) != WelbeTix.WD_SUCCESS)
-								throw new BrasaRo("CCommonJobs REGEDITS: Failed to parse registry path: " + regString);
+								throw new WDException("CCommonJobs REGEDITS: Failed to parse registry path: " + regString);
 							
 							switch(action)  
 							{
@@ -326,7 +326,7 @@ using Microsoft.Win32;
 								default:
 									 // An unknown action also aborts the remaining edits through
 									 // the catch below.
-									 throw new BrasaRo("Invalid regedit action");
+									 throw new WDException("Invalid regedit action");
 							}
 						}
                     }

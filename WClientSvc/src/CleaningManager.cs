@@ -492,7 +492,7 @@ public class CleaningManager : WorkInstance
                                     }
                                 default:
                                     {
-                                        throw new BrasaRo("Unknown shutdownInfo for non-interactive shutdown: " + shutdownSetting.shutdownSetting.ToString());
+                                        throw new WDException("Unknown shutdownInfo for non-interactive shutdown: " + shutdownSetting.shutdownSetting.ToString());
                                     }
                             }
                             break;
@@ -509,7 +509,7 @@ public class CleaningManager : WorkInstance
                         }
                     default:
                         {
-                            throw new BrasaRo("Found no shutdownSettingIssuer of known type: " + shutdownSetting.issuer.ToString());
+                            throw new WDException("Found no shutdownSettingIssuer of known type: " + shutdownSetting.issuer.ToString());
                         }
                 }
                 // The updater gets the shutdown info after the shutdown action has been requested.
@@ -575,7 +575,7 @@ public class CleaningManager : WorkInstance
     {
         #region Method body
         if (sid == null)
-            throw new BrasaRo("Attempted to clean null SID for user");
+            throw new WDException("Attempted to clean null SID for user");
         UserProfileCleaner processor = new UserProfileCleaner(ref this.stop, ref WorkInstance.EmergencyStop);
         processor.CleanUser(sid, strConfig);
         #endregion Method body

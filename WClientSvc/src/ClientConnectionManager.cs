@@ -501,14 +501,14 @@ public class ClientConnectionManager : IDisposable
                 string portName = kvp.Value;
 
                 if (String.IsNullOrEmpty(portName))
-                    throw new BrasaRo("Blank portName for session: " + sessionID.ToString());
+                    throw new WDException("Blank portName for session: " + sessionID.ToString());
 
                 CommandRemoting comCP = new CommandRemoting();
 
                 ((IRemotingSession)comCP).PrepareChannel();
 
                 if (commandCPL.accountsAndConfigs == null)
-                    throw new BrasaRo("Update control panel all found null accountsAndConfigs");
+                    throw new WDException("Update control panel all found null accountsAndConfigs");
 
                 string status = commandCPL.cx.StatusInfo.clientStatus.ToString();
 
@@ -647,7 +647,7 @@ public class ClientConnectionManager : IDisposable
         }
         catch (Exception i)
         {
-            FileLogger.LogException(new BrasaRo("U_N_ESS", i));
+            FileLogger.LogException(new WDException("U_N_ESS", i));
         }
     }
 
@@ -730,7 +730,7 @@ public class ClientConnectionManager : IDisposable
             CAccountsAndConfigs accountsAndConfigs;
 
             if (commandCPL == null)
-                throw new BrasaRo("Null object received commandCPL");
+                throw new WDException("Null object received commandCPL");
 
             // InternalGetClientExport clears LastCleanedResults, so the results go to this command
             // only.
@@ -1077,7 +1077,7 @@ public class ClientConnectionManager : IDisposable
                         break;
 
                     default: 
-                        throw new BrasaRo("Unknown app for failcount add: " + app.ToString());
+                        throw new WDException("Unknown app for failcount add: " + app.ToString());
                 }
             }
         }
@@ -1095,7 +1095,7 @@ public class ClientConnectionManager : IDisposable
         try
         {
 			if( sessionID < 0 )
-                throw new BrasaRo("Invalid TS sessionID)");
+                throw new WDException("Invalid TS sessionID)");
 
             string portName;
 
@@ -1126,7 +1126,7 @@ public class ClientConnectionManager : IDisposable
         try
         {
 			if( sessionID < 0 )
-                throw new BrasaRo("Invalid TS sessionID)");
+                throw new WDException("Invalid TS sessionID)");
 
             string portName;
 

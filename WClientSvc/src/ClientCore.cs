@@ -847,7 +847,7 @@ public class ClientCore
     {
         Type type = typeof(CFilesM);
         // The build date is the informational version string parsed as a date. A missing attribute
-        // throws BrasaRo, and a value that is not a date makes DateTime.Parse throw.
+        // throws WDException, and a value that is not a date makes DateTime.Parse throw.
         System.Reflection.Assembly assembly = type.Assembly;
         string chosenDateString = null;
         foreach (System.Attribute attribute in System.Attribute.GetCustomAttributes(assembly))
@@ -859,7 +859,7 @@ public class ClientCore
         }
 
         if (string.IsNullOrEmpty(chosenDateString))
-            throw new BrasaRo("Failed to retrieve AssemblyInformationalVersionAttribute");
+            throw new WDException("Failed to retrieve AssemblyInformationalVersionAttribute");
 
         DateTime somedate = DateTime.Parse(chosenDateString);
         return somedate;
@@ -974,7 +974,7 @@ public class ClientCore
                 }
 
                 if (ClientService.ReconcileTcpServer() != WelbeTix.ERROR_SUCCESS)
-                    throw new BrasaRo("Failed to start Client TCP Server. Check network connection is valid and if necessary reboot or reinstall");
+                    throw new WDException("Failed to start Client TCP Server. Check network connection is valid and if necessary reboot or reinstall");
 
                 // A server-managed install, or one with the timer switched off, sets the interval
                 // to None. When the timer is on, 15 s takes priority over 1 min and 1 min over 15
@@ -1001,7 +1001,7 @@ public class ClientCore
                         else if (b_15min_Active)
                             intervals = RunScheduler.Interval.Minute15;
                         else
-                            throw new BrasaRo("Failed to get interval for scheduler_timer");
+                            throw new WDException("Failed to get interval for scheduler_timer");
                     }
                 }
                 Scheduler.SetInterval(intervals);
@@ -1511,7 +1511,7 @@ public class ClientCore
             AppEnvironment.PublicKeyStore.ClearRegistryValues();
             ClientService.ResetTcpServer();
             if (ClientService.ReconcileTcpServer() != WelbeTix.ERROR_SUCCESS)
-                throw new BrasaRo("Failed to start TCP Server. Check network connection is valid");
+                throw new WDException("Failed to start TCP Server. Check network connection is valid");
         }
 
         AppEnvironment.PublicKeyStore.ClearRegistryValues();

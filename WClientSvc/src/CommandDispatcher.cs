@@ -113,7 +113,7 @@ public class CommandDispatcher
                             case CCommand.CommandType.Command_ActivateOrDeactivateMsi__IssueLicenseAuth:
                                 if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN)
                                 {
-                                    throw new BrasaRo(String.Format("Assert A failed wd_retval {0} Status {1}", result.ToString(), command.authStatus.ToString()));
+                                    throw new WDException(String.Format("Assert A failed wd_retval {0} Status {1}", result.ToString(), command.authStatus.ToString()));
                                 }
                                 break;
                             default:
@@ -122,7 +122,7 @@ public class CommandDispatcher
 
                         if (command.authStatus < AuthStatus.CALLER_AUTH_USER)
                         {
-                            throw new BrasaRo(String.Format("Assert failure, no auth for User, wd_retval {0} Status {1}", result.ToString(), command.authStatus.ToString()));
+                            throw new WDException(String.Format("Assert failure, no auth for User, wd_retval {0} Status {1}", result.ToString(), command.authStatus.ToString()));
                         }
 
                         result = this.ExecuteCommand(ref command);
@@ -207,7 +207,7 @@ public class CommandDispatcher
                         switch (command.sessionTakeover)
                         {
                             case CCommand.SessionTakeover.Start_Monitoring:
-                                if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN) throw new BrasaRo("You must be admin to wait for session takeover");
+                                if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN) throw new WDException("You must be admin to wait for session takeover");
                                 CCommandCPL command_Monitoring = new CCommandCPL(CCommandCPL.CommandType.StartMonitoringSessionTakeover);
                                 ClientCore.ClientService.SendControlPanelCommand(command_Monitoring);
                                 DateTime monitoringEnd = DateTime.Now.Add(command.tsSessionTakeoverGrace);
@@ -245,7 +245,7 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    throw new BrasaRo("Unknown command not yet correctly switched: " + command.commandType.ToString());
+                    throw new WDException("Unknown command not yet correctly switched: " + command.commandType.ToString());
             }
 
             if (result == WelbeTix.Success)
@@ -461,7 +461,7 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    throw new BrasaRo("Unknown commandType: " + command.commandType.ToString());
+                    throw new WDException("Unknown commandType: " + command.commandType.ToString());
             }
         }
         catch (Exception e)
@@ -535,7 +535,7 @@ public class CommandDispatcher
             {
                 if (command.accountName_ForOptions != command.accountName_Authenticated)
                 {
-                    throw new BrasaRo("Security restriction. Non-admin user cannot set accountName_ForOptions for command: "
+                    throw new WDException("Security restriction. Non-admin user cannot set accountName_ForOptions for command: "
                                             + command.commandType.ToString());
                 }
             }
@@ -554,7 +554,7 @@ public class CommandDispatcher
         {
             if (command.accountName_ForCheckAccess != command.accountName_Authenticated)
             {
-                throw new BrasaRo("Non administrator " + command.accountName_Authenticated + " cannot set accountName_ForCheckAccess: " + command.accountName_ForCheckAccess);
+                throw new WDException("Non administrator " + command.accountName_Authenticated + " cannot set accountName_ForCheckAccess: " + command.accountName_ForCheckAccess);
             }
         }
 
@@ -582,7 +582,7 @@ public class CommandDispatcher
                     ClientCore.ClientService.NotifyPorts.SetRegistryValue(command.sessionID.ToString(), command.portName_UserAppIPC);
                     break;
                 default:
-                    throw new BrasaRo("Cannot store port for app: " + command.issuer.ToString());
+                    throw new WDException("Cannot store port for app: " + command.issuer.ToString());
             }
 
 
@@ -643,7 +643,7 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    throw new BrasaRo("Cannot delete port for app: " + command.issuer.ToString());
+                    throw new WDException("Cannot delete port for app: " + command.issuer.ToString());
 
             }
         }
@@ -690,7 +690,7 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    throw new BrasaRo("Unknown command issuer: " + command.issuer.ToString());
+                    throw new WDException("Unknown command issuer: " + command.issuer.ToString());
             }
 
             CWhoToUpdate whoToUpdate = new CWhoToUpdate(false, false, false);
@@ -843,7 +843,7 @@ public class CommandDispatcher
                 FileLogger.LogFormatted(WDLogLevel.Fine_6, "Possibly setting cached logon time from Notify, for user: " + command.accountName_Authenticated);
                 LogonTimeCache.RecordLogonTime(command.accountName_Authenticated, false);
             }
-            else throw new BrasaRo("App other than notify cannot issue Command.CacheThreadSecurity");
+            else throw new WDException("App other than notify cannot issue Command.CacheThreadSecurity");
         }
         catch (Exception e)
         {
@@ -1090,7 +1090,7 @@ public class CommandDispatcher
             {
                 if (command.authStatus < AuthStatus.CALLER_AUTH_ADMIN)
                 {
-                    if (callerSid != SIDInternalFormat) throw new BrasaRo("User mismatch for SIDS. Unable to check access rights: " + SIDInternalFormat.ToString());
+                    if (callerSid != SIDInternalFormat) throw new WDException("User mismatch for SIDS. Unable to check access rights: " + SIDInternalFormat.ToString());
                 }
 
                 FileAccessChecker cUser;
@@ -1173,7 +1173,7 @@ public class CommandDispatcher
                 case CGetListing.RequestType._0_List_Local_Users_And_Groups:
                     if (AccountResolver.ListLocalUserAccounts(out command.getListing.localUserAccounts) != WelbeTix.Success)
                     {
-                        throw new BrasaRo("Failed to load local user account list. Windows Local Security Authority may be corrupted");
+                        throw new WDException("Failed to load local user account list. Windows Local Security Authority may be corrupted");
                     }
 
                     // If no domain is found, this is okay
@@ -1220,12 +1220,12 @@ public class CommandDispatcher
                     break;
 
                 case CGetListing.RequestType._6_List_Specific_Child_RegKeys:
-                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new WDException("Failed listing path: " + command.getListing.pathRequested);
                     EventLogger.ListRegistrySubkeys(command, rKey);
                     break;
 
                 case CGetListing.RequestType._7_List_Specific_Reg_Keys_And_Specific_Reg_Values:
-                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new BrasaRo("Failed listing path: " + command.getListing.pathRequested);
+                    if (EventLogger.OpenRegistryKey(command.getListing.pathRequested, out rKey) != WelbeTix.Success) throw new WDException("Failed listing path: " + command.getListing.pathRequested);
                     EventLogger.ListRegistrySubkeys(command, rKey);
                     EventLogger.ListRegistryValues(command, rKey);
                     break;
@@ -1341,7 +1341,7 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    throw new BrasaRo("Unknown onceOnly cleaning type: " + cleaningTypeSelectedFromShutdownDialog.ToString());
+                    throw new WDException("Unknown onceOnly cleaning type: " + cleaningTypeSelectedFromShutdownDialog.ToString());
             }
 
         }
@@ -1421,7 +1421,7 @@ public class CommandDispatcher
         {
             case ShutdownSetting._3_BeforeSessionEndInfo:
             case ShutdownSetting._4_AfterSessionEndInfo:
-                throw new BrasaRo("This shutdownSetting should not arrive at _Command_Notify: " + shutdownInfo.shutdownSetting.ToString());
+                throw new WDException("This shutdownSetting should not arrive at _Command_Notify: " + shutdownInfo.shutdownSetting.ToString());
 
             case ShutdownSetting._1_Logoff:
             case ShutdownSetting._2_RestartShutdown:
@@ -1431,7 +1431,7 @@ public class CommandDispatcher
                 break;
 
             default:
-                throw new BrasaRo("Unknown or unexpected shutdownSetting arrived at _Command_Notify: " + shutdownInfo.shutdownSetting.ToString());
+                throw new WDException("Unknown or unexpected shutdownSetting arrived at _Command_Notify: " + shutdownInfo.shutdownSetting.ToString());
         }
 
         if (cleanType != CleaningType._0_RESERVED_NONE)
@@ -1559,7 +1559,7 @@ public class CommandDispatcher
                     break;
 
                 default:
-                    throw new BrasaRo("Invalid CST");
+                    throw new WDException("Invalid CST");
             }
         }
         catch (Exception e)

@@ -22,7 +22,7 @@ public class SessionManager
         }
         catch (Exception exc)
         {
-            throw new BrasaRo("Session CTOR failed", exc);
+            throw new WDException("Session CTOR failed", exc);
         }
         #endregion Method body
     }
@@ -263,7 +263,7 @@ public class SessionManager
         }
         catch (Exception exc)
         {
-            throw new BrasaRo("Failed to create session", exc);
+            throw new WDException("Failed to create session", exc);
         }
         #endregion Method body
     }
@@ -281,7 +281,7 @@ public class SessionManager
         }
         catch (Exception exc)
         {
-            throw new BrasaRo("Failed to restore session", exc);
+            throw new WDException("Failed to restore session", exc);
         }
         #endregion Method body
     }
@@ -297,14 +297,14 @@ public class SessionManager
         try
         {
             if (this.Status == SessionStatus.COMPLETE)
-                throw new BrasaRo("Session status not extendable. This flag should not transfer to this class");
+                throw new WDException("Session status not extendable. This flag should not transfer to this class");
             command.sessionLengthMilliseconds = (int)Constants.TimingSettings.OneMinuteTimeout.TotalMilliseconds;
             int timeout = (int)Constants.TimingSettings.OneMinuteTimeout.TotalMilliseconds + (int)Constants.TimingSettings.TwentySecondTimeout.TotalMilliseconds;
             this._sessionTimer.Start(timeout, false);
         }
         catch (Exception exc)
         {
-            throw new BrasaRo("Failed to extend session length", exc);
+            throw new WDException("Failed to extend session length", exc);
         }
         #endregion Method body
     }
@@ -332,7 +332,7 @@ public class SessionManager
         }
         catch (Exception exc)
         {
-            throw new BrasaRo("Failed to close session", exc);
+            throw new WDException("Failed to close session", exc);
         }
         #endregion Method body
     }

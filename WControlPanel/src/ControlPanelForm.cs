@@ -186,7 +186,7 @@ namespace EVVELOR
                 // then stays open without any license decision.
                 if (currentClientData.StatusInfo.ClientIdentity == null)
                 {
-                    throw new BrasaRo("Invalid li6 object type in frmControlPanel.Test. Assert failure - Object should exist");
+                    throw new WDException("Invalid li6 object type in frmControlPanel.Test. Assert failure - Object should exist");
                 }
                 else
                 {
@@ -593,7 +593,7 @@ namespace EVVELOR
             // command.
             if (commandCPL.accountsAndConfigs == null)
             {
-                throw new BrasaRo("SetupIO_ null accountsAndConfigs");
+                throw new WDException("SetupIO_ null accountsAndConfigs");
             }
 
             // Configs are keyed by this machine's host name. An unknown host leaves the list
@@ -698,7 +698,7 @@ namespace EVVELOR
                 // An unknown status throws and aborts the rest of UpdateControlPanelState for this
                 // command. MAX_STATES keeps the previous tooltip.
                 default:
-                    throw new BrasaRo("serverStatus value outside known range");
+                    throw new WDException("serverStatus value outside known range");
             }
 
             // Disconnect is hidden only when already disconnected. For non-administrators it stays
@@ -789,7 +789,7 @@ namespace EVVELOR
                 bool optionsDenied = false;
                 if (currentClientData.StatusInfo.ClientIdentity == null)
                 {
-                    throw new BrasaRo("Invalid li6 object type in frmControlPanel.SpawnOptionsForm. Assert failure - Object should exist");
+                    throw new WDException("Invalid li6 object type in frmControlPanel.SpawnOptionsForm. Assert failure - Object should exist");
                 }
                 // When unlicensed, administrators still get the options form after the message,
                 // while non-administrators are refused it.
@@ -966,7 +966,7 @@ namespace EVVELOR
                 // restore, a file that holds none of the known sections ends up here.
                 if (startArgs.settings.pairs.Count <= 0)
                 {
-                    throw new BrasaRo("No available options for backup.");
+                    throw new WDException("No available options for backup.");
                 }
 
                 frmSettings settingsForm = new frmSettings(startArgs, false);
@@ -979,7 +979,7 @@ namespace EVVELOR
                         {
                             if (!bool.TryParse(selected.v, out data.doClientRegistration))
                             {
-                                throw new BrasaRo("Failed to read installation bool.");
+                                throw new WDException("Failed to read installation bool.");
                             }
                             // An unticked section has its payload nulled so it is not sent.
                             // Example: both sections are offered and the user unticks options.
@@ -994,7 +994,7 @@ namespace EVVELOR
                         {
                             if (!bool.TryParse(selected.v, out data.doClientOptions))
                             {
-                                throw new BrasaRo("Failed to read options bool.");
+                                throw new WDException("Failed to read options bool.");
                             }
                             if (!data.doClientOptions)
                             {

@@ -64,7 +64,7 @@ public static class AccountLookup
 
         WelbeTix r = Get(null, lm_name, out ptr_lm_domain, out ptr_use, out ptr_LMsid);
         if (r != WelbeTix.OK)
-            throw new BrasaRo("Failed to get LM SID");
+            throw new WDException("Failed to get LM SID");
         else
             return r;
     }

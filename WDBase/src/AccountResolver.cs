@@ -111,7 +111,7 @@ using System.Text;
             }
             catch (System.Exception ex)
             {
-                 throw new BrasaRo("User cleaning will be skipped for this user. Possible failure of Local Windows Active Directory Services. Failed to obtain group security information for local user: " + accountName + " - " + ex.Message);
+                 throw new WDException("User cleaning will be skipped for this user. Possible failure of Local Windows Active Directory Services. Failed to obtain group security information for local user: " + accountName + " - " + ex.Message);
             }
         }
         
@@ -320,7 +320,7 @@ using System.Text;
             catch (System.Exception ex)
             {
                 welbeTix = WelbeTix.Fail;
-                FileLogger.LogException((System.Exception)new BrasaRo("Failed to translate local or domain accountName to SID: " + accountName, ex));
+                FileLogger.LogException((System.Exception)new WDException("Failed to translate local or domain accountName to SID: " + accountName, ex));
             }
             return welbeTix;
         }
@@ -372,7 +372,7 @@ using System.Text;
             catch (System.Exception ex)
             {
                 welbeTix = WelbeTix.Fail;
-                FileLogger.LogException((System.Exception)new BrasaRo("Domain Controller/LDAP (Is the LAN disconnected?): Failed to translate accountName: " + accountName, ex));
+                FileLogger.LogException((System.Exception)new WDException("Domain Controller/LDAP (Is the LAN disconnected?): Failed to translate accountName: " + accountName, ex));
                 return welbeTix;
             }
             finally
@@ -413,7 +413,7 @@ using System.Text;
             catch (System.Exception ex)
             {
                 welbeTix = WelbeTix.Fail;
-                FileLogger.LogException((System.Exception)new BrasaRo("Failed to translate SID: " + sid.ToString(), ex));
+                FileLogger.LogException((System.Exception)new WDException("Failed to translate SID: " + sid.ToString(), ex));
             }
             return welbeTix;
             
@@ -459,7 +459,7 @@ using System.Text;
             catch (System.Exception ex)
             {
                 welbeTix = WelbeTix.Fail;
-                FileLogger.LogException((System.Exception)new BrasaRo("Failed to translate SID to accountName From DC: " + sid.ToString(), ex));
+                FileLogger.LogException((System.Exception)new WDException("Failed to translate SID to accountName From DC: " + sid.ToString(), ex));
                 return welbeTix;
             }
             finally

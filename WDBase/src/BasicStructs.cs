@@ -64,7 +64,7 @@ public class DiscoveryRequest
         // Every request type except DiscoverAllWMS needs a bound local TCP port, because the
         // server answers on clientPortTCP; zero throws.
         if (passed_type != DiscoveryRequest.RequestType.DiscoverAllWMS && cs.clientPortTCP == 0)
-            throw new BrasaRo("Zero client TCP port during DR CTOR. Local port is not ready for Discovery to commence");
+            throw new WDException("Zero client TCP port during DR CTOR. Local port is not ready for Discovery to commence");
 
         this.type = passed_type;
         this.clientGuidStr = cs.clientGuidStr;

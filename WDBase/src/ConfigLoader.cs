@@ -98,7 +98,7 @@ public class ConfigLoader
 
     /// <summary>
     /// Fills Major, Minor, VersionText, Family and Description. Non-NT platforms, NT4 and API
-    /// failure all throw, each wrapped in a BrasaRo. A version not matched below leaves Family
+    /// failure all throw, each wrapped in a WDException. A version not matched below leaves Family
     /// at its default, Win2k, and Description null, and the method returns without throwing.
     /// </summary>
     public void GetOsVersion(out OsVersionInfo versionInfo)
@@ -113,12 +113,12 @@ public class ConfigLoader
             // Mono reports the host it stands in for as Unix; GetVersionEx then gives the version.
             if (Environment.OSVersion.Platform != PlatformID.Win32NT && Environment.OSVersion.Platform != PlatformID.Unix)
             {
-                throw new BrasaRo("Unsupported operating system");
+                throw new WDException("Unsupported operating system");
             }
             bool versionEx = ConfigLoader.GetVersionEx(ref info);
             if (!versionEx)
             {
-                throw new BrasaRo("Failed to obtain OS version");
+                throw new WDException("Failed to obtain OS version");
             }
             versionInfo.Major = info.MajorVersion;
             versionInfo.Minor = info.MinorVersion;
@@ -127,7 +127,7 @@ public class ConfigLoader
             switch (info.MajorVersion)
             {
                 case 4:
-                    throw new BrasaRo("Unsupported operating system (NT4)");
+                    throw new WDException("Unsupported operating system (NT4)");
                 case 5:
                     switch (info.MinorVersion)
                     {
@@ -294,7 +294,7 @@ public class ConfigLoader
         {
             // Every failure, including the BrasaRos thrown above, surfaces as this wrapper
             // with the cause as its inner exception.
-            throw new BrasaRo("Failed to get OsPlatVerType", ex);
+            throw new WDException("Failed to get OsPlatVerType", ex);
         }
     }
 }

@@ -2,14 +2,14 @@ using System;
 using Microsoft.Win32;
 
 [Serializable]
-public class BrasaRo : Exception {
-	public BrasaRo() {}
-	public BrasaRo(string message) : base(message) {}
-	public BrasaRo(string message, Exception innerException) : base(message, innerException) {}
+public class WDException : Exception {
+	public WDException() {}
+	public WDException(string message) : base(message) {}
+	public WDException(string message, Exception innerException) : base(message, innerException) {}
 }
 
 /// <summary>
-/// Derives from Exception, not BrasaRo, so catching BrasaRo never catches a stop request.
+/// Derives from Exception, not WDException, so catching WDException never catches a stop request.
 /// </summary>
 [Serializable]
 public class WDStopException : Exception {

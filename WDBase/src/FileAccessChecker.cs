@@ -28,7 +28,7 @@ private bool            isProcessUser ;
 			
 			if ( sid == null )
 			{
-				throw new BrasaRo ( "Null SID provided. Cannot get instance for null SID" );
+				throw new WDException ( "Null SID provided. Cannot get instance for null SID" );
 			} //if null
 
 			checker = new FileAccessChecker ( ) ;

@@ -194,7 +194,7 @@ public class FileLogger
     public static void BeginCapture(String A_0)
     {
         if ((String.IsNullOrEmpty(A_0) == true))
-            throw new BrasaRo("Can not accept an empty logName");
+            throw new WDException("Can not accept an empty logName");
 
         SetLogName(A_0);
         // Capturing keeps all entries in memory and writes no file until the text is taken.
@@ -210,7 +210,7 @@ public class FileLogger
     public static void DivertToEventLog(String A_0)
     {
         if ((String.IsNullOrEmpty(A_0) == true))
-            throw new BrasaRo("Can not accept an empty logName");
+            throw new WDException("Can not accept an empty logName");
 
         SetLogName(A_0);
         divertToEventLog = true;
@@ -245,7 +245,7 @@ public class FileLogger
         try
         {
             if ((String.IsNullOrEmpty(a_strLogName) == true))
-                throw new BrasaRo("LoggingStart can not accept an empty logName");
+                throw new WDException("LoggingStart can not accept an empty logName");
             SetLogName(a_strLogName);
             // Starting file logging turns off diversion again, but it does not turn off capture.
             divertToEventLog = false;
@@ -445,7 +445,7 @@ public class FileLogger
     /// </summary>
     /// <param name="A_0">Exception Object.</param>
     /// <remarks>the exception type will be checked, and if it is one of these, the logging will filter it or log it as special exception.
-    /// BrasaRo, RemotingException, SecureRemotingException</remarks>
+    /// WDException, RemotingException, SecureRemotingException</remarks>
     public static void LogException(Exception A_0)
     {
         try
@@ -463,7 +463,7 @@ public class FileLogger
                 WDLogLevel level = WDLogLevel.ExSpecial;
                 // The type is compared exactly, so subclasses of these known types are logged as
                 // ExSpecial.
-                if (A_0.GetType() == typeof(BrasaRo) || A_0.GetType() == typeof(RemotingException) || A_0.GetType() == typeof(SecureRemotingException))
+                if (A_0.GetType() == typeof(WDException) || A_0.GetType() == typeof(RemotingException) || A_0.GetType() == typeof(SecureRemotingException))
                     level = WDLogLevel.ExKnown;
 
                 _logEntry(level, strLog);
@@ -1114,7 +1114,7 @@ public class FileLogger
                             long newFileTime = 0;
                             if (ParseFileTime(A_0, out newFileTime) != WelbeTix.OK)
                             {
-                                throw new BrasaRo("Unable to read Log file's date");
+                                throw new WDException("Unable to read Log file's date");
                             }
 
                             A_1.logDate = newFileTime;
@@ -1273,7 +1273,7 @@ public class FileLogger
             long newFileTime = 0;
             if (ParseFileTime(logFileStream.Name, out newFileTime) != WelbeTix.OK)
             {
-                throw new BrasaRo("Unable to read Log file's date");
+                throw new WDException("Unable to read Log file's date");
             }
 
             A_1.logDate = newFileTime;
@@ -1359,7 +1359,7 @@ public class FileLogger
             {
                 if (historyData == null)
                 {
-                    throw new BrasaRo("Reading History Log Data Failed.");
+                    throw new WDException("Reading History Log Data Failed.");
                 }
                 // Update history content
                 if (historyData.Count > 0)
@@ -1565,7 +1565,7 @@ public class FileLogger
         // An uninitialized level cannot be mapped, so it throws, and the caller then logs a save
         // failure.
         case WDLogLevel.UNINITIALIZED:
-            throw new BrasaRo("Uninitialized syslog level");
+            throw new WDException("Uninitialized syslog level");
 
         case WDLogLevel.Terminate:
         case WDLogLevel.ExSpecial:
@@ -1585,7 +1585,7 @@ public class FileLogger
         }
         default:
         {
-            throw new BrasaRo("Failed translation of LogLevel for ELET output: " + A_0.ToString());
+            throw new WDException("Failed translation of LogLevel for ELET output: " + A_0.ToString());
         }
         }
     }

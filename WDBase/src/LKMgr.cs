@@ -64,7 +64,7 @@ using System.Text;
             {
                 if (string.IsNullOrEmpty(keyCode))
                 {
-                    throw new BrasaRo("DKC: Null string");
+                    throw new WDException("DKC: Null string");
                 }
                 keyCode = keyCode.Trim();
                 keyData = new LicenseKeyData();
@@ -98,7 +98,7 @@ using System.Text;
                                 }
                                 else
                                 {
-                                    throw new BrasaRo("Invalid keycode string");
+                                    throw new WDException("Invalid keycode string");
                                 }
                             }
                         }
@@ -125,13 +125,13 @@ using System.Text;
                 double num = Math.Pow(32.0, (double)digits);
                 if (num == 0.0)
                 {
-                    throw new BrasaRo("Power calc failure: " + value.ToString() + " : " + digits.ToString());
+                    throw new WDException("Power calc failure: " + value.ToString() + " : " + digits.ToString());
                 }
                 num -= 1.0;
                 uint num2 = (uint)num;
                 if (value > (long)((ulong)num2))
                 {
-                    throw new BrasaRo("Base number out of range: " + value.ToString() + " : " + num2.ToString() + " : " + digits.ToString());
+                    throw new WDException("Base number out of range: " + value.ToString() + " : " + num2.ToString() + " : " + digits.ToString());
                 }
                 for (int i = digits - 1; i >= 0; i--)
                 {
@@ -142,7 +142,7 @@ using System.Text;
                         num4 = value / num3;
                         if (num4 > 32)
                         {
-                            throw new BrasaRo("thisOne > 32 EINT ROUTINE");
+                            throw new WDException("thisOne > 32 EINT ROUTINE");
                         }
                         value %= num3;
                     }
@@ -154,7 +154,7 @@ using System.Text;
                 }
                 return stringBuilder.ToString();
             }
-            throw new BrasaRo("Overflow expected in chars");
+            throw new WDException("Overflow expected in chars");
         }
         static public WelbeTix DecodeSection(string section, string sectionName, out int value)
         {
@@ -199,7 +199,7 @@ using System.Text;
         {
             if (character.Length != 1)
             {
-                throw new BrasaRo("Char expected");
+                throw new WDException("Char expected");
             }
             return KeyCodeCodec.alphabet.IndexOf(character);
         }

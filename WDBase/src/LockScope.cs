@@ -46,13 +46,13 @@ public class LockScope : IDisposable
     }
 
     /// <summary>
-    /// Throws BrasaRo on timeout instead of returning false.
+    /// Throws WDException on timeout instead of returning false.
     /// </summary>
     public void TryEnterWithin(TimeSpan timeout)
     {
         if (!Monitor.TryEnter(this.lockObject, timeout))
         {
-            throw new BrasaRo("Lock Timeout: " + this.lockObject.ToString());
+            throw new WDException("Lock Timeout: " + this.lockObject.ToString());
         }
     }
 

@@ -106,7 +106,7 @@ public class LogonTimeCache
         // MinValue still being set means no row was returned.
         if (lastBootTime.CompareTo(DateTime.MinValue) == 0)
         {
-            throw new BrasaRo("Failed to get bootTime from system");
+            throw new WDException("Failed to get bootTime from system");
         }
 
         return lastBootTime;

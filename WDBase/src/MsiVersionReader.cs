@@ -24,7 +24,7 @@ public class MsiVersionReader
                 string[] array = text.Split('.');
                 if (array.Length < 3)
                 {
-                    throw new BrasaRo("Unable to split version string, <3 parts: " + text);
+                    throw new WDException("Unable to split version string, <3 parts: " + text);
                 }
                 version.major = Convert.ToInt32(array[0]);
                 version.minor = Convert.ToInt32(array[1]);

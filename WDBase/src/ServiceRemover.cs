@@ -40,7 +40,7 @@ public class ServiceRemover
         IntPtr scm = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
         if (scm == IntPtr.Zero)
         {
-            throw new BrasaRo("Cannot open the service manager: " + EventLogger.GetLastWin32ErrorMessage());
+            throw new WDException("Cannot open the service manager: " + EventLogger.GetLastWin32ErrorMessage());
         }
         try
         {
@@ -57,7 +57,7 @@ public class ServiceRemover
                 EventLogger.WriteEventLogEntry("WUDrv: service " + ServiceName + (stopped ? " stopped" : " not stopped: " + EventLogger.GetLastWin32ErrorMessage()), EventLogEntryType.Information);
                 if (!DeleteService(service))
                 {
-                    throw new BrasaRo("Cannot delete service " + ServiceName + ": " + EventLogger.GetLastWin32ErrorMessage());
+                    throw new WDException("Cannot delete service " + ServiceName + ": " + EventLogger.GetLastWin32ErrorMessage());
                 }
                 EventLogger.WriteEventLogEntry("WUDrv: service " + ServiceName + " deleted", EventLogEntryType.Information);
             }

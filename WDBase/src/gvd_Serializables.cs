@@ -358,12 +358,12 @@ public class CClientStatus
 	}
 	public void PopulateInitialFieldsFromThisClientMachine(CVersionData versionDataOfClient, CVersionData minimumServerVersion)
 	{
-		// The machine name is checked first, so an empty name throws BrasaRo and leaves the
+		// The machine name is checked first, so an empty name throws WDException and leaves the
 		// domain and versions unset.
 		clientMachineName = Environment.MachineName;
 		if (string.IsNullOrEmpty(clientMachineName))
 		{
-			throw new BrasaRo("MachineName failed");
+			throw new WDException("MachineName failed");
 		}
 		NetworkChecker.GetDomainName(out clientDomainName);
 		this.versionData = versionDataOfClient;

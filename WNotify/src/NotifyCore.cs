@@ -399,7 +399,7 @@ public class NotifyCore
                     {
                         if (A_0.optionsMiniSet == null)
                         {
-                            throw new BrasaRo("_ImportCommandNotify null optionsMiniSet");
+                            throw new WDException("_ImportCommandNotify null optionsMiniSet");
                         }
 
                         switch (A_0.commandType)

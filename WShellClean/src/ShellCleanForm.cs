@@ -333,7 +333,7 @@ namespace WShellClean
                 btnClean.Enabled = false;
                 if (EventLogger.FileExists(requestFilePath) != WelbeTix.R_OK)
                 {
-                    throw new BrasaRo("Failed to access files requested for cleaning.");
+                    throw new WDException("Failed to access files requested for cleaning.");
                 }
                 fstream = new FileStream(requestFilePath, FileMode.Open, FileAccess.Read);
 
@@ -345,7 +345,7 @@ namespace WShellClean
 
                     if (String.IsNullOrEmpty(fcontents))
                     {
-                        throw new BrasaRo("Files/Folders requested seem to be invalid.");
+                        throw new WDException("Files/Folders requested seem to be invalid.");
                     }
                     // The request file holds one path per line. CR, LF or CRLF endings all work,
                     // and blank lines are dropped.
@@ -355,7 +355,7 @@ namespace WShellClean
                     // nothing.
                     if (rflist.Length <= 0)
                     {
-                        throw new BrasaRo("Can not process Files/Folders requested.");
+                        throw new WDException("Can not process Files/Folders requested.");
                     }
 
                     foreach (string file in rflist)
@@ -394,7 +394,7 @@ namespace WShellClean
                 }
                 else
                 {
-                    throw new BrasaRo("Failed to read files for cleaning.");
+                    throw new WDException("Failed to read files for cleaning.");
                 }
             }
             catch (Exception ex)

@@ -49,7 +49,7 @@ public partial class CFilesM {
         try {
             // Repetitions are only checked when secure delete is on.
             if (sEC_FILE_DELETE && (sEC_REPS < 1)) {
-                throw new BrasaRo("CFM - Reps < 1, invalid setting");
+                throw new WDException("CFM - Reps < 1, invalid setting");
             }
             this._ALLOW_ENTIRE_DRIVES = aLLOW_ENTIRE_DRIVES;
             this._SECURE_FILE_DELETE = sEC_FILE_DELETE;
@@ -166,7 +166,7 @@ public partial class CFilesM {
             // Paths of three characters or fewer, such as "C:\", count as a whole drive. Only the
             // exact pattern "*.*" is blocked; other patterns on a drive root still go ahead.
             if ((path.Length <= 3) && ((pattern == "*.*") && !this._ALLOW_ENTIRE_DRIVES)) {
-                throw new BrasaRo("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
+                throw new WDException("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
             }
             resultFiles = new List<string>();
             EventLogger.GetMatchingFiles(out resultFiles, path, pattern, recursive);
@@ -308,7 +308,7 @@ public partial class CFilesM {
             resStr = string.Format("Deleting directory {0}", path);
             // The same drive-root guard as RemoveFiles, but here it applies whatever the pattern.
             if ((path.Length <= 3) && !this._ALLOW_ENTIRE_DRIVES) {
-                throw new BrasaRo("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
+                throw new WDException("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
             }
             retVal = EventLogger.DeleteFolderContents(path, deleteSelf, ref this._stop);
             if (retVal == WelbeTix.rcr_OK) {
@@ -336,12 +336,12 @@ public partial class CFilesM {
         try {
             string s = null;
             if (EventLogger.SplitPath(newDiskRoot, out info) != WelbeTix.rcr_OK) {
-                throw new BrasaRo("Unable to obtain information for specified path. Path may be corrupt");
+                throw new WDException("Unable to obtain information for specified path. Path may be corrupt");
             }
             if (!info.isRooted) {
                 // This message has a {0} placeholder but is joined with + instead of being
                 // formatted.
-                throw new BrasaRo("Path not rooted, cannot delete: '{0}' Should begin eg. C:\\ " + newDiskRoot);
+                throw new WDException("Path not rooted, cannot delete: '{0}' Should begin eg. C:\\ " + newDiskRoot);
             }
             OverwriteHelper.CreateWorkFolders(info.pathRoot);
             rootPath = EventLogger.CombinePath(info.pathRoot, "Windisk Data 2");
@@ -422,12 +422,12 @@ public partial class CFilesM {
             // A path with no file name or no folder part throws, and the catch below turns that
             // into a skip rather than a deletion.
             if (fileName.Length == 0) {
-                throw new BrasaRo("No file name to test in path: " + path);
+                throw new WDException("No file name to test in path: " + path);
             }
             dirName = Path.GetDirectoryName(path);
             dirName = dirName.ToLower();
             if (dirName.Length == 0) {
-                throw new BrasaRo("No dir name to test in path: " + path);
+                throw new WDException("No dir name to test in path: " + path);
             }
             // Matching ignores case, and any single match skips the file. An empty entry in the
             // name-start or path-end list matches every file.

@@ -52,7 +52,7 @@ public partial class CRegM : IDisposable
         // Error check - just in case this object is destoyed we do not want to take the system down
 
         if ((SECURE_REG_DELETE == true) && (SECURE_REPETITIONS < 1))
-            throw new BrasaRo("Repetitions < 1, invalid setting");
+            throw new WDException("Repetitions < 1, invalid setting");
 
         _impersonatedUserHKEY = (NativeKeyHandle*)0;
 
@@ -67,7 +67,7 @@ public partial class CRegM : IDisposable
 
     public CRegM()
     {
-        throw new BrasaRo("Invalid CTOR CREGM");
+        throw new WDException("Invalid CTOR CREGM");
     }
 
     private void DisposeCore()
@@ -261,12 +261,12 @@ public partial class CRegM : IDisposable
                 userProfile.isRoaming = true;
 
             if (ReadStringValue(Registry.LocalMachine, path, "ProfileImagePath", ref userProfile.profileImagePath) != WelbeTix.WD_SUCCESS)
-                throw new BrasaRo("Null or empty profile image path");
+                throw new WDException("Null or empty profile image path");
 
             // The image path is required, because hive loading and %USERPROFILE% expansion both
             // build on it.
             if (string.IsNullOrEmpty(userProfile.profileImagePath))
-                throw new BrasaRo("Null or empty profile image path");
+                throw new WDException("Null or empty profile image path");
 
 
             // refcount might not always be here
@@ -356,7 +356,7 @@ public partial class CRegM : IDisposable
         // user's hive when one is set.
         result = ReadStringValue(Registry.CurrentUser, "Environment", "TEMP", ref _userTempPath);
         if (result != WelbeTix.WD_SUCCESS)
-            throw new BrasaRo("Failed to load TEMP environment variable for this user");
+            throw new WDException("Failed to load TEMP environment variable for this user");
 
         // Only %USERPROFILE% is expanded. Other variables in the value stay as they are.
         MapEnvironmentValue(ref _userTempPath);
@@ -364,7 +364,7 @@ public partial class CRegM : IDisposable
 
         result = ReadStringValue(Registry.CurrentUser, "Environment", "TMP", ref _userTmpPath);
         if (result != WelbeTix.WD_SUCCESS)
-            throw new BrasaRo("Failed to load TMP environment variable for this user");
+            throw new WDException("Failed to load TMP environment variable for this user");
 
         MapEnvironmentValue(ref _userTmpPath);
 
@@ -390,7 +390,7 @@ public partial class CRegM : IDisposable
         }
 
         if (MapEnvironmentValue(ref UserDir) != WelbeTix.WD_SUCCESS)
-            throw new BrasaRo("Failed to expand system folder path: " + ValueName + " : " + UserDir);
+            throw new WDException("Failed to expand system folder path: " + ValueName + " : " + UserDir);
 
         return result;
     }
@@ -533,7 +533,7 @@ public partial class CRegM : IDisposable
             if (_impersonatedUserHKEY != (NativeKeyHandle*)0)
                 *baseRootHKEY = _impersonatedUserHKEY; // ever impersonated
             else if (_usersMustImpersonate == true)
-                throw new BrasaRo("User must impersonate");
+                throw new WDException("User must impersonate");
             else
                 *baseRootHKEY = (NativeKeyHandle*)HKEY_CURRENT_USER; // machine scan
 
@@ -549,7 +549,7 @@ public partial class CRegM : IDisposable
         else if (targetRoot == Registry.PerformanceData)
             *baseRootHKEY = (NativeKeyHandle*)HKEY_PERFORMANCE_DATA;
         else
-            throw new BrasaRo("Invalid root registry key");
+            throw new WDException("Invalid root registry key");
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public partial class CRegN
         // Error check - just in case this object is destoyed we do not want to take the system down
 
         if ((SECURE_REG_DELETE == true) && (SECURE_REPETITIONS < 1))
-            throw new BrasaRo("Repetitions < 1, invalid setting");
+            throw new WDException("Repetitions < 1, invalid setting");
 
         _SECURE_REG_DELETE = SECURE_REG_DELETE;
         _SECURE_MODE = SECURE_MODE;
@@ -53,7 +53,7 @@ public partial class CRegN
     /// </summary>
     public CRegN()
     {
-        throw new BrasaRo("Invalid CTOR CREGN");
+        throw new WDException("Invalid CTOR CREGN");
     }
 
 
@@ -295,7 +295,7 @@ public partial class CRegN
     private WelbeTix CloseHandle()
     {
         _stop.Flag = true;
-        throw new BrasaRo(_invalidHandleWarningStr);
+        throw new WDException(_invalidHandleWarningStr);
     }
 
 

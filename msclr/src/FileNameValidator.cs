@@ -5,7 +5,7 @@ public partial class FileNameValidator {
     /// The class is static-only, and constructing an instance always throws.
     /// </summary>
     public FileNameValidator() {
-        throw new BrasaRo("Invalid CTOR CValidateChars");
+        throw new WDException("Invalid CTOR CValidateChars");
     }
 
     public static WelbeTix ValidateFileName(string fileName, ref string resultMessage) {

@@ -105,7 +105,7 @@ public partial class NamedMutex
     private static unsafe void* GetMutexHandle(string lockName)
     {
         if (!mutexes.ContainsKey(lockName))
-            throw new BrasaRo("No handle for mutex name: " + lockName);
+            throw new WDException("No handle for mutex name: " + lockName);
 
         return ((void*)mutexes[lockName]);
     }

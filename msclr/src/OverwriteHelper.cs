@@ -14,12 +14,12 @@ public partial class OverwriteHelper {
         str2 = null;
         path = EventLogger.CombinePath(root, "Windisk Data 1");
         if ((EventLogger.DirectoryExists(path) != WelbeTix.rcr_OK) && (EventLogger.CreateDirectory(path) != WelbeTix.rcr_OK)) {
-            throw new BrasaRo("Failed to create temporary Storage folder: " + path);
+            throw new WDException("Failed to create temporary Storage folder: " + path);
         }
         File.SetAttributes(path, FileAttributes.System | FileAttributes.Hidden);
         str2 = EventLogger.CombinePath(root, "Windisk Data 2");
         if ((EventLogger.DirectoryExists(str2) != WelbeTix.rcr_OK) && (EventLogger.CreateDirectory(str2) != WelbeTix.rcr_OK)) {
-            throw new BrasaRo("Failed to create temporary Disposal folder: " + str2);
+            throw new WDException("Failed to create temporary Disposal folder: " + str2);
         }
         File.SetAttributes(str2, FileAttributes.System | FileAttributes.Hidden);
     }
@@ -45,7 +45,7 @@ public partial class OverwriteHelper {
                         break;
 
                     default:
-                        throw new BrasaRo("Incorrect overwrite mode (g, m)");
+                        throw new WDException("Incorrect overwrite mode (g, m)");
                 }
             }
             else {
@@ -63,7 +63,7 @@ public partial class OverwriteHelper {
                         break;
 
                     default:
-                        throw new BrasaRo("Incorrect overwrite mode: " + mode.ToString());
+                        throw new WDException("Incorrect overwrite mode: " + mode.ToString());
                 }
             }
         }
@@ -94,7 +94,7 @@ public partial class OverwriteHelper {
                         break;
 
                     default:
-                        throw new BrasaRo("Incorrect overwrite mode (g, m)");
+                        throw new WDException("Incorrect overwrite mode (g, m)");
                 }
             }
             else {
@@ -112,7 +112,7 @@ public partial class OverwriteHelper {
                         break;
 
                     default:
-                        throw new BrasaRo("Incorrect overwrite mode: " + mode.ToString());
+                        throw new WDException("Incorrect overwrite mode: " + mode.ToString());
                 }
             }
         }

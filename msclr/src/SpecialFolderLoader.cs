@@ -22,11 +22,11 @@ public partial class SpecialFolderLoader
         // TEMP and TMP are stored as read, and may still contain unexpanded environment variables.
         result = _RegRoutines.ReadStringValue(Registry.LocalMachine, "SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment", "TEMP", ref _SpecialFoldersMachine.Temp);
         if (result != WelbeTix.WD_SUCCESS)
-            throw new BrasaRo("Failed to read system TEMP folder");
+            throw new WDException("Failed to read system TEMP folder");
 
         result = _RegRoutines.ReadStringValue(Registry.LocalMachine, "SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment", "TMP", ref _SpecialFoldersMachine.Tmp);
         if (result != WelbeTix.WD_SUCCESS)
-            throw new BrasaRo("Failed to read system TMP folder");
+            throw new WDException("Failed to read system TMP folder");
 
         return result;
     }

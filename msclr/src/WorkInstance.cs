@@ -81,7 +81,7 @@ public abstract class WorkInstance {
                 Thread.Sleep(100);
                 ct++;
                 if (ct > maxWait) {
-                    throw new BrasaRo("Exceeded maximum loop time waiting for instance to stop: " + this.instanceName);
+                    throw new WDException("Exceeded maximum loop time waiting for instance to stop: " + this.instanceName);
                 }
             }
             while (this.isRunning);

@@ -135,9 +135,9 @@ namespace EVVELOR
                         }
                         break;
                     case BulkSaveType.Unspecified:
-                        throw (new BrasaRo("No bulk save type"));
+                        throw (new WDException("No bulk save type"));
                     default:
-                        throw (new BrasaRo("Unsupported bulk save type"));
+                        throw (new WDException("Unsupported bulk save type"));
                 }
                 if (!string.IsNullOrEmpty(sea.ob_do.bulkSetName))
                 {
@@ -264,7 +264,7 @@ namespace EVVELOR
                 if (existingBulks.Contains("[Default Bulk Options Set]"))
                 {
                     existingBulks.Remove("[Default Bulk Options Set]");
-                    throw (new BrasaRo("The Default bulk options set should not exist on disk and was deleted"));
+                    throw (new WDException("The Default bulk options set should not exist on disk and was deleted"));
                 }
                 if (existingBulks.Contains("[Last Deployed Bulk Options Set]"))
                 {
@@ -405,7 +405,7 @@ namespace EVVELOR
 	        WelbeTix res = WelbeTix.DD_OK;
 	        try
 	        {
-                throw (new BrasaRo("Invalid call to command event, not implemented"));
+                throw (new WDException("Invalid call to command event, not implemented"));
 	        }
 	        catch(Exception ex)
 	        {
@@ -424,7 +424,7 @@ namespace EVVELOR
             {
                 if (Event_BulkWrapperClosing == null)
                 {
-                	throw(new BrasaRo("Event not subscribed in bulk options wrapper"));
+                	throw(new WDException("Event not subscribed in bulk options wrapper"));
                 }                                
                 Event_BulkWrapperClosing(eaoc);
             }

@@ -144,7 +144,7 @@ namespace EVVELOR
 			}
 			catch (Exception ex)
 			{
-                FileLogger.LogException(new BrasaRo("Exception refreshing Notify tray icon area, ErrorStep: " + ErrorStep , ex));
+                FileLogger.LogException(new WDException("Exception refreshing Notify tray icon area, ErrorStep: " + ErrorStep , ex));
 			}
 		}
 
@@ -822,7 +822,7 @@ namespace EVVELOR
 						break;
 
 					default:
-						throw new BrasaRo("Incorrect command status: " + commandStatus.ToString());
+						throw new WDException("Incorrect command status: " + commandStatus.ToString());
 				}
 			}
 			catch(Exception ex)
@@ -867,7 +867,7 @@ namespace EVVELOR
 						break;
 
 					default:
-						throw new BrasaRo("Incorrect LT2498TSDOIBVLLSD2134CD : " + licenseType.ToString());
+						throw new WDException("Incorrect LT2498TSDOIBVLLSD2134CD : " + licenseType.ToString());
 				}
 			}
 			catch(Exception ex)

@@ -27,7 +27,7 @@ namespace EVVELOR
         {
             // The parameterless constructor always throws, so instances must be built with the
             // retry count, show flag and parent form.
-            throw new BrasaRo("Visual Command Manager: WRONG CTOR, not implemented");
+            throw new WDException("Visual Command Manager: WRONG CTOR, not implemented");
         }
 
 

@@ -86,10 +86,10 @@ namespace EVVELOR
             InitializeWorker(workType);
 
             if (String.IsNullOrEmpty(InString))
-                throw new BrasaRo("Invalid input string passed.");
+                throw new WDException("Invalid input string passed.");
 
             if (workType != WorkType.ReadLogFile)
-                throw new BrasaRo("Inappropriate work type passed.");
+                throw new WDException("Inappropriate work type passed.");
 
             LogFileSz = 0;
             this.AnalyzeLogString = InString;
@@ -105,10 +105,10 @@ namespace EVVELOR
             InitializeWorker(workType);
 
             if (String.IsNullOrEmpty(InString))
-                throw new BrasaRo("Invalid input string passed.");
+                throw new WDException("Invalid input string passed.");
 
             if (workType != WorkType.AnalyzeLogFile)
-                throw new BrasaRo("Inappropriate work type passed.");
+                throw new WDException("Inappropriate work type passed.");
 
             LogFileSz = 0;
             this.AnalyzeLogString = InString;
@@ -131,19 +131,19 @@ namespace EVVELOR
             InitializeWorker(workType);
 
             if (InString == null)
-                throw new BrasaRo("Invalid input string passed.");
+                throw new WDException("Invalid input string passed.");
 
             if (workType != WorkType.SearchNextError)
-                throw new BrasaRo("Inappropriate work type passed.");
+                throw new WDException("Inappropriate work type passed.");
 
             // This checks the field, which is still zero here, before StartingLine is assigned.
             if (StartingPointB4FindErr < 0)
-                throw new BrasaRo("Invalid line number passed.");
+                throw new WDException("Invalid line number passed.");
 
             // ErrorToFind must be a WDLogLevel member name, matching the level text AnalyzeLog
             // stores in each row.
             if( !Enum.IsDefined(typeof(WDLogLevel), ErrorToFind) )
-                throw new BrasaRo("Invalid error type is passed.");
+                throw new WDException("Invalid error type is passed.");
 
             LogData.AddRange(InString);
             ErrorTypeToFind = ErrorToFind;
@@ -159,7 +159,7 @@ namespace EVVELOR
             InitializeComponent();
            
             if (!Enum.IsDefined(typeof(WorkType), workType))
-                throw new BrasaRo("Invalid work type passed.");
+                throw new WDException("Invalid work type passed.");
 
             CrntWorkType = workType;
             UserCancelled = false;

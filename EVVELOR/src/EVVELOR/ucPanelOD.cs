@@ -421,7 +421,7 @@ namespace EVVELOR
 					{
 						if (i.tsb == null)
 						{
-							throw new BrasaRo("Null tsb field for token: " + i.token);
+							throw new WDException("Null tsb field for token: " + i.token);
 						}
 						if (i.tsb != _seletedToolstripName)
 						{
@@ -452,7 +452,7 @@ namespace EVVELOR
 						// otherwise the whole redraw fails.
 						if (COptions_Lib.find(_odil, out live, i.token) != WelbeTix.WD_OK)
 						{
-							throw new BrasaRo("Failed to lookup token to display in odl.options: " + i.token);
+							throw new WDException("Failed to lookup token to display in odl.options: " + i.token);
 						}
 						AddDataItemToPanel(i, live);
 					}
@@ -758,7 +758,7 @@ namespace EVVELOR
 					cpa.odi = option;
 					if (COptions_Lib.find(odil.subitems, out cpa.odil, option.token) != WelbeTix.WD_OK)
 					{
-						throw new BrasaRo("Failed to lookup i->subitems[c]->token: " + option.token);
+						throw new WDException("Failed to lookup i->subitems[c]->token: " + option.token);
 					}
 					AddControlFromOption(cpa);
 					curCoords = new CCoords();
@@ -860,7 +860,7 @@ namespace EVVELOR
 					{
 						sb.Append(key + " | ");
 					}
-					throw new BrasaRo(sb.ToString());
+					throw new WDException(sb.ToString());
 				}
 				_controls.Add(cb.Name, cb);
 
@@ -878,7 +878,7 @@ namespace EVVELOR
 				bool tmpBool;
 				if (!Boolean.TryParse(pc.odil.value, out tmpBool))
 				{
-					throw new BrasaRo("Failed to parse: ucCheckbox value");
+					throw new WDException("Failed to parse: ucCheckbox value");
 				}
 				cb.Checked = tmpBool;
 				cb.Left = 0;
@@ -956,7 +956,7 @@ namespace EVVELOR
 				}
 				if (pc.odi.display == COptionDataItem.Display.WIDEGROUP && pc.odi.type != "b")
 				{
-					throw new BrasaRo("Invalid RADIOGROUP type: " + pc.odi.token);
+					throw new WDException("Invalid RADIOGROUP type: " + pc.odi.token);
 				}
 				if (pc.odi.type == "b")
 				{
@@ -993,7 +993,7 @@ namespace EVVELOR
 						}
 						else
 						{
-							throw new BrasaRo("Unknown s widget type: " + w.widgetType);
+							throw new WDException("Unknown s widget type: " + w.widgetType);
 						}
 					}
 				}
@@ -1017,17 +1017,17 @@ namespace EVVELOR
 						}
 						else
 						{
-							throw new BrasaRo("Unknown i widgetType:" + w.widgetType);
+							throw new WDException("Unknown i widgetType:" + w.widgetType);
 						}
 					}
 					else
 					{
-						throw new BrasaRo("Integer field must have widget type:" + pc.odi.token);
+						throw new WDException("Integer field must have widget type:" + pc.odi.token);
 					}
 				}
 				else
 				{
-					throw new BrasaRo("Unknown odi.type");
+					throw new WDException("Unknown odi.type");
 				}
 			}
 			catch (Exception ex)
@@ -1055,7 +1055,7 @@ namespace EVVELOR
 				bool tmpBool;
 				if (!Boolean.TryParse(pc.odil.value, out tmpBool))
 				{
-					throw new BrasaRo("Failed to parse: Checkbox value");
+					throw new WDException("Failed to parse: Checkbox value");
 				}
 				cb.Checked = tmpBool;
 
@@ -1084,7 +1084,7 @@ namespace EVVELOR
 				// the radios it holds.
 				if (pc.odi.subitems.Count == 0)
 				{
-					throw new BrasaRo("Empty radio group: " + pc.odi.token);
+					throw new WDException("Empty radio group: " + pc.odi.token);
 				}
 				
 				Panel radioPanel = new Panel();
@@ -1131,7 +1131,7 @@ namespace EVVELOR
 				bool tmpBool;
 				if (!Boolean.TryParse(pc.odil.value, out tmpBool))
 				{
-					throw new BrasaRo("Failed to parse: Radio value");
+					throw new WDException("Failed to parse: Radio value");
 				}
 				rb.Checked = tmpBool;
 				rb.CheckedChanged += new EventHandler(rb_BaseClickEvent);
@@ -1202,17 +1202,17 @@ namespace EVVELOR
 				// lies outside the current range.
 				if (!Decimal.TryParse(pc.odi.widget.min, out tmp))
 				{
-					throw new BrasaRo("Failed to parse: NumericUpDown min");
+					throw new WDException("Failed to parse: NumericUpDown min");
 				}
 				nb.Minimum = tmp;
 				if (!Decimal.TryParse(pc.odi.widget.max, out tmp))
 				{
-					throw new BrasaRo("Failed to parse: NumericUpDown max");
+					throw new WDException("Failed to parse: NumericUpDown max");
 				}
 				nb.Maximum = tmp;
 				if (!Decimal.TryParse(pc.odil.value, out tmp))
 				{
-					throw new BrasaRo("Failed to parse: NumericUpDown value");
+					throw new WDException("Failed to parse: NumericUpDown value");
 				}
 				nb.Value = tmp;
 				nb.ValueChanged += new EventHandler(nb_ValueChanged);
@@ -1333,17 +1333,17 @@ namespace EVVELOR
 				// Minimum..Maximum.
 				if (!Int32.TryParse(pc.odi.widget.min, out tmp))
 				{
-					throw new BrasaRo("Failed to parse: TrackBar min");
+					throw new WDException("Failed to parse: TrackBar min");
 				}
 				tb.Minimum = tmp;
 				if (!Int32.TryParse(pc.odi.widget.max, out tmp))
 				{
-					throw new BrasaRo("Failed to parse: TrackBar max");
+					throw new WDException("Failed to parse: TrackBar max");
 				}
 				tb.Maximum = tmp;
 				if (!Int32.TryParse(pc.odil.value, out tmp))
 				{
-					throw new BrasaRo("Failed to parse: TrackBar value");
+					throw new WDException("Failed to parse: TrackBar value");
 				}
 				tb.Value = tmp;
 				
@@ -1546,7 +1546,7 @@ namespace EVVELOR
 							}
 							else
 							{
-								throw new BrasaRo("Cannot find SITOKEN: " + id);
+								throw new WDException("Cannot find SITOKEN: " + id);
 							}
 						}
 					}
@@ -1590,7 +1590,7 @@ namespace EVVELOR
 				{
 					if (!_controls.ContainsKey(token))
 					{
-						throw new BrasaRo("Cannot find control superItemToken: " + token);
+						throw new WDException("Cannot find control superItemToken: " + token);
 					}
 					// Returns WD_OK even when the found control's Tag is not CPtrs_ControlActive,
 					// in which case pa is null.
@@ -1856,7 +1856,7 @@ namespace EVVELOR
 				}
 				else
 				{
-					throw new BrasaRo("Incorrect control type");
+					throw new WDException("Incorrect control type");
 				}
 				// Only in non-bulk mode does a checkbox drive its children; the value is stored in
 				// the live item in both modes.

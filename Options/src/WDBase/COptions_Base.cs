@@ -60,7 +60,7 @@ namespace WDBase {
                 // Only an editable instance needs a folder, because a read-only one never loads
                 // from or saves to disk.
                 if (!argReadOnly && string.IsNullOrEmpty(argFolderOptions)) {
-                    throw new BrasaRo("CTOR: folderOptions null");
+                    throw new WDException("CTOR: folderOptions null");
                 }
 
                 _optionsMode = argOptionsMode;
@@ -71,16 +71,16 @@ namespace WDBase {
                 if (_optionsMode == OptionsMode.Bulk) {
                     if (argReadOnly == true) {
                         if (!string.IsNullOrEmpty(argBulkSetName)) {
-                            throw new BrasaRo("Invalid endpart - not required");
+                            throw new WDException("Invalid endpart - not required");
                         }
                     } else {
                         if (string.IsNullOrEmpty(argBulkSetName)) {
-                            throw new BrasaRo("Endpart required ");
+                            throw new WDException("Endpart required ");
                         }
                     }
                 } else {
                     if (!string.IsNullOrEmpty(argBulkSetName)) {
-                        throw new BrasaRo("Invalid endpart - not required");
+                        throw new WDException("Invalid endpart - not required");
                     }
                 }
 
@@ -151,7 +151,7 @@ namespace WDBase {
         // Internal sets
         public void SetPath_FolderOptions(string folderOptions) {
             if (string.IsNullOrEmpty(folderOptions))
-                throw new BrasaRo("folderOptions null");
+                throw new WDException("folderOptions null");
 
             _folderOptions = folderOptions;
 
@@ -249,7 +249,7 @@ namespace WDBase {
                         break;
                 }
             } catch (Exception f) {
-                throw new BrasaRo("_LoadStatics", f);
+                throw new WDException("_LoadStatics", f);
             }
         }
 
@@ -525,12 +525,12 @@ namespace WDBase {
                 try {
                     // Cant have an accountName if its already set
                     if (!string.IsNullOrEmpty(this.accountName_Impersonating)) {
-                        throw new BrasaRo("Accountname was not null when specific accountName requested. Invalid usage of function: " + this.accountName_Impersonating + "|" + accountName);
+                        throw new WDException("Accountname was not null when specific accountName requested. Invalid usage of function: " + this.accountName_Impersonating + "|" + accountName);
                     }
 
                     // Cant include config_Impersonating if its already set
                     if (!string.IsNullOrEmpty(this.config_Impersonating)) {
-                        throw new BrasaRo("Config was not null when specific accountName requested for Scheduled config. Invalid usage of function: " + this.accountName_Impersonating + "|" + this.config_Impersonating);
+                        throw new WDException("Config was not null when specific accountName requested for Scheduled config. Invalid usage of function: " + this.accountName_Impersonating + "|" + this.config_Impersonating);
                     }
 
                     this.accountName_Impersonating = accountName;
@@ -558,7 +558,7 @@ namespace WDBase {
                         Get(token, out valueString);
                         value = (T)(Object)valueString;
                     } else {
-                        throw new BrasaRo("Type not recognised for enum: " + token.ToString());
+                        throw new WDException("Type not recognised for enum: " + token.ToString());
                     }
                 } catch (Exception f) {
                     throw f;
@@ -581,10 +581,10 @@ namespace WDBase {
                 Get(argToken, out value, typeof(bool));
 
                 if (!bool.TryParse(value, out argValueOut)) {
-                    throw new BrasaRo("bool parse failed " + argToken.ToString());
+                    throw new WDException("bool parse failed " + argToken.ToString());
                 }
             } catch (Exception f) {
-                BrasaRo cf = new BrasaRo("Failed to get options token: " + argToken.ToString(), f);
+                WDException cf = new WDException("Failed to get options token: " + argToken.ToString(), f);
                 throw cf;
             }
         }
@@ -598,10 +598,10 @@ namespace WDBase {
                 Get(argToken, out value, typeof(Int32));
 
                 if (!Int32.TryParse(value, out argValueOut)) {
-                    throw new BrasaRo("Int parse failed " + argToken.ToString());
+                    throw new WDException("Int parse failed " + argToken.ToString());
                 }
             } catch (Exception f) {
-                BrasaRo cf = new BrasaRo("Failed to get options token: " + argToken.ToString(), f);
+                WDException cf = new WDException("Failed to get options token: " + argToken.ToString(), f);
                 throw cf;
             }
         }
@@ -613,7 +613,7 @@ namespace WDBase {
 
                 Get(argToken, out argValueOut, typeof(String));
             } catch (Exception f) {
-                BrasaRo cf = new BrasaRo("Failed to get options token: " + argToken.ToString(), f);
+                WDException cf = new WDException("Failed to get options token: " + argToken.ToString(), f);
                 throw cf;
             }
         }
@@ -627,7 +627,7 @@ namespace WDBase {
                 this.Get(argToken, out oD, out oDL);
 
                 if (oD.display == COptionDataItem.Display.section) {
-                    throw new BrasaRo("Cannot call GET on radiogroup");
+                    throw new WDException("Cannot call GET on radiogroup");
                 }
 
                 // We have to check if the current item is required by a superitem and if so is the superitem active?
@@ -644,12 +644,12 @@ namespace WDBase {
                 if (ValueType == typeof(bool)) {
                     // Type checks
                     if (oD.type != "b") {
-                        throw new BrasaRo("Item Type != b " + oD.token);
+                        throw new WDException("Item Type != b " + oD.token);
                     }
 
                     // is there even anything to process
                     if (oDL.value == null) {
-                        throw new BrasaRo("Type b value does not exist for token: " + oD.token);
+                        throw new WDException("Type b value does not exist for token: " + oD.token);
                     }
 
                     // if the superitem ISNT active then default to false for boolean values
@@ -661,34 +661,34 @@ namespace WDBase {
                 } else if (ValueType == typeof(Int32)) {
                     // Type checks
                     if (oD.type != "i") {
-                        throw new BrasaRo("Item Type != i " + oD.token);
+                        throw new WDException("Item Type != i " + oD.token);
                     }
 
                     // is there even anything to process
                     if (oDL.value == null) {
-                        throw new BrasaRo("Type i value does not exist for token: " + oD.token);
+                        throw new WDException("Type i value does not exist for token: " + oD.token);
                     }
 
                     // i tokens arent allowed to depend on superitems because they cannot provide default values if the superitem is false
                     if (oD.superItemToken != null && superItemValue == false) {
-                        throw new BrasaRo("Illegal get i call where sv false for: " + oD.token);
+                        throw new WDException("Illegal get i call where sv false for: " + oD.token);
                     }
 
                     argValueOut = oDL.value;
                 } else if (ValueType == typeof(String)) {
                     // Type checks
                     if (oD.type != "s") {
-                        throw new BrasaRo("Item Type != s " + oD.token);
+                        throw new WDException("Item Type != s " + oD.token);
                     }
 
                     // is there even anything to process
                     if (oDL.value == null) {
-                        throw new BrasaRo("Type s value does not exist for token: " + oD.token);
+                        throw new WDException("Type s value does not exist for token: " + oD.token);
                     }
 
                     // s tokens arent allowed to depend on superitems because they cannot provide default values if the superitem is false
                     if (oD.superItemToken != null && superItemValue == false) {
-                        throw new BrasaRo("Illegal get s call where sv false for: " + oD.token);
+                        throw new WDException("Illegal get s call where sv false for: " + oD.token);
                     }
 
                     argValueOut = oDL.value;
@@ -701,11 +701,11 @@ namespace WDBase {
 
             try {
                 if (this.Set_(argToken, argValueIn.ToString()) != WelbeTix.Success) {
-                    throw new BrasaRo("Failed to Set Boolean, check previous exception.");
+                    throw new WDException("Failed to Set Boolean, check previous exception.");
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                BrasaRo cf = new BrasaRo("Failed to set options token: " + argToken.ToString(), f);
+                WDException cf = new WDException("Failed to set options token: " + argToken.ToString(), f);
                 FileLogger.LogException(cf);
             }
 
@@ -717,11 +717,11 @@ namespace WDBase {
 
             try {
                 if (this.Set_(argToken, argValueIn.ToString()) != WelbeTix.Success) {
-                    throw new BrasaRo("Failed to Set Int32, check previous exception.");
+                    throw new WDException("Failed to Set Int32, check previous exception.");
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                BrasaRo cf = new BrasaRo("Failed to set options token: " + argToken.ToString(), f);
+                WDException cf = new WDException("Failed to set options token: " + argToken.ToString(), f);
                 FileLogger.LogException(cf);
             }
 
@@ -733,11 +733,11 @@ namespace WDBase {
 
             try {
                 if (this.Set_(argToken, argValueIn) != WelbeTix.Success) {
-                    throw new BrasaRo("Failed to Set String, check previous exception.");
+                    throw new WDException("Failed to Set String, check previous exception.");
                 }
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                BrasaRo cf = new BrasaRo("Failed to set options token: " + argToken.ToString(), f);
+                WDException cf = new WDException("Failed to set options token: " + argToken.ToString(), f);
                 FileLogger.LogException(cf);
             }
 
@@ -754,7 +754,7 @@ namespace WDBase {
                     // Null or empty values are rejected, so later reads never meet an empty stored
                     // value. The typed Set overloads pass in bool or int ToString output.
                     if (string.IsNullOrEmpty(argValueIn)) {
-                        throw new BrasaRo("Invalid value is passed to be set");
+                        throw new WDException("Invalid value is passed to be set");
                     }
 
                     this.Get(argToken, out oD, out oDL);
@@ -762,7 +762,7 @@ namespace WDBase {
                     // Section items group radio options and hold no value of their own, so they
                     // cannot be read or written directly.
                     if (oD.display == COptionDataItem.Display.section) {
-                        throw new BrasaRo("Cannot call SET on radiogroup");
+                        throw new WDException("Cannot call SET on radiogroup");
                     }
 
                     oDL.value = argValueIn;
@@ -786,7 +786,7 @@ namespace WDBase {
             foreach (CPair p in cset.pairs) {
                 // Validate appropriate key and value types
                 if (!p.valueIsBoolString) {
-                    throw new BrasaRo("Value should be bool for drives");
+                    throw new WDException("Value should be bool for drives");
                 }
 
                 if (p.v == bool.TrueString) {
@@ -820,7 +820,7 @@ namespace WDBase {
                     EventLogger.DeepCopy<CSettings>(oDL.settings, out argValueOut);
                 }
             } catch (Exception f) {
-                throw new BrasaRo("Failed to get settings for token: " + argToken.ToString(), f);
+                throw new WDException("Failed to get settings for token: " + argToken.ToString(), f);
             }
         }
 
@@ -896,7 +896,7 @@ namespace WDBase {
                 // Fail if asking for user level setting and user has not been identified
                 // This occasionally occurs when user/account name is not correctly set which is always a serious issue
                 if (accountName == null) {
-                    throw new BrasaRo("No account name to lookup token: " + argName);
+                    throw new WDException("No account name to lookup token: " + argName);
                 }
 
                 // The static definition for a user token always comes from the all-users Default
@@ -907,16 +907,16 @@ namespace WDBase {
                 // "[All Users]" account resolve to "Default" through the entry set in ResetUsersl.
                 if (configToLookup == null) {
                     if (Get(accountName, out configToLookup) != WelbeTix.Success) {
-                        throw new BrasaRo("Failed to obtain default config for accountName: " + configToLookup);
+                        throw new WDException("Failed to obtain default config for accountName: " + configToLookup);
                     }
                 }
 
                 if (!_usersl.ContainsKey(accountName)) {
-                    throw new BrasaRo("Usersl is missing the key: " + accountName);
+                    throw new WDException("Usersl is missing the key: " + accountName);
                 }
 
                 if (!_usersl[accountName].ContainsKey(configToLookup)) {
-                    throw new BrasaRo("Usersl accountName: " + accountName + " is missing the configToLookup: " + configToLookup);
+                    throw new WDException("Usersl accountName: " + accountName + " is missing the configToLookup: " + configToLookup);
                 }
 
                 resultLive = COptions_Lib.find(_usersl[accountName][configToLookup].options, out oDL, argName);
@@ -950,17 +950,17 @@ namespace WDBase {
                     }
                 }
             } else {
-                throw new BrasaRo("Unknown token: " + argName);
+                throw new WDException("Unknown token: " + argName);
             }
 
             // Both the static definition and the live item must be found. Callers rely on oD and
             // oDL being non-null after a normal return.
             if (resultStatic != WelbeTix.Success) {
-                throw new BrasaRo("Failed static lookup token: " + argName);
+                throw new WDException("Failed static lookup token: " + argName);
             }
 
             if (resultLive != WelbeTix.Success) {
-                throw new BrasaRo("Failed live lookup token: " + argName);
+                throw new WDException("Failed live lookup token: " + argName);
             }
         }
 
@@ -1010,7 +1010,7 @@ namespace WDBase {
                     if (_optionsMode == OptionsMode.Bulk || _optionsMode == OptionsMode.System) {
                         if (_oLib.loadOptions(_folderSystem, out loadedOD) == WelbeTix.Success) {
                             if (_oLib.update(_sysl, loadedOD) != WelbeTix.Success) {
-                                throw new BrasaRo("Failed to merge System data from " + _folderSystem);
+                                throw new WDException("Failed to merge System data from " + _folderSystem);
                             }
                         }
                     }
@@ -1018,7 +1018,7 @@ namespace WDBase {
                     if (_optionsMode == OptionsMode.Bulk) {
                         if (_oLib.loadOptions(_folderBulk, out loadedOD) == WelbeTix.Success) {
                             if (_oLib.update(_bol, loadedOD) != WelbeTix.Success) {
-                                throw new BrasaRo("Failed to merge Bol data from " + _folderBulk);
+                                throw new WDException("Failed to merge Bol data from " + _folderBulk);
                             }
                         }
                     }
@@ -1026,7 +1026,7 @@ namespace WDBase {
                     if (_optionsMode == OptionsMode.Server) {
                         if (_oLib.loadOptions(_folderServer, out loadedOD) == WelbeTix.Success) {
                             if (_oLib.update(_serverl, loadedOD) != WelbeTix.Success) {
-                                throw new BrasaRo("Failed to merge serverl data from " + _folderServer);
+                                throw new WDException("Failed to merge serverl data from " + _folderServer);
                             }
                         }
                     }
@@ -1038,7 +1038,7 @@ namespace WDBase {
                         // all-users folder is then read.
                         if (File_Configurations.Exists(_fileScheduled) == WelbeTix.Success) {
                             if (File_Configurations.Load(out _scheduledConfigs, _fileScheduled) != WelbeTix.Success) {
-                                throw new BrasaRo("Failed to load scheduled configurations from " + _fileScheduled);
+                                throw new WDException("Failed to load scheduled configurations from " + _fileScheduled);
                             }
                         } else {
                             FileLogger.LogFormatted(WDLogLevel.Gen_Warning_NonCritical, "Scheduled configurations not found. Please open, check and save Options in Jalmerix Control Panel");
@@ -1047,11 +1047,11 @@ namespace WDBase {
                         // Load special
                         if (_scheduledConfigs.Count > 0) {
                             if (!_users.ContainsKey("[All Users]")) {
-                                throw new BrasaRo("Users does not contain required key : [All Users]");
+                                throw new WDException("Users does not contain required key : [All Users]");
                             }
 
                             if (!_users["[All Users]"].ContainsKey("Default")) {
-                                throw new BrasaRo("users[All Users] does not contain key: Default");
+                                throw new WDException("users[All Users] does not contain key: Default");
                             }
 
                             // Make a single default reference for all the default override checking
@@ -1064,7 +1064,7 @@ namespace WDBase {
                                 // into a folder-safe name only to build the path. The unsanitised
                                 // loopAccount is still the key used in _usersl.
                                 if (EventLogger.ReplaceInvalidFileNameCharacters(ref accountName, true) != WelbeTix.Success) {
-                                    throw new BrasaRo("Failed to translate user account path: " + accountName);
+                                    throw new WDException("Failed to translate user account path: " + accountName);
                                 }
 
                                 // Now load the options in that directory
@@ -1076,11 +1076,11 @@ namespace WDBase {
                                 // account keeps whatever live data it already had.
                                 if (_oLib.loadOptions(folderToLoad, out loadedDataBySubConfig) == WelbeTix.Success && loadedDataBySubConfig.Count > 0) {
                                     if (!_users.ContainsKey("[All Users]")) {
-                                        throw new BrasaRo("Users does not contain required key : [All Users]");
+                                        throw new WDException("Users does not contain required key : [All Users]");
                                     }
 
                                     if (!_users["[All Users]"].ContainsKey("Default")) {
-                                        throw new BrasaRo("users[All Users] does not contain key: Default");
+                                        throw new WDException("users[All Users] does not contain key: Default");
                                     }
 
                                     // Subfolder data is checked against the built-in Default user
@@ -1095,7 +1095,7 @@ namespace WDBase {
 
                                         // Do an integrity check because we are expecting default user options to be preloaded
                                         if (loadedDataBySubConfig_byOptionDict.wd_data_version > userDataReferenceVersion) {
-                                            throw new BrasaRo(
+                                            throw new WDException(
                                                 string.Format("Data version error, live load failed in section {0} : The Source data {1} is newer than this Applications version {2}. Please Update this application to its latest version.",
                                                 loadedDataBySubConfig_byOptionDict.section,
                                                 loadedDataBySubConfig_byOptionDict.wd_data_version,
@@ -1320,7 +1320,7 @@ namespace WDBase {
                 value = (T)serializer.Deserialize(reader);
             } catch (Exception f) {
                 result = WelbeTix.Failure;
-                FileLogger.LogException(new BrasaRo("\r\n - Failed to read XML resource named: " + resourceName, f));
+                FileLogger.LogException(new WDException("\r\n - Failed to read XML resource named: " + resourceName, f));
                 throw f;
             }
 

@@ -58,7 +58,7 @@ namespace WDRemoting
             try
             {
                 if (command == null)
-                    throw new BrasaRo("No command to send, Initialize was not called");
+                    throw new WDException("No command to send, Initialize was not called");
 
                 worker = new Thread(new ThreadStart(Run));
                 worker.IsBackground = true;

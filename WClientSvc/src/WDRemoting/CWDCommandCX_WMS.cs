@@ -37,7 +37,7 @@ namespace WDRemoting
             try
             {
                 if (commandWMS == null)
-                    throw new BrasaRo("No command to send, Initialize was not called");
+                    throw new WDException("No command to send, Initialize was not called");
 
                 Thread worker = new Thread(new ThreadStart(Run));
                 worker.IsBackground = true;

@@ -62,7 +62,7 @@ namespace WDRemoting
                 }
 
                 if (c == null)
-                    throw new BrasaRo("Null command received");
+                    throw new WDException("Null command received");
 
                 IPAddress caller = CallerSink.Current;
 

@@ -77,7 +77,7 @@ namespace WDRemoting
         private static IRServerObject_User Connect(string portName)
         {
             if (String.IsNullOrEmpty(portName))
-                throw new BrasaRo("Blank user program port name");
+                throw new WDException("Blank user program port name");
 
             return (IRServerObject_User)Activator.GetObject(typeof(IRServerObject_User), RemotingChannels.IpcUrl(portName, UserAppEndpoint.ObjectUri));
         }

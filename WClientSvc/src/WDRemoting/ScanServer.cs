@@ -83,7 +83,7 @@ namespace WDRemoting
                             }
                             catch (SocketException ex)
                             {
-                                throw new BrasaRo(Constants.ServiceStrings.MulticastJoinFailedMessage + address.ToString(), ex);
+                                throw new WDException(Constants.ServiceStrings.MulticastJoinFailedMessage + address.ToString(), ex);
                             }
                         }
                         else

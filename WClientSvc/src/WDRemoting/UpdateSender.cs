@@ -31,7 +31,7 @@ namespace WDRemoting
             try
             {
                 if (serverIP == null)
-                    throw new BrasaRo("No management server address to send the update to");
+                    throw new WDException("No management server address to send the update to");
 
                 int port = serverPort;
 

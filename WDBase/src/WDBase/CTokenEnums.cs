@@ -43,7 +43,7 @@ namespace WDBase
 				en = (Enum) Enum.Parse(typeof (GeneralTokens), superItemToken);
 			}
 			else
-				throw new BrasaRo("Failed to find enum value for token: "+superItemToken);
+				throw new WDException("Failed to find enum value for token: "+superItemToken);
 		}
 
 	} // CTokenEnums

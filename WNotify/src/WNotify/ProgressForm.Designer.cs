@@ -270,7 +270,7 @@ namespace WNotify
                         break;
 
                     default:
-                        throw new BrasaRo("Unable to show form due to unexpected scripting method");
+                        throw new WDException("Unable to show form due to unexpected scripting method");
                 }
             }
             catch (Exception x)

@@ -305,7 +305,7 @@ namespace WNotify
                     this.sendShutAndCleanCommand(CCommand.CommandType.ECMD_CLIENT_RESTART_AND_CLEAN, true /*getPrompt*/);
                     break;
                 default:
-                    throw new BrasaRo("Unknown AutoCleanSetting: " + NotifyCore.autoCleanMode.ToString());
+                    throw new WDException("Unknown AutoCleanSetting: " + NotifyCore.autoCleanMode.ToString());
             }
         }
 
@@ -375,7 +375,7 @@ namespace WNotify
                     stRes = NotifyCore.SendCommand(ref c2);
 
                     if (stRes != WelbeTix.WD_SUCCESS)
-                    { throw new BrasaRo("Command to service failed to cache thread security. Cleaning may be restricted in this logon"); }
+                    { throw new WDException("Command to service failed to cache thread security. Cleaning may be restricted in this logon"); }
                 }
             }
             catch (Exception x)
@@ -537,7 +537,7 @@ namespace WNotify
                     blocked = true;
 
                     if (AppEnvironment.OsInfo.Family < OsVersionInfo.WDOSFamily.Vista)
-                    { throw new BrasaRo("No cancel available on this OS"); }
+                    { throw new WDException("No cancel available on this OS"); }
 
                     this.ShowCleaningNotice();
                 }
