@@ -960,11 +960,10 @@ public class ClientConnectionManager : IDisposable
 
             // The backup is cleared only after a successful send, so if the send fails,
             // that backup is resent.
-            object sentBackup = null;
-            if (ClientCore.BackupData != null)
+            CBackupData sentBackup = ClientCore.BackupData;
+            if (sentBackup != null)
             {
-                cx.backupData = ClientCore.BackupData;
-                sentBackup = ClientCore.BackupData;
+                cx.backupData = sentBackup;
             }
 
             ((IUpdateTransmitter)tcpSendUpdateToServer).SetServer(serverIPStr, startTcpServerPort);
