@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using EVVELOR;
 using Microsoft.Win32;
+using WDRemoting;
 using Xunit;
 
 /// <summary>
@@ -167,8 +168,31 @@ public class ManagementServerTests : IClassFixture<ManagementServer>
 
         Assert.Equal(WelbeTix.OK, server.Ask("Command_Install"));
         Assert.Equal(ConnectionStatus.NotRegistered, server.Status().connectionStatus);
+        // With no server bound, a command that names no server is refused too.
+        Assert.Equal(WelbeTix.ERROR_05005, SendWithoutServerGuid(CCommand.CommandType.Command_Install));
         Assert.Equal(WelbeTix.OK, server.Ask("Command_SetWMSGuid"));
         Assert.Equal(ConnectionStatus.Connected, server.Status().connectionStatus);
+    }
+
+    /// <summary>A command to the client's TCP server, sent as a server does, with no server GUID.</summary>
+    private WelbeTix SendWithoutServerGuid(CCommand.CommandType type)
+    {
+        CCommand command = new CCommand(type);
+        command.issuer = WDApps.WMS;
+        command.issuerGuidStr = "";
+        CClientExport cx = new CClientExport();
+        cx.tcpDataOrNull = new CTcpData();
+        cx.tcpDataOrNull.clientIP = System.Net.IPAddress.Loopback;
+        cx.StatusInfo = new CClientStatus();
+        cx.StatusInfo.clientPortTCP = server.Port;
+        ManualResetEvent done = new ManualResetEvent(false);
+        WelbeTix answer = WelbeTix.NONE_CAN_CONTINUE;
+        CWDCMDCNVCX_WithUI sender = new CWDCMDCNVCX_WithUI(Constants.ServiceStrings.RemotingSettings.MinRetries);
+        sender.Initialize(command, cx);
+        sender.Attach_CXEnd_EventHandler(delegate (EventArgs_CommandCX e) { answer = e.command_wd_retval; done.Set(); return WelbeTix.OK; });
+        sender.Start_CommandCXWithUI();
+        done.WaitOne(60000);
+        return answer;
     }
 
     [Fact]

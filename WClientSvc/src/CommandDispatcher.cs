@@ -495,7 +495,7 @@ public class CommandDispatcher
                 command.authStatus = AuthStatus.CALLER_AUTH_USER;
                 result = WelbeTix.Success;
             }
-            else if (command.issuerGuidStr == ClientCore.ClientStatusInfo.wmsGuidStr)
+            else if (!string.IsNullOrEmpty(command.issuerGuidStr) && command.issuerGuidStr == ClientCore.ClientStatusInfo.wmsGuidStr)
             {
                 command.authStatus = AuthStatus.CALLER_AUTH_ADMIN;
                 result = WelbeTix.Success;
