@@ -132,6 +132,21 @@ public class BrowserTests : IDisposable
         Assert.Equal(new[] { "1", "3" }, Sql(history, "SELECT id FROM urls ORDER BY id"));
         Assert.Equal(new[] { "1", "3" }, Sql(history, "SELECT url FROM visits ORDER BY url"));
         Assert.False(File.Exists(opera));
+
+        // By age: a record with no title still takes four lines, and what follows a block that
+        // cannot be read is written back as it was.
+        string recent = OperaTime(1), old = OperaTime(30);
+        File.WriteAllText(opera, "\nhttp://new.example/\n" + recent + "\n-1\nold\nhttp://old.example/\n" + old + "\n-1\n" +
+            "bad\nhttp://bad.example/\nx\n-1\nafter\nhttp://after.example/\n" + recent + "\n-1\n");
+        Clean("OPERA_HISTORY", "OPERA_HISTORY_PERIOD_DAYS_RECENT", "OPERA_HISTORY_PERIOD_DAYS_RECENT_NUMBER=7");
+        Assert.Equal("old\nhttp://old.example/\n" + old + "\n-1\nbad\nhttp://bad.example/\nx\n-1\nafter\nhttp://after.example/\n" + recent + "\n-1\n",
+            File.ReadAllText(opera));
+    }
+
+    /// <summary>Unix seconds (Opera's time), days ago.</summary>
+    private static string OperaTime(int daysAgo)
+    {
+        return ((long)(DateTime.UtcNow.AddDays(-daysAgo) - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
     }
 
     private string FirefoxProfile()

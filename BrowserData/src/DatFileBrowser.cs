@@ -126,16 +126,16 @@ namespace BrowserData
 			string content = FileHelper.ReadAllText(path);
 			foreach (object record in records)
 			{
-				// RemoveEmptyEntries also drops blank lines, so an empty title shifts every later
-				// block and breaks the four-line framing.
-				string[] lines = content.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				// Blank lines are kept, so a record with an empty title keeps the four-line framing.
+				string[] lines = FileHelper.SplitLines(content, false);
 				StringBuilder kept = new StringBuilder();
 				for (int i = 0; i + 3 < lines.Length; i += 4)
 				{
-					// Parsing stops at the first malformed block, and that block and everything
-					// after it are dropped from the rewritten file.
+					// Parsing stops at the first malformed block; that block and everything after
+					// it are written back as they were.
 					if (!number.IsMatch(lines[i + 2]) || !signedNumber.IsMatch(lines[i + 3]))
 					{
+						kept.Append(string.Join("\n", lines, i, lines.Length - i));
 						break;
 					}
 					bool matches = false;
@@ -228,7 +228,7 @@ namespace BrowserData
 			List<CacheContext.CacheEntry> list = new List<CacheContext.CacheEntry>();
 			Regex number = new Regex("^[0-9]+$");
 			Regex signedNumber = new Regex("^-?[0-9]+$");
-			string[] lines = FileHelper.ReadLines(this.FullPath() + "\\global_history.dat", true);
+			string[] lines = FileHelper.ReadLines(this.FullPath() + "\\global_history.dat", false);
 			for (int i = 0; i + 3 < lines.Length; i += 4)
 			{
 				if (!number.IsMatch(lines[i + 2]) || !signedNumber.IsMatch(lines[i + 3]))
