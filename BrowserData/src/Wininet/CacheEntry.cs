@@ -37,21 +37,21 @@ namespace BrowserData.Wininet
 		/// </summary>
 		public uint HitCount;
 		/// <summary>
-		/// 与此缓存条目关联的标志。
+		/// 文件大小的低32位。
 		/// </summary>
-		public uint Flags;
+		public uint SizeLow;
 		/// <summary>
 		/// 文件大小的高32位。
 		/// </summary>
 		public uint SizeHigh;
 		/// <summary>
-		/// 将文件标记为存储在缓存中的 FILETIME 结构。
-		/// </summary>
-		public System.Runtime.InteropServices.ComTypes.FILETIME CreationTime;
-		/// <summary>
 		/// 用于下载的最后修改时间的FILETIME结构。
 		/// </summary>
 		public System.Runtime.InteropServices.ComTypes.FILETIME LastModifiedTime;
+		/// <summary>
+		/// 过期时间的FILETIME结构。
+		/// </summary>
+		public System.Runtime.InteropServices.ComTypes.FILETIME ExpireTime;
 		/// <summary>
 		/// 上次被访问的FILETIME结构。
 		/// </summary>
