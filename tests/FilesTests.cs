@@ -71,6 +71,18 @@ public class FilesTests
         Assert.Equal(WelbeTix.rcr_NotProcessed, files.RemoveFile("x/" + Path.GetFileName(paths[0])));
         Assert.All(paths, p => Assert.True(File.Exists(p)));
         Directory.Delete(dir, true);
+
+        // A path of three characters or fewer is a whole drive: nothing under it goes.
+        Directory.CreateDirectory("/wq/sub");
+        try
+        {
+            Assert.Equal(WelbeTix.rcr_ExceptionEncountered, files.RemoveFolder("/wq", true));
+            Assert.True(Directory.Exists("/wq/sub"));
+        }
+        finally
+        {
+            Directory.Delete("/wq", true);
+        }
     }
 
     [Fact]

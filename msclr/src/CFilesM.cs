@@ -246,6 +246,10 @@ public partial class CFilesM {
             }
             if (flag) {
                 FileLogger.LogFormatted(WDLogLevel.ll_Highlight, string.Format("Removing path {0} ...", path), new object[0]);
+                // The drive-root guard of DeleteDirectory, before any subfolder goes.
+                if ((path.Length <= 3) && !this._ALLOW_ENTIRE_DRIVES) {
+                    throw new WDException("Attempted to delete files across an entire drive. Not allowed in the Preferences (Allow Entire Drives)");
+                }
                 subDirs = new List<CDirectory>();
                 EventLogger.AddSubfolders(ref subDirs, path);
                 if (subDirs.Count > 0) {
