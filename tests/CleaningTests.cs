@@ -326,8 +326,11 @@ public class CleaningTests
             File.Delete(f);
     }
 
-    [Fact]
-    public void StopCleaningEndsARunInProgressAndTheStatusGoesBackToReady()
+    /// <summary>Stopped by the order, or by a user's logon when the options say so (no shutdown stored).</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void StopCleaningEndsARunInProgressAndTheStatusGoesBackToReady(bool byLogon)
     {
         AppDomain.CurrentDomain.SetData("mark", "wdclean-stop");
         MakeTree(SysDir);
@@ -340,13 +343,23 @@ public class CleaningTests
             service.Do(Clean);
             Thread.Sleep(500);
             Assert.Equal(ClientStatus.Cleaning, Send(CCommand.CommandType.Command_TestConnection, WDApps.ControlPanel, WelbeTix.OK).commandCPL.cx.StatusInfo.clientStatus);
-            Send(CCommand.CommandType.Command_StopCleaning, WDApps.ControlPanel, WelbeTix.OK);
+            if (byLogon)
+                service.Do(LogOn);
+            else
+                Send(CCommand.CommandType.Command_StopCleaning, WDApps.ControlPanel, WelbeTix.OK);
             service.Do(WaitForReady);
             Assert.Equal(ClientStatus.Ready, Send(CCommand.CommandType.Command_TestConnection, WDApps.ControlPanel, WelbeTix.OK).commandCPL.cx.StatusInfo.clientStatus);
             Assert.NotEmpty(Directory.GetFiles(SysDir + "/inner"));
             Assert.True(Directory.Exists(SysDir + "/masked"));
             Assert.True(File.Exists(SysDir + "/masked/a.log"));
         }
+    }
+
+    private static void LogOn()
+    {
+        ClientCore.AccountSidResolver.Set(STokens.AUTO_STOP, true);
+        ClientCore.AccountSidResolver.Set(STokens.AUTO_STOP_ON_LOGON, true);
+        ClientCore.OnUserLogon(null, new SensLogon2EventArgs { Username = UserName });
     }
 
     /// <summary>An issuer that the service starts no cleaning for must leave the status at Ready.</summary>

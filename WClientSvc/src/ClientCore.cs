@@ -1261,9 +1261,10 @@ public class ClientCore
         bool goforit_a = false;
         // Every shutdown setting of sleep, standby, logoff, reboot or shutdown leaves cleaning
         // running. A pending post-clean shutdown is cancelled. A forced logoff always stops
-        // cleaning, and any other setting stops it only if the options require that.
+        // cleaning, and any other setting (or none stored) stops it only if the options require
+        // that.
         using (LockScope.Acquire(StatusLock))
-            switch (ShutdownInfo.shutdownSetting)
+            switch (ShutdownInfo == null ? ShutdownSetting.NONE : ShutdownInfo.shutdownSetting)
             {
                 case ShutdownSetting.HIBERNATE:
                 case ShutdownSetting.STANDBY:
@@ -1275,8 +1276,6 @@ public class ClientCore
                 case ShutdownSetting.POSTCLEAN_SHUTDOWN1:
                 case ShutdownSetting.POSTCLEAN_SHUTDOWN2:
                     FileLogger.LogFormatted(WDLogLevel.LOG_NOTICE, "Cancelled shutdown after clean due to user logon");
-                    // ShutdownInfo is read here with no null check, and it is set to null just
-                    // below.
                     ShutdownInfo = null;
                     break;
 
