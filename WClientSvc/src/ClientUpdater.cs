@@ -199,10 +199,11 @@ using System.IO;
 										this.updaterThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.runUpdaterThreadFunc));
 										this.updaterThread.Name = "CLIENT_UPDATE_DOWNLOADER";
 										this.updaterThread.IsBackground = true;
-										this.updaterThread.Start();
-										// Set after Start. If Start throws, the catch clears the
-										// flag again.
+										// Set before Start, so the thread's finally clears it even
+										// when it ends at once. If Start throws, the catch clears
+										// the flag again.
 										this.managerBusy = true;
+										this.updaterThread.Start();
 										retVal = WelbeTix.WD_SUCCESS;
 									}
 								}
