@@ -30,6 +30,7 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         string report = Run(new string[0], TrayDriver);
         Assert.Contains("tip: Windisk\n", report);
         Assert.Contains("tip: Windisk Removing files\n", report);
+        Assert.Contains("tip: Windisk Stopping the cleaning\n", report);
         Assert.Contains("balloon: This software is unlicensed", report);
         Assert.Contains("second copy ended\n", report);
     }
@@ -40,6 +41,10 @@ public class NotifyTests : IClassFixture<ServiceProcess>
         Report("tip: " + Field<NotifyIcon>(main, "notifyIcon1").Text);
         Push(Status(ClientStatus.Cleaning, "Removing files"));
         WaitFor("MainForm", s => Field<NotifyIcon>(s, "notifyIcon1").Text.EndsWith("files"));
+        Report("tip: " + Field<NotifyIcon>(main, "notifyIcon1").Text);
+        // The stop that follows a cleaning update shows too.
+        Push(Status(ClientStatus.Stopping, "Stopping the cleaning"));
+        WaitFor("MainForm", s => Field<NotifyIcon>(s, "notifyIcon1").Text.EndsWith("cleaning"));
         Report("tip: " + Field<NotifyIcon>(main, "notifyIcon1").Text);
         CCommand order = new CCommand(CCommand.CommandType.Command_StartCleaning_Manual);
         ServiceProcess.Send(ref order);

@@ -421,7 +421,7 @@ public class NotifyCore
                                     {
                                         if (NotifyCore.pendingNotify != null)
                                         {
-                                            if (A_0.cx.StatusInfo.clientStatus != ClientStatus.STATUS_COMPLETED)
+                                            if (NotifyCore.pendingNotify.cx.StatusInfo.clientStatus != ClientStatus.STATUS_COMPLETED)
                                             {
                                                 lv_IsPostANDgtELSE = true;
                                             }
