@@ -186,11 +186,13 @@ namespace WShellClean
                             deleteRequestFile = false;
                             CUIUtils.LaunchThisExeAsAdmin(null);
                             Close();
+                            return;
                         }
                         else if (answer == DialogResult.Cancel)
                         {
                             FileLogger.LogFormatted(WDLogLevel.INFO_CLIENT, "User aborted cleaning.");
                             Close();
+                            return;
                         }
                     }
 
