@@ -51,27 +51,34 @@ public class OdbcInstaller
     }
 
     /// <summary>
-    /// The P/Invoke calls are not wrapped here, so an exception thrown on this thread is not
-    /// handled by this method.
+    /// An exception thrown on this thread (a DLL that is missing or does not load) is logged, so
+    /// it does not end the process.
     /// </summary>
     static void odbcInstallThreadProc()
     {
-        FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc Start");
-
-        int osBitNess = ArchitectureHelper.GetPlatform();
-
-        if (osBitNess == OsBitness64)
+        try
         {
-            // Each DLL is loaded only when its entry point is first called, so only the DLL for
-            // this OS has to load.
-            install_64(IntPtr.Zero, IntPtr.Zero, "[quiet]", 0);
-        }
-        else
-        {
-            install_32(IntPtr.Zero, IntPtr.Zero, "[quiet]", 0);
-        }
+            FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc Start");
 
-        FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc End");
+            int osBitNess = ArchitectureHelper.GetPlatform();
+
+            if (osBitNess == OsBitness64)
+            {
+                // Each DLL is loaded only when its entry point is first called, so only the DLL
+                // for this OS has to load.
+                install_64(IntPtr.Zero, IntPtr.Zero, "[quiet]", 0);
+            }
+            else
+            {
+                install_32(IntPtr.Zero, IntPtr.Zero, "[quiet]", 0);
+            }
+
+            FileLogger.LogFormatted(WDLogLevel.Detail, "ODBC Install ThreadProc End");
+        }
+        catch (Exception i)
+        {
+            FileLogger.LogException(i);
+        }
     }
 
     public static void UninstallDrivers()
