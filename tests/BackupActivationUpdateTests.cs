@@ -134,6 +134,7 @@ public class BackupActivationUpdateTests : IClassFixture<VendorFixture>
         Assert.Contains("changed True", seen);
         Assert.Contains("Restore completed successfully", seen);
         Assert.Contains("restored True", seen);
+        Assert.Matches("options only:\n.*\n.*Restore completed successfully", seen);
         Assert.Contains("ZipException", seen);
     }
 
@@ -167,6 +168,20 @@ public class BackupActivationUpdateTests : IClassFixture<VendorFixture>
             Answer("frmSettings", DialogResult.OK);
             Answer("frmWDMsgBox", DialogResult.OK);
             PanelDriver.Note("restored " + (FirstOptionValue() == saved));
+
+            // A backup of the options alone offers and restores them alone.
+            CBackupData optionsOnly = Send(CCommand.CommandType.QueryBackup).backupData;
+            optionsOnly.doClientRegistration = false;
+            string options = Path.Combine(Path.GetTempPath(), "wclient-options.wdbak");
+            File.Delete(options);
+            ClientUtils.CreateBakFile(options, optionsOnly);
+            PanelDriver.Note("options only:");
+            PanelDriver.Click(panel, "tsmiClientRestore");
+            Choose(panel, "openFileDialog1", options);
+            Answer("frmSettings", DialogResult.OK);
+            PanelDriver.Dismiss("frmWDMsgBox", 30);
+            // A refused restore shows its reason, then that it failed.
+            PanelDriver.Dismiss("frmWDMsgBox", 5);
 
             string text = Path.Combine(Path.GetTempPath(), "wclient-text.wdbak");
             File.WriteAllText(text, "not a backup");

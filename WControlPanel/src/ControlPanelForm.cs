@@ -1289,7 +1289,6 @@ namespace EVVELOR
                         //Import information
                         if (dp.FileName == "BackupInformation.xml")
                         {
-                            data.doClientRegistration = true;
                             XmlSerializer ser = new XmlSerializer(typeof(CBackupInfo));
                             MemoryStream stm = new MemoryStream(dp.FileData);
                             data.info = ser.Deserialize(stm) as CBackupInfo;
