@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using EVVELOR;
 using Microsoft.Win32;
-using WDRemoting;
 using Xunit;
 
 /// <summary>
@@ -185,14 +184,7 @@ public class ManagementServerTests : IClassFixture<ManagementServer>
         cx.tcpDataOrNull.clientIP = System.Net.IPAddress.Loopback;
         cx.StatusInfo = new CClientStatus();
         cx.StatusInfo.clientPortTCP = server.Port;
-        ManualResetEvent done = new ManualResetEvent(false);
-        WelbeTix answer = WelbeTix.NONE_CAN_CONTINUE;
-        CWDCMDCNVCX_WithUI sender = new CWDCMDCNVCX_WithUI(Constants.ServiceStrings.RemotingSettings.MinRetries);
-        sender.Initialize(command, cx);
-        sender.Attach_CXEnd_EventHandler(delegate (EventArgs_CommandCX e) { answer = e.command_wd_retval; done.Set(); return WelbeTix.OK; });
-        sender.Start_CommandCXWithUI();
-        done.WaitOne(60000);
-        return answer;
+        return ServiceProcess.Send(ref command, cx);
     }
 
     [Fact]

@@ -45,13 +45,13 @@ public class ServiceProcess : IDisposable
         Thread.Sleep(4000);
     }
 
-    /// <summary>Sends a command and waits for its answer.</summary>
-    public static WelbeTix Send(ref CCommand command)
+    /// <summary>Sends a command and waits for its answer; with an export, to the client's TCP server it names.</summary>
+    public static WelbeTix Send(ref CCommand command, CClientExport cx = null)
     {
         ManualResetEvent done = new ManualResetEvent(false);
         EventArgs_CommandCX answer = null;
         CWDCMDCNVCX_WithUI sender = new CWDCMDCNVCX_WithUI(1);
-        sender.Initialize(command, null);
+        sender.Initialize(command, cx);
         sender.Attach_CXEnd_EventHandler(delegate(EventArgs_CommandCX e) { answer = e; done.Set(); return WelbeTix.OK; });
         sender.Start_CommandCXWithUI();
         done.WaitOne(TimeSpan.FromSeconds(60));
