@@ -241,6 +241,19 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         {
             Answer(DialogResult.OK);
         }
+        WaitClosed(f);
+    }
+
+    /// <summary>
+    /// Waits until the window has closed. The question that its closing asks runs a message loop
+    /// of its own, which would otherwise take the next step's calls, or the exit of the main loop.
+    /// </summary>
+    private static void WaitClosed(Form f)
+    {
+        for (int n = 0; n < 100 && Forms().Contains(f); n++)
+        {
+            Thread.Sleep(100);
+        }
     }
 
     [Fact]
@@ -537,6 +550,7 @@ public class OptionsEditorTests : IClassFixture<ServiceProcess>
         {
             Answer(DialogResult.OK);
         }
+        WaitClosed(f);
     }
 
     [Fact]
