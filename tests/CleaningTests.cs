@@ -398,6 +398,13 @@ public class CleaningTests
         ClientCore.CleaningController.InitiateCleaning(WDApps.Client);
         Thread.Sleep(300);
         WaitForStatus(ClientStatus.Ready);
+        // The status is Ready before the run's shutdown request is handled, which first pauses
+        // cleaning.
+        for (int n = 0; n < 100 && (bool)AppDomain.CurrentDomain.GetData("due") && !ClientCore.IsCleaningPaused; n++)
+        {
+            Thread.Sleep(100);
+        }
+        Thread.Sleep(500);
     }
 
     [Fact]
