@@ -386,7 +386,8 @@ public class CleaningTests
         COptions_Client options = ClientCore.AccountSidResolver;
         if (DateTime.Now.Second > 55)
             Thread.Sleep(6000);
-        DateTime at = (bool)AppDomain.CurrentDomain.GetData("due") ? DateTime.Now : DateTime.Now.AddMinutes(2);
+        bool due = (bool)AppDomain.CurrentDomain.GetData("due");
+        DateTime at = due ? DateTime.Now : DateTime.Now.AddMinutes(2);
         foreach (string schedule in new[] { "SCHEDULING_ALLUSERS", "SCHEDULING_SYSTEM" })
         {
             options.Set((STokens)Enum.Parse(typeof(STokens), schedule), true);
@@ -400,7 +401,7 @@ public class CleaningTests
         WaitForStatus(ClientStatus.Ready);
         // The status is Ready before the run's shutdown request is handled, which first pauses
         // cleaning.
-        for (int n = 0; n < 100 && (bool)AppDomain.CurrentDomain.GetData("due") && !ClientCore.IsCleaningPaused; n++)
+        for (int n = 0; n < 100 && due && !ClientCore.IsCleaningPaused; n++)
         {
             Thread.Sleep(100);
         }
